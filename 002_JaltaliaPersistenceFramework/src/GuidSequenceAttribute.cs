@@ -1,0 +1,14 @@
+using System;
+using Jaltalia.PersistenceFramework.Internal;
+
+namespace Jaltalia.PersistenceFramework
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    public sealed class GuidSequenceAttribute : PersistenceFrameworkCoreAttribute
+    {
+        internal override void CreatePersistenceFrameworkInfo(Type dataType, Type? entityType)
+        {
+            CreateInstance(typeof(SequenceInfo<>).MakeGenericType(dataType), entityType);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Jaltalia.PersistenceFramework
+{	public interface IPrimaryKeyViolationMessageReviser
+	{	string Revise(string errorMessage, EntityKey key);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Jaltalia
+{
+  /// <summary>
+  /// Receives a byte count.
+  /// </summary>
+  public delegate void BytesAlreadyReceivedCallback(int bytesAlreadyReceived);
+}

@@ -1,0 +1,11 @@
+namespace Jaltalia.ComponentModel
+{
+  /// <summary>
+  /// Converts to and from T.
+  /// </summary>
+  public interface IJaltaliaConvertible<T>
+  {
+    T Convert();
+    void Apply(T value);
+  }
+}

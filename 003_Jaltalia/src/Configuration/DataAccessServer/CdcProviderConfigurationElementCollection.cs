@@ -1,0 +1,9 @@
+namespace Jaltalia.Configuration.DataAccessServer
+{
+    /// <summary>
+    /// Configured change-capture providers.
+    /// </summary>
+    public sealed class CdcProviderConfigurationElementCollection : JaltaliaConfigurationElementCollection<CdcProviderConfigurationElement>
+    {
+    }
+}

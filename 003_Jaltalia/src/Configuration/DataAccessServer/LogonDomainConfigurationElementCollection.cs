@@ -1,0 +1,9 @@
+namespace Jaltalia.Configuration.DataAccessServer
+{
+	/// <summary>
+	/// Collection of <see cref="LogonDomainConfigurationElement" />.
+	/// </summary>
+	public sealed class LogonDomainConfigurationElementCollection : JaltaliaConfigurationElementCollection<LogonDomainConfigurationElement>
+	{
+	}
+}

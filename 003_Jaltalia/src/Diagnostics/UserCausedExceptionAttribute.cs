@@ -1,0 +1,9 @@
+namespace Jaltalia.Diagnostics
+{
+    using System;
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class UserCausedExceptionAttribute : Attribute
+    {
+    }
+}

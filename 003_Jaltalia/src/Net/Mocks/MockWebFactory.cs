@@ -1,0 +1,10 @@
+namespace Jaltalia.Net.Mocks
+{
+    public sealed class MockWebFactory : IWebFactory
+    {
+        public IWebClient CreateClient()
+        {
+            return new MockWebClient();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jaltalia.Internal;
+
+/// <summary>
+/// Runs one initialization step for the application.
+/// </summary>
+public interface IApplicationInitializer
+{
+	void Initialize();
+}

@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Jaltalia.Messaging.Internal;
+
+/// <summary>
+/// Defines the contract of message queue servlets that reply to requests by issuing async command objects.
+/// </summary>
+[SuppressMessage( "Style", "KR1014:Service classes must end with 'Service'" )]
+public interface IServletBase<in TRequest>
+	: IServletBase
+	where TRequest : IRequestBase
+{
+	/// <summary>
+	/// The servlet reports how responsible it is for a request, from not responsible to mock.
+	/// </summary>
+	ServletResponsibility CanHandle( TRequest request );
+}

@@ -1,0 +1,26 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Jaltalia.ServiceModel;
+using Jaltalia.ServiceModel.Internal;
+
+namespace Jaltalia.Messaging.Internal
+{
+    internal sealed class ServletEndpoint : IWcfEndpoint<Binding, EndpointAddress>
+    {
+        public string Name { get; }
+        public DateTime LastUnresponsiveCall { get; set; }
+        public int Id { get; }
+        public EndpointAddress RemoteAddress { get; }
+        public bool IsLocalhost { get; }
+        public Binding Binding { get; }
+
+        /// <summary>
+        /// A token without an endpoint id matches every endpoint; otherwise the ids must be equal.
+        /// </summary>
+        public bool IsMatch(WcfSessionToken sessionToken)
+        {
+            return sessionToken.EndpointId != null ? sessionToken.EndpointId == Id : true;
+        }
+    }
+}

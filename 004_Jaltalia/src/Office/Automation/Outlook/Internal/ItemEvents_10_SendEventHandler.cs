@@ -1,0 +1,7 @@
+namespace Jaltalia.Office.Automation.Outlook.Internal
+{
+    using System.CodeDom.Compiler;
+
+    [GeneratedCode("Microsoft.Office.Interop.Outlook", "16.0.4266.1001")]
+    internal delegate void ItemEvents_10_SendEventHandler(ref bool cancel);
+}

@@ -1,0 +1,75 @@
+namespace Jaltalia.Security;
+
+public sealed class LimitCounter
+{
+    private readonly TimeSpan interval;
+    private readonly long maximumPerInterval;
+    private readonly string name;
+    private readonly string? errorMailerFrom;
+    private readonly string? errorMailerTo;
+    private readonly bool shouldCreateExtendedErrorMessage;
+    private readonly ConcurrentDictionary<string, CounterEntry> counters;
+
+    public void Reset() => counters.Clear();
+
+    private CounterEntry GetCounter(string counterKey)
+    {
+        if (!counters.TryGetValue(counterKey, out var counter))
+        {
+            // GetOrAdd makes sure racing callers share one entry, though a spare entry may be
+            // created and thrown away.
+            counter = counters.GetOrAdd(counterKey, new CounterEntry(interval));
+        }
+
+        return counter;
+    }
+
+    private string CreateErrorMessage(string counterKey, long newCount)
+        => shouldCreateExtendedErrorMessage
+            ? $"{name}: {ComponentErrors.LimitExceeded} ({counterKey}) - {newCount} > {maximumPerInterval}"
+            : ComponentErrors.LimitExceeded;
+
+    [SuppressMessage("Style", "IDE0017:Simplify object initialization")]
+    private void SendErrorMail(Exception exception)
+    {
+        using (var mailer = new SmtpMailer())
+        {
+            mailer.From = errorMailerFrom;
+            mailer.To = errorMailerTo;
+            mailer.Subject = exception.Message;
+            mailer.Body = exception.ToString(true);
+            mailer.Send();
+        }
+    }
+
+    private sealed class CounterEntry(TimeSpan interval)
+    {
+        private readonly IntervalTimer timer = new IntervalTimer(interval, true);
+
+        internal long Count { get; private set; }
+
+        [SuppressMessage("Microsoft.Reliability", "CA2002:DoNotLockOnObjectsWithWeakIdentity")]
+        internal void Increment(LimitCounter counter, string counterKey)
+        {
+            // Locks per key, so the reset check and the increment are atomic for that key.
+            lock (this)
+            {
+                // The first call after the interval ends resets the count to 1 and restarts the
+                // timer. With a maximum of 5, the sixth call inside one interval throws.
+                if (timer.IsElapsed)
+                {
+                    Count = 1;
+                    timer.Start();
+                    return;
+                }
+
+                // Calls over the limit are still counted, so the reported count keeps rising until
+                // the interval ends.
+                if (++Count > counter.maximumPerInterval)
+                {
+                    throw new QuotaExceededException(counter.CreateErrorMessage(counterKey, Count));
+                }
+            }
+        }
+    }
+}

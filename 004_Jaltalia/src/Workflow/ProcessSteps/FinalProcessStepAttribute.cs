@@ -1,0 +1,12 @@
+using System;
+
+namespace Jaltalia.Workflow.ProcessSteps
+{
+    /// <summary>
+    /// Marks the class of a final step; checked on the exact class only.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+    public sealed class FinalProcessStepAttribute: Attribute
+    {
+    }
+}
