@@ -3,6 +3,7 @@ namespace Jaltalia.ComponentModel
    using Collections.Concurrent;
    using Diagnostics;
    using Internal;
+   using Jaltalia.Internal;
    using System;
    using System.Collections;
    using System.Collections.Generic;

@@ -6,7 +6,6 @@ namespace Jaltalia.ComponentModel
 	using System.Diagnostics;
 	using System.Linq;
 	using System.Runtime.CompilerServices;
-	using Jaltalia.Armor.NullableReferenceTypes;
 	using Jaltalia.Collections.Generic;
 	using Jaltalia.ComponentModel.Internal;
 	using Jaltalia.Diagnostics;

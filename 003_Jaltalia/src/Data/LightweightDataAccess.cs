@@ -7,7 +7,7 @@ namespace Jaltalia.Data
 	using System.IO;
 	using System.Threading;
 	using System.Xml;
-	using Jaltalia.Armor.NullableReferenceTypes;
+	using Jaltalia.ComponentModel;
 	using Jaltalia.Data.Interfaces;
 	using Jaltalia.ServiceModel;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.ComponentModel;
-using Jaltalia.Extensions;
 using Jaltalia.Diagnostics.Internal;
 
 namespace Jaltalia.Diagnostics

@@ -8,8 +8,6 @@ namespace Jaltalia.Diagnostics
     using System.Linq;
     using System.Security.Permissions;
     using System.Text.RegularExpressions;
-    using CoreTypes;
-    using EnumerablesStrings;
 
     [HostProtection(SecurityAction.LinkDemand, Synchronization = true)]
     public sealed class RollingXmlWriterTraceListener : XmlWriterTraceListener

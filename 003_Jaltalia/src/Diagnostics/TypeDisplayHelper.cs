@@ -4,8 +4,6 @@ namespace Jaltalia.Diagnostics
     using System.Linq;
     using System.Reflection;
     using System.Text;
-    using EnumerablesStrings;
-    using Properties;
     using static System.StringComparison;
 
     /// <summary>

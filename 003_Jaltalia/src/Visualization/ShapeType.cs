@@ -21,5 +21,11 @@ namespace Jaltalia.Visualization
 
         [EnumMember(Value = "none")]
         None = 4,
+
+        [EnumMember(Value = "ellipse")]
+        Ellipse = 5,
+
+        [EnumMember(Value = "rectangle")]
+        Rectangle = 6,
     }
 }

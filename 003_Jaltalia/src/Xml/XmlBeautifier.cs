@@ -1,5 +1,4 @@
 using Jaltalia.Data.Interfaces;
-using Jaltalia.Xml.Serializing;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

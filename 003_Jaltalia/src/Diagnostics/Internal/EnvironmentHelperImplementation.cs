@@ -18,7 +18,6 @@ namespace Jaltalia.Diagnostics.Internal
     using System.Text.RegularExpressions;
     using ComponentModel;
     using Configuration;
-    using EnumerablesStrings;
     using Internal;
     using Reflection;
     using static Jaltalia.Internal.NativeMethods;

@@ -4,7 +4,6 @@ using System.Security.Principal;
 using System.Threading;
 using log4net.Core;
 using Jaltalia.Collections.Generic;
-using Jaltalia.Collections.Specialized;
 using Jaltalia.Security;
 
 namespace Jaltalia.Diagnostics.Internal

@@ -63,4 +63,34 @@ namespace System.Runtime.CompilerServices
 			Flag = flag;
 		} // NullableContextAttribute()
 	} // class NullableContextAttribute
+
+
+	/// <summary>Lets the compiler use init-only setters.</summary>
+	public static class IsExternalInit
+	{
+	} // class IsExternalInit
+
+
+
+	/// <summary>Marks a type that has required members.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false, Inherited = false)]
+	public sealed class RequiredMemberAttribute : Attribute
+	{
+	} // class RequiredMemberAttribute
+
+
+
+	/// <summary>Tells the compiler that the marked item needs the named compiler feature.</summary>
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = false)]
+	public sealed class CompilerFeatureRequiredAttribute : Attribute
+	{
+		public const string RefStructs = nameof(RefStructs);
+		public const string RequiredMembers = nameof(RequiredMembers);
+
+		public CompilerFeatureRequiredAttribute (string featureName) => FeatureName = featureName;
+
+		public string FeatureName { get; }
+
+		public bool IsOptional { get; init; }
+	} // class CompilerFeatureRequiredAttribute
 }
