@@ -73,7 +73,7 @@ namespace Jaltalia
                 // A caller-supplied message replaces the default text, which otherwise quotes the
                 // condition expression itself.
                 throw new InvalidOperationException(
-                    errorMessage ?? JaltaliaErrors.ConditionWasNotMet.Format(name));
+                    errorMessage ?? JaltaliaErrors.ConditionWasNotMet.FormatWith(name));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Jaltalia
         /// </summary>
         private static string NotNullOrEmptyMessage(string existingMessage, string name)
         {
-            return existingMessage ?? JaltaliaErrors.CannotBeNullOrEmpty.Format(name);
+            return existingMessage ?? JaltaliaErrors.CannotBeNullOrEmpty.FormatWith(name);
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace Jaltalia
         {
             if (value.IsNullOrWhiteSpace())
             {
-                throw ArgumentNull(name, errorMessage ?? JaltaliaErrors.CannotBeNullOrWhiteSpace.Format(name));
+                throw ArgumentNull(name, errorMessage ?? JaltaliaErrors.CannotBeNullOrWhiteSpace.FormatWith(name));
             }
 
             return value;

@@ -68,7 +68,7 @@ namespace Jaltalia {
 		/// to the current count and a TimeoutException is thrown.
 		/// </summary>
 		public static void WaitForPendingTasks(TimeSpan? maxWaitTime = null) {
-			var countdown = new IntervalTimer(maxWaitTime ?? defaultMaxRunningTasksWaitTime, fromNow: true);
+			var countdown = new IntervalTimer(maxWaitTime ?? defaultMaxRunningTasksWaitTime, start: true);
 			while (HasScheduledTasks || HasRunningThreads) {
 				if (countdown.IsElapsed) {
 					ResetPendingTasksCount();

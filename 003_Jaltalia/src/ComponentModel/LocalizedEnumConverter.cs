@@ -85,7 +85,7 @@ public class LocalizedEnumConverter : EnumConverter
                 var stringValue = GetStringValue(namesManager, enumValue, culture);
                 // A missing or empty translation falls through to the base conversion, which
                 // yields the member name rather than an empty string.
-                if (stringValue.IsNotNullOrEmpty())
+                if (!stringValue.IsNullOrEmpty())
                     return stringValue;
             }
         }

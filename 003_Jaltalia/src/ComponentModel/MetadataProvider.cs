@@ -141,7 +141,7 @@ public class MetadataProvider
          C.CALCULATED
   from IT.V_TABLE_COLS C where OWNER = :OWNER and TABLE_NAME = :TABLE_NAME;
 end;";
-        return CreateProxy().ExecuteNonQuery(UserIdentifier, AppName, databaseName, sql, new[] { schemaName, tableName });
+        return CreateProxy().ExecuteNonQuery(UserIdentifier, AppName, databaseName, sql, new[] { schemaName, tableName }, null, null);
     }
 
     internal static MetadataProvider Instance { get; } = new MetadataProvider();

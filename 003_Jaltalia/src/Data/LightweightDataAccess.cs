@@ -43,7 +43,7 @@ namespace Jaltalia.Data
 				throw new ArgumentNullException(nameof(metadataCallback));
 			}
 
-			var xReader = this.CreateProxy().QueryObjects(UserIdentifier, AppName, parameters);
+			var xReader = this.CreateProxy().QueryObjects(UserIdentifier, AppName, parameters, null, DataAccessXmlVersion.One);
 			using (var reader = DataAccessContract.CreateXmlReader(xReader, DataAccessXmlVersion.One))
 			{
 				// Everything before the root element is skipped; a stream without a root element
@@ -139,7 +139,7 @@ namespace Jaltalia.Data
 		{
 			// The call goes straight to the service; nothing here starts a separate thread or sets
 			// a timeout.
-			var result = this.CreateProxy().QueryScalar(UserIdentifier, AppName, database, sqlCommand, sqlParameters);
+			var result = this.CreateProxy().QueryScalar(UserIdentifier, AppName, database, sqlCommand, sqlParameters, null, null);
 
 			// A value that already has type T is returned as it is, with no conversion.
 			if (result is T conformantResult)

@@ -140,7 +140,7 @@ namespace Jaltalia.Diagnostics
 
                 stringBuilder.Append(updateColumn.Name).Append(" = ");
                 // Prints the original value, not the updated one.
-                WriteParameter(stringBuilder, updateObject.GetParameterValue(updateColumn, originalValue: true));
+                WriteParameter(stringBuilder, updateObject.GetParameterValue(updateColumn, forWhereClause: true));
             }
 
             return stringBuilder.ToString();

@@ -494,7 +494,7 @@ namespace Jaltalia.Diagnostics
 				{
 					// UpdateData calls are skipped for excluded tables; other data methods are
 					// always reported once over the threshold.
-					if (name != nameof(DataMethodsContract.UpdateData) || !sqlDurationExcludedTables.Contains(GetRelevantName()))
+					if (name != nameof(IPersistenceDataAccess.UpdateData) || !sqlDurationExcludedTables.Contains(GetRelevantName()))
 					{
 						sqlDurationLogger.WarnFormat("{0} {1}({2})", time, name, WriteParameters(methodParameters));
 					}

@@ -94,7 +94,7 @@ namespace Jaltalia.Diagnostics
         /// <param name="type">The type to get the name of.</param>
         /// <param name="addNamespace">Indicates whether to add the namespace to the type name.</param>
         /// <param name="addGenericParameters">Indicates whether to add the names of generic parameters to the type name.</param>
-        public static string GetTypeName(Type type, bool addNamespace, bool addGenericParameters)
+        public static string GetTypeName(this Type type, bool addNamespace, bool addGenericParameters)
         {
             var options = TypeDisplayOptions.None;
             if (addNamespace) options |= TypeDisplayOptions.AddNamespace;
@@ -106,19 +106,19 @@ namespace Jaltalia.Diagnostics
         /// Gets the type name.
         /// </summary>
         /// <param name="type">The type to get the name of.</param>
-        public static string GetShortTypeName(Type type) => GetTypeName(type, TypeDisplayOptions.None);
+        public static string GetShortTypeName(this Type type) => GetTypeName(type, TypeDisplayOptions.None);
 
         /// <summary>
         /// Gets the type name with generic parameters.
         /// </summary>
         /// <param name="type">The type to get the name of.</param>
-        public static string GetShortTypeNameWithParameters(Type type) => GetTypeName(type, TypeDisplayOptions.AddGenericParameters);
+        public static string GetShortTypeNameWithParameters(this Type type) => GetTypeName(type, TypeDisplayOptions.AddGenericParameters);
 
         /// <summary>
         /// Gets the full type name with namespace information.
         /// </summary>
         /// <param name="type">The type to get the name of.</param>
-        public static string GetQualifiedTypeName(Type type) => GetTypeName(type, TypeDisplayOptions.AddNamespace);
+        public static string GetQualifiedTypeName(this Type type) => GetTypeName(type, TypeDisplayOptions.AddNamespace);
 
         /// <summary>
         /// Returns a value indicating whether a type is a compiler-generated type, such as an anonymous type.

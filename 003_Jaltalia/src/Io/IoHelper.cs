@@ -49,7 +49,7 @@ public static class IoHelper
 	/// <param name="minimumLength">The minimum length.</param>
 	/// <returns>A pooled array of at least <paramref name="minimumLength"/> elements.</returns>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public static T[] Rent<T>(int minimumLength) => System.Buffers.ArrayPool<T>.Shared.Rent(minimumLength);
+	public static T[] Rent<T>(this int minimumLength) => System.Buffers.ArrayPool<T>.Shared.Rent(minimumLength);
 
 	/// <summary>
 	/// Returns a rented array to the pool.
@@ -72,7 +72,7 @@ public static class IoHelper
 	/// <param name="array">The array.</param>
 	/// <param name="clearArray">Whether the array is cleared before it is returned.</param>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public static void Return<T>(T[] array, bool clearArray = true) => System.Buffers.ArrayPool<T>.Shared.Return(array, clearArray);
+	public static void Return<T>(this T[] array, bool clearArray = true) => System.Buffers.ArrayPool<T>.Shared.Return(array, clearArray);
 
 	/// <summary>
 	/// Creates the recyclable memory stream.

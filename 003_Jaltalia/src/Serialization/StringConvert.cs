@@ -44,7 +44,7 @@ namespace Jaltalia.Serialization
             // object overload ends up in the same typed path.
             return typeof(StringConvert).GetMethodInfo(nameof(StringConvert.ToString), new Type[] { Type.GetTypeFromHandle(handle) }, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
         }
-        public static TValue ToValue<TValue>(string value)
+        public static TValue ToValue<TValue>(this string value)
         {
             if (value == null)
                 return default(TValue);

@@ -89,7 +89,7 @@ namespace Jaltalia.Data.Interfaces
             }
             else
             {
-                var folder = DataAccessServer.DeploymentApplicationConfigurationElementCollection
+                var folder = Configuration.DataAccessServer.DeploymentApplicationConfigurationElementCollection
                     .GetFolder(applicationName);
                 // The relative path is appended to the folder with the platform separator, e.g.
                 // folder "C:\Apps\X" and path "bin\a.dll" give "C:\Apps\X\bin\a.dll".

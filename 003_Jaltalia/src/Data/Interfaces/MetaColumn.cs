@@ -185,6 +185,17 @@ namespace Jaltalia.Data.Interfaces
             };
 
         /// <summary>
+        /// The SQL literal of the pseudo delete column for deleted or alive records, by the column's type.
+        /// </summary>
+        private string? GetPseudoDeleteValue(bool isDeleted)
+        {
+            if (!pseudoDeleteColumnValues.TryGetValue(Type.GetTypeCode(DataType), out var values))
+                throw new NotSupportedException(JaltaliaErrors.PseudoDeleteIsNotSupported);
+
+            return values[isDeleted ? 1 : 0];
+        }
+
+        /// <summary>
         /// Reads the column's definition from an XML reader.
         /// </summary>
         /// <param name="reader">The reader.</param>

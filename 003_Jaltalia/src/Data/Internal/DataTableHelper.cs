@@ -105,7 +105,7 @@ namespace Jaltalia.Data.Internal
       var column = columnInfo.Column;
       updateColumn.Name = column.ColumnName;
       updateColumn.LogValue = columnInfo.LogChanges == LogChangesKind.Always ||
-        columnInfo.LogChanges == LogChangesKind.WhenChanged;
+        columnInfo.LogChanges == LogChangesKind.OnlyWhenChanged;
       updateColumn.IsPrimaryKey = columnInfo.IsPrimaryKey;
 
       switch (updateObject.UpdateKind)
