@@ -81,7 +81,9 @@ namespace Jaltalia.Data.Interfaces
         [EnumMember(Value = "rt")]
         RegressionTest = 4,
         [EnumMember(Value = "l")]
-        Live = 5
+        Live = 5,
+        [EnumMember(Value = "demo")]
+        Demo = 6
     }
 
     /// <summary>

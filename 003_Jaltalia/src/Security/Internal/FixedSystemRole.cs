@@ -8,5 +8,7 @@ namespace Jaltalia.Security.Internal
         User = 0,
         Administrator = 1,
         ReadOnlySuperUser = 2,
+        Anonymous = 3,
+        Service = 4,
     }
 }
