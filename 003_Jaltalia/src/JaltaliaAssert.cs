@@ -15,7 +15,7 @@ namespace Jaltalia
         /// without a string literal, for example "customer" for IsNotNull(customer).
         /// </summary>
         public static T IsNotNull<T>(
-            [NotNull] T value,
+            [NotNull] this T value,
             [CallerArgumentExpression(nameof(value))] string name = "")
             where T : class
         {
@@ -28,7 +28,7 @@ namespace Jaltalia
         }
 
         public static T IsNotNull<T>(
-            [NotNull] T? value,
+            [NotNull] this T? value,
             [CallerArgumentExpression(nameof(value))] string name = "")
             where T : struct
         {

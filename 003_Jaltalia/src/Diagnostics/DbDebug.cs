@@ -25,7 +25,7 @@ namespace Jaltalia.Diagnostics
         /// </summary>
         private static readonly ReadOnlyCollection<DbType> StringTypes = new ReadOnlyCollection<DbType>(new[] { DbType.AnsiString, DbType.AnsiStringFixedLength, DbType.String, DbType.StringFixedLength, DbType.Xml });
 
-        public static void WriteCommandText(StringBuilder builder, string commandText)
+        public static void WriteCommandText(this StringBuilder builder, string commandText)
         {
             if (builder == null)
             {
@@ -42,7 +42,7 @@ namespace Jaltalia.Diagnostics
             builder.Append(CommandString).Append(commandText.Replace(Environment.NewLine, " ", StringComparison.Ordinal));
         }
 
-        public static void WriteParameters(StringBuilder builder, DbParameterCollection parameters)
+        public static void WriteParameters(this StringBuilder builder, DbParameterCollection parameters)
         {
             if (builder == null)
             {
@@ -90,7 +90,7 @@ namespace Jaltalia.Diagnostics
             }
         }
 
-        public static string ParametersToString(DbParameterCollection parameters)
+        public static string ParametersToString(this DbParameterCollection parameters)
         {
             if (parameters == null)
             {
@@ -109,7 +109,7 @@ namespace Jaltalia.Diagnostics
         /// "Shop.dbo.Orders: Id = 7; Version = 3". A null databaseName adds nothing before the
         /// first dot.
         /// </summary>
-        public static string UpdateObjectToString(string databaseName, UpdateTable updateTable, UpdateObject updateObject)
+        public static string UpdateObjectToString(this string databaseName, UpdateTable updateTable, UpdateObject updateObject)
         {
             if (updateTable == null)
             {
@@ -150,7 +150,7 @@ namespace Jaltalia.Diagnostics
         /// A null or empty array gives " - &lt;no Params&gt;". The format depends on the runtime
         /// type: only strings are quoted, and they are not trimmed.
         /// </summary>
-        public static void WriteParameters(StringBuilder builder, params object[] parameters)
+        public static void WriteParameters(this StringBuilder builder, params object[] parameters)
         {
             if (builder == null)
             {
@@ -204,7 +204,7 @@ namespace Jaltalia.Diagnostics
         /// <summary>
         /// A null result adds nothing, not even the " - Result: " label. String results are quoted.
         /// </summary>
-        public static void WriteResult(StringBuilder builder, object result)
+        public static void WriteResult(this StringBuilder builder, object result)
         {
             if (builder == null)
             {

@@ -69,7 +69,7 @@ public static class ExceptionConverter
     private static object RevisersLock => ((System.Collections.ICollection)revisers).SyncRoot;
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public static Exception? GetRevisedException(Exception original, UpdateRecordInformation record, string? cancellationId = null)
+    public static Exception? GetRevisedException(this Exception original, UpdateRecordInformation record, string? cancellationId = null)
     {
         if (original == null)
             throw new ArgumentNullException(nameof(original));

@@ -201,7 +201,7 @@ namespace Jaltalia.Data.Internal
     /// <summary>
     /// Removes every constraint kind not flagged to remain; All keeps the table unchanged.
     /// </summary>
-    public static void RemoveConstraints(DataTable dataTable, DataTableConstraints remainingConstraints)
+    public static void RemoveConstraints(this DataTable dataTable, DataTableConstraints remainingConstraints)
     {
       if (dataTable == null)
         throw new ArgumentNullException(nameof(dataTable));
