@@ -1,0 +1,77 @@
+using System.Configuration;
+using System.Runtime.InteropServices;
+using Jaltalia.Configuration;
+using Jaltalia.Diagnostics;
+using Jaltalia.Mocks;
+using Xunit;
+
+namespace Jaltalia.Components.Tests;
+
+/// <summary>Logging, configuration sections, environment info and resources.</summary>
+public class DiagnosticsTests
+{
+    [Fact]
+    public void Logger_writes_through_the_configured_appender_and_masks_passwords()
+    {
+        LogMock.Initialize();
+        var logger = new JaltaliaLog(typeof(DiagnosticsTests));
+
+        logger.Info("<Logon><User>bob</User><Password>secret</Password></Logon>");
+        logger.WarnFormat("<ApiKey>{0}</ApiKey> for {1}", "k-123", "bob");
+        logger.Debug("plain text");
+
+        var messages = LogMock.GetLogMessages(all: true);
+        Assert.Contains("<Logon><User>bob</User><Password>******</Password></Logon>", messages);
+        Assert.Contains("<ApiKey>***</ApiKey> for bob", messages);
+        Assert.Contains("plain text", messages);
+        Assert.DoesNotContain(messages, message => message.Contains("secret"));
+    }
+
+    [Fact]
+    public void Logger_keeps_the_exception_of_an_error()
+    {
+        LogMock.Initialize();
+        var exception = new InvalidOperationException("broken");
+
+        new JaltaliaLog("Errors").ErrorFormat(exception, "failed {0}", 1);
+
+        Assert.Contains(exception, LogMock.GetLogExceptions());
+    }
+
+    [Fact]
+    public void Client_section_is_read_from_the_config_file_with_defaults_for_missing_values()
+    {
+        Assert.True(JaltaliaClientConfigurationSection.IsAvailable);
+        var settings = JaltaliaClientConfigurationSection.Settings;
+
+        Assert.Equal(20, settings.MaximumConnectionPoolSize);
+        Assert.Equal(30, settings.WcfMaxDuration);
+        Assert.True(settings.WcfLogDetails);
+    }
+
+    [Fact]
+    public void Missing_section_is_reported()
+    {
+        Assert.False(KafkaConfigurationSection.IsAvailable);
+        Assert.Throws<ConfigurationErrorsException>(() => KafkaConfigurationSection.Settings);
+    }
+
+    [Fact]
+    public void Environment_describes_this_machine()
+    {
+        var expected = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? OperatingSystemName.Windows : OperatingSystemName.Linux;
+
+        Assert.Equal(expected, EnvironmentHelper.OperatingSystem);
+        Assert.False(string.IsNullOrEmpty(EnvironmentHelper.LocalIpAddress));
+        Assert.NotEqual(Guid.Empty, EnvironmentHelper.NewGuid(true));
+        Assert.NotEqual(EnvironmentHelper.NewGuid(true), EnvironmentHelper.NewGuid(true));
+    }
+
+    [Fact]
+    public void Resources_are_embedded_with_their_texts()
+    {
+        Assert.Equal("The method must only be called when a specific condition is met.", JaltaliaErrors.MethodNotCalled);
+        Assert.Equal("Read timeout for stream exceeded.", JaltaliaErrors.StreamReadTimeout);
+        Assert.Equal("Installing performance counters..", LogMessages.InstallingPerformanceCounters);
+    }
+}
