@@ -1,0 +1,95 @@
+using System.Collections.Concurrent;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Data.Interfaces;
+using Jaltalia.Events;
+using Jaltalia.Locking;
+using Xunit;
+
+namespace Jaltalia.Components.Tests;
+
+/// <summary>Caches, queues, pools, in-memory locks and event aggregation.</summary>
+public class CollectionTests
+{
+    [Fact]
+    public void Cache_creates_each_value_once()
+    {
+        var cache = new CacheDictionary<int, string>();
+        var calls = 0;
+
+        Assert.Equal("7", cache.GetValue(7, key => { calls++; return key.ToString(); }));
+        Assert.Equal("7", cache.GetValue(7, key => { calls++; return "other"; }));
+        Assert.Equal(1, calls);
+    }
+
+    [Fact]
+    public void Queue_processes_items_in_order_on_its_worker()
+    {
+        var processed = new ConcurrentQueue<int>();
+        var queue = new ProducerConsumerQueue<int>(processed.Enqueue);
+
+        for (var i = 1; i <= 5; i++)
+            queue.Enqueue(i);
+        queue.Flush();
+
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, processed.ToArray());
+    }
+
+    [Fact]
+    public void Pool_reuses_free_items_and_rejects_size_zero()
+    {
+        var created = 0;
+        using var pool = new Pool<MemoryStream>(maxSize: 2, initializer: () => { created++; return new MemoryStream(); });
+
+        var first = pool.Invoke(item => item);
+        var second = pool.Invoke(item => item);
+
+        Assert.Same(first, second);
+        Assert.Equal(1, created);
+        Assert.Throws<ArgumentOutOfRangeException>(() => new Pool<MemoryStream>(maxSize: 0));
+    }
+
+    [Fact]
+    public void Memory_locks_block_other_sessions_until_released()
+    {
+        var manager = new MemoryLockManager();
+        var keys = new[] { new LockKey(new TableIdentifier("db", "dbo", "Orders"), "17") };
+
+        Assert.Null(manager.TryAcquireLocks("ann", "app", "s1", TimeSpan.FromMinutes(1), keys));
+        var conflicts = manager.TryAcquireLocks("bob", "app", "s2", TimeSpan.FromMinutes(1), keys);
+        Assert.Equal("s1", Assert.Single(conflicts).SessionId);
+
+        manager.ReleaseLocks("app", "s1", null);
+        Assert.Null(manager.TryAcquireLocks("bob", "app", "s2", TimeSpan.FromMinutes(1), keys));
+    }
+
+    [Fact]
+    public void Expired_lock_of_another_session_is_taken_over()
+    {
+        var manager = new MemoryLockManager();
+        var keys = new[] { new LockKey(new TableIdentifier("db", "dbo", "Orders"), "18") };
+
+        Assert.Null(manager.TryAcquireLocks("ann", "app", "s1", TimeSpan.FromMilliseconds(-1), keys));
+        Assert.Null(manager.TryAcquireLocks("bob", "app", "s2", TimeSpan.FromMinutes(1), keys));
+        Assert.Equal("s2", Assert.Single(manager.ListLocks(new ListLocksRequest())).SessionId);
+    }
+
+    public sealed class OrderSaved : ActionEvent<string>
+    {
+    }
+
+    [Fact]
+    public void Events_reach_matching_subscribers_until_unsubscribed()
+    {
+        var received = new List<string>();
+        var orderSaved = EventAggregator.Instance.GetEvent<OrderSaved>();
+
+        var token = orderSaved.Subscribe(received.Add, true, payload => payload.StartsWith("A"));
+        orderSaved.Publish("A-1");
+        orderSaved.Publish("B-1");
+        token.Dispose();
+        orderSaved.Publish("A-2");
+
+        Assert.Same(orderSaved, EventAggregator.Instance.GetEvent<OrderSaved>());
+        Assert.Equal(new[] { "A-1" }, received);
+    }
+}

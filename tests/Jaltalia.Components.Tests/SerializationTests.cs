@@ -1,0 +1,66 @@
+using System.Data;
+using System.Runtime.Serialization;
+using Jaltalia.Serialization;
+using Jaltalia.ServiceModel;
+using Xunit;
+
+namespace Jaltalia.Components.Tests;
+
+/// <summary>DataContract round trips, validation and WCF fault marshalling.</summary>
+public class SerializationTests
+{
+    [DataContract(Namespace = "http://tests")]
+    public sealed class Order
+    {
+        [DataMember(IsRequired = true)]
+        public string Number { get; set; }
+
+        [DataMember]
+        public decimal Amount { get; set; }
+
+        [DataMember]
+        public List<string> Lines { get; set; } = new();
+    }
+
+    private static Order Sample => new() { Number = "A-17", Amount = 12.5m, Lines = { "x", "y" } };
+
+    [Fact]
+    public void Xml_and_binary_xml_round_trips_keep_all_members()
+    {
+        var xml = SerializationHelper.ToXml(Sample);
+        var fromXml = SerializationHelper.ToObject<Order>(xml);
+        var fromBinary = SerializationHelper.ToObject<Order>(SerializationHelper.ToBinaryXml(Sample));
+
+        Assert.Contains("A-17", xml);
+        foreach (var order in new[] { fromXml, fromBinary })
+        {
+            Assert.Equal("A-17", order.Number);
+            Assert.Equal(12.5m, order.Amount);
+            Assert.Equal(new[] { "x", "y" }, order.Lines);
+        }
+    }
+
+    [Fact]
+    public void Validation_rejects_a_missing_required_member()
+    {
+        Sample.Validate();
+
+        Assert.Throws<NoNullAllowedException>(() => new Order { Number = "" }.Validate());
+        Assert.Throws<NoNullAllowedException>(() => DataContractValidator.Validate<Order>(null));
+    }
+
+    [Fact]
+    public void Fault_round_trip_restores_type_message_and_cancellation_id()
+    {
+        var fault = ExceptionConverter.GetFaultException(new ArgumentException("bad value", "value"));
+        var original = ExceptionConverter.GetOriginalException(fault);
+
+        var argumentException = Assert.IsType<ArgumentException>(original);
+        Assert.Equal("value", argumentException.ParamName);
+        Assert.StartsWith("bad value", argumentException.Message);
+
+        var canceled = ExceptionConverter.GetOriginalException(ExceptionConverter.GetFaultException(
+            new JaltaliaOperationCanceledException(new OperationCanceledException("stop"), "c-42")));
+        Assert.Equal("c-42", Assert.IsType<JaltaliaOperationCanceledException>(canceled).CancellationId);
+    }
+}
