@@ -317,6 +317,9 @@ namespace Remotion.Linq.SqlBackend.MappingResolution
       {
         case SqlEntityExpression entity:
           return name == null ? entity : context.UpdateEntityAndAddMapping (entity, entity.Type, entity.TableAlias, Combine (name, entity.Name));
+        case UnaryExpression cast when (cast.NodeType == ExpressionType.Convert || cast.NodeType == ExpressionType.TypeAs) && cast.Operand is SqlEntityExpression entity:
+          // A cast entity is the entity seen as the target type.
+          return ProcessNames (new NamedExpression (name, context.UpdateEntityAndAddMapping (entity, cast.Type, entity.TableAlias, entity.Name)));
         case NamedExpression inner:
           return ProcessNames (new NamedExpression (Combine (name, inner.Name), inner.Expression));
         case NewExpression newExpression:
@@ -419,6 +422,12 @@ namespace Remotion.Linq.SqlBackend.MappingResolution
       }
     }
 
+    protected override Expression VisitUnary (UnaryExpression expression)
+    {
+      var operand = Visit (expression.Operand);
+      return operand == expression.Operand ? expression : Expression.MakeUnary (expression.NodeType, operand, expression.Type, expression.Method);
+    }
+
     protected override Expression VisitTypeBinary (TypeBinaryExpression expression)
       => Visit (Resolver.ResolveTypeCheck (Visit (expression.Expression), expression.TypeOperand));
 
@@ -464,11 +473,11 @@ namespace Remotion.Linq.SqlBackend.MappingResolution
 
     protected SqlStatementBuilder SqlStatementBuilder { get; }
 
-    public override Expression VisitSqlSubStatement (SqlSubStatementExpression expression)
+    public override Expression VisitNamed (NamedExpression expression)
     {
-      if (expression.SqlStatement.DataInfo is Clauses.StreamedData.StreamedSequenceInfo)
-        throw new NotSupportedException ($"Sequences cannot be selected as part of a projection: '{expression}'.");
-      return base.VisitSqlSubStatement (expression);
+      if (expression.Expression is SqlSubStatementExpression sub && sub.SqlStatement.DataInfo is Clauses.StreamedData.StreamedSequenceInfo)
+        throw new NotSupportedException ($"Sequences cannot be selected as part of a projection: '{sub}'.");
+      return base.VisitNamed (expression);
     }
   }
 
