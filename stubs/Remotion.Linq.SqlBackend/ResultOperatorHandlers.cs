@@ -36,8 +36,6 @@ namespace Remotion.Linq.SqlBackend.SqlPreparation.ResultOperatorHandlers
       if (sqlStatementBuilder.IsDistinctQuery) MoveCurrentStatementToSqlTable (sqlStatementBuilder, generator, context);
     }
 
-    protected void EnsureNoSetOperations (SqlStatementBuilder sqlStatementBuilder, UniqueIdentifierGenerator generator, ISqlPreparationStage stage, ISqlPreparationContext context) { }
-
     /// <summary>SELECT ... becomes SELECT q.item FROM (SELECT ...) q, so that the operator applies to the result of what came before.</summary>
     protected void MoveCurrentStatementToSqlTable (SqlStatementBuilder sqlStatementBuilder, UniqueIdentifierGenerator generator, ISqlPreparationContext context)
     {
