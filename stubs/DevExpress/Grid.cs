@@ -197,14 +197,21 @@ namespace DevExpress.XtraGrid.Views.Base
         public int DataRowCount => RowCount;
         public bool IsMultiSelect => Grid?.MultiSelect ?? false;
         internal override void OnGridControlChanged() { if (Grid != null) Grid.KeyDown += (s, e) => RaiseKeyDown(e); Bind(); }
-        /// <summary>Builds the grid's columns from this view's columns and binds the data source.</summary>
+        bool binding;
+        /// <summary>Builds the grid's columns from this view's columns (made from the data source's fields when there are none) and binds the data source.</summary>
         internal void Bind()
         {
             var grid = Grid;
-            if (grid == null || GridControl.MainView != this) return;
+            if (grid == null || GridControl.MainView != this || binding) return;
+            binding = true;
+            try
+            {
+                if (Columns.Count == 0 && GridControl.DataSource != null)
+                    foreach (PropertyDescriptor property in ListBindingHelper.GetListItemProperties(GridControl.DataSource)) Columns.AddField(property.Name);
+            }
+            finally { binding = false; }
             grid.DataSource = null;
             grid.Columns.Clear();
-            grid.AutoGenerateColumns = Columns.Count == 0;
             foreach (var column in VisibleColumns)
             {
                 var c = CreateGridColumn(column.RealColumnEdit);
