@@ -340,15 +340,14 @@ namespace DevExpress.XtraEditors
             ButtonPredefines.Minus => "-",
             _ => "·",
         };
-        public event ButtonPressedEventHandler ButtonClick;
-        internal virtual void OnEditorButtonClick(EditorButton button) { if (!Properties.ReadOnly) ButtonClick?.Invoke(this, new ButtonPressedEventArgs(button)); }
+        internal virtual void OnEditorButtonClick(EditorButton button) { }
     }
 
     public class HyperLinkEdit : ButtonEdit
     {
-        public HyperLinkEdit() { MaskBox.ReadOnly = true; MaskBox.ForeColor = Color.Blue; MaskBox.Font = new Font(MaskBox.Font, FontStyle.Underline); MaskBox.Cursor = Cursors.Hand; MaskBox.Click += (s, e) => OpenLink?.Invoke(this, EventArgs.Empty); }
+        public HyperLinkEdit() { MaskBox.ReadOnly = true; MaskBox.ForeColor = Color.Blue; MaskBox.Font = new Font(MaskBox.Font, FontStyle.Underline); MaskBox.Cursor = Cursors.Hand; MaskBox.Click += (s, e) => OpenLink(); }
         public override string EditorTypeName => "HyperLinkEdit";
-        public event EventHandler OpenLink;
+        void OpenLink() { if (!string.IsNullOrEmpty(Text)) System.Diagnostics.Process.Start(Text); }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (MaskBox != null) MaskBox.ReadOnly = true; }
     }
 
@@ -413,7 +412,6 @@ namespace DevExpress.XtraEditors
     {
         public override string EditorTypeName => "DateEdit";
         public new RepositoryItemDateEdit Properties => (RepositoryItemDateEdit)base.Properties;
-        public DateTime DateTime { get => EditValue is DateTime d ? d : DateTime.MinValue; set => EditValue = value; }
         internal override Form CreatePopupForm() => new PopupDateEditForm(this);
         internal override object GetPopupValue() => ((PopupDateEditForm)PopupFormCore).Calendar.SelectionStart;
         internal override void UpdatePopup() { if (EditValue is DateTime d) ((PopupDateEditForm)PopupFormCore).Calendar.SetDate(d); }
@@ -423,7 +421,7 @@ namespace DevExpress.XtraEditors
     {
         public override string EditorTypeName => "ComboBoxEdit";
         public new RepositoryItemComboBox Properties => (RepositoryItemComboBox)base.Properties;
-        public int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.Cast<object>().FirstOrDefault(i => Equals(ItemValue(i), EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? ItemValue(Properties.Items[value]) : null; }
+        internal int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.Cast<object>().FirstOrDefault(i => Equals(ItemValue(i), EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? ItemValue(Properties.Items[value]) : null; }
         internal virtual object ItemValue(object item) => item;
         internal virtual string ItemText(object item) => Properties.PopupDisplayFormat.IsEmpty ? Properties.GetDisplayText(item) : Properties.PopupDisplayFormat.GetDisplayText(item);
         internal override Form CreatePopupForm() => new PopupListForm(this, () => Properties.Items.Cast<object>().Select(ItemText).ToList(), () => SelectedIndex, i => SelectedIndex = i);
@@ -496,7 +494,6 @@ namespace DevExpress.XtraEditors
         public override string EditorTypeName => "LookUpEdit";
         public new RepositoryItemLookUpEdit Properties => (RepositoryItemLookUpEdit)base.Properties;
         protected PopupLookUpEditForm PopupForm => PopupFormCore as PopupLookUpEditForm;
-        public object GetSelectedDataRow() => Properties.Adapter.GetRowByValue(EditValue);
         internal override Form CreatePopupForm() => new PopupLookUpEditForm(this);
         internal override object GetPopupValue() => PopupForm.ResultValue;
         internal override void UpdatePopup() { Properties.Adapter.FilterPrefix = null; PopupForm.Filter.FilterPrefix = null; PopupForm.SetResultValue(EditValue); }
@@ -559,9 +556,7 @@ namespace DevExpress.XtraEditors
         }
         public override string EditorTypeName => "CheckEdit";
         public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
-        public bool Checked { get => EditValue is true; set => EditValue = value; }
-        public CheckState CheckState { get => box.CheckState; set => Checked = value == CheckState.Checked; }
-        public event EventHandler CheckedChanged { add => box.CheckedChanged += value; remove => box.CheckedChanged -= value; }
+        public override string Text { get => Properties.Caption; set => Properties.Caption = value; }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (box != null) { box.Text = Properties.Caption; box.AutoCheck = !Properties.ReadOnly; } }
         internal override void UpdateDisplayText() { if (box == null) return; updating = true; try { box.Checked = EditValue is true; } finally { updating = false; } }
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); box.Focus(); }
@@ -574,7 +569,6 @@ namespace DevExpress.XtraEditors
         public RadioGroup() { Controls.Add(panel); OnPropertiesChanged(); }
         public override string EditorTypeName => "RadioGroup";
         public new RepositoryItemRadioGroup Properties => (RepositoryItemRadioGroup)base.Properties;
-        public int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.FirstOrDefault(i => Equals(i.Value, EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null; }
         internal override void OnPropertiesChanged()
         {
             base.OnPropertiesChanged();
@@ -648,7 +642,7 @@ namespace DevExpress.XtraEditors
             foreach (var b in Buttons) { b.Location = new Point(x, top); x += b.Width + 6; }
             if (AcceptButton is Control accept) ActiveControl = accept;
         }
-        public DialogResult ShowMessageBoxDialog(XtraMessageBoxArgs message)
+        internal DialogResult ShowMessageBoxDialog(XtraMessageBoxArgs message)
         {
             Message = message;
             Text = message.Caption;
@@ -665,7 +659,6 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
-        public static DialogResult Show(string text) => Show(null, text, string.Empty, new[] { DialogResult.OK }, null, 0, MessageBoxIcon.None);
         public static DialogResult Show(IWin32Window owner, string text, string caption, DialogResult[] buttons, Icon icon, int defaultButton, MessageBoxIcon messageBeepSound)
         {
             using var form = new XtraMessageBoxForm();
@@ -709,13 +702,6 @@ namespace DevExpress.XtraEditors.Controls
         public PopupCloseMode CloseMode { get; }
     }
     public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);
-
-    public class ButtonPressedEventArgs : EventArgs
-    {
-        public ButtonPressedEventArgs(EditorButton button) => Button = button;
-        public EditorButton Button { get; }
-    }
-    public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
 
     /// <summary>A collection that tells its owner when it changed (after EndUpdate when batched).</summary>
     public class NotifyingCollection<T> : Collection<T>
@@ -779,10 +765,7 @@ namespace DevExpress.XtraEditors.Controls
         public bool Visible { get; set; } = true;
         public DevExpress.Data.ColumnSortOrder SortOrder { get; set; }
     }
-    public class LookUpColumnInfoCollection : NotifyingCollection<LookUpColumnInfo>
-    {
-        public LookUpColumnInfo this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName);
-    }
+    public class LookUpColumnInfoCollection : NotifyingCollection<LookUpColumnInfo> { }
 
     public class RadioGroupItem
     {
@@ -941,7 +924,7 @@ namespace DevExpress.XtraEditors.Mask
         public Type MaskManagerType { get => Get("MaskManagerType") as Type; set => Set("MaskManagerType", value); }
         public string MaskExpression { get => Get("mask") as string; set => Set("mask", value); }
         public void Set(string name, object value) => values[name] = value;
-        public object Get(string name) => values.TryGetValue(name, out var v) ? v : null;
+        internal object Get(string name) => values.TryGetValue(name, out var v) ? v : null;
         public T Configure<T>(Action<T> configure) where T : new()
         {
             var settings = new T();
@@ -964,7 +947,7 @@ namespace DevExpress.XtraEditors.Popup
     }
 
     /// <summary>A borderless window that shows under its editor without taking focus.</summary>
-    public class PopupListForm : Form
+    internal class PopupListForm : Form
     {
         readonly Func<IList<string>> items;
         readonly Func<int> getIndex;

@@ -117,7 +117,7 @@ namespace DevExpress.XtraGrid.Columns
         readonly ColumnView view;
         internal GridColumnCollection(ColumnView view) => this.view = view;
         public GridColumn this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName || c.Name == fieldName);
-        public GridColumn AddField(string fieldName) { var c = new GridColumn { FieldName = fieldName, VisibleIndex = Count }; Add(c); return c; }
+        internal GridColumn AddField(string fieldName) { var c = new GridColumn { FieldName = fieldName, VisibleIndex = Count }; Add(c); return c; }
         public void AddRange(IEnumerable<GridColumn> columns) { foreach (var c in columns) Add(c); }
         protected override void InsertItem(int index, GridColumn item) { item.View = view; base.InsertItem(index, item); view.Bind(); }
         protected override void RemoveItem(int index) { this[index].View = null; base.RemoveItem(index); view.Bind(); }

@@ -185,7 +185,7 @@ namespace DevExpress.XtraReports.UserDesigner
     /// <summary>Holds a report opened for design.</summary>
     public class XRDesignPanel : Control
     {
-        public DevExpress.XtraReports.UI.XtraReport Report { get; private set; }
+        internal DevExpress.XtraReports.UI.XtraReport Report { get; private set; }
         public void OpenReport(DevExpress.XtraReports.UI.XtraReport report) { Report = report; report?.RaiseDesignerLoaded(new DesignerLoadedEventArgs()); }
     }
 }
@@ -236,14 +236,13 @@ namespace DevExpress.XtraReports.UI
         public virtual TextAlignment TextAlignment { get; set; } = TextAlignment.TopLeft;
         public virtual bool WordWrap { get; set; } = true;
         public virtual string XlsxFormatString { get; set; }
-        public RectangleF BoundsF { get; set; }
         public XRBindingCollection DataBindings { get; } = new XRBindingCollection();
         public XRControlCollection Controls { get; }
         public XRControl Parent { get; internal set; }
         protected virtual VisualBrick CreateBrick(VisualBrick[] childrenBricks) => new VisualBrick();
         protected virtual void PutStateToBrick(VisualBrick brick, PrintingSystemBase ps)
         {
-            brick.BackColor = BackColor; brick.ForeColor = ForeColor; brick.FontValue = Font; brick.Rect = BoundsF;
+            brick.BackColor = BackColor; brick.ForeColor = ForeColor; brick.FontValue = Font;
             brick.TextValue = Text;
         }
         protected virtual void SerializeProperties(XRSerializer serializer)
@@ -299,7 +298,6 @@ namespace DevExpress.XtraReports.UI
     public class CalculatedField : Component
     {
         public string Name { get; set; }
-        public string Expression { get; set; }
         public object DataSource { get; set; }
         public string DataMember { get; set; }
     }
@@ -502,7 +500,6 @@ namespace DevExpress.XtraReports.UI
             return document;
         }
         public void Print() { using (var document = Prepare()) document.Print(); }
-        public void Print(string printerName) { report.PrinterName = printerName; Print(); }
         public void ShowPreviewDialog()
         {
             using (var document = Prepare())

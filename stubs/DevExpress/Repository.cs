@@ -54,7 +54,7 @@ namespace DevExpress.XtraEditors.Repository
         }
         public virtual object Clone() { var clone = (RepositoryItem)Activator.CreateInstance(GetType()); clone.Assign(this); return clone; }
         /// <summary>Makes an editor configured by this item.</summary>
-        public BaseEdit CreateEditor()
+        internal BaseEdit CreateEditor()
         {
             var editor = (BaseEdit)Activator.CreateInstance(EditorRegistrationInfo.Default.Editors[EditorTypeName]?.EditorType ?? typeof(TextEdit));
             editor.Properties.Assign(this);

@@ -32,7 +32,7 @@ namespace DevExpress.XtraTreeList
 
     public class VirtualTreeGetChildNodesInfo { internal VirtualTreeGetChildNodesInfo(object node) => Node = node; public object Node { get; } public IList Children { get; set; } }
     public class VirtualTreeGetCellValueInfo { internal VirtualTreeGetCellValueInfo(object node, TreeListColumn column) { Node = node; Column = column; } public object Node { get; } public TreeListColumn Column { get; } public object CellData { get; set; } }
-    public class VirtualTreeSetCellValueInfo { internal VirtualTreeSetCellValueInfo(object node, TreeListColumn column, object newCellData) { Node = node; Column = column; NewCellData = newCellData; } public object Node { get; } public TreeListColumn Column { get; } public object NewCellData { get; } public bool Cancel { get; set; } }
+    public class VirtualTreeSetCellValueInfo { internal VirtualTreeSetCellValueInfo(object node, TreeListColumn column, object newCellData) { Node = node; Column = column; NewCellData = newCellData; } public object Node { get; } public TreeListColumn Column { get; } public object NewCellData { get; } }
 
     /// <summary>Shows the rows of its data source as a tree; a virtual data source supplies children and cell values.</summary>
     public class TreeList : Control
@@ -55,6 +55,9 @@ namespace DevExpress.XtraTreeList
             View.BeforeExpand += (s, e) => ((TreeListNode)e.Node.Tag).LoadChildren();
             View.AfterCheck += (s, e) => { if (e.Action != TreeViewAction.Unknown && e.Node.Tag is TreeListNode node) node.OnCheckChanged(); };
             View.DoubleClick += (s, e) => OnDoubleClick(e);
+            View.BeforeLabelEdit += (s, e) => e.CancelEdit = OptionsBehavior.ReadOnly || !OptionsBehavior.Editable || DisplayColumn == null || DisplayColumn.OptionsColumn.ReadOnly || !DisplayColumn.OptionsColumn.AllowEdit;
+            View.AfterLabelEdit += (s, e) => { if (e.Label != null && e.Node.Tag is TreeListNode node) SetCellValue(node.Data, DisplayColumn, e.Label); };
+            View.LabelEdit = true;
             View.MouseUp += (s, e) => { if (e.Button == MouseButtons.Right) (Events[onPopupMenuShowing] as PopupMenuShowingEventHandler)?.Invoke(this, new PopupMenuShowingEventArgs(e.Location)); };
             Handler = new TreeListHandler(this);
         }
@@ -89,7 +92,8 @@ namespace DevExpress.XtraTreeList
             if (dataSource is IVirtualTreeListData data) { var info = new VirtualTreeGetCellValueInfo(row, column); data.VirtualTreeGetCellValue(info); return info.CellData; }
             return string.IsNullOrEmpty(column.FieldName) ? null : TypeDescriptor.GetProperties(row).Find(column.FieldName, true)?.GetValue(row);
         }
-        internal void SetCellValue(object row, TreeListColumn column, object value)
+        internal TreeListColumn DisplayColumn => Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).FirstOrDefault() ?? Columns.FirstOrDefault();
+        void SetCellValue(object row, TreeListColumn column, object value)
         {
             if (dataSource is IVirtualTreeListData data) data.VirtualTreeSetCellValue(new VirtualTreeSetCellValueInfo(row, column, value));
             else TypeDescriptor.GetProperties(row).Find(column.FieldName, true)?.SetValue(row, value);
@@ -160,10 +164,8 @@ namespace DevExpress.XtraTreeList.Nodes
         internal object Data { get; }
         public TreeList TreeList { get; }
         public TreeListNodes Nodes { get; }
-        public TreeListNode ParentNode { get; internal set; }
         public bool Checked { get => TreeNode.Checked; set => TreeNode.Checked = value; }
         public bool Selected { get => TreeList.View.SelectedNode == TreeNode; set { if (value) TreeList.View.SelectedNode = TreeNode; } }
-        public bool Expanded { get => TreeNode.IsExpanded; set { if (value) TreeNode.Expand(); else TreeNode.Collapse(); } }
         internal void OnCheckChanged() { }
         internal void LoadChildren()
         {
@@ -172,12 +174,11 @@ namespace DevExpress.XtraTreeList.Nodes
             TreeNode.Nodes.Clear();
             foreach (var row in TreeList.GetChildren(Data)) Nodes.Add(new TreeListNode(TreeList, row));
         }
-        public object GetValue(TreeListColumn column) => TreeList.GetCellValue(Data, column);
-        public void SetValue(TreeListColumn column, object value) { TreeList.SetCellValue(Data, column, value); TreeNode.Text = GetDisplayText(); }
+        internal object GetValue(TreeListColumn column) => TreeList.GetCellValue(Data, column);
         /// <summary>The cell text of the column; without a column the node's shown text (its first visible column).</summary>
         public string GetDisplayText(TreeListColumn column = null)
         {
-            column ??= TreeList.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).FirstOrDefault() ?? TreeList.Columns.FirstOrDefault();
+            column ??= TreeList.DisplayColumn;
             var value = column == null ? Data : GetValue(column);
             return column?.ColumnEdit?.DisplayFormat is { IsEmpty: false } f ? f.GetDisplayText(value) : column?.Format.GetDisplayText(value) ?? Convert.ToString(value) ?? string.Empty;
         }
@@ -191,7 +192,7 @@ namespace DevExpress.XtraTreeList.Nodes
         internal TreeListNodes(TreeList treeList, TreeListNode owner) { this.treeList = treeList; this.owner = owner; }
         public int Count { get { owner?.LoadChildren(); return nodes.Count; } }
         public TreeListNode this[int index] { get { owner?.LoadChildren(); return nodes[index]; } }
-        internal void Add(TreeListNode node) { node.ParentNode = owner; nodes.Add(node); (owner?.TreeNode.Nodes ?? treeList.View.Nodes).Add(node.TreeNode); }
+        internal void Add(TreeListNode node) { nodes.Add(node); (owner?.TreeNode.Nodes ?? treeList.View.Nodes).Add(node.TreeNode); }
         internal void Clear() { nodes.Clear(); (owner?.TreeNode.Nodes ?? treeList.View.Nodes).Clear(); }
         public IEnumerator<TreeListNode> GetEnumerator() { owner?.LoadChildren(); return nodes.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

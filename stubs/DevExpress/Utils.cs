@@ -35,7 +35,7 @@ namespace DevExpress.Utils
     public class AppearanceObject
     {
         Color backColor, foreColor;
-        public event EventHandler Changed;
+        internal event EventHandler Changed;
         public Color BackColor { get => backColor; set { backColor = value; Options.UseBackColor = true; Changed?.Invoke(this, EventArgs.Empty); } }
         public Color ForeColor { get => foreColor; set { foreColor = value; Options.UseForeColor = true; Changed?.Invoke(this, EventArgs.Empty); } }
         public AppearanceOptions Options { get; } = new AppearanceOptions();
@@ -194,7 +194,7 @@ namespace DevExpress.Data
 namespace DevExpress.Data.Filtering
 {
     public enum FunctionOperatorType { Contains, StartsWith, EndsWith }
-    public enum GroupOperatorType { And, Or }
+    internal enum GroupOperatorType { And, Or }
 
     /// <summary>A filter condition evaluated against a row object.</summary>
     public abstract class CriteriaOperator
@@ -212,11 +212,11 @@ namespace DevExpress.Data.Filtering
         internal bool Fit(object row) => Evaluate(row) is true;
     }
 
-    public sealed class GroupOperator : CriteriaOperator
+    internal sealed class GroupOperator : CriteriaOperator
     {
-        public GroupOperator(GroupOperatorType type, IEnumerable<CriteriaOperator> operands) { OperatorType = type; Operands = operands.ToList(); }
-        public GroupOperatorType OperatorType { get; }
-        public IList<CriteriaOperator> Operands { get; }
+        internal GroupOperator(GroupOperatorType type, IEnumerable<CriteriaOperator> operands) { OperatorType = type; Operands = operands.ToList(); }
+        internal GroupOperatorType OperatorType { get; }
+        internal IList<CriteriaOperator> Operands { get; }
         internal override object Evaluate(object row) => OperatorType == GroupOperatorType.And ? Operands.All(o => o.Fit(row)) : Operands.Any(o => o.Fit(row));
     }
 
@@ -295,11 +295,9 @@ namespace DevExpress.LookAndFeel
     }
     public class UserLookAndFeel
     {
-        public static UserLookAndFeel Default { get; } = new UserLookAndFeel();
-        public string SkinName { get; private set; } = "Default";
-        public event EventHandler StyleChanged;
+        internal string SkinName { get; private set; } = "Default";
         public void Assign(UserLookAndFeel source) { if (source != null) SetSkinStyle(source.SkinName); }
-        public void SetSkinStyle(string skinName) { SkinName = skinName; StyleChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetSkinStyle(string skinName) => SkinName = skinName;
         public void SetSkinStyle(SkinStyle skinStyle) { if (skinStyle != null) SetSkinStyle(skinStyle.SkinName); }
     }
 }
