@@ -258,7 +258,7 @@ namespace DevExpress.XtraEditors
     public class TextEdit : BaseEdit
     {
         readonly TextBoxMaskBox maskBox;
-        bool updating;
+        bool updating, parsing;
         public TextEdit()
         {
             maskBox = new TextBoxMaskBox(this) { Dock = DockStyle.Fill };
@@ -286,15 +286,15 @@ namespace DevExpress.XtraEditors
             maskBox.PasswordChar = p.PasswordChar;
             p.Appearance.ApplyTo(maskBox);
         }
-        internal override void UpdateDisplayText() { if (maskBox != null) SetTextCore(Focused || maskBox.Focused ? Properties.GetEditText(EditValue) : GetDisplayText(EditValue)); }
+        internal override void UpdateDisplayText() { if (maskBox != null && !parsing) SetTextCore(Focused || maskBox.Focused ? Properties.GetEditText(EditValue) : GetDisplayText(EditValue)); }
         /// <summary>Typed text is parsed into the edit value as it changes.</summary>
         internal virtual void OnMaskBoxTextChanged() => ParseEditorValue();
         protected override void ParseEditorValue()
         {
             if (maskBox == null) return;
             var value = Properties.ParseText(maskBox.Text, EditValue);
-            updating = true;
-            try { EditValue = value; } finally { updating = false; }
+            parsing = true;
+            try { EditValue = value; } finally { parsing = false; }
         }
         protected override void OnEnter(EventArgs e) { base.OnEnter(e); if (!Properties.ReadOnly) SetTextCore(Properties.GetEditText(EditValue)); }
         protected override void OnLeave(EventArgs e) { ParseEditorValue(); base.OnLeave(e); SetTextCore(GetDisplayText(EditValue)); }
@@ -495,6 +495,7 @@ namespace DevExpress.XtraEditors
         public new RepositoryItemLookUpEdit Properties => (RepositoryItemLookUpEdit)base.Properties;
         protected PopupLookUpEditForm PopupForm => PopupFormCore as PopupLookUpEditForm;
         internal override Form CreatePopupForm() => new PopupLookUpEditForm(this);
+        internal override void OnMaskBoxTextChanged() => isDisplayTextValid = false;
         internal override object GetPopupValue() => PopupForm.ResultValue;
         internal override void UpdatePopup() { Properties.Adapter.FilterPrefix = null; PopupForm.Filter.FilterPrefix = null; PopupForm.SetResultValue(EditValue); }
         internal override string GetDisplayText(object value) => Properties.GetDisplayValueText(value);
