@@ -326,4 +326,3 @@ namespace DevExpress.Office.Utils
     }
 }
 
-namespace DevExpress.Office { internal static class OfficeNamespace { } }
