@@ -780,17 +780,30 @@ namespace DevExpress.XtraEditors.Controls
 
 namespace DevExpress.XtraEditors.DXErrorProvider
 {
-    /// <summary>Shows errors next to controls; reads IDataErrorInfo of the bound data source.</summary>
+    /// <summary>Shows errors next to controls: those set, those the bound data reports (IDataErrorInfo) and failed bindings.</summary>
     public class DXErrorProvider : Component
     {
         readonly ErrorProvider provider = new ErrorProvider { BlinkStyle = ErrorBlinkStyle.NeverBlink };
         readonly Dictionary<Control, string> errors = new Dictionary<Control, string>();
+        readonly HashSet<Binding> watched = new HashSet<Binding>();
         public DXErrorProvider() { }
         public DXErrorProvider(IContainer container) : this() => container?.Add(this);
-        public event EventHandler BindingError;
-        public ContainerControl ContainerControl { get => provider.ContainerControl; set => provider.ContainerControl = value; }
+        public event BindingCompleteEventHandler BindingError;
+        public ContainerControl ContainerControl { get => provider.ContainerControl; set { provider.ContainerControl = value; WatchBindings(); } }
         public string DataMember { get => provider.DataMember; set => provider.DataMember = value; }
-        public object DataSource { get => provider.DataSource; set => provider.DataSource = value; }
+        public object DataSource { get => provider.DataSource; set { provider.DataSource = value; WatchBindings(); } }
+        void WatchBindings()
+        {
+            if (ContainerControl == null) return;
+            foreach (var binding in All(ContainerControl).SelectMany(c => c.DataBindings.Cast<Binding>()).Where(b => watched.Add(b)))
+                binding.BindingComplete += HandleBindingComplete;
+        }
+        void HandleBindingComplete(object sender, BindingCompleteEventArgs e)
+        {
+            if (e.BindingCompleteState == BindingCompleteState.Success) return;
+            BindingError?.Invoke(this, e);
+            if (!e.Cancel && e.Binding?.Control != null) SetError(e.Binding.Control, e.ErrorText);
+        }
         public void SetError(Control control, string errorText)
         {
             if (control == null) return;
@@ -800,21 +813,22 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         public string GetError(Control control)
         {
             if (control == null) return string.Empty;
-            if (errors.TryGetValue(control, out var text)) return text;
-            try { return provider.GetError(control); }
-            catch (Exception ex) { BindingError?.Invoke(this, new ThreadExceptionEventArgs(ex)); return string.Empty; }
+            return errors.TryGetValue(control, out var text) ? text : provider.GetError(control);
         }
         public IList<Control> GetControlsWithError()
         {
             var result = errors.Keys.ToList();
             var root = ContainerControl;
-            if (root != null) result.AddRange(All(root).Where(c => !errors.ContainsKey(c) && !string.IsNullOrEmpty(GetError(c))));
+            if (root != null) result.AddRange(All(root).Where(c => !errors.ContainsKey(c) && !string.IsNullOrEmpty(provider.GetError(c))));
             return result;
         }
         static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        protected override void Dispose(bool disposing) { if (disposing) provider.Dispose(); base.Dispose(disposing); }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) { foreach (var b in watched) b.BindingComplete -= HandleBindingComplete; provider.Dispose(); }
+            base.Dispose(disposing);
+        }
     }
-    internal sealed class ThreadExceptionEventArgs : EventArgs { internal ThreadExceptionEventArgs(Exception ex) => Exception = ex; internal Exception Exception { get; } }
 }
 
 namespace DevExpress.XtraEditors.ListControls

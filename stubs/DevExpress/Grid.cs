@@ -70,8 +70,10 @@ namespace DevExpress.XtraGrid
     {
         public SummaryItemType SummaryType { get; set; } = SummaryItemType.None;
         public string DisplayFormat { get; set; }
+        public IFormatProvider Format { get; set; }
+        public SummaryMode Mode { get; set; }
         public string FieldName { get; set; }
-        public void SetSummary(SummaryItemType summaryType, string displayFormat) { SummaryType = summaryType; DisplayFormat = displayFormat; }
+        public void SetSummary(SummaryItemType summaryType, string displayFormat, IFormatProvider format, SummaryMode mode) { SummaryType = summaryType; DisplayFormat = displayFormat; Format = format; Mode = mode; }
     }
     public class GridColumnSummaryItemCollection : Collection<GridColumnSummaryItem> { }
 }
