@@ -92,7 +92,9 @@ namespace DevExpress.XtraPrinting.BrickExporters
         public abstract void Draw(IGraphics gr, RectangleF rect);
         internal static BrickExporter For(VisualBrick brick)
         {
-            var type = brick.GetType().Assembly.GetTypes().FirstOrDefault(t => t.Name == brick.GetType().Name + "Exporter" && typeof(BrickExporter).IsAssignableFrom(t) && !t.IsAbstract);
+            Type[] types;
+            try { types = brick.GetType().Assembly.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+            var type = types.FirstOrDefault(t => t.Name == brick.GetType().Name + "Exporter" && typeof(BrickExporter).IsAssignableFrom(t) && !t.IsAbstract);
             if (type == null) return null;
             var exporter = (BrickExporter)Activator.CreateInstance(type, true);
             exporter.Brick = brick;
