@@ -2,7 +2,7 @@ using Jaltalia.Internal;
 
 namespace Jaltalia
 {
-    public static class StringExtensions
+    public static partial class StringExtensions
     {
         public static string FormatObject(this string format, object source)
         {

@@ -1,4 +1,3 @@
-using Jaltalia.ExceptionHandling;
 
 namespace Jaltalia.ComponentModel
 {

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Jaltalia.Data.Internal;
-using Jaltalia.ExceptionHandling;
 
 namespace Jaltalia.Data
 {

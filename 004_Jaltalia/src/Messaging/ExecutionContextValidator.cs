@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using Jaltalia.ServiceModel;
 using JetBrains.Annotations;
 

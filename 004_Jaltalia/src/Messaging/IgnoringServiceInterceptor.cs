@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 

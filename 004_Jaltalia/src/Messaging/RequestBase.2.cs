@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using Jaltalia.Contracts;
 using Jaltalia.Diagnostics;
 using Jaltalia.Extensions;
 using Jaltalia.Messaging.Internal;

@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using System;
 using System.Runtime.Remoting.Lifetime;
 using System.ServiceModel.Configuration;

@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace Jaltalia.Messaging
 		private static readonly ConcurrentDictionary<int, ImmutableStack<RequestExecutionInfo>>
 				executionInfoItems = new ConcurrentDictionary<int, ImmutableStack<RequestExecutionInfo>>();
 
-		private WeakReference<RequestExecutionInfo>? lastExecutionInfo;
+		private Jaltalia.Internal.WeakReference<RequestExecutionInfo>? lastExecutionInfo;
 
 		internal static void Clear()
 		{
@@ -83,7 +84,7 @@ namespace Jaltalia.Messaging
 					stack.Pop(out RequestExecutionInfo removedItem);
 
 			// Held weakly so Last can report the item just removed without keeping it alive.
-			lastExecutionInfo = new WeakReference<RequestExecutionInfo>(removedItem);
+			lastExecutionInfo = new Jaltalia.Internal.WeakReference<RequestExecutionInfo>(removedItem);
 
 			executionInfoItems.TryRemove(
 					removedItem.Id, out ImmutableStack<RequestExecutionInfo> removed);

@@ -1,8 +1,6 @@
 using Jaltalia.Diagnostics;
 using Jaltalia.Messaging.Internal;
-using Jaltalia.Messaging.Server;
 using Jaltalia.Serialization;
-using Jaltalia.Serialization.Configuration;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;

@@ -1,3 +1,4 @@
+using Jaltalia.Messaging.Internal;
 using System.Collections.Generic;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Diagnostics;

@@ -1,3 +1,11 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Security.Cryptography.X509Certificates;
+using System.IdentityModel.Claims;
+using System.ServiceModel;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Diagnostics;
+using Jaltalia.Security.Internal;
+
 namespace Jaltalia.Security;
 
 public sealed partial class ClientIdentity

@@ -1,3 +1,8 @@
+using System.Collections.Concurrent;
+using System.Diagnostics.CodeAnalysis;
+using Jaltalia.Diagnostics;
+using Jaltalia.Mail;
+
 namespace Jaltalia.Security;
 
 public sealed class LimitCounter

@@ -14,7 +14,7 @@ namespace Jaltalia.Gui.Internal
     internal sealed class ReadOnlyControllerEntry
     {
         private readonly ICollection<IReadOnlyController> genericControllers;
-        private Dictionary<WeakReference<IGuiEditable>, IList<ReadOnlyInstanceController>> instanceControllers;
+        private Dictionary<Jaltalia.Internal.WeakReference<IGuiEditable>, IList<ReadOnlyInstanceController>> instanceControllers;
         private readonly object syncRoot = new object();
 
         internal ReadOnlyControllerEntry(ICollection<IReadOnlyController> genericControllers)
@@ -26,7 +26,7 @@ namespace Jaltalia.Gui.Internal
         /// The dictionary is created only on first registration, so types without instance
         /// controllers never allocate it.
         /// </summary>
-        private Dictionary<WeakReference<IGuiEditable>, IList<ReadOnlyInstanceController>> InstanceControllers =>
+        private Dictionary<Jaltalia.Internal.WeakReference<IGuiEditable>, IList<ReadOnlyInstanceController>> InstanceControllers =>
             LazyInitializer.EnsureInitialized(ref this.instanceControllers);
 
         private IEnumerable<IReadOnlyController> GetAllControllers(IGuiEditable entity)
@@ -40,7 +40,7 @@ namespace Jaltalia.Gui.Internal
             {
                 // The instance list is copied under the lock so callers can enumerate it after the
                 // lock is released while other threads register or unregister.
-                return this.instanceControllers.TryGetValue(new WeakReference<IGuiEditable>(entity), out var instanceControllers)
+                return this.instanceControllers.TryGetValue(new Jaltalia.Internal.WeakReference<IGuiEditable>(entity), out var instanceControllers)
                     ? this.genericControllers.Concat(instanceControllers.ToList())
                     : this.genericControllers;
             }
@@ -71,7 +71,7 @@ namespace Jaltalia.Gui.Internal
         {
             lock (this.syncRoot)
             {
-                var weakReference = new WeakReference<IGuiEditable>(entity);
+                var weakReference = new Jaltalia.Internal.WeakReference<IGuiEditable>(entity);
                 if (!this.InstanceControllers.TryGetValue(weakReference, out var list))
                 {
                     list = new List<ReadOnlyInstanceController>();
@@ -88,7 +88,7 @@ namespace Jaltalia.Gui.Internal
         {
             lock (this.syncRoot)
             {
-                if (this.InstanceControllers.TryGetValue(new WeakReference<IGuiEditable>(entity), out var map))
+                if (this.InstanceControllers.TryGetValue(new Jaltalia.Internal.WeakReference<IGuiEditable>(entity), out var map))
                 {
                     map.RemoveWhere(item => item.IsMatch(entity, controller));
                 }

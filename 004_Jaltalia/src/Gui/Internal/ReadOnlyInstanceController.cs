@@ -5,15 +5,15 @@ namespace Jaltalia.Gui.Internal
 
     internal sealed partial class ReadOnlyInstanceController : IReadOnlyController
     {
-        private readonly WeakReference<IGuiEditable> entityReference;
-        private readonly WeakReference<IReadOnlyController> controllerReference;
+        private readonly Jaltalia.Internal.WeakReference<IGuiEditable> entityReference;
+        private readonly Jaltalia.Internal.WeakReference<IReadOnlyController> controllerReference;
 
         internal ReadOnlyInstanceController(IGuiEditable entity, IReadOnlyController controller)
         {
             // Both references are weak, so this item alone keeps neither the record nor the
             // controller alive.
-            this.entityReference = new WeakReference<IGuiEditable>(entity);
-            this.controllerReference = new WeakReference<IReadOnlyController>(controller);
+            this.entityReference = new Jaltalia.Internal.WeakReference<IGuiEditable>(entity);
+            this.controllerReference = new Jaltalia.Internal.WeakReference<IReadOnlyController>(controller);
         }
     }
 }

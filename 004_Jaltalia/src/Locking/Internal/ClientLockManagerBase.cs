@@ -6,7 +6,6 @@ using Jaltalia.Messaging.Internal;
 using Jaltalia.Security;
 using Jaltalia.ServiceModel;
 using Jaltalia.ServiceModel.Internal;
-using Jaltalia.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

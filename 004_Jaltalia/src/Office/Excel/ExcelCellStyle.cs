@@ -3,6 +3,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using Jaltalia.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Linq;
 
 namespace Jaltalia.Office.Excel {

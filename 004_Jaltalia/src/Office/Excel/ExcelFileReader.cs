@@ -30,7 +30,7 @@ namespace Jaltalia.Office.Excel
 		// 2. The Sheets collection could be changed while these are lazy!
 
 		private readonly Dictionary<CultureInfo, DisplayTextHelper> displayTextHelpers = new Dictionary<CultureInfo, DisplayTextHelper>();
-		private Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> sheetsByName;
+		private ReadOnlyDictionary<string, ExcelSheetReader> sheetsByName;
 		private ReadOnlyCollection<ExcelSheetReader> sheets;
 		private ExcelStringList sharedStrings;
 		private List<CellFormat> cellFormats;
@@ -105,13 +105,13 @@ namespace Jaltalia.Office.Excel
 				.Select(sheet => new ExcelSheetReader(this, sheet)).ToList());
 		}
 
-		public Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> SheetsByName => LazyInitializer.EnsureInitialized(ref sheetsByName, CreateSheetsByName);
+		public ReadOnlyDictionary<string, ExcelSheetReader> SheetsByName => LazyInitializer.EnsureInitialized(ref sheetsByName, CreateSheetsByName);
 
 		/// <summary>
 		/// ToDictionary throws if two sheets share a name.
 		/// </summary>
-		private Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> CreateSheetsByName()
-			=> new Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader>(Sheets.ToDictionary(sheet => sheet.Name));
+		private ReadOnlyDictionary<string, ExcelSheetReader> CreateSheetsByName()
+			=> new ReadOnlyDictionary<string, ExcelSheetReader>(Sheets.ToDictionary(sheet => sheet.Name));
 
 		public ExcelSheetReader this[[Localizable(true)] string sheetName] => SheetsByName[sheetName];
 
@@ -172,7 +172,7 @@ namespace Jaltalia.Office.Excel
 				.ToDictionary(nf => (int)nf.NumberFormatId.Value, nf => (IExcelNumberFormatter)new ExcelNumberFormatter(nf.FormatCode));
 		}
 
-		internal IExcelNumberFormatter GetNumberFormatterByStyleIndex(UInt32Value styleIndex)
+		internal IExcelNumberFormatter GetNumberFormatterByStyleIndex(DocumentFormat.OpenXml.UInt32Value styleIndex)
 		{
 			if (styleIndex == null)
 			{

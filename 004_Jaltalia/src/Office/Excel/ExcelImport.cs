@@ -11,7 +11,6 @@ using Jaltalia.Extensions.Internal;
 using Jaltalia.Internal;
 using Jaltalia.Mapping;
 using Jaltalia.Office.Excel;
-using R = Jaltalia.Office.Excel.Properties.Resources;
 
 namespace Jaltalia.Office.Excel
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Mapping;
 using Jaltalia.Office.Excel;
-using R = Jaltalia.Office.Excel.Properties.Resources;
 
 namespace Jaltalia.Office.Excel
 {

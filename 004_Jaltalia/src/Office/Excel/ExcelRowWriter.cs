@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Jaltalia.Office.Excel.Internal;
 using DI = DocumentFormat.OpenXml;
 using DS = DocumentFormat.OpenXml.Spreadsheet;
-using R = Jaltalia.Office.Excel.Properties.Resources;
 
 namespace Jaltalia.Office.Excel
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using DI = DocumentFormat.OpenXml;
 using DS = DocumentFormat.OpenXml.Spreadsheet;
-using R = Jaltalia.Office.Excel.Properties.Resources;
 
 namespace Jaltalia.Office.Excel
 {

@@ -10,7 +10,6 @@ using Jaltalia.Diagnostics;
 using Jaltalia.Reflection;
 using Jaltalia.Runtime.InteropServices.Internal;
 using Jaltalia.Serialization;
-using Jaltalia.Validation;
 
 namespace Jaltalia.Runtime.InteropServices
 {

@@ -1,3 +1,6 @@
+using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
+
 namespace Jaltalia.Security.Internal;
 
 public sealed class ServicePermissionProvider : PermissionProviderBase

@@ -1,3 +1,9 @@
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Diagnostics;
+using Jaltalia.Messaging.Internal;
+
 namespace Jaltalia.ServiceModel.Internal;
 
 // Address CA1063 and CA2213: WCF manager will be disposed by WCF manager factory

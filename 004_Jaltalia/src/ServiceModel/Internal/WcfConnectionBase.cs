@@ -1,3 +1,8 @@
+using Jaltalia.Diagnostics;
+using Jaltalia.Gui;
+using Jaltalia.Messaging.Internal;
+using TypeInfo = Jaltalia.Serialization.Internal.TypeInfo;
+
 namespace Jaltalia.ServiceModel.Internal;
 
 /// Provides properties and methods to establish connections to WCF services, and execute calls to it. To be used as base

@@ -1,3 +1,8 @@
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Threading;
+
 namespace Jaltalia.ServiceModel.Internal;
 
 /// <summary>Cleanup methods that may be relevant for tests in applications. </summary>

@@ -1,3 +1,7 @@
+using Jaltalia.Configuration;
+using Jaltalia.Diagnostics;
+using Jaltalia.Threading;
+
 namespace Jaltalia.ServiceModel.Internal;
 
 /// <summary>Combines <see cref="Client" /> and <see cref="Semaphore" />.</summary>

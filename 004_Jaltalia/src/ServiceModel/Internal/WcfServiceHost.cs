@@ -1,3 +1,6 @@
+using JetBrains.Annotations;
+using Jaltalia.Diagnostics;
+using Jaltalia.Messaging.Internal;
 using System.ServiceModel.Description;
 
 namespace Jaltalia.ServiceModel.Internal;

@@ -8,6 +8,7 @@ using Jaltalia.Internal;
 using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Jaltalia.Workflow.Messaging
 {
@@ -15,7 +16,7 @@ namespace Jaltalia.Workflow.Messaging
 	/// Basisklasse für Requests zur Kommunikation mit dem Workflow-System.
 	/// </summary>
 	/// <typeparam name="TRequest">Redundant</typeparam>
-	[DataContract(Namespace = Request.RootNamespace)]
+	[DataContract(Namespace = Jaltalia.Messaging.Workflow.MessagingContract.Namespace)]
 	[KnownType(nameof(GetKnownTypes))]
 	public abstract class ExternalTaskRequestBase<TRequest> : RequestBase<TRequest, ExternalTaskReply>, IExternalTaskRequestBase
 		where TRequest : ExternalTaskRequestBase<TRequest>

@@ -9,7 +9,7 @@ namespace Jaltalia.Workflow.Messaging
     /// <summary>
     /// Requests alle Einträge zurück von denen sich der aufrufende Worker als Subscriber registrieren kann.
     /// </summary>
-    [DataContract(Namespace = Request.RootNamespace)]
+    [DataContract(Namespace = Jaltalia.Messaging.Workflow.MessagingContract.Namespace)]
     [SuppressMessage("Style", "KR1025:Request and Reply must match with DataContractAttribute")]
     public sealed class GetCamundaTopicsRequest : RequestBase<GetCamundaTopicsRequest, IList<ICamundaRepositoryEntry>>
     {

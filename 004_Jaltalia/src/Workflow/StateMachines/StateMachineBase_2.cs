@@ -7,7 +7,6 @@ using System.Threading;
 
 using Jaltalia.Diagnostics;
 using Jaltalia.Gui;
-using Jaltalia.Workflow.GuiExtensions;
 using Jaltalia.Workflow.Persistence;
 using Jaltalia.Workflow.ProcessSteps;
 using Jaltalia.Workflow.ProcessSteps.Internal;

@@ -1,9 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Diagnostics;
-using Jaltalia.Workflow.Observer;
 using Jaltalia.Workflow.Persistence;
-using Jaltalia.Workflow.Security;
 
 namespace Jaltalia.Workflow.Tracking
 {

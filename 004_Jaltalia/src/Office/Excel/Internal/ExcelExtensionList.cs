@@ -2,6 +2,7 @@ namespace Jaltalia.Office.Excel.Internal
 {
     using DocumentFormat.OpenXml.Office2010.Excel;
     using DocumentFormat.OpenXml.Spreadsheet;
+    using DataValidations = DocumentFormat.OpenXml.Office2010.Excel.DataValidations;
 
     internal sealed class ExcelExtensionList
     {

@@ -3,7 +3,7 @@ namespace Jaltalia.Office.Word.Internal;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 
-internal static class WordStringSplitter
+internal static partial class WordStringSplitter
 {
     /// <summary>
     /// Joins all Text elements of the run with newlines; a run with no text yields an empty string.

@@ -9,19 +9,8 @@ namespace Jaltalia.Office.Word.Internal
     /// Converts between plain strings and the Text and Break children of a run, with each newline
     /// in the string becoming a Break.
     /// </summary>
-    internal static class WordStringSplitter
+    internal static partial class WordStringSplitter
     {
-        internal static string GetString(Run run)
-        {
-            // Reads only the first Text element, so text written after a Break by SetString is not
-            // returned here.
-            var text = run.Descendants<Text>().FirstOrDefault();
-            if (text is null)
-                return null;
-
-            return text.Text;
-        }
-
         /// <summary>
         /// Appends to the run without clearing it, so calling this twice on the same run leaves
         /// both texts in it.

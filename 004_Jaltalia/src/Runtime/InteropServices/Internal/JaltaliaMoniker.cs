@@ -1,4 +1,3 @@
-using Jaltalia.Runtime.CompilerServices;
 using Jaltalia.Security;
 using System;
 using System.Diagnostics.CodeAnalysis;

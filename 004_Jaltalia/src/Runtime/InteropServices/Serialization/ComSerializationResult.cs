@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Jaltalia.Validation;
 
 namespace Jaltalia.Runtime.InteropServices.Serialization
 {
