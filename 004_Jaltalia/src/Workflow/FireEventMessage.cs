@@ -95,6 +95,31 @@ namespace Jaltalia.Workflow
             return new FireEventMessage(eventId, properties);
         }
 
+        /// <summary>
+        /// Creates a message from the event's type name and member name, as they travel in text.
+        /// </summary>
+        public static FireEventMessage Create(string eventTypeName, string eventName)
+        {
+            return new FireEventMessage((Enum)Enum.Parse(Type.GetType(eventTypeName, throwOnError: true), eventName));
+        }
+
+        /// <summary>
+        /// Returns the event as the machine's own event enum; after deserialization it is parsed
+        /// from the event name.
+        /// </summary>
+        internal TEventEnum GetEvent<TEventEnum>()
+            where TEventEnum : struct, Enum
+        {
+            if (eventId is TEventEnum typedEvent)
+                return typedEvent;
+
+            if (!Enum.TryParse(eventName, out TEventEnum parsedEvent))
+                throw new WorkflowException(string.Format(WorkflowErrors.EventConversionError, eventName, typeof(TEventEnum).Name, typeof(TEventEnum).Namespace));
+
+            eventId = parsedEvent;
+            return parsedEvent;
+        }
+
         #endregion
     }
 }

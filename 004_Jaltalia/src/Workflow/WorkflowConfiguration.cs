@@ -16,6 +16,9 @@ public static class WorkflowConfiguration
     /// Initializes the specified state machine instance provider.
     /// </summary>
     /// <param name="provider">The provider.</param>
+    internal static IStateMachineInstanceProvider Provider
+        => provider ?? throw new InvalidOperationException(string.Format(WorkflowErrors.StateMachineNotInitialized, nameof(WorkflowConfiguration)));
+
     public static void Initialize(IStateMachineInstanceProvider provider)
     {
         // Replacing the provider clears the factory cache so no machine built against the old

@@ -112,6 +112,17 @@ namespace Jaltalia.Messaging.Internal
 
         public virtual bool WaitFor(TimeSpan timeout) => WaitForCore(Task, timeout);
 
+        /// <summary>
+        /// Blocks until the request has run, at most maxTaskWaitTime, and rethrows its failure.
+        /// </summary>
+        public virtual void Finish()
+        {
+            if (!WaitFor(maxTaskWaitTime))
+                throw new TimeoutException();
+
+            TryThrowException();
+        }
+
         [SuppressMessage("Design", "CA1065:Do not raise exceptions in unexpected locations")]
         public bool IsCompleted
         {

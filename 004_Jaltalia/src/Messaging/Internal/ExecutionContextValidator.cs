@@ -27,5 +27,17 @@ namespace Jaltalia.Messaging.Internal
         }
 
         private static readonly ICollection<ServiceRepositoryEntryType> allowedExecutionTypes = CreateAllowedExecutionTypes();
+
+        /// <summary>
+        /// A type without attribute may run anywhere; queued requests can only be started asynchronously.
+        /// </summary>
+        internal static void ValidateExecutionType(ServiceRepositoryEntryType executionType, RequestCallingType callingType)
+        {
+            if (allowedExecutionTypes != null && !allowedExecutionTypes.Contains(executionType))
+                throw new InvalidOperationException(string.Format(ComponentErrors.ExecutionTypeNotAllowed, typeof(TRequest).Name, executionType));
+
+            if (executionType == ServiceRepositoryEntryType.MessageQueue && callingType == RequestCallingType.Sync)
+                throw new InvalidOperationException(ComponentErrors.MessageQueueRequestsMustBeCalledWithExecuteAsync);
+        }
     }
 }

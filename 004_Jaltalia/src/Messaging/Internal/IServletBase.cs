@@ -15,3 +15,10 @@ public interface IServletBase<in TRequest>
 	/// </summary>
 	ServletResponsibility CanHandle( TRequest request );
 }
+
+/// <summary>
+/// Marks every servlet, whatever its request type, so servlets can be found by one interface.
+/// </summary>
+public interface IServletBase
+{
+}

@@ -26,6 +26,31 @@ namespace Jaltalia.Messaging.Internal
             InterfaceImplementationInspector<IServletBase>.Instance.RegisterListener(this);
         }
 
+        /// <summary>
+        /// Picks the servlet that claims the request most strongly: a mock before a responsible
+        /// servlet before a fallback. Two servlets with the same top claim are ambiguous.
+        /// </summary>
+        internal TServlet GetServlet(TRequest request)
+        {
+            List<(TServlet Servlet, ServletResponsibility Responsibility)> candidates;
+            lock (this.syncRoot)
+            {
+                candidates = this.Servlets.Select(servlet => (servlet, servlet.CanHandle(request)))
+                    .Where(candidate => candidate.Item2 != ServletResponsibility.IsNotResponsible).ToList();
+            }
+
+            if (candidates.Count == 0)
+                throw new InvalidOperationException(string.Format(ComponentErrors.InterfaceImplementationNotFound, typeof(TServlet)));
+
+            var best = candidates.Max(candidate => candidate.Responsibility);
+            var matches = candidates.Where(candidate => candidate.Responsibility == best).ToList();
+            if (matches.Count > 1)
+                throw new InvalidOperationException(string.Format(ComponentErrors.InterfaceImplementationIsAmbigouos, typeof(TServlet), matches.Count, best)
+                    + string.Join(", ", matches.Select(match => match.Servlet.GetType().FullName)));
+
+            return matches[0].Servlet;
+        }
+
         void IInterfaceImplementationInspectionListener.InspectTypes(IEnumerable<Type> types)
         {
             Type interfaceType = typeof(TServlet);

@@ -28,6 +28,14 @@ namespace Jaltalia.Workflow.StateMachines
         public ExecutionState ExecutionState
         {
             get { return Instance.ExecutionState; }
+            protected set
+            {
+                if (Instance.ExecutionState == value)
+                    return;
+
+                Track(string.Format(WorkflowMessages.ExecutionStateChanged, GetType().Name, Instance.ExecutionState, value), TrackingCategory.ExecutionStateChanged);
+                Instance.ExecutionState = value;
+            }
         }
 
         /// <summary>

@@ -16,6 +16,19 @@ namespace Jaltalia.Workflow.StateMachines
         /// <summary>
         /// Drops every cached machine; later lookups build fresh ones.
         /// </summary>
+        /// <summary>
+        /// Returns the state machine bound to the instance, creating and initializing it from the
+        /// stored type name on first use.
+        /// </summary>
+        public static IStateMachine Get(IStateMachineInstance instance)
+        {
+            if (instance == null)
+                throw new ArgumentNullException(nameof(instance));
+
+            return cache.GetValue((instance.Id, instance.StateMachineTypeName),
+                key => instance.Initialize(Type.GetType(key.Type, throwOnError: true)));
+        }
+
         public static void Cleanup()
         {
             cache.Clear();

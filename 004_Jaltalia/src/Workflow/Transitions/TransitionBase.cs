@@ -39,6 +39,23 @@ namespace Jaltalia.Workflow.Transitions
             TriggeredByEvent = triggeredByEvent;
         }
 
+        /// <summary>
+        /// The name of the transition class, as the graph labels it.
+        /// </summary>
+        public virtual string Name => GetType().Name.Split('`')[0];
+
+        /// <summary>
+        /// Calculates the target state and rejects one that is not among the possible target states.
+        /// </summary>
+        public TStateEnum CalculateTargetState()
+        {
+            TStateEnum targetState = CalculateTargetStateCore();
+            if (!PossibleTargetStates.Contains(targetState))
+                throw new WorkflowException(StateMachine, string.Format(WorkflowErrors.InvalidTargetState, targetState, Name, SourceStateName, string.Join(", ", PossibleTargetStateNames)));
+
+            return targetState;
+        }
+
         public TStateEnum SourceState { get; }
         public TEventEnum TriggeredByEvent { get; }
 
