@@ -1,3 +1,4 @@
+using Jaltalia.Data;
 using System.Collections.Concurrent;
 
 namespace Jaltalia.Security.Internal;
