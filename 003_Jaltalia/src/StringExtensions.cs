@@ -12,7 +12,7 @@ namespace Jaltalia {
 	/// Extension helpers on strings. Null and empty input is usually handed back unchanged rather
 	/// than rejected, unless a method says otherwise.
 	/// </summary>
-	public static class StringExtensions {
+	public static partial class StringExtensions {
 
 		/// <summary>
 		/// Tab, carriage return and line feed are the only characters below 32 that are not treated

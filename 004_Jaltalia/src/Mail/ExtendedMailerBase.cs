@@ -40,7 +40,17 @@ public abstract class ExtendedMailerBase : MailerBase, IExtendedMailer, IDisposa
     /// <summary>
     /// First attachment file name, if any.
     /// </summary>
-    public string FirstAttachmentFilename => attachmentFilenames.FirstOrDefault();
+    public string FirstAttachmentFilename
+    {
+        get => attachmentFilenames.FirstOrDefault();
+        set
+        {
+            if (attachmentFilenames.Count > 0)
+                attachmentFilenames[0] = value;
+            else
+                attachmentFilenames.Add(value);
+        }
+    }
 
     /// <summary>
     /// From.

@@ -22,7 +22,7 @@ public abstract class MailerBase
     /// <summary>
     /// Subject.
     /// </summary>
-    public string Subject => subject;
+    public string Subject { get => subject; set => subject = value; }
 
     /// <summary>
     /// Body.

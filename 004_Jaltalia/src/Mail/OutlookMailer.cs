@@ -61,6 +61,16 @@ public sealed class OutlookMailer : ExtendedMailerBase
     public bool ShowModal { get; set; }
 
     /// <summary>
+    /// If <c>true</c>, the body is HTML.
+    /// </summary>
+    public bool IsBodyHtml { get; set; }
+
+    /// <summary>
+    /// The attachments, as file names.
+    /// </summary>
+    public ICollection<string> Attachments => AttachmentFilenames;
+
+    /// <summary>
     /// If <c>true</c>, Outlook's default account is used instead of enforcing the first account.
     /// </summary>
     public bool UseOutlookDefaultValues { get; set; }

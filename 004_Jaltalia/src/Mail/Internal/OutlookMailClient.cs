@@ -56,6 +56,36 @@ namespace Jaltalia.Mail.Internal
             return await WaitForCloseAsync(message).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// Creates the mail item and either shows it (modal when asked) or sends it straight away.
+        /// </summary>
+        public void Send(OutlookMailer mail)
+        {
+            var ol = new Office.Automation.Outlook.OutlookApplication();
+            using var message = new ComWrapper<object>(ol.ComObject.CreateItem(0));
+            dynamic dynamicMessage = message.Instance;
+            dynamicMessage.To = string.Join("; ", mail.To);
+            dynamicMessage.CC = string.Join("; ", mail.Cc);
+            dynamicMessage.BCC = string.Join("; ", mail.Bcc);
+            dynamicMessage.Subject = mail.Subject;
+            if (mail.IsBodyHtml)
+                dynamicMessage.HTMLBody = mail.Body;
+            else
+                dynamicMessage.Body = mail.Body;
+
+            foreach (var attachment in mail.Attachments)
+            {
+                dynamicMessage.Attachments.Add(attachment, OutlookAttachmentType.ByValue, 0, Path.GetFileName(attachment));
+            }
+
+            if (mail.ShowMail)
+                dynamicMessage.Display(mail.ShowModal);
+            else
+                dynamicMessage.Send();
+
+            logger.InfoFormat(LogMessages.OutlookMailCreated, mail.Subject);
+        }
+
         private static Task<SendMailResult> WaitForCloseAsync(ComWrapper<object> message)
         {
             // SetResult throws if both events fire; the task is expected to complete exactly once.

@@ -30,7 +30,7 @@ namespace Jaltalia.Office.Excel
 		// 2. The Sheets collection could be changed while these are lazy!
 
 		private readonly Dictionary<CultureInfo, DisplayTextHelper> displayTextHelpers = new Dictionary<CultureInfo, DisplayTextHelper>();
-		private ReadOnlyDictionary<string, ExcelSheetReader> sheetsByName;
+		private Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> sheetsByName;
 		private ReadOnlyCollection<ExcelSheetReader> sheets;
 		private ExcelStringList sharedStrings;
 		private List<CellFormat> cellFormats;
@@ -105,13 +105,13 @@ namespace Jaltalia.Office.Excel
 				.Select(sheet => new ExcelSheetReader(this, sheet)).ToList());
 		}
 
-		public ReadOnlyDictionary<string, ExcelSheetReader> SheetsByName => LazyInitializer.EnsureInitialized(ref sheetsByName, CreateSheetsByName);
+		public Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> SheetsByName => LazyInitializer.EnsureInitialized(ref sheetsByName, CreateSheetsByName);
 
 		/// <summary>
 		/// ToDictionary throws if two sheets share a name.
 		/// </summary>
-		private ReadOnlyDictionary<string, ExcelSheetReader> CreateSheetsByName()
-			=> new ReadOnlyDictionary<string, ExcelSheetReader>(Sheets.ToDictionary(sheet => sheet.Name));
+		private Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader> CreateSheetsByName()
+			=> new Jaltalia.Collections.Generic.ReadOnlyDictionary<string, ExcelSheetReader>(Sheets.ToDictionary(sheet => sheet.Name));
 
 		public ExcelSheetReader this[[Localizable(true)] string sheetName] => SheetsByName[sheetName];
 

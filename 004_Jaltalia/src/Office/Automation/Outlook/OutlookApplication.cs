@@ -10,6 +10,11 @@ namespace Jaltalia.Office.Automation.Outlook
     {
         private const int timeout = 10000;
 
+        /// <summary>
+        /// The Outlook application object for late-bound calls.
+        /// </summary>
+        internal dynamic ComObject => Instance;
+
         internal override object GetOrCreateApplication()
         {
             if (ForceNewInstance)
