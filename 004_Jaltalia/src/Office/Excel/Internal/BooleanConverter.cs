@@ -15,6 +15,24 @@ namespace Jaltalia.Office.Excel.Internal
 
 		internal static IExcelConverter<bool?> Instance { get; } = new BooleanConverter();
 
+		bool? IExcelConverter<bool?>.ToValue(string value)
+		{
+			switch (value)
+			{
+				case null:
+				case "":
+					return null;
+				case excelFalse:
+				case fallbackFalse:
+					return false;
+				case excelTrue:
+				case fallbackTrue:
+					return true;
+				default:
+					throw new FormatException(value);
+			}
+		}
+
 		string? IExcelConverter<bool?>.ToString(bool? value)
 		{
 			if (!value.HasValue)

@@ -11,6 +11,17 @@ namespace Jaltalia.Office.Excel.Internal
 	{
 		internal static IExcelConverter<object> Instance { get; } = new CaseInsensitiveEnumConverter<TEnum>();
 
+		object? IExcelConverter<object>.ToValue(string value)
+		{
+			if (string.IsNullOrEmpty(value))
+			{
+				return null;
+			}
+			return LocalizedEnumConverter<TEnum>.Current.InverseDictionary.TryGetValue(value.ToUpperInvariant(), out var result)
+				? result
+				: Enum.Parse(typeof(TEnum), value, ignoreCase: true);
+		}
+
 		string? IExcelConverter<object>.ToString(object value)
 		{
 			if (value == null)

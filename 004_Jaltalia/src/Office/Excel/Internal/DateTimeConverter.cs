@@ -13,6 +13,32 @@ namespace Jaltalia.Office.Excel.Internal
 
 		internal static IExcelConverter<DateTime?> Instance { get; } = new DateTimeConverter();
 
+		DateTime? IExcelConverter<DateTime?>.ToValue(string value)
+		{
+			if (string.IsNullOrEmpty(value))
+			{
+				return null;
+			}
+			if (!TryConvertToValue(value, out var result))
+			{
+				throw new FormatException(value);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Accepts the OLE Automation serial number that Excel stores, or a date text in invariant culture.
+		/// </summary>
+		internal static bool TryConvertToValue(string? value, out DateTime result)
+		{
+			if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var serial) && serial > -657435.0 && serial < 2958466.0)
+			{
+				result = DateTime.FromOADate(serial);
+				return true;
+			}
+			return DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
+		}
+
 		string? IExcelConverter<DateTime?>.ToString(DateTime? value)
 		{
 			if (!value.HasValue)

@@ -13,6 +13,11 @@ namespace Jaltalia.Office.Excel.Internal
 
 		internal static IExcelConverter<decimal?> Instance { get; } = new DecimalConverter();
 
+		decimal? IExcelConverter<decimal?>.ToValue(string value)
+		{
+			return string.IsNullOrEmpty(value) ? null : decimal.Parse(value, style, CultureInfo.InvariantCulture);
+		}
+
 		string? IExcelConverter<decimal?>.ToString(decimal? value)
 		{
 			if (!value.HasValue)

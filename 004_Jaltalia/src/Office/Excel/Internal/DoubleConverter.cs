@@ -12,6 +12,11 @@ namespace Jaltalia.Office.Excel.Internal
 
 		internal static IExcelConverter<double?> Instance { get; } = new DoubleConverter();
 
+		double? IExcelConverter<double?>.ToValue(string value)
+		{
+			return string.IsNullOrEmpty(value) ? null : double.Parse(value, style, CultureInfo.InvariantCulture);
+		}
+
 		string? IExcelConverter<double?>.ToString(double? value)
 		{
 			if (!value.HasValue)

@@ -10,6 +10,17 @@ namespace Jaltalia.Office.Excel.Internal
 	{
 		internal static IExcelConverter<object> Instance { get; } = new EnumConverter<TEnum>();
 
+		object? IExcelConverter<object>.ToValue(string value)
+		{
+			if (string.IsNullOrEmpty(value))
+			{
+				return null;
+			}
+			return LocalizedEnumConverter<TEnum>.Current.InverseDictionary.TryGetValue(value, out var result)
+				? result
+				: Enum.Parse(typeof(TEnum), value);
+		}
+
 		string? IExcelConverter<object>.ToString(object value)
 		{
 			if (value == null)

@@ -10,6 +10,11 @@ namespace Jaltalia.Office.Excel.Internal
         /// </summary>
         internal static IExcelConverter<int?> Instance { get; } = new Int32Converter();
 
+        int? IExcelConverter<int?>.ToValue(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
         string IExcelConverter<int?>.ToString(int? value)
         {
             // A null value writes no text.

@@ -10,6 +10,11 @@ namespace Jaltalia.Office.Excel.Internal
         /// </summary>
         internal static IExcelConverter<long?> Instance { get; } = new Int64Converter();
 
+        long? IExcelConverter<long?>.ToValue(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
         string IExcelConverter<long?>.ToString(long? value)
         {
             // A null value writes no text.
