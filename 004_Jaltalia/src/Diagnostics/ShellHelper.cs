@@ -72,7 +72,7 @@ namespace Jaltalia.Diagnostics
             }
         }
 
-        public static async Task<EditDocumentResult> OpenFileAsync(string filename)
+        public static async Task<EditDocumentResult> OpenFileAsync(this string filename)
         {
             IO.FileInfo fi = new IO.FileInfo(filename);
             bool oldValue = fi.IsReadOnly;

@@ -130,6 +130,37 @@ namespace Jaltalia.Office.Excel
         /// does nothing; clearing SheetReader and FileReader afterward lets a later run open them
         /// again.
         /// </summary>
+        /// <summary>
+        /// Opens what the import reads from: the sheet (named or first) of the given reader, file
+        /// or stream, or the text rows of the given text, stream or file.
+        /// </summary>
+        internal void CompleteParameters()
+        {
+            if (ImportSource == ExcelImportSource.Text) {
+                if (TextRows == null) {
+                    var text = Text
+                        ?? (Stream != null ? new StreamReader(Stream).ReadToEnd()
+                        : Filename != null ? File.ReadAllText(Filename)
+                        : throw new InvalidOperationException(ComponentErrors.ExcelImportFilenameRequired));
+                    TextRows = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).ToList();
+                }
+                return;
+            }
+
+            if (SheetReader != null) {
+                return;
+            }
+
+            if (FileReader == null) {
+                FileReader = Stream != null ? new ExcelFileReader(Stream)
+                    : Filename != null ? new ExcelFileReader(Filename)
+                    : throw new InvalidOperationException(ComponentErrors.ExcelImportFilenameRequired);
+                mustDisposeFileReader = true;
+            }
+
+            SheetReader = SheetName == null ? FileReader.Sheets.First() : FileReader[SheetName];
+        }
+
         internal void Close()
         {
             if (mustDisposeFileReader) {
