@@ -66,7 +66,7 @@ internal sealed partial class PropertyWrapper<TEntity, TProperty>
             return;
         }
 
-        setValue(entity, Revise(Convert(cell.ToString(), _ => getCellValue(cell))));
+        setValue(entity, Revise(ConvertText(cell.ToString(), _ => getCellValue(cell))));
     }
 
     public void Write(string[] row, TEntity entity)
@@ -81,7 +81,7 @@ internal sealed partial class PropertyWrapper<TEntity, TProperty>
             return;
         }
 
-        setValue(entity, Convert(text, getValueFromString));
+        setValue(entity, ConvertText(text, getValueFromString));
     }
 
     public void Write(TEntity entity, ExcelRowWriter row)
@@ -120,7 +120,7 @@ internal sealed partial class PropertyWrapper<TEntity, TProperty>
         return (TProperty)(object)(ReviseStringValue != null ? ReviseStringValue(text) : text)!;
     }
 
-    private static TProperty Convert(string text, Func<string, TProperty> convert)
+    private static TProperty ConvertText(string text, Func<string, TProperty> convert)
     {
         try
         {

@@ -11,6 +11,7 @@ using Jaltalia.Mapping;
 using Jaltalia.Office.Excel;
 using Jaltalia.Office.Excel.Internal;
 using Jaltalia.Reflection;
+using DateTimeConverter = Jaltalia.Office.Excel.Internal.DateTimeConverter;
 
 namespace Jaltalia.Internal
 {

@@ -39,7 +39,7 @@ namespace Jaltalia.Messaging
 		{
 			if (message == null)
 			{
-				throw ExceptionConverter.GetFaultException(new ArgumentNullException(nameof(message)), checkForFatalException: true);
+				throw ExceptionConverter.GetFaultException(new ArgumentNullException(nameof(message)), fillRemoteStackTrace: true);
 			}
 
 			using (IMethodLogger methodLogger = MethodLogger.Get(ServletMethod.Execute, logger, message.Request, message.Metadata))
@@ -65,12 +65,12 @@ namespace Jaltalia.Messaging
 					catch (OperationCanceledException e) when (wrapper.CancellationToken != CancellationToken.None && wrapper.CancellationToken == e.CancellationToken)
 					{
 						methodLogger.LogError(e, "Canceled");
-						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, message?.Metadata?.CancellationId), checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, message?.Metadata?.CancellationId), fillRemoteStackTrace: true);
 					}
 					catch (Exception e)
 					{
 						methodLogger.LogError(e);
-						throw ExceptionConverter.GetFaultException(e, checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(e, fillRemoteStackTrace: true);
 					}
 				}
 			}

@@ -39,7 +39,7 @@ namespace Jaltalia.Messaging
 		{
 			if (request == null)
 			{
-				throw ExceptionConverter.GetFaultException(new ArgumentNullException(nameof(request)), checkForFatalException: true);
+				throw ExceptionConverter.GetFaultException(new ArgumentNullException(nameof(request)), fillRemoteStackTrace: true);
 			}
 
 			using (IMethodLogger methodLogger = MethodLogger.Get(ServletMethod.Execute, logger, request, request?.Metadata))
@@ -60,12 +60,12 @@ namespace Jaltalia.Messaging
 					catch (OperationCanceledException e) when (wrapper.CancellationToken != CancellationToken.None && wrapper.CancellationToken == e.CancellationToken)
 					{
 						methodLogger.LogError(e, "Canceled");
-						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, request?.Metadata?.CancellationId), checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, request?.Metadata?.CancellationId), fillRemoteStackTrace: true);
 					}
 					catch (Exception e)
 					{
 						methodLogger.LogError(e);
-						throw ExceptionConverter.GetFaultException(e, checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(e, fillRemoteStackTrace: true);
 					}
 				}
 			}

@@ -136,7 +136,7 @@ namespace Jaltalia.Messaging
 		{
 			// Synchronous calls run to completion inside the push and pop. Asynchronous calls keep
 			// the item pushed until the await finishes.
-			return executionInfo.CallingType == RequestCallingType.Synchronous ?
+			return executionInfo.CallingType == RequestCallingType.Sync ?
 					ExecuteMonitoredSync(executionInfo, execute) :
 					ExecuteMonitoredAsync(executionInfo, execute);
 		}
@@ -145,7 +145,7 @@ namespace Jaltalia.Messaging
 				RequestExecutionInfo executionInfo,
 				Func<RequestExecutionInfo, ValueTask<TReply>> execute)
 		{
-			return executionInfo.CallingType == RequestCallingType.Synchronous ?
+			return executionInfo.CallingType == RequestCallingType.Sync ?
 					ExecuteInterceptedSync(executionInfo, execute) :
 					ExecuteInterceptedAsync(executionInfo, execute);
 		}

@@ -54,12 +54,12 @@ namespace Jaltalia.Messaging
 					catch (OperationCanceledException e) when (wrapper.CancellationToken != CancellationToken.None && wrapper.CancellationToken == e.CancellationToken)
 					{
 						methodLogger.LogError(e, "Canceled");
-						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, metadata?.CancellationId), checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, metadata?.CancellationId), fillRemoteStackTrace: true);
 					}
 					catch (Exception e)
 					{
 						methodLogger.LogError(e);
-						throw ExceptionConverter.GetFaultException(e, checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(e, fillRemoteStackTrace: true);
 					}
 				}
 			}

@@ -45,7 +45,7 @@ namespace Jaltalia.Extensions.Internal
 		/// <summary>
 		/// Non-generic entry point so callers get TItem inferred from the argument.
 		/// </summary>
-		internal static void Write<TItem>(TItem item, Int32 lineNumber)
+		internal static void Write<TItem>(this TItem item, Int32 lineNumber)
 		{
 			LineNumberProperties<TItem>.Write(item, lineNumber);
 		}

@@ -13,6 +13,28 @@ namespace Jaltalia.Messaging.Internal
         static readonly ConcurrentDictionary<string, IServerCancellationWrapper> wrappers = new ConcurrentDictionary<string, IServerCancellationWrapper>();
 
         /// <summary>
+        /// The wrapper for the cancellation id, shared by all requests with that id; without an id
+        /// the request cannot be cancelled. Dispose releases the reference.
+        /// </summary>
+        internal static IServerCancellationWrapper WithCancellation(string? cancellationId)
+        {
+            if (string.IsNullOrEmpty(cancellationId))
+                return DummyCancellation.Instance;
+
+            lock (wrappers)
+                return wrappers.GetOrAdd(cancellationId!, id => new CancellationWrapper(id)).AddReference();
+        }
+
+        /// <summary>
+        /// Cancels the requests running with the id; an unknown id is ignored.
+        /// </summary>
+        internal static void Cancel(string? cancellationId)
+        {
+            if (!string.IsNullOrEmpty(cancellationId) && wrappers.TryGetValue(cancellationId!, out var wrapper))
+                wrapper.Cancel();
+        }
+
+        /// <summary>
         /// Used when a request carries no cancellation; its token is never cancelled.
         /// </summary>
         sealed class DummyCancellation : IServerCancellationWrapper

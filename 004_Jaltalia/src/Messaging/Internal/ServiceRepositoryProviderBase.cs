@@ -56,7 +56,7 @@ from   IT.REQUESTS2 R
         }
 
         protected internal virtual DataTable CreateRequestTable(string databaseName)
-            => new JaltaliaConnection(databaseName).QueryData(selectQuery: selectEmptyRequest);
+            => new JaltaliaConnection(databaseName).QueryData(sqlCommand: selectEmptyRequest);
 
         public bool IsMessageQueueRequest(Type requestType)
         {

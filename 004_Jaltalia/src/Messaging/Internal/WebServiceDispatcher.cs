@@ -115,7 +115,7 @@ namespace Jaltalia.Messaging.Internal
         {
             return executionInfo.CallingType switch
             {
-                RequestCallingType.Asynchronous => this.ExecuteProcedureCoreAsync<TRequest>(executionInfo),
+                RequestCallingType.Async => this.ExecuteProcedureCoreAsync<TRequest>(executionInfo),
                 _ => this.ExecuteProcedureCoreSync<TRequest>(executionInfo),
             };
         }
@@ -171,7 +171,7 @@ namespace Jaltalia.Messaging.Internal
             WcfServletClientFactory<IRequestMessageServletHost<TRequest, TReply>>.Initialize((IWebServiceRepositoryEntry)(executionInfo.RepositoryEntry!));
             return executionInfo.CallingType switch
             {
-                RequestCallingType.Asynchronous => this.ExecuteMessageCoreAsync<TRequest, TReply>(executionInfo),
+                RequestCallingType.Async => this.ExecuteMessageCoreAsync<TRequest, TReply>(executionInfo),
                 _ => this.ExecuteMessageCoreSync<TRequest, TReply>(executionInfo),
             };
         }
@@ -217,7 +217,7 @@ namespace Jaltalia.Messaging.Internal
             WcfServletClientFactory<IMessageServletHost<TRequest, TReply>>.Initialize((IWebServiceRepositoryEntry)(executionInfo.RepositoryEntry!));
             return executionInfo.CallingType switch
             {
-                RequestCallingType.Asynchronous => this.ExecuteMessageFunctionCoreAsync<TRequest, TReply>(executionInfo),
+                RequestCallingType.Async => this.ExecuteMessageFunctionCoreAsync<TRequest, TReply>(executionInfo),
                 _ => this.ExecuteMessageFunctionCoreSync<TRequest, TReply>(executionInfo),
             };
         }
@@ -261,7 +261,7 @@ namespace Jaltalia.Messaging.Internal
             WcfServletClientFactory<IServletHost<TRequest, TReply>>.Initialize((IWebServiceRepositoryEntry)(executionInfo.RepositoryEntry!));
             return executionInfo.CallingType switch
             {
-                RequestCallingType.Asynchronous => this.ExecuteRequestFunctionCoreAsync<TRequest, TReply>(executionInfo),
+                RequestCallingType.Async => this.ExecuteRequestFunctionCoreAsync<TRequest, TReply>(executionInfo),
                 _ => this.ExecuteRequestFunctionCoreSync<TRequest, TReply>(executionInfo),
             };
         }

@@ -172,7 +172,7 @@ namespace Jaltalia.Office.Excel
 
                     var item = createItem();
                     // LineNumber is one-based: a row with zero-based Index 4 gets line 5.
-                    item.Write(line: row.Index + 1); // sets LineNumber
+                    item.Write(lineNumber: row.Index + 1); // sets LineNumber
 
                     bool isOk = true;
                     foreach (var wrapper in wrappers) {
@@ -225,7 +225,7 @@ namespace Jaltalia.Office.Excel
                         }
 
                         var item = createItem();
-                        item.Write(line: lineNumber); // sets LineNumber
+                        item.Write(lineNumber: lineNumber); // sets LineNumber
 
                         bool isOk = true;
                         foreach (var wrapper in wrappers) {

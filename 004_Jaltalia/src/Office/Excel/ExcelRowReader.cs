@@ -34,7 +34,7 @@ namespace Jaltalia.Office.Excel
         /// <summary>
         /// Ruft den nullbasierenden Zeilenindex ab.
         /// </summary>
-        public int Index => (int)row.RowIndex! - 1;
+        public int Index => (int)(uint)row.RowIndex! - 1;
 
         /// <summary>
         /// Ruft die <see cref="ExcelCellReader"/>-Objekte ab.

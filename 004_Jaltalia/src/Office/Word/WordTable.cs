@@ -1,6 +1,7 @@
 using Jaltalia.Office.Word.Internal;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -78,7 +78,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
     {
         return new WcfClient<TServerInterface>(
             endpoint: endpoint,
-            wcfFactory: wcfFactories.GetValue(endpoint, CreateFactory)
+            factory: wcfFactories.GetValue(endpoint, CreateFactory)
             );
     }
 

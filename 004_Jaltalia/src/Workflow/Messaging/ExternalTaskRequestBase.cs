@@ -87,7 +87,7 @@ namespace Jaltalia.Workflow.Messaging
 			var metadata = tenantId.HasValue ? new RequestMetadata { TenantId = tenantId } : null;
 			// Runs the local execution inside the service monitor as an incoming local
 			// external-task call.
-			return await ServiceMonitor.ExecuteMonitored<ExternalTaskReply>(new RequestExecutionInfo(this, RequestCallingType.Local, RequestExecutionDirection.Incoming, ServiceRepositoryEntryType.ExternalTask, metadata), ExecuteLocalCore).ConfigureAwait(false);
+			return await ServiceMonitor.ExecuteMonitored<ExternalTaskReply>(new RequestExecutionInfo(this, RequestCallingType.Async, RequestExecutionDirection.Inbound, ServiceRepositoryEntryType.CamundaExternalTask, metadata), ExecuteLocalCore).ConfigureAwait(false);
 		}
 
 		private ValueTask<ExternalTaskReply> ExecuteLocalCore(RequestExecutionInfo executionInfo)

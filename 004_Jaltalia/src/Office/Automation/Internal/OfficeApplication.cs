@@ -57,7 +57,7 @@ public abstract partial class OfficeApplication<TApplication> : IDisposable wher
         }
     }
 
-    public object Instance => Application.Instance;
+    public dynamic Instance => Application.Instance;
 
     public void Dispose()
     {

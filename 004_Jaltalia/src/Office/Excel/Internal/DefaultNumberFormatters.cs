@@ -9,9 +9,9 @@ namespace Jaltalia.Office.Excel.Internal
 	{
 		internal static IExcelNumberFormatter GeneralFormatter { get; } = new ExcelGeneralNumberFormatter();
 
-		private static readonly IExcelNumberFormatter integerFormatter = new ExcelNumberFormatter("#,##0", useDateTimeCulture: false);
+		private static readonly IExcelNumberFormatter integerFormatter = new ExcelNumberFormatter("#,##0", isDate: false);
 
-		private static readonly IExcelNumberFormatter twoDecimalsFormatter = new ExcelNumberFormatter("#,##0.00", useDateTimeCulture: false);
+		private static readonly IExcelNumberFormatter twoDecimalsFormatter = new ExcelNumberFormatter("#,##0.00", isDate: false);
 
 		/// <summary>
 		/// Date and time entries format with the date/time culture, numeric ones without it; ids 12
@@ -25,63 +25,63 @@ namespace Jaltalia.Office.Excel.Internal
 			},
 			{
 				1,
-				new ExcelNumberFormatter("0", useDateTimeCulture: false)
+				new ExcelNumberFormatter("0", isDate: false)
 			},
 			{
 				2,
-				new ExcelNumberFormatter("0.00", useDateTimeCulture: false)
+				new ExcelNumberFormatter("0.00", isDate: false)
 			},
 			{ 3, integerFormatter },
 			{ 4, twoDecimalsFormatter },
 			{
 				9,
-				new ExcelNumberFormatter("0%", useDateTimeCulture: false)
+				new ExcelNumberFormatter("0%", isDate: false)
 			},
 			{
 				10,
-				new ExcelNumberFormatter("0.00%", useDateTimeCulture: false)
+				new ExcelNumberFormatter("0.00%", isDate: false)
 			},
 			{
 				11,
-				new ExcelNumberFormatter("0.00E+00", useDateTimeCulture: false)
+				new ExcelNumberFormatter("0.00E+00", isDate: false)
 			},
 			{ 12, GeneralFormatter },
 			{ 13, GeneralFormatter },
 			{
 				14,
-				new ExcelNumberFormatter("d", useDateTimeCulture: true)
+				new ExcelNumberFormatter("d", isDate: true)
 			},
 			{
 				15,
-				new ExcelNumberFormatter("dd/ MMM yy", useDateTimeCulture: true)
+				new ExcelNumberFormatter("dd/ MMM yy", isDate: true)
 			},
 			{
 				16,
-				new ExcelNumberFormatter("dd/ MMM", useDateTimeCulture: true)
+				new ExcelNumberFormatter("dd/ MMM", isDate: true)
 			},
 			{
 				17,
-				new ExcelNumberFormatter("MMM yy", useDateTimeCulture: true)
+				new ExcelNumberFormatter("MMM yy", isDate: true)
 			},
 			{
 				18,
-				new ExcelNumberFormatter("H:mm", useDateTimeCulture: true)
+				new ExcelNumberFormatter("H:mm", isDate: true)
 			},
 			{
 				19,
-				new ExcelNumberFormatter("H:mm:ss", useDateTimeCulture: true)
+				new ExcelNumberFormatter("H:mm:ss", isDate: true)
 			},
 			{
 				20,
-				new ExcelNumberFormatter("HH:mm", useDateTimeCulture: true)
+				new ExcelNumberFormatter("HH:mm", isDate: true)
 			},
 			{
 				21,
-				new ExcelNumberFormatter("HH:mm:ss", useDateTimeCulture: true)
+				new ExcelNumberFormatter("HH:mm:ss", isDate: true)
 			},
 			{
 				22,
-				new ExcelNumberFormatter("g", useDateTimeCulture: true)
+				new ExcelNumberFormatter("g", isDate: true)
 			},
 			{ 37, integerFormatter },
 			{ 38, integerFormatter },
@@ -89,27 +89,27 @@ namespace Jaltalia.Office.Excel.Internal
 			{ 40, twoDecimalsFormatter },
 			{
 				44,
-				new ExcelNumberFormatter("C2", useDateTimeCulture: false)
+				new ExcelNumberFormatter("C2", isDate: false)
 			},
 			{
 				45,
-				new ExcelNumberFormatter("mm:ss", useDateTimeCulture: true)
+				new ExcelNumberFormatter("mm:ss", isDate: true)
 			},
 			{
 				46,
-				new ExcelNumberFormatter("H:mm:ss", useDateTimeCulture: true)
+				new ExcelNumberFormatter("H:mm:ss", isDate: true)
 			},
 			{
 				47,
-				new ExcelNumberFormatter("mm:ss,f", useDateTimeCulture: true)
+				new ExcelNumberFormatter("mm:ss,f", isDate: true)
 			},
 			{
 				48,
-				new ExcelNumberFormatter("##0.0E+0", useDateTimeCulture: false)
+				new ExcelNumberFormatter("##0.0E+0", isDate: false)
 			},
 			{
 				49,
-				new ExcelNumberFormatter("@", useDateTimeCulture: false)
+				new ExcelNumberFormatter("@", isDate: false)
 			}
 		};
 

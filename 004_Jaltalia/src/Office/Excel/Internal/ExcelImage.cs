@@ -16,6 +16,8 @@ namespace Jaltalia.Office.Excel.Internal
     using NonVisualPictureDrawingProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualPictureDrawingProperties;
     using NonVisualPictureProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualPictureProperties;
     using Picture = DocumentFormat.OpenXml.Drawing.Spreadsheet.Picture;
+    using FromMarker = DocumentFormat.OpenXml.Drawing.Spreadsheet.FromMarker;
+    using ToMarker = DocumentFormat.OpenXml.Drawing.Spreadsheet.ToMarker;
     using ShapeProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties;
 
     internal static class ExcelImage
