@@ -105,7 +105,7 @@ namespace Jaltalia.Data.Internal
       var column = columnInfo.Column;
       updateColumn.Name = column.ColumnName;
       updateColumn.LogValue = columnInfo.LogChanges == LogChangesKind.Always ||
-        columnInfo.LogChanges == LogChangesKind.WhenChanged;
+        columnInfo.LogChanges == LogChangesKind.OnlyWhenChanged;
       updateColumn.IsPrimaryKey = columnInfo.IsPrimaryKey;
 
       switch (updateObject.UpdateKind)
@@ -201,7 +201,7 @@ namespace Jaltalia.Data.Internal
     /// <summary>
     /// Removes every constraint kind not flagged to remain; All keeps the table unchanged.
     /// </summary>
-    public static void RemoveConstraints(DataTable dataTable, DataTableConstraints remainingConstraints)
+    public static void RemoveConstraints(this DataTable dataTable, DataTableConstraints remainingConstraints)
     {
       if (dataTable == null)
         throw new ArgumentNullException(nameof(dataTable));
