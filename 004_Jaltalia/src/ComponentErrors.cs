@@ -304,6 +304,15 @@ namespace Jaltalia {
         }
         
         /// <summary>
+        ///   Sucht eine lokalisierte Zeichenfolge, die The export to the file &apos;{0}&apos; failed. ähnelt.
+        /// </summary>
+        public static string ExportFailed {
+            get {
+                return ResourceManager.GetString("ExportFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Sucht eine lokalisierte Zeichenfolge, die Exporting as formula requires value to be of type string ähnelt.
         /// </summary>
         public static string ExportAsFormulaRequiresString {

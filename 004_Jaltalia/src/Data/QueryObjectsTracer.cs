@@ -5,6 +5,7 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
 using Jaltalia.Globalization;
 using Jaltalia.Internal;
+using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 
 namespace Jaltalia.Data

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Threading.Tasks;
+using Jaltalia.Internal;
 
 namespace Jaltalia.Diagnostics
 {

@@ -4,6 +4,7 @@ using System.IdentityModel.Claims;
 using System.ServiceModel;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Diagnostics;
+using Jaltalia.Messaging;
 using Jaltalia.Security.Internal;
 
 namespace Jaltalia.Security;

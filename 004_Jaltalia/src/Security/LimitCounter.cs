@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
+using System.ServiceModel;
 using Jaltalia.Diagnostics;
 using Jaltalia.Mail;
 

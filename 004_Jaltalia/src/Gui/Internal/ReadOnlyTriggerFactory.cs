@@ -5,6 +5,7 @@ namespace Jaltalia.Gui.Internal
     using System.ComponentModel;
     using System.Diagnostics.CodeAnalysis;
     using Jaltalia;
+    using Jaltalia.Internal;
 
     /// <summary>
     /// Creates instances of readonly triggers.

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Jaltalia.Collections.Concurrent;
+using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using Jaltalia.Reflection;
 

@@ -1,12 +1,12 @@
 using Jaltalia.Office.Word.Internal;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Jaltalia.Office.Word
 {
+    using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
     /// <summary>
     /// Represents the table.
     /// </summary>

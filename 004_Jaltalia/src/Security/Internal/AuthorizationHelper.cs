@@ -1,3 +1,4 @@
+using System.Data;
 using Jaltalia.Data;
 using System.Collections.Concurrent;
 

@@ -1,5 +1,8 @@
 using System.ServiceModel;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using SecurityMode = System.ServiceModel.SecurityMode;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Diagnostics;
 using Jaltalia.Messaging.Internal;

@@ -1,7 +1,8 @@
 using DocumentFormat.OpenXml.Spreadsheet;
-using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
 
 namespace Jaltalia.Office.Excel.Internal;
+
+using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
 
 internal sealed partial class ExcelStringList
 {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
 using Jaltalia.Serialization;
 
 namespace Jaltalia.Office.Excel.Internal
 {
+    using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
     /// <summary>
     /// Builds the shared string table while writing; each distinct text is stored once and cells
     /// refer to it by position.

@@ -1,11 +1,11 @@
 using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 using System.Linq;
 
 namespace Jaltalia.Office.Word.Internal
 {
+    using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
     /// <summary>
     /// Converts between plain strings and the Text and Break children of a run, with each newline
     /// in the string becoming a Break.
