@@ -607,7 +607,7 @@ namespace Jaltalia.Serialization
                 {
                     // int.MaxValue removes the header size limit for the parsed message. The
                     // message is disposed only after FromMessage has read its body.
-                    using (var message = Message.CreateMessage(xmlReader, int.MaxValue, MessageVersion.Default))
+                    using (var message = System.ServiceModel.Channels.Message.CreateMessage(xmlReader, int.MaxValue, MessageVersion.Default))
                     {
                         return TypedMessageConverter.Create(type, null, typeInfo.XmlNamespace).FromMessage(message);
                     }

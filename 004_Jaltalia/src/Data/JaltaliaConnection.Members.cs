@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Xml;
 using Jaltalia.Data.Interfaces;
+using Jaltalia.Data.Internal;
 using Jaltalia.Diagnostics;
 using Jaltalia.ServiceModel;
 

@@ -893,7 +893,7 @@ public sealed partial class JaltaliaConnection : WcfConnectionBase<IJaltaliaServ
     /// <summary>
     /// Same availability tracking as above, for calls that return a value.
     /// </summary>
-    internal override TResult Invoke<TResult>(Func<IJaltaliaServerManager, RequestExecutionInfo, TResult> callback, IMethodLogger methodLogger, WcfSessionToken sessionToken, RequestExecutionInfo executionInfo)
+    internal override TResult Invoke<TResult>(Func<IJaltaliaServerManager, RequestExecutionInfo, TResult> callback, IMethodLogger methodLogger, WcfSessionToken sessionToken, RequestExecutionInfo executionInfo = null)
     {
         try
         {

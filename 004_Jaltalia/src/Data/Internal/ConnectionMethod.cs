@@ -29,6 +29,7 @@ namespace Jaltalia.Data.Internal
 		UpdateData,
 		IsLogonValid,
 		Cancel,
-		QueryDummyData
+		QueryDummyData,
+		QueryDataSet
 	}
 }

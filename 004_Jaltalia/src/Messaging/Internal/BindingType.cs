@@ -13,5 +13,10 @@ public enum BindingType
 
 	[EnumMember]
 	[EditorBrowsable( EditorBrowsableState.Never )]
-	NamedPipe
+	NamedPipe,
+
+	/// <summary>
+	/// A plain web (HTTP) API; outbound calls carry the API key.
+	/// </summary>
+	[EnumMember] Web
 }

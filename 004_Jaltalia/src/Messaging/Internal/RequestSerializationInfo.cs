@@ -53,7 +53,7 @@ namespace Jaltalia.Messaging.Internal
         private static RequestSerializationInfo CreateDataContractRequestInfo(RequestExecutionInfo executionInfo)
         {
             // The parameter count is 1 because the whole request XML is a single argument.
-            return new RequestSerializationInfo(GetRequestName(executionInfo.Request), nameof(IRequestBase.Execute), 1, executionInfo.Request.ToXml(), executionInfo.Metadata);
+            return new RequestSerializationInfo(GetRequestName(executionInfo.Request), "Execute", 1, executionInfo.Request.ToXml(), executionInfo.Metadata);
         }
 
         private static string GetRequestName(IRequestBase request) => request.GetType().GetAssemblyQualifiedNameLight();

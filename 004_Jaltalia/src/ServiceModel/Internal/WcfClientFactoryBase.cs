@@ -14,7 +14,7 @@ namespace Jaltalia.ServiceModel.Internal;
 internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFactory<TServerInterface>
     where TServerInterface : class
 {
-    private static readonly JaltaliaLog logger = new JaltaliaLog(typeof(WcfClientFactoryBase<TServerInterface>).GetTypeName(simplify: true));
+    private static readonly JaltaliaLog logger = new JaltaliaLog(typeof(WcfClientFactoryBase<TServerInterface>).GetTypeName(addNamespace: false, addGenericParameters: true));
 
     private readonly CacheDictionary<IWcfEndpoint<Binding, EndpointAddress>, ChannelFactory<TServerInterface>> wcfFactories = [];
     private readonly EndpointSelector endpointSelector;
@@ -59,7 +59,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
                 }
 
                 // If the session is stateful (or one specific endpoint is requested), selecting the next available endpoint does not make sense
-                if (sessionToken.IsFixed)
+                if (sessionToken.EndpointId.HasValue)
                 {
                     throw;
                 }
@@ -100,7 +100,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
         {
             // Message-level credentials need a client certificate; bindings with other security
             // modes leave the factory credentials unchanged.
-            factory.Credentials.ClientCertificate.Certificate = CertificateSelector.SelectClientCertificate(isUnitTestRunning: true);
+            factory.Credentials.ClientCertificate.Certificate = CertificateSelector.SelectClientCertificate(mustBeIssuedByJaltalia: !EnvironmentHelper.IsUnitTestRunning);
         }
 
         // Revocation of the service certificate is never checked, so a revoked server certificate

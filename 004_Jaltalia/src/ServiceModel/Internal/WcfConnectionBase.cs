@@ -1,5 +1,6 @@
 using Jaltalia.Diagnostics;
 using Jaltalia.Gui;
+using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using TypeInfo = Jaltalia.Serialization.Internal.TypeInfo;
 
@@ -20,7 +21,7 @@ public abstract partial class WcfConnectionBase<TServerInterface> : WcfConnectio
         Manager = manager ?? WcfManager<TServerInterface>.DefaultInstance;
     }
 
-    internal virtual TResult Invoke<TResult>(Func<TServerInterface, RequestExecutionInfo?, TResult> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken, RequestExecutionInfo? executionInfo)
+    internal virtual TResult Invoke<TResult>(Func<TServerInterface, RequestExecutionInfo?, TResult> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken, RequestExecutionInfo? executionInfo = null)
         => InvokeCore(
             callback: callback,
             methodLogger: methodLogger,

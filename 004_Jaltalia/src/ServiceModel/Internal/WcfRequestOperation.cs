@@ -22,6 +22,33 @@ internal sealed class WcfRequestOperation<TServerInterface> : IDisposable
 
     internal IWcfClient<TServerInterface> Client { get; }
 
+    /// <summary>
+    /// Takes a pool slot, warning when the pool stays exhausted for the warning time and failing
+    /// after the error time, then creates the client.
+    /// </summary>
+    internal WcfRequestOperation(IWcfClientFactory<TServerInterface> factory, JaltaliaSemaphore semaphore, WcfSessionToken sessionToken)
+    {
+        Semaphore = semaphore;
+        if (!semaphore.Wait(maxWaitTimeWhenPoolSizeExceededWarning))
+        {
+            logger.WarnFormat(ComponentErrors.MaximumConnectionPoolSizeExceededWarning, factory.MaximumPoolSize);
+            var remaining = maxWaitTimeWhenPoolSizeExceededError - maxWaitTimeWhenPoolSizeExceededWarning;
+            if (!semaphore.Wait(remaining > TimeSpan.Zero ? remaining : TimeSpan.Zero))
+                throw new TimeoutException(string.Format(ComponentErrors.MaximumConnectionPoolSizeExceededError, factory.MaximumPoolSize));
+        }
+
+        requestStarted = DateTime.UtcNow;
+        try
+        {
+            Client = factory.CreateClient(sessionToken);
+        }
+        catch
+        {
+            semaphore.Release();
+            throw;
+        }
+    }
+
     /// <summary>Gets an instance of the underlying channel for the current WCF proxy.</summary>
     internal TServerInterface ServerInterface => Client.ServerInterface;
 

@@ -1,0 +1,17 @@
+using System.Data;
+
+namespace Jaltalia.Runtime.InteropServices.Internal;
+
+internal sealed partial class AsyncRequest
+{
+    /// <summary>
+    /// Null is stored only where the field allows it.
+    /// </summary>
+    private void SetString(RequestField field, string? value, bool allowNull)
+    {
+        if (value == null && !allowNull)
+            throw new ArgumentNullException(field.ToString());
+
+        this.Row.SetField((int)field, value);
+    }
+}
