@@ -172,7 +172,7 @@ namespace Jaltalia.Data
 		private void Log()
 		{
 			// After Reset the table is null, so a second report of the same run is skipped.
-			if (tableIdentifier == null)
+			if (tableIdentifier is null)
 			{
 				return;
 			}

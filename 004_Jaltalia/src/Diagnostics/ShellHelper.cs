@@ -90,11 +90,11 @@ namespace Jaltalia.Diagnostics
                     fi.IsReadOnly = false;
                 }
 
-                return EditDocumentResult.CreateSuccess();
+                return EditDocumentResult.NothingChanged;
             }
             catch (Exception ex)
             {
-                return EditDocumentResult.CreateError(ex);
+                throw new InvalidOperationException(ComponentErrors.OpenFileAsyncNotSupported, ex);
             }
             finally
             {

@@ -94,7 +94,7 @@ namespace Jaltalia.Messaging
 
 				// The logger may replace the reply. Without a logger the reply is returned
 				// unchanged.
-				return executionInfo.MethodLogger?.LogResult(reply) ?? reply;
+				return executionInfo.MethodLogger is { } methodLogger ? methodLogger.LogResult(reply) : reply;
 			}
 		}
 

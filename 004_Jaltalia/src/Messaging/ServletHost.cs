@@ -88,7 +88,7 @@ namespace Jaltalia.Messaging
 				/* KA0027 */
 				reply.Validate();
 
-				return executionInfo.MethodLogger?.LogResult(reply) ?? reply;
+				return executionInfo.MethodLogger is { } methodLogger ? methodLogger.LogResult(reply) : reply;
 			}
 		}
 

@@ -39,6 +39,12 @@ namespace Jaltalia.Test
 		[DataMember(EmitDefaultValue = false)]
 		public bool IsReadOnly { get; set; }
 
+		private static T EnsureNotNull<T>(T value, string parameterName)
+			where T : class
+		{
+			return value ?? throw new ArgumentNullException(parameterName);
+		}
+
 		/// <summary>
 		/// Creates a new instance of the <see cref="CodedUiRow"/> class.
 		/// </summary>

@@ -45,6 +45,14 @@ namespace Jaltalia.ComponentModel.DataAnnotations
 			return imeiRegex.IsMatch(imei);
 		}
 
+		/// <summary>
+		/// The last of the 15 digits is the check digit.
+		/// </summary>
+		private static int GetCheckDigit(string imei)
+		{
+			return imei[14] - '0';
+		}
+
 		private static int GetCalculatedCheckDigit(string imei)
 		{
 			var currentPosition = 2;

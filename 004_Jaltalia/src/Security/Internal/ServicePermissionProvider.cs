@@ -20,9 +20,9 @@ public sealed class ServicePermissionProvider : PermissionProviderBase
         ];
 
         return new PermissionProviderConfiguration(
-            userInformation: PermissionProviderConfiguration.CreateUserInformation<ServiceUserInformation>(),
-            globalRoles: globalRoles,
-            anonymousPermissions: PermissionProviderConfiguration.Anonymous.GlobalPermissions
+            currentUser: PermissionProviderConfiguration.CreateUserInformation<ServiceUserInformation>(),
+            fixedSystemRoles: globalRoles,
+            globalPermissions: PermissionProviderConfiguration.Anonymous.GlobalPermissions
             );
     }
 

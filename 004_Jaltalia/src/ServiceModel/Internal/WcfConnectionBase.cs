@@ -21,7 +21,7 @@ public abstract partial class WcfConnectionBase<TServerInterface> : WcfConnectio
         Manager = manager ?? WcfManager<TServerInterface>.DefaultInstance;
     }
 
-    internal virtual TResult Invoke<TResult>(Func<TServerInterface, RequestExecutionInfo?, TResult> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken, RequestExecutionInfo? executionInfo = null)
+    internal virtual TResult Invoke<TResult>(Func<TServerInterface, RequestExecutionInfo?, TResult> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken = null, RequestExecutionInfo? executionInfo = null)
         => InvokeCore(
             callback: callback,
             methodLogger: methodLogger,
@@ -138,7 +138,7 @@ public abstract partial class WcfConnectionBase<TServerInterface> : WcfConnectio
     /// Actions are adapted to the result-returning path with a dummy 0; that result is not logged,
     /// and retries stay enabled.
     /// </summary>
-    internal virtual void Invoke(Action<TServerInterface> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken)
+    internal virtual void Invoke(Action<TServerInterface> callback, IMethodLogger methodLogger, WcfSessionToken? sessionToken = null)
         => InvokeCore(
             callback: (wrapper, _) =>
             {

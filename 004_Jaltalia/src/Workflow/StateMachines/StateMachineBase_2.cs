@@ -154,7 +154,7 @@ namespace Jaltalia.Workflow.StateMachines
             ExecutionState = ExecutionState.Faulted;
             // Full exception text with stack trace is kept on the instance so the error survives
             // beyond this call.
-            Instance.LastError = exception.ToString(includeStackTrace: true);
+            Instance.LastError = exception.ToString(recursive: true);
             Track(Instance.LastError, TrackingCategory.ErrorOccurred, exception.GetType().FullName);
         }
 

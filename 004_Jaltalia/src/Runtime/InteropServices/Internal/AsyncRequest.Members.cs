@@ -2,7 +2,7 @@ using System.Data;
 
 namespace Jaltalia.Runtime.InteropServices.Internal;
 
-internal sealed partial class AsyncRequest
+internal partial struct AsyncRequest
 {
     /// <summary>
     /// Null is stored only where the field allows it.
