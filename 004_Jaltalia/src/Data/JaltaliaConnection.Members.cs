@@ -67,8 +67,8 @@ public sealed partial class JaltaliaConnection
     /// </summary>
     private void QueryObjectsCore(IJaltaliaServerManager server, Action<XmlReader> objectDeserializationCallback, Action<MetaTable> metadataCallback, ICollection<QueryObjectsParameter> parameters)
     {
-        using var stream = server.QueryObjects(UserPrincipalNameWithHost, ApplicationName, parameters, cancellationId, DataAccessXmlVersion.Latest);
-        using var reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Latest);
+        using var stream = server.QueryObjects(UserPrincipalNameWithHost, ApplicationName, parameters, cancellationId, DataAccessXmlVersion.Default);
+        using var reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Default);
 
         reader.MoveToContent();
         if (reader.IsEmptyElement)

@@ -273,14 +273,14 @@ public sealed partial class JaltaliaConnection : WcfConnectionBase<IJaltaliaServ
     {
         // The stream is disposed as soon as the callback returns. The callback must finish reading
         // before then and must not keep the stream.
-        using var stream = server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Latest);
+        using var stream = server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Default);
         readerCallback(stream);
     }
 
     private Stream QueryDataStreamedCore(IJaltaliaServerManager server, QueryDataParameter[] queries)
     {
         // The returned stream is not disposed here. Disposing it is up to the caller.
-        return server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Latest);
+        return server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Default);
     }
 
     /// <remarks>

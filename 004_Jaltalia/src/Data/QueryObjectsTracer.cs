@@ -119,9 +119,9 @@ namespace Jaltalia.Data
 			}
 
 			var first = parameters?.FirstOrDefault();
-			// Calls without parameters, or with MetadataOption.None, are not counted and do not
+			// Calls without parameters, or with MetadataOption.ExcludeMetadata, are not counted and do not
 			// end the current run.
-			if (first == null || first.MetadataOption == MetadataOption.None)
+			if (first == null || first.MetadataOption == MetadataOption.ExcludeMetadata)
 			{
 				return;
 			}

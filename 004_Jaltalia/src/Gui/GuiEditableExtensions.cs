@@ -41,7 +41,7 @@ namespace Jaltalia.Gui
             // lookup runs only when both say writable; on that path alone the out value can be
             // non-null.
             return entity.IsReadOnly || ReadOnlyControllerManager.IsReadOnly(entity) ||
-                !PermissionContext.HasEntityPermission(entity, EntityPermission.Write, out permissionAllowedProperties);
+                !PermissionContext.HasEntityPermission(entity, EntityPermission.Edit, out permissionAllowedProperties);
         }
 
         /// <summary>

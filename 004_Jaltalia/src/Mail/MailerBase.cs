@@ -39,15 +39,15 @@ public abstract class MailerBase
     { }
 
     /// <summary>
-    /// Textually prefix the text with the name of the system kind unless it is a <see cref="SystemKind.Production">production</see> system.
+    /// Textually prefix the text with the name of the system kind unless it is a <see cref="SystemKind.Live">production</see> system.
     /// </summary>
     /// <param name="text">Text.</param>
-    /// <returns>Unchanged <paramref name="text"/> if the system type is <see cref="SystemKind.Production"/>, or a prefixed version of <paramref name="text"/> otherwise.</returns>
+    /// <returns>Unchanged <paramref name="text"/> if the system type is <see cref="SystemKind.Live"/>, or a prefixed version of <paramref name="text"/> otherwise.</returns>
     protected internal static string PrefixWithEnvironmentName(string text)
     {
         // Production subjects stay unchanged; every other system kind gets its localized name as a
         // prefix, for example "Test: Invoice".
-        if (JaltaliaConnection.SystemKind == SystemKind.Production)
+        if (JaltaliaConnection.SystemKind == SystemKind.Live)
         {
             return text;
         }

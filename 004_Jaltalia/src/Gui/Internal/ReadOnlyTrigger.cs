@@ -54,7 +54,7 @@ namespace Jaltalia.Gui.Internal
                 this.allListMemberInfoItems = this.allMemberInfoItems.Where(info => typeof(IGuiEditableList).IsAssignableFrom(info.MemberType)).ToList();
                 // Write permission is asked for the record's type, not the instance, so it is read
                 // once here and not refreshed on data changes.
-                if (!PermissionContext.HasEntityPermission(this.current.GetType(), EntityPermission.Write, out var allowedProperties))
+                if (!PermissionContext.HasEntityPermission(this.current.GetType(), EntityPermission.Edit, out var allowedProperties))
                 {
                     // No write permission: every member except multi-valued references is denied;
                     // lists are handled through their own flag.
