@@ -72,7 +72,7 @@ namespace Jaltalia.Diagnostics
             }
         }
 
-        public static async Task<EditDocumentResult> OpenFileAsync(string filename)
+        public static async Task<EditDocumentResult> OpenFileAsync(this string filename)
         {
             IO.FileInfo fi = new IO.FileInfo(filename);
             bool oldValue = fi.IsReadOnly;
@@ -90,11 +90,11 @@ namespace Jaltalia.Diagnostics
                     fi.IsReadOnly = false;
                 }
 
-                return EditDocumentResult.CreateSuccess();
+                return EditDocumentResult.NothingChanged;
             }
             catch (Exception ex)
             {
-                return EditDocumentResult.CreateError(ex);
+                throw new InvalidOperationException(ComponentErrors.OpenFileAsyncNotSupported, ex);
             }
             finally
             {

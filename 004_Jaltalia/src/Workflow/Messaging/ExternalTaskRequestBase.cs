@@ -8,6 +8,7 @@ using Jaltalia.Internal;
 using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Jaltalia.Workflow.Messaging
 {
@@ -15,7 +16,7 @@ namespace Jaltalia.Workflow.Messaging
 	/// Basisklasse für Requests zur Kommunikation mit dem Workflow-System.
 	/// </summary>
 	/// <typeparam name="TRequest">Redundant</typeparam>
-	[DataContract(Namespace = Request.RootNamespace)]
+	[DataContract(Namespace = Jaltalia.Messaging.Workflow.MessagingContract.Namespace)]
 	[KnownType(nameof(GetKnownTypes))]
 	public abstract class ExternalTaskRequestBase<TRequest> : RequestBase<TRequest, ExternalTaskReply>, IExternalTaskRequestBase
 		where TRequest : ExternalTaskRequestBase<TRequest>
@@ -86,7 +87,7 @@ namespace Jaltalia.Workflow.Messaging
 			var metadata = tenantId.HasValue ? new RequestMetadata { TenantId = tenantId } : null;
 			// Runs the local execution inside the service monitor as an incoming local
 			// external-task call.
-			return await ServiceMonitor.ExecuteMonitored<ExternalTaskReply>(new RequestExecutionInfo(this, RequestCallingType.Local, RequestExecutionDirection.Incoming, ServiceRepositoryEntryType.ExternalTask, metadata), ExecuteLocalCore).ConfigureAwait(false);
+			return await ServiceMonitor.ExecuteMonitored<ExternalTaskReply>(new RequestExecutionInfo(this, RequestCallingType.Async, RequestExecutionDirection.Inbound, ServiceRepositoryEntryType.CamundaExternalTask, metadata), ExecuteLocalCore).ConfigureAwait(false);
 		}
 
 		private ValueTask<ExternalTaskReply> ExecuteLocalCore(RequestExecutionInfo executionInfo)

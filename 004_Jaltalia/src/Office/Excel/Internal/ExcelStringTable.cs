@@ -7,6 +7,7 @@ using Jaltalia.Serialization;
 
 namespace Jaltalia.Office.Excel.Internal
 {
+    using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
     /// <summary>
     /// Builds the shared string table while writing; each distinct text is stored once and cells
     /// refer to it by position.
