@@ -11,19 +11,16 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Jaltalia.Core;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Events;
 using Jaltalia.Gui;
 using Jaltalia.Internal;
 using Jaltalia.Locking;
-using Jaltalia.PersistenceFramework.Collections;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Internal.Helpers;
-using Jaltalia.PersistenceFramework.Queries;
 using Jaltalia.PersistenceFramework.Validation;
-using Jaltalia.Subscription;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Jaltalia.PersistenceFramework
 {

@@ -9,9 +9,6 @@ using System.Xml.Serialization;
 
 namespace Jaltalia.PersistenceFramework
 {
-    [ImmutableObject(true)]
-    [KnownType(typeof(EntityKey.ZeroKey))]
-    [KnownType(typeof(EntityKey.StringKey))]
     public abstract partial class EntityKey : IEnumerable<EntityKey>, IEquatable<EntityKey>, IComparable, IComparable<EntityKey>, IXmlSerializable
     {
         /// <summary>
@@ -20,8 +17,8 @@ namespace Jaltalia.PersistenceFramework
         private sealed class ValueKey<T>
             : EntityKeyBase<T> where T : struct, IComparable
         {
-            internal ValueKey(in T key, EntityKey parent)
-                : base(in key, parent, EqualityComparer<T>.Default)
+            internal ValueKey(T key, EntityKey parent)
+                : base(key, parent, EqualityComparer<T>.Default)
             {
             }
 
@@ -55,7 +52,7 @@ namespace Jaltalia.PersistenceFramework
                 // Copies the value without the parent, because a parent would make a composite key
                 // again.
                 if (parent != null)
-                    return new ValueKey<T>(in key, null);
+                    return new ValueKey<T>(key, null);
                 else
                     return this;
             }

@@ -708,6 +708,17 @@ namespace Jaltalia.PersistenceFramework
 
       #endregion
 
+      internal StringKey(string key, EntityKey parent, bool ignoreCase)
+        : this(key, parent, ignoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal, ignoreCase)
+      {
+      }
+
+      private StringKey(string key, EntityKey parent, StringComparer stringComparer, bool ignoreCase) : base(key, parent, stringComparer)
+      {
+        this.stringComparer = stringComparer;
+        this.ignoreCase = ignoreCase;
+      }
+
       internal sealed override int InternalCompare(EntityKey other) => stringComparer.Compare(key, ((StringKey) other).key);
 
       internal sealed override EntityKey ConcatTo(EntityKey first)

@@ -3,7 +3,6 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Internal;
 using Jaltalia.Locking;
 using Jaltalia.PersistenceFramework.Internal;
-using Jaltalia.PersistenceFramework.Structure;
 using Jaltalia.PersistenceFramework.Validation;
 using System;
 using System.Collections.Generic;

@@ -1913,7 +1913,7 @@ namespace Jaltalia.PersistenceFramework
                 Func<TData, string> getter, 
                 Action<TData, string> setter, 
                 StringTrimOption trimOption = StringTrimOption.None,
-                StringNormalizeOptions normalizeOptions = StringNormalizeOptions.StringCleanup
+                StringNormalizeOptions normalizeOptions = StringNormalizeOptions.All
             )
                 : base(memberName, dbFieldName, getter, setter, PersistenceInfo<TData>.IsCaseSensitive
                     ? StringMapper.Default

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Jaltalia.Diagnostics;
-using Jaltalia.PersistenceFramework.DbImplementation;
 
 namespace Jaltalia.PersistenceFramework.Internal {
 

@@ -2,7 +2,6 @@ using Jaltalia.ComponentModel;
 using Jaltalia.Diagnostics;
 using Jaltalia.Globalization;
 using Jaltalia.PersistenceFramework.Validation;
-using Jaltalia.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -29,7 +28,7 @@ namespace Jaltalia.PersistenceFramework.Internal
     {
         internal const string IsReadOnlyPropName = "IsReadOnly";
         internal const string RowStatePropName = "RowState";
-        internal const string EditingUserPropName = nameof(EditingUser);
+        internal const string EditingUserPropName = nameof(IBusinessEntity.EditingUser);
 
         /// <summary>
         /// Used to strip the trailing newline that AppendLine leaves after the last joined message.

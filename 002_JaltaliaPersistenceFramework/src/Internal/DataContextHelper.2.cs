@@ -11,7 +11,6 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
 using Jaltalia.Reflection;
 using Jaltalia.PersistenceFramework.Linq;
-using Jaltalia.PersistenceFramework.Reflection;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {
@@ -70,7 +69,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         }
     }
 
-    internal sealed class DataContextHelper<TEntity, TData> : IDataContextHelper<TEntity>
+    internal sealed class DataContextHelper<TEntity, TData> : IDataContextHelper<TEntity>, IDataContextHelper, IEntityCreator<TData>
         where TEntity : class, IBusinessEntity<TData>
         where TData : class, new()
     {

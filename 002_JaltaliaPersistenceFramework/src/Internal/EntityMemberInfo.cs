@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
+using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Validation;

@@ -1,6 +1,7 @@
 using Jaltalia.Annotations;
 using Jaltalia.Configuration;
 using Jaltalia.Data;
+using Jaltalia.Data.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

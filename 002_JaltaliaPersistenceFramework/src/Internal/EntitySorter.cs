@@ -5,7 +5,6 @@ using System.Linq;
 using Jaltalia.Internal;
 using Jaltalia.PersistenceFramework.Validation;
 
-using FW = Jaltalia.PersistenceFramework.ErrorMessages;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {

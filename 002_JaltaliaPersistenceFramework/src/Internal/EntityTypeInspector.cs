@@ -8,8 +8,6 @@ namespace Jaltalia.PersistenceFramework.Internal
     using System.Runtime.CompilerServices;
     using Jaltalia.ComponentModel;
     using Jaltalia.Internal;
-    using Jaltalia.Internal.Parameters;
-    using Jaltalia.PersistenceFramework.Internal.Diagnostics;
 
     /// <summary>Used to obtain information about known <see cref="BusinessEntity{TEntity,TData}"/>-derived types.</summary>
     public static class EntityTypeInspector

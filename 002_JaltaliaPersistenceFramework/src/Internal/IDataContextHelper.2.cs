@@ -8,7 +8,7 @@ namespace Jaltalia.PersistenceFramework.Internal
     /// Per-entity-type access to rows for a data context, built on the shared query helper
     /// contract.
     /// </summary>
-    internal interface IDataContextHelper<TEntity> : IQueryHelper
+    internal interface IDataContextHelper<TEntity> : IDataContextHelper
         where TEntity : class, IBusinessEntity
     {
         ITableCache TableCache { get; }

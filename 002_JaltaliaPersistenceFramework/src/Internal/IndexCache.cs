@@ -6,10 +6,8 @@ using System.Linq;
 
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Locking;
-using Jaltalia.MetaData;
 
 using static System.Diagnostics.DebuggerBrowsableState;
-using FW = Jaltalia.PersistenceFramework.ErrorMessages;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {

@@ -5,9 +5,7 @@ using System.Linq;
 
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Locking;
-using Jaltalia.MetaData;
 
-using FW = Jaltalia.PersistenceFramework.ErrorMessages;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {

@@ -113,7 +113,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             return true;
         }
 
-        internal sealed override IEnumerable<(System.Reflection.Assembly assembly, string name, string? label)> NamesForLocalization => base.NamesForLocalization.Concat((accessor.MemberInfo as IMemberInfoInternal)?.NamesForLocalization ?? Array.Empty<(System.Reflection.Assembly assembly, string name, string? label)>());
+        internal sealed override IEnumerable<(System.Reflection.Assembly, string, string?)> NamesForLocalization => base.NamesForLocalization.Concat((accessor.MemberInfo as IMemberInfoInternal)?.NamesForLocalization ?? Array.Empty<(System.Reflection.Assembly assembly, string name, string? label)>());
 
         /// <summary>
         /// A member that cannot be edited is never required, even when the accessed member is.

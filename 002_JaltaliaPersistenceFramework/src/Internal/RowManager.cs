@@ -21,7 +21,7 @@ namespace Jaltalia.PersistenceFramework.Internal
     {
         internal bool IsCacheConsistent { get; private set; } = true;
 
-        readonly IntervalTimer expiredInterval = new IntervalTimer(PersistenceInfo<TData>.RefreshInfo.Interval, continuous: true);
+        readonly IntervalTimer expiredInterval = new IntervalTimer(PersistenceInfo<TData>.RefreshInfo.Interval, start: true);
         readonly IContextAwareCache<IBusinessEntity<TData>> entities = DataCache.CreateContextAwareCache<IBusinessEntity<TData>>();
 
         ITenantInfo tenantInfo;
@@ -260,7 +260,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             }
             else if (this.refreshRequested != Environment.CurrentManagedThreadId)
             {
-                var refreshTimeout = new IntervalTimer(5000, continuous: true);
+                var refreshTimeout = new IntervalTimer(5000, start: true);
                 // Polls every 5 ms. Any thread id is greater than 0, so the loop runs until the
                 // refreshing thread resets the field to 0.
                 while (this.refreshRequested > 0)

@@ -1,5 +1,4 @@
 using System;
-using Jaltalia.PersistenceFramework.Structure;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {	internal sealed class TenantInfo : ITenantInfo

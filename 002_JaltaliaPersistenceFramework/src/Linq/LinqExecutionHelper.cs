@@ -4,7 +4,6 @@ using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.StatementModel;
 using Jaltalia.Reflection;
 
-using Jaltalia.PersistenceFramework.Abstractions;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Resolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Unresolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel;

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using Jaltalia.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.QueryExecution;
 using Jaltalia.Reflection;

@@ -1,14 +1,10 @@
 using Jaltalia.Configuration;
 using Jaltalia.Data;
-using Jaltalia.Data.Configuration;
-using Jaltalia.Data.Diagnostics;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
-using Jaltalia.PersistenceFramework.Configuration;
 using Jaltalia.PersistenceFramework.Diagnostics;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.QueryExecution;
-using Jaltalia.PersistenceFramework.Query;
 using Remotion.Linq;
 using System;
 using System.Collections;

@@ -11,7 +11,7 @@ namespace Jaltalia.PersistenceFramework.Validation
 		/// Constructor
 		/// </summary>
 		/// <param name="entity"></param>
-		internal EntityValidationMessageFactory(Internal.BusinessEntityBase entity)
+		internal EntityValidationMessageFactory(PersistenceFramework.Internal.BusinessEntityBase entity)
 			: base(entity)
 		{
 		}
@@ -23,7 +23,7 @@ namespace Jaltalia.PersistenceFramework.Validation
 		/// <param name="property"></param>
 		/// <param name="exception"></param>
 		/// <returns></returns>
-		internal override sealed bool ShouldShow(Internal.IDataContextHelper helper, string property, Exception exception)
+		internal override sealed bool ShouldShow(PersistenceFramework.Internal.IDataContextHelper helper, string property, Exception exception)
 		{
 			if (!property.IsNullOrEmpty())
 			{

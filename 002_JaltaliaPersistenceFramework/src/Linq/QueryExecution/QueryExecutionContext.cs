@@ -2,8 +2,6 @@ using System;
 using System.Linq.Expressions;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;
-using Jaltalia.PersistenceFramework.Linq.ExpressionTransformers;
-using Jaltalia.PersistenceFramework.Linq.MethodCallTransformers;
 using Jaltalia.PersistenceFramework.Linq.ResultOperatorHandlers;
 using Jaltalia.PersistenceFramework.Linq.Transformers;
 using Remotion.Linq.Parsing.ExpressionTreeVisitors;
