@@ -70,13 +70,13 @@ namespace Jaltalia.PersistenceFramework.Visualization
         private Graph CreateGraphCore()
         {
             // Dots are swapped for underscores because the namespace becomes the graph's name.
-            var result = new Graph(entityNamespace.Replace('.', '_'), GraphType.Directed, GraphLayoutType.Neato, SplinesType.Orthogonal);
+            var result = new Graph(entityNamespace.Replace('.', '_'), GraphType.Digraph, GraphLayoutType.Undirected, SplinesType.Ortho);
             result.Add(new TextLabel($"Namespace: {entityNamespace}"));
 
 
             // Colour must be set before the nodes are added, because each node writes its colour
             // when added.
-            if (options.HasFlag(ClassDiagramOptions.Color))
+            if (options.HasFlag(ClassDiagramOptions.Colorize))
                 ColorizeGroupsAndAggregates();
 
             // Nodes are added before associations.

@@ -62,7 +62,7 @@ namespace Jaltalia.PersistenceFramework.Visualization
 
       // Dots are replaced because the namespace becomes the graph identifier, e.g. "A.B" becomes
       // "A_B".
-      var graph = new Graph(name.Replace('.', '_'), GraphType.DiGraph, GraphLayoutType.Dot);
+      var graph = new Graph(name.Replace('.', '_'), GraphType.Digraph, GraphLayoutType.Default);
 
       // Several databases or schemas are listed comma-separated in the caption instead of failing
       // or taking only the first.

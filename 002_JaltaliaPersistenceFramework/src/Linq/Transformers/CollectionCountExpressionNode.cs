@@ -1,3 +1,5 @@
+using Remotion.Linq.Clauses;
+using Remotion.Linq.Clauses.ResultOperators;
 using Remotion.Linq.Parsing.Structure.IntermediateModel;
 using System;
 using System.Collections.ObjectModel;
@@ -9,7 +11,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
     /// <summary>Transforms a method call into an expression tree. This class
     /// can not be inherited.</summary>
     internal sealed class CollectionCountExpressionNode :
-            CountExpressionNode
+            ResultOperatorExpressionNodeBase
     {
         /// <summary>Initializes a new instance of the <see
         /// cref="CollectionCountExpressionNode"/> class.</summary>
@@ -19,8 +21,20 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
         public CollectionCountExpressionNode(
                 MethodCallExpressionParseInfo parseInfo,
                 LambdaExpression optionalPredicate) :
-                base(parseInfo, optionalPredicate)
+                base(parseInfo, optionalPredicate, null)
         { }
+
+        /// <summary>A count has no item to resolve.</summary>
+        public override Expression Resolve(
+                ParameterExpression inputParameter,
+                Expression expressionToBeResolved,
+                ClauseGenerationContext clauseGenerationContext) =>
+                throw CreateResolveNotSupportedException();
+
+        /// <summary>Counts the items, like <see cref="CountExpressionNode"/>.</summary>
+        protected override ResultOperatorBase CreateResultOperator(
+                ClauseGenerationContext clauseGenerationContext) =>
+                new CountResultOperator();
 
 
         /// <summary>Gets the link to the .NET <see cref="Collection{T}.Count"/>

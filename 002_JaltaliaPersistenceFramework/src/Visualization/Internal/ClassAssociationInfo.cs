@@ -19,6 +19,6 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
     internal string SourceRole { get; set; }
     internal string TargetMultiplicity { get; set; }
     internal EdgeStyleType EdgeStyleType { get; set; }
-    internal EdgeDirectionType EdgeDirectionType { get; set; } = EdgeDirectionType.Default;
+    internal EdgeDirectionType EdgeDirectionType { get; set; } = EdgeDirectionType.Forward;
   }
 }

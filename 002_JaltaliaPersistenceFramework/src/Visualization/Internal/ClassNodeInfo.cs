@@ -26,7 +26,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
     internal ClassNodeInfo(
       System.Type classType,
       ClassAssociationDictionary associatedNodeInfos)
-      : this(classType, associatedNodeInfos, ClassDiagramOptions.Full, "transparent")
+      : this(classType, associatedNodeInfos, ClassDiagramOptions.All, "transparent")
     {
     }
 
@@ -42,7 +42,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
 
       // Only the aggregate root type itself is highlighted, and only when it has no base type;
       // derived roots keep the normal border.
-      if (Helper.RootType == this.UnderlyingType && this.BaseType == null && options.HasFlag(ClassDiagramOptions.HighlightAggregateRoots))
+      if (Helper.RootType == this.UnderlyingType && this.BaseType == null && options.HasFlag(ClassDiagramOptions.RootBorder))
       {
         border = standardRootBorder;
       }
@@ -117,12 +117,12 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
     /// </summary>
     private void Init()
     {
-      if (this.Options.HasFlag(ClassDiagramOptions.Attributes))
+      if (this.Options.HasFlag(ClassDiagramOptions.Properties))
       {
         InitContent(this.propertyContent, this.NotInheritedPropertyMembers, this.AddPropertiesToStringBuilder);
       }
 
-      if (this.Options.HasFlag(ClassDiagramOptions.References))
+      if (this.Options.HasFlag(ClassDiagramOptions.PropertiesOfTypeEntity))
       {
         InitContent(this.referencedPropertyContent, this.NotInheritedPropertyMembersOfTypeEntity, this.AddPropertiesToStringBuilder);
       }

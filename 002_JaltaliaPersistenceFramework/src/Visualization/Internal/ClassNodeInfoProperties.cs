@@ -25,7 +25,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
     private readonly string privateModifier = "-";
 
     internal ClassNodeInfoProperties(System.Type classType)
-        : this(classType, ClassDiagramOptions.Full)
+        : this(classType, ClassDiagramOptions.All)
     {
     }
 
@@ -65,7 +65,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal
       if (memberInfo.IsReadOnly)
         lineContent.Append(" ").Append(this.readonlyModifier);
 
-      if (this.Options.HasFlag(ClassDiagramOptions.DisplayMemberNames))
+      if (this.Options.HasFlag(ClassDiagramOptions.ClearNames))
       {
         // The display name is escaped because it is free text placed inside the HTML-like label.
         lineContent.Append(' ').Append(this.clearName.FormatWith(SecurityElement.Escape(memberInfo.DisplayName)));

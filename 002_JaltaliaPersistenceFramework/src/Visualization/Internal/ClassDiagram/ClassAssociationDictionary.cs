@@ -74,7 +74,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 
 			// Only plain references (open tail, no head) are checked against interfaces;
 			// inheritance arrows never are.
-			if (associationInfo.ArrowTailType == ArrowType.Open && associationInfo.ArrowHeadType == ArrowType.None && HasAnyInterfaceAggregation(type, classNodeInfo.Interfaces))
+			if (associationInfo.ArrowTailType == ArrowType.Vee && associationInfo.ArrowHeadType == ArrowType.None && HasAnyInterfaceAggregation(type, classNodeInfo.Interfaces))
 			{
 				return true;
 			}
@@ -96,7 +96,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 			// Both types must have registered associations; a type never added here counts as
 			// having none.
 			if (associatedNodeInfos.ContainsKey(type) && associatedNodeInfos.ContainsKey(classNodeInfoBase.UnderlyingType) && associatedNodeInfos[type].Any(underlyingType => associatedNodeInfos[classNodeInfoBase.UnderlyingType]
-					.Any(baseType => (underlyingType.ArrowTailType == ArrowType.Open && baseType.ArrowTailType == ArrowType.Open) && underlyingType.TargetName == baseType.TargetName)))
+					.Any(baseType => (underlyingType.ArrowTailType == ArrowType.Vee && baseType.ArrowTailType == ArrowType.Vee) && underlyingType.TargetName == baseType.TargetName)))
 			{
 				return true;
 			}
@@ -135,7 +135,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 		/// </summary>
 		private static bool CheckAggregation(ClassRelationInformation relation, ClassAssociationInfo associationInfo, ClassNodeInfoProperties classNodeInfo)
 		{
-			if (relation.ArrowTailType == ArrowType.Open || relation.ArrowTailType == ArrowType.Directed)
+			if (relation.ArrowTailType == ArrowType.Vee || relation.ArrowTailType == ArrowType.Normal)
 			{
 				if (relation.TargetName == associationInfo.TargetName)
 				{

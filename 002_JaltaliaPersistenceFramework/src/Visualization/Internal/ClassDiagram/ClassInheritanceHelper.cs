@@ -9,7 +9,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 	internal sealed class ClassInheritanceHelper
 	{
 		private readonly ClassNodeInfo classNodeInfo;
-		private const ArrowType arrowHeadType = ArrowType.EmptyTriangle;
+		private const ArrowType arrowHeadType = ArrowType.Empty;
 		private const ArrowType arrowTailType = ArrowType.None;
 
 		internal ClassInheritanceHelper(ClassNodeInfo classNodeInfo)

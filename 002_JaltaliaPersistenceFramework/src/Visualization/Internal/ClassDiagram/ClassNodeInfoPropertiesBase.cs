@@ -40,7 +40,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 
 		internal ClassQueryHelper Helper { get; }
 
-		internal static Shape NodeShape { get; } = new Shape(ShapeType.UmlClassDiagramClassObject);
+		internal static Shape NodeShape { get; } = new Shape(ShapeType.None);
 
 		internal bool IsInterface => UnderlyingType.IsInterface;
 

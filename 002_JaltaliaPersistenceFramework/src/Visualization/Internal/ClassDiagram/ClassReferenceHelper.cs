@@ -10,7 +10,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 	/// </summary>
 	internal sealed class ClassReferenceHelper
 	{
-		private const ArrowType arrowTailType = ArrowType.Open;
+		private const ArrowType arrowTailType = ArrowType.Vee;
 		private const ArrowType arrowHeadType = ArrowType.None;
 		private readonly ClassNodeInfoProperties classNodeInfo;
 
@@ -39,7 +39,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 		{
 			if (infos.Any(info =>
 			{
-				if (info.ArrowTailType == ArrowType.Open || info.ArrowTailType == ArrowType.Directed)
+				if (info.ArrowTailType == ArrowType.Vee || info.ArrowTailType == ArrowType.Normal)
 				{
 					if (info.SourceName == classNodeInfo.NodeName)
 					{

@@ -40,7 +40,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 		{
 			if (associationInfo.ArrowTailType == ArrowType.None)
 			{
-				if (associationInfo.ArrowHeadType == ArrowType.Open || associationInfo.ArrowHeadType == ArrowType.Directed)
+				if (associationInfo.ArrowHeadType == ArrowType.Vee || associationInfo.ArrowHeadType == ArrowType.Normal)
 				{
 					if (ArrowHeadType != ArrowType.None)
 					{
@@ -53,7 +53,7 @@ namespace Jaltalia.PersistenceFramework.Visualization.Internal.ClassDiagram
 
 			if (associationInfo.ArrowHeadType == ArrowType.None)
 			{
-				if (associationInfo.ArrowTailType == ArrowType.Open || associationInfo.ArrowTailType == ArrowType.Directed)
+				if (associationInfo.ArrowTailType == ArrowType.Vee || associationInfo.ArrowTailType == ArrowType.Normal)
 				{
 					if (ArrowTailType != ArrowType.None)
 					{
