@@ -231,7 +231,7 @@ namespace Jaltalia.PersistenceFramework
 				// Validation only runs in an idle, live context for a row that this context has
 				// locked or whose mirrored member changed; a validation already in progress
 				// answers false to stop recursion.
-				if (base.ValidationNeeded && context != null && context.State == DataContextState.Idle && rowManager != null)
+				if (base.ValidationNeeded && context != null && context.State == DataContextState.Default && rowManager != null)
 				{
 					if (rowManager.IsContextLocked(context) || IsMirroredMemberChanged)
 					{

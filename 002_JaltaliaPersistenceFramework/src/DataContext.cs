@@ -1093,7 +1093,7 @@ namespace Jaltalia.PersistenceFramework
         {
             using (WaitCursorOperation.Create(null))
             {
-                var action = releaseLocks ? DataContextAction.CommitAndReleaseLocks : DataContextAction.CommitAndKeepLocks;
+                var action = releaseLocks ? DataContextAction.CommitFinal : DataContextAction.CommitTemporary;
 
                 CheckTransaction(InternalErrors.CannotCommit);
 
@@ -1270,8 +1270,8 @@ namespace Jaltalia.PersistenceFramework
             // allowCreationOfTenantAwareEntities selects which of the two locked states is stored.
             // The lock is never lifted in this class.
             NeutralLockState = allowCreationOfTenantAwareEntities
-                ? NeutralTenantLockState.Locked_CreationsAllowed
-                : NeutralTenantLockState.Locked_CreationsNotAllowed;
+                ? NeutralTenantLockState.LockedWithCreate
+                : NeutralTenantLockState.Locked;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Jaltalia.PersistenceFramework
                     // including rows that are filtered out.
                     loadLists?.Invoke(items);
 
-                    filteredItems.Add(items.Where(item => PermissionContext.HasEntityPermission(item, EntityPermission.Read)));
+                    filteredItems.Add(items.Where(item => PermissionContext.HasEntityPermission(item, EntityPermission.View)));
 
                     // A page shorter than maxRecords is the last one, so no further query is
                     // issued.

@@ -14,6 +14,7 @@ using Jaltalia.Security.Cryptography;
 using Jaltalia.ServiceModel;
 using Jaltalia.Xml;
 using System.ComponentModel;
+using static System.Globalization.CultureInfo;
 
 namespace Jaltalia.PersistenceFramework
 {
@@ -1306,7 +1307,7 @@ namespace Jaltalia.PersistenceFramework
                         return;
                     }
                 }
-                throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, XmlName);
+                throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, DbFieldName);
             }
 
             internal sealed override Exception ValidateCore(long? value) => InternalValidate(value.Value);
@@ -1365,7 +1366,7 @@ namespace Jaltalia.PersistenceFramework
                         return;
                     }
                 }
-                throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, XmlName);
+                throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, DbFieldName);
             }
 
             internal sealed override Exception ValidateCore(long? value) => InternalValidate(value.Value);
@@ -1830,7 +1831,7 @@ namespace Jaltalia.PersistenceFramework
                 if (StringEnumMapper<TEnum>.Default.IsValidField(xmlValue) || StringEnumMapper<TEnum>.Default.DefaultValue.HasValue)
                     SetFieldValue(data, xmlValue);
                 else
-                    throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, XmlName);
+                    throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, DbFieldName);
             }
 
             internal sealed override Exception ValidateCore(string value) => InternalValidate(value);
@@ -1881,7 +1882,7 @@ namespace Jaltalia.PersistenceFramework
                 if (StringEnumMapper<TEnum>.Default.IsValidField(xmlValue) || StringEnumMapper<TEnum>.Default.DefaultValue.HasValue)
                     SetFieldValue(data, xmlValue);
                 else
-                    throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, XmlName);
+                    throw ExceptionBuilder.WrongXmlFormat<TEnum>(xmlValue, DbFieldName);
             }
 
             internal sealed override Exception ValidateCore(string value) => InternalValidate(value);

@@ -29,9 +29,10 @@ namespace Jaltalia.PersistenceFramework
             {
                 switch (this.IntervalKind)
                 {
-                    case RefreshInterval.EachTime:
-                    case RefreshInterval.Initialization:
-                    case RefreshInterval.OnLock:
+                    case RefreshInterval.Default:
+                    case RefreshInterval.Never:
+                    case RefreshInterval.SetupDefault:
+                    case RefreshInterval.MasterDefault:
                         return 0;
 
                     default:

@@ -136,7 +136,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             if (EnvironmentHelper.IsRuntimeMode)
                 throw ExceptionBuilder.InvalidOperation(InternalErrors.FrameworkNotInitialized);
 
-            FrameworkConfig.Initialize(new LightweightDataAccess(), new ZeroClientLockManager(), TimeSpan.Zero);
+            FrameworkConfig.Initialize(new Jaltalia.Data.LightweightDataAccess(), new ZeroClientLockManager(), TimeSpan.Zero);
         }
 
         /// <summary>

@@ -83,14 +83,13 @@ namespace Jaltalia.PersistenceFramework.Internal {
 		}
 
 		/// <summary>
-		/// Only Initializing, Open and ReadOnly are unlocked; every other state, including
+		/// Only Default and ReadOnly are unlocked; every other state, including
 		/// Disposing and Disposed, reports locked.
 		/// </summary>
 		public bool IsLocked {
 			get {
 				switch (State) {
-					case DataContextState.Initializing:
-					case DataContextState.Open:
+					case DataContextState.Default:
 					case DataContextState.ReadOnly:
 						return false;
 					default:

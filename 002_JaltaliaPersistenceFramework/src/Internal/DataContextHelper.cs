@@ -94,7 +94,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         /// <summary>
         /// Returns null when the interface has no EntityInterfaceAttribute.
         /// </summary>
-        internal static Type InterfaceToAbstractType(Type interfaceType)
+        internal static Type InterfaceToAbstractType(this Type interfaceType)
             => interfaceType.GetCustomAttributes<EntityInterfaceAttribute>(false)
                 .FirstOrDefault()
                 ?.AbstractEntityType;

@@ -210,7 +210,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             // A column without its own case sensitivity falls back to the entity-wide setting.
             isCaseSensitive = column.IsCaseSensitive ?? PersistenceInfo<TData>.IsCaseSensitive;
             isNullable = column.IsNullable;
-            logChanges = ignoreLogging ? LogChangesKind.None : column.LogChanges;
+            logChanges = ignoreLogging ? LogChangesKind.Never : column.LogChanges;
             primaryKeyFieldIndex = column.PrimaryKeyIndex;
             isDiscriminatorField = PersistenceInfo<TData>.EntityInfos.Any(info => info.Discriminator?.PropertyName == MemberName);
             // Range limits exist only for decimal and long columns with positive length and

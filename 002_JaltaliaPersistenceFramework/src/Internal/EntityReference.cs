@@ -145,7 +145,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 				{
 					return cachedContext;
 				}
-				else if (ReferenceInfo.ReferenceOptions.HasFlag(Data.Interfaces.EntityReferenceOptions.SkipLoading))
+				else if (ReferenceInfo.ReferenceOptions.HasFlag(Data.Interfaces.EntityReferenceOptions.UseNeutralContext))
 				{
 					return cachedContext = DataContext.Neutral;
 				}
@@ -317,7 +317,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 				ReferenceInfo.IsAggregateMember &&
 				ReferenceInfo.MustExist &&
 				e.ListChangedType == ListChangedType.ItemDeleted &&
-				this.Context.State == DataContextState.Normal &&
+				this.Context.State == DataContextState.Default &&
 				!Owner.IsReadOnly &&
 				entities.Count == 0)
 			{
@@ -677,7 +677,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 			}
 
 			var options = ReferenceInfo.ReferenceOptions;
-			var refsPointFromReferencedTable = options.HasFlag(Data.Interfaces.EntityReferenceOptions.RefsPointFromReferencedTable);
+			var refsPointFromReferencedTable = options.HasFlag(Data.Interfaces.EntityReferenceOptions.InsertBeforeReference);
 
 			// A required target must exist before this row: a new target is saved first and a
 			// deleted one removed after.
@@ -709,7 +709,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 					}
 					break;
 				case DataRowState.Modified:
-					if (options.HasFlag(Data.Interfaces.EntityReferenceOptions.PreUpdateWhenModified))
+					if (options.HasFlag(Data.Interfaces.EntityReferenceOptions.UpdateBeforeReference))
 					{
 						return UpdateOrder.UpdateBefore;
 					}

@@ -154,7 +154,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 			var parameters = new QueryObjectsParameter
 			{
 				TableIdentifier = TableCache<TData>.Instance.Identifier,
-				MetadataOption = PersistenceInfo<TData>.HasMetadata ? MetadataOption.QueryMetadata : MetadataOption.None
+				MetadataOption = PersistenceInfo<TData>.HasMetadata ? MetadataOption.ExcludeMetadata : MetadataOption.IncludeMetadata
 			};
 			// Key values are added only when requested or when the type is not set up. Otherwise
 			// the parameters carry only the table and metadata options.

@@ -52,7 +52,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             // Initializes the framework with lightweight data access only when no one else did,
             // and resets it in finally. An already configured host is left untouched.
             bool preInitialized = DataCache.IsInitialized;
-            if (!preInitialized) FrameworkConfig.Initialize(new Jaltalia.ComponentModel.LightweightDataAccess(), new Jaltalia.Locking.ZeroClientLockManager(), TimeSpan.Zero, false);
+            if (!preInitialized) FrameworkConfig.Initialize(new Jaltalia.Data.LightweightDataAccess(), new Jaltalia.Locking.ZeroClientLockManager(), TimeSpan.Zero, false);
             ResolveEventHandler assemblyResolver = (sender, args) => AssemblyResolver(entityType, args);
             // The handler is scoped to this call and removed in finally, so it cannot outlive the
             // query.
@@ -90,9 +90,9 @@ namespace Jaltalia.PersistenceFramework.Internal
             // Find assembly below the parent directory of the entity type's assembly
             var directory = new FileInfo(entityType.Assembly.Location).Directory.Parent;
             var assemblyName = new AssemblyName(args.Name);
-            // Searches the whole tree under the parent of the entity assembly's folder. With
-            // descending sort, Files.Last() picks the last match in that order.
-            var finder = new FileFinder {FileMask = assemblyName.Name + ".dll", Options = FileFindOptions.FindFile | FileFindOptions.UseSearchDirectory, SearchDirectory = directory.FullName, SortOrder = FileSortOrder.Descending};
+            // Searches the whole tree under the parent of the entity assembly's folder. Sorted
+            // by time, Files.Last() picks the newest match.
+            var finder = new FileFinder {FileMask = assemblyName.Name + ".dll", Options = FileFindOptions.AddDirectory | FileFindOptions.SearchSubdirectories, SearchDirectory = directory.FullName, SortOrder = FileSortOrder.Time};
             if (!finder.Find()) return null;
 
             // Loads from bytes so the file is not locked. The assembly then has no load context,

@@ -98,7 +98,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
             keyDefinition.SetKey(data, key);
             var queryObjectParameter = keyDefinition.CreateQueryParameter(data, false);
             // Metadata is denied for these parameters.
-            queryObjectParameter.MetadataOption = MetadataOption.Deny;
+            queryObjectParameter.MetadataOption = MetadataOption.ExcludeMetadata;
             parameters.Add(queryObjectParameter);
         }
 

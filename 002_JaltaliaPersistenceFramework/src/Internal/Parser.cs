@@ -10,9 +10,9 @@ namespace Jaltalia.PersistenceFramework.Internal
         /// Truncates to whole seconds (10,000,000 ticks per second), e.g. 12:00:05.75 becomes
         /// 12:00:05, and drops the DateTimeKind.
         /// </summary>
-        internal static DateTime InternalRound(DateTime value) => DateTime.SpecifyKind(value.AddTicks(-(value.Ticks % 10000000L)), DateTimeKind.Unspecified);
+        internal static DateTime InternalRound(this DateTime value) => DateTime.SpecifyKind(value.AddTicks(-(value.Ticks % 10000000L)), DateTimeKind.Unspecified);
 
-        internal static DateTime? InternalRound(DateTime? value) => value is null ? value : InternalRound(value.Value);
+        internal static DateTime? InternalRound(this DateTime? value) => value is null ? value : InternalRound(value.Value);
 
         internal static bool TryParse(string expression, [NotNullWhen(true)] out bool? value)
         {

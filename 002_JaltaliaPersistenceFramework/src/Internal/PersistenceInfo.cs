@@ -471,10 +471,10 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 					return true;
 				}
 
-				// Setup types load with the default option; every other type asks for all columns.
+				// Setup types load their rows with the metadata; every other type asks for the metadata only.
 				var option = IsSetup
-					? MetadataOption.Default
-					: MetadataOption.LoadAllColumns;
+					? MetadataOption.IncludeMetadata
+					: MetadataOption.OnlyMetadata;
 				var query = new SingleQuery<TData>( option );
 				var queryResult = DataCache.ExecuteQuery( query );
 				queryResult.StoreQueryResult();

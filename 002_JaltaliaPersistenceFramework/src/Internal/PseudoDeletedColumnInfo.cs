@@ -28,7 +28,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             // The untrimmed deleted value is kept as written.
             IsDeletedLiteral = column.IsDeletedValue;
-            LogChanges = column.LogChanges != LogChangesOption.DoNotLogChanges;
+            LogChanges = column.LogChanges != LogChangesKind.Never;
         }
 
         internal object AliveValue { get; }

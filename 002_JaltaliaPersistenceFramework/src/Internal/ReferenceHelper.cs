@@ -24,7 +24,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
 				: new ReferenceKeyDefinition<TData>(keys);
 		}
 
-		internal static KeyDefinition<TData> DefineListKey<TData>(IEnumerable<DataMemberInfoBase<TData>> keys) where TData : class, new() {
+		internal static KeyDefinition<TData> DefineListKey<TData>(this IEnumerable<DataMemberInfoBase<TData>> keys) where TData : class, new() {
 			Check.Argument(keys, nameof(keys));
 			return DefineKey(keys.ToArray());
 		}

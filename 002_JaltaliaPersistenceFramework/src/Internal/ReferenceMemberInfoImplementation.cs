@@ -38,11 +38,11 @@ namespace Jaltalia.PersistenceFramework.Internal
 			Check.KeyDefinition(theirKeyDefinition);
 			this.getter = getter;
 			ReferenceOptions = referenceOptions;
-			IsAggregateMember = referenceOptions.HasFlag(EntityReferenceOptions.IsAggregateMember);
-			IsSingle = referenceOptions.HasFlag(EntityReferenceOptions.IsSingle);
-			mustClone = IsAggregateMember && referenceOptions.HasFlag(EntityReferenceOptions.SetValuesInAggregateChildren);
+			IsAggregateMember = referenceOptions.HasFlag(EntityReferenceOptions.SourceOwnsReference);
+			IsSingle = referenceOptions.HasFlag(EntityReferenceOptions.ReferenceIsSingle);
+			mustClone = IsAggregateMember && referenceOptions.HasFlag(EntityReferenceOptions.CascadeDelete);
 			MustExist = referenceOptions.HasFlag(EntityReferenceOptions.ReferenceMustExist);
-			UseListContext = IsAggregateMember || referenceOptions.HasFlag(EntityReferenceOptions.KeepChangesInListContext);
+			UseListContext = IsAggregateMember || referenceOptions.HasFlag(EntityReferenceOptions.CanEditReferencedItems);
 			// The list is read-only only when none of the bits in this mask are set in the
 			// options.
 			isListReadonly = referenceOptions.AllClear((EntityReferenceOptions)0xF010);
@@ -147,9 +147,9 @@ namespace Jaltalia.PersistenceFramework.Internal
 		{
 			get
 			{
-				// Only a reference whose options are exactly Localized has a language field;
+				// Only a reference whose options are exactly TranslationTable has a language field;
 				// combined options return null.
-				if (ReferenceOptions != EntityReferenceOptions.Localized)
+				if (ReferenceOptions != EntityReferenceOptions.TranslationTable)
 				{
 					return null;
 				}

@@ -1308,7 +1308,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             // Outside the Normal context state (for example during rollback or disposal),
             // canceling only drops the proposed data. No events fire and no log entry is written.
-            if (this.changingContext.State != DataContextState.Normal)
+            if (this.changingContext.State != DataContextState.Default)
             {
                 return true;
             }
@@ -1719,7 +1719,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         private UpdateObject CreateModifyObject(PseudoDeletedColumnInfo deletedColumnInfo)
         {
-            UpdateObject result = new() { UpdateKind = Data.Interfaces.UpdateKind.Modify };
+            UpdateObject result = new() { UpdateKind = Data.Interfaces.UpdateKind.Update };
 
             var current = this.currentData;
             if (deletedColumnInfo != null)
@@ -1731,7 +1731,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             foreach (var field in OrderedFields)
             {
                 var valueChanged = field.HasValueChanged(current, this.committedData);
-                var log = field.LogChanges == LogChangesKind.Always || (field.LogChanges == LogChangesKind.Change && valueChanged);
+                var log = field.LogChanges == LogChangesKind.Always || (field.LogChanges == LogChangesKind.OnlyWhenChanged && valueChanged);
                 if (log || valueChanged || field.IsPrimaryKeyField)
                 {
                     var column = result.AddColumn(field.DbFieldName);

@@ -168,7 +168,7 @@ public static class LinqQueryHelper
         return GetConstantValue<T>(methodCallExpression.Arguments[parameterPosition]);
     }
 
-    internal static Type GetNonNullableValueType(Type type)
+    internal static Type GetNonNullableValueType(this Type type)
     {
         return Nullable.GetUnderlyingType(type) ?? type;
     }
@@ -202,17 +202,17 @@ public static class LinqQueryHelper
         return ex.GenerateSqlCommand(model).CommandText;
     }
 
-    internal static MethodInfo GetStaticMethod(Type declaringType, string methodName, params Type[] argumentTypes)
+    internal static MethodInfo GetStaticMethod(this Type declaringType, string methodName, params Type[] argumentTypes)
     {
         return declaringType.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static, null, argumentTypes, null)!;
     }
 
-    internal static bool IsBoolType(Type type)
+    internal static bool IsBoolType(this Type type)
     {
         return type == typeof(bool) || type == typeof(bool?);
     }
 
-    internal static bool IsEnumType(Type type)
+    internal static bool IsEnumType(this Type type)
     {
         if (type.IsEnum)
         {
@@ -227,7 +227,7 @@ public static class LinqQueryHelper
     /// Bool, native-sized integers and enums are not counted as numeric. Char is primitive, so it
     /// counts. A nullable type counts when its underlying type does.
     /// </summary>
-    internal static bool IsNumericType(Type type)
+    internal static bool IsNumericType(this Type type)
     {
         if (type == typeof(bool) || type == typeof(nint) || type == typeof(nuint) || type.IsEnum)
         {

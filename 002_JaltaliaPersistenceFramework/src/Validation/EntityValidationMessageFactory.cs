@@ -29,7 +29,7 @@ namespace Jaltalia.PersistenceFramework.Validation
 			{
 				// Mirrored members show their error only when the reference has an LCID field; all
 				// other properties, and errors without a property, are shown.
-				var mirroredMemberInfo = helper.GetMemberInformation(property) as Internal.IMirroredMemberInfo;
+				var mirroredMemberInfo = helper.GetMemberInformation(property) as PersistenceFramework.Internal.IMirroredMemberInfo;
 
 				if (mirroredMemberInfo != null)
 				{

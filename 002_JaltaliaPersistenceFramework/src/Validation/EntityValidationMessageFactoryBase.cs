@@ -73,7 +73,7 @@ namespace Jaltalia.PersistenceFramework.Validation
 				.CapturedErrors
 				.SelectMany(errorInfo => errorInfo.Value, (errorInfo, exception) => new { errorInfo.Key, exception })
 				.Where(info => this.ShouldShow(dataContext, info.Key, info.exception))
-				.Select(info => new UserMessage(displayName, info.exception.Message, MessageKind.ValidationError))
+				.Select(info => new UserMessage(displayName, info.exception.Message, MessageKind.Error))
 				.ToList();
 		}
 

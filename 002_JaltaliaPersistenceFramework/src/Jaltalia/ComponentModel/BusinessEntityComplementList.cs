@@ -145,11 +145,11 @@ namespace Jaltalia.ComponentModel
                 case EntityPermission.Copy:
                     return false; // must allow setting of key, which is not possible with complement list
 
-                case EntityPermission.Update:
-                    return PermissionContext.HasEntityPermission(typeof(TSelectedEntity), EntityPermission.Update);
+                case EntityPermission.Edit:
+                    return PermissionContext.HasEntityPermission(typeof(TSelectedEntity), EntityPermission.Edit);
 
-                case EntityPermission.Read:
-                    return PermissionContext.HasEntityPermission(typeof(TSelectedEntity), EntityPermission.Read);
+                case EntityPermission.View:
+                    return PermissionContext.HasEntityPermission(typeof(TSelectedEntity), EntityPermission.View);
 
                 default:
                     throw BasicExceptionBuilder.SwitchClauseDefaultError(permission);

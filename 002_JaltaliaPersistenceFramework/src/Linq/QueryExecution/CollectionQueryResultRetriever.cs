@@ -116,7 +116,7 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
                 DatabaseName = Database,
                 MaxRecordCount = maxRows,
                 MaxStringLength = maxStringLength,
-                MetadataOption = MetadataOption.Required,
+                MetadataOption = MetadataOption.IncludeMetadata,
                 Parameters = Parameters,
                 SqlCommand = Command,
                 CommandTimeout = timeout
