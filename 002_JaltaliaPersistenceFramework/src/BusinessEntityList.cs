@@ -33,6 +33,9 @@ namespace Jaltalia.PersistenceFramework
 
     public abstract DataContextBase Context { get; }
 
+    /// <summary>Raised for the actions of the data context of the list.</summary>
+    public abstract event EventHandler<DataContextNotificationEventArgs> DataContextNotification;
+
 
     public abstract EntityKey Key { get; }
 

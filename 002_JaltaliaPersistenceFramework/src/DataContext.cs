@@ -1067,7 +1067,7 @@ namespace Jaltalia.PersistenceFramework
             {
                 if (!((BusinessEntityBase)entity).TryValidate(
                     EntityValidationAction.CommittingEntity,
-                    createProblemCaptureContext: true,
+                    shouldValidateReadOnlyProperties: true,
                     out var entityErrors))
                 {
                     if (errors == null)

@@ -377,7 +377,7 @@ namespace Jaltalia.PersistenceFramework
 
         internal static Exception ObjectDisposed<T>()
         {
-            return BasicExceptionBuilder.ObjectDisposed<T>();
+            return new ObjectDisposedException(typeof(T).GetShortTypeName());
         }
 
         internal static ArgumentOutOfRangeException OutOfRange(string argName, string reason, params object[] value)
@@ -418,7 +418,7 @@ namespace Jaltalia.PersistenceFramework
         // ReSharper disable once ParameterTypeCanBeEnumerable.Global
         public static InvalidOperationException SwitchClauseDefaultError<T>(T value)
         {
-            return BasicExceptionBuilder.SwitchClauseDefaultError(value);
+            return (InvalidOperationException)BasicExceptionBuilder.SwitchClauseDefaultError(value);
         }
 
         internal static Exception SynchronizationLockFailed(string lockName)

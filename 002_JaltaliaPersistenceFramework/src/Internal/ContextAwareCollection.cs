@@ -139,7 +139,7 @@ namespace Jaltalia.PersistenceFramework.Internal
                 // Without a context there is no key, so the matching entry is found by reference
                 // instead.
                 if (context == null)
-                    _ = collection.RemoveWhere(entry => entry.Item == item);
+                    collection.RemoveWhere(entry => entry.Item == item);
                 else
                     _ = collection.Remove(context.Identifier);
             }

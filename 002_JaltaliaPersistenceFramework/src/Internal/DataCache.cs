@@ -262,7 +262,7 @@ namespace Jaltalia.PersistenceFramework.Internal
                 // holding it.
                 using (masterTable.LockProvider.Lock(SlimLockState.Read))
                 {
-                    allContexts = masterTable.Cache.ToList();
+                    allContexts = ((System.Collections.IEnumerable)masterTable.Cache).Cast<IContextAwareController>().ToList();
                 }
 
                 RefreshQuery.Execute(allContexts, lockInfos);
@@ -334,7 +334,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         internal static ICollection<LockInfo> ListLocks(ListLocksRequest request) => LockManager.ListLocks(request);
 
         internal static void ReleaseLocks(ILockOwner lockOwner) =>
-            LockManager.ReleaseLocks(lockOwner);
+            LockManager.ReleaseLocks(lockOwner, null);
 
         internal static bool TryAcquireLocks(ILockOwner lockOwner, TimeSpan lockTimeout,
             ICollection<LockKey> keys, [MaybeNullWhen(true)][NotNullWhen(false)] out ICollection<LockInfo>? lockInfo)

@@ -161,7 +161,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             // the entity is bound to the context.
             using (var lockState = TableCache<TData>.Lock(SlimLockState.Write))
             {
-                rows = TableCache<TData>.UpdateCache(new TData[] { data }, null, bypassBinding: false);
+                rows = TableCache<TData>.UpdateCache(new TData[] { data }, null, assumeCacheConsistent: false);
             }
 
             // An empty result means the cache produced no row for this data, and the caller gets
@@ -291,7 +291,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             return keyFields
                 .Cast<DataMemberInfoBase<TData>>()
                 .DefineListKey()
-                .LoadRowList(key, bypassManagedData: false, hasUnattachedChanges: false, context)
+                .LoadRowList(key, newList: false, mustRefresh: false, context)
                 .InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache));
         }
 
@@ -302,13 +302,13 @@ namespace Jaltalia.PersistenceFramework.Internal
             var tableCacheLists = keyFields
                 .Cast<DataMemberInfoBase<TData>>()
                 .DefineListKey()
-                .LoadRowLists(keys, bypassManagedData: false, hasUnattachedChanges: false, context, wasLock: true);
+                .LoadRowLists(keys, newList: false, mustRefresh: false, context, isBulkLoading: true);
 
             // BulkLoadFinished runs for every loaded list even if binding one to the context
             // throws.
             try
             {
-                return tableCacheLists.Select(list => list.InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache))).ToList();
+                return tableCacheLists.Select(list => list.InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache))).ToList<BusinessEntityList<TEntity>>();
             }
             finally
             {

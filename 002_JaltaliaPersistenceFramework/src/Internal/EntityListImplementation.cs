@@ -666,7 +666,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
     public sealed override EntityKey Key => rowList.Key;
 
-    public event EventHandler<DataContextNotificationEventArgs> DataContextNotification;
+    public sealed override event EventHandler<DataContextNotificationEventArgs> DataContextNotification;
 
     private void FireContextNotification(DataContextAction action)
     {

@@ -66,7 +66,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             // The current head of the change log is remembered so that entries added by triggers
             // can be found afterwards by walking from the new head back to it.
-            var changes = context.Changes;
+            IChangeLogNode changes = context.Changes;
             var oldHead = changes.Next;
             var count = 0;
             foreach (var entity in commited)

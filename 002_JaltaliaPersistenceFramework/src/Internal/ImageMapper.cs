@@ -43,12 +43,12 @@ namespace Jaltalia.PersistenceFramework.Internal
 
 		public override Blob ToField(Image member, bool throwExceptionOnError)
 		{
-			if (member == null) { return null; }
+			if (member == null) { return default; }
 			using (var stream = new MemoryStream())
 			{
 				member.Save(stream, FindEncoder(member.RawFormat), null);
 				// An image that writes no bytes is stored as null.
-				return stream.Length > 0 ? new Blob(stream.ToArray(), member) : null;
+				return stream.Length > 0 ? new Blob(stream.ToArray(), member) : default;
 			}
 		}
 

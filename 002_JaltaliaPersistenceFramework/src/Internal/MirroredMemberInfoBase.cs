@@ -60,7 +60,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         internal sealed override TMember? GetEntityProperty(TEntity entity)
         {
-            _ = Check.Entity(entity);
+            Check.Entity(entity);
 
             // A disposed context yields the default instead of touching released data.
             if (entity.IsContextDisposed)
@@ -86,7 +86,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         internal sealed override bool SetEntityProperty(TEntity entity, TMember? value)
         {
-            _ = Check.Entity(entity);
+            Check.Entity(entity);
 
             if (entity.IsContextDisposed)
             {

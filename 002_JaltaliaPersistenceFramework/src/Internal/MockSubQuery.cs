@@ -30,7 +30,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
             var myKeyDef = reference.MyKeyDefinition.ToList();
 
             foreach (var keyInfo in keyDefinition) {
-                var index = myKeyDef.IndexOf(keyInfo);
+                var index = myKeyDef.IndexOf(keyInfo as IFieldInfo);
 
                 if (index < 0) {
                     yield break;

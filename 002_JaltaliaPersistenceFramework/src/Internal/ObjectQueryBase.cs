@@ -54,7 +54,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
             // blocks instead of waiting for the whole result.
             foreach (var chunk in QueryResult.GetChunks(100)) {
                 using (PersistenceFramework.Internal.TableCache<TData>.Lock(SlimLockState.Write)) {
-                    PersistenceFramework.Internal.TableCache<TData>.UpdateCache(chunk, null, true);
+                    PersistenceFramework.Internal.TableCache<TData>.UpdateCache(chunk.ToList(), null, true);
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         /// <param name="immediateRefresh">true to start refreshing the invalidated cache entities immediately.</param>
         public Task Invalidate(Type entityType, IList<EntityKey> keys, IList<Jaltalia.IMemberInfo> keyFields, bool immediateRefresh = false)
         {
-            _ = Check.TypeIs<IBusinessEntity>(entityType);
+            Check.TypeIs<IBusinessEntity>(entityType);
 
             return InvalidateCore(entityType, keys, keyFields, () => DataContextHelper.GetHelper(entityType), immediateRefresh);
         }

@@ -578,7 +578,7 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 			return false;
 		}
 
-		return dataMemberInfos.Values.All( member => member.EqualsValue( first, second ) );
+		return dataMemberInfos.Values.All( member => member.EqualsValue( first, second, false ) );
 	}
 
 	internal static void CompareAndExchangeValues(TData target, TData source, TData comparand)
@@ -586,7 +586,7 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 		foreach ( var member in dataMemberInfos.Values ) {
 			// Only members still equal to the comparand are overwritten from source, so values
 			// changed in target since the comparand was taken are kept.
-			if ( member.EqualsValue( target, comparand ) ) {
+			if ( member.EqualsValue( target, comparand, false ) ) {
 				member.CopyValue( source, target );
 			}
 		}

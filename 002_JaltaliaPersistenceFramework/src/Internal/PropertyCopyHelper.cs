@@ -117,7 +117,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             return Nullable.GetUnderlyingType(type) != null;
         }
 
-        internal static void CopyProperties(TSource source, TTarget target, CopyPropertiesOptions options, ICollection<string> exclusions)
+        internal static void CopyProperties(TSource source, TTarget target, CopyPropertiesOptions options, ICollection<string> exclusions = null)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (target == null) throw new ArgumentNullException(nameof(target));

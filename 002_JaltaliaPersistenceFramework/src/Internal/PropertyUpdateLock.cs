@@ -44,7 +44,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         }
         internal BusinessEntityBase Entity { get; }
         public Jaltalia.IMemberInfo MemberInfo { get; }
-        IBusinessEntity IPropertyUpdateLock.Entity => Entity;
+        IBusinessEntity IPropertyUpdateLock.Entity => (IBusinessEntity)Entity;
 
         internal bool SetValue(TProperty value)
         {

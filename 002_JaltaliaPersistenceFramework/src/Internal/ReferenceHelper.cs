@@ -83,7 +83,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
 			// Same key-length check as the direct reference, applied before building the
 			// aggregated sub-reference.
 			CheckReferenceKeys(myReferenceKey, theirReferenceKey);
-			return new SubReferenceMemberInfo<TEntity, TData, TRefEntity, TRefData, TRootEntity>(memberName, rootInfo, referenceOptions, getter, myReferenceKey, theirReferenceKey);
+			return new SubReferenceMemberInfo<TEntity, TData, TRefEntity, TRefData, TRootEntity>(memberName, (IReferenceInfo)rootInfo, referenceOptions, getter, myReferenceKey, theirReferenceKey);
 		}
 
 		#region Base Lists

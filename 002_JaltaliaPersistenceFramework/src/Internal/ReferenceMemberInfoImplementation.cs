@@ -10,7 +10,7 @@ using Jaltalia.Linq;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {
-	internal abstract class ReferenceMemberInfoImplementation<TEntity, TData, TRefEntity, TRefData> : ReferenceMemberInfo<TEntity, TData, TRefEntity>
+	internal abstract class ReferenceMemberInfoImplementation<TEntity, TData, TRefEntity, TRefData> : BusinessEntity<TEntity, TData>.ReferenceMemberInfo<TRefEntity>
 		, IReferenceInfo<TData>
 		where TEntity : BusinessEntity<TEntity, TData>, IBusinessEntity, new()
 		where TData : class, new()

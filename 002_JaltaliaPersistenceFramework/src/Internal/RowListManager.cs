@@ -22,6 +22,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         private readonly IntervalTimer expiredInterval = new IntervalTimer(PersistenceInfo<TData>.RefreshInfo.Interval, start: true);
         private readonly HashSet<IReferenceInfo> mustRefresh = new HashSet<IReferenceInfo>();
         private long lastAutoIncKey;
+        private bool isBulkLoading;
 
         /// <summary>The list of all rows of a (setup) table.</summary>
         internal RowListManager() : this(RowListFilter<TData>.Any, Array.Empty<RowManager<TData>>(), false) { }
@@ -31,15 +32,18 @@ namespace Jaltalia.PersistenceFramework.Internal
             : this(new RowListFilter<TData>(key, keyDefinition), singleRow is null ? Array.Empty<RowManager<TData>>() : new[] { singleRow }, false) { }
 
         /// <summary>
-        /// Without rows, the cached rows matching the filter are taken. Bulk loaded rows were looked up
-        /// by the key already and are taken as they are.
+        /// Without rows, the cached rows matching the filter are taken. A list loaded in bulk is kept
+        /// until <see cref="BulkLoadFinished"/>.
         /// </summary>
         internal RowListManager(RowListFilter<TData> filter, IEnumerable<RowManager<TData>>? rows, bool isBulkLoading)
         {
             this.filter = filter;
-            rows ??= TableCache<TData>.Rows.Where(filter.Matches).ToList();
-            this.rows.AddRange(isBulkLoading ? rows : rows.Where(filter.Matches));
+            this.isBulkLoading = isBulkLoading;
+            this.rows.AddRange(rows ?? TableCache<TData>.Rows.Where(filter.Matches));
         }
+
+        /// <summary>Ends the bulk load; from now on the list may be collected when no entity list uses it.</summary>
+        internal void BulkLoadFinished() => isBulkLoading = false;
 
         public EntityKey Key => filter.Key;
 
@@ -49,7 +53,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         bool ICollection<RowManager<TData>>.IsReadOnly => false;
 
-        public bool IsGarbage => !entityLists.HasItems && expiredInterval.IsElapsed;
+        public bool IsGarbage => !isBulkLoading && !entityLists.HasItems && expiredInterval.IsElapsed;
 
         public bool IsOutdated => expiredInterval.IsElapsed;
 

@@ -212,10 +212,10 @@ namespace Jaltalia.PersistenceFramework.Internal
                 return;
             }
 
-            entity.OnDataContextNotification(DataContextAction.PrepareCommit, this.changingContext);
+            ((IDataContextAware)entity).OnDataContextNotification(DataContextAction.PrepareCommit, this.changingContext);
             // Commits the open edit so the temporary commit sees the final values.
             _ = DoSilentEndEdit();
-            entity.OnDataContextNotification(DataContextAction.CommitTemporary, this.changingContext);
+            ((IDataContextAware)entity).OnDataContextNotification(DataContextAction.CommitTemporary, this.changingContext);
         }
 
         internal void BeginRefresh(IRowListController<TData> rowListController)
@@ -368,7 +368,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             lock (this.entities.SyncRoot)
             {
                 this.entityType = newType;
-                _ = this.entities.Remove(entity);
+                this.entities.Remove(entity);
 
                 foreach (var e in this.entities)
                 {
@@ -448,7 +448,7 @@ namespace Jaltalia.PersistenceFramework.Internal
                 else
                 {
                     TableCache<TData>.RowChanged(this, this.proposedData, null);
-                    _ = cle.Context.Deleted(entity);
+                    cle.Context.Deleted(entity);
                     entity.FireWasDeleted();
                 }
 
@@ -483,7 +483,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             if (this.changingContext != null && this.entities.TryGetItem(this.changingContext, out var entity))
             {
-                _ = this.changingContext.Add(entity);
+                this.changingContext.Add(entity);
             }
         }
 
@@ -1147,7 +1147,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             }
 
             entity.RowManager = this;
-            _ = this.changingContext.Add(entity);
+            this.changingContext.Add(entity);
             this.entities.Add(entity);
 
             ChangeLogEntry cle = new EntityChangeLogEntry<TEntity, TData>(entity, ChangeAction.Wired);
@@ -1401,7 +1401,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
                 case ChangeAction.Wired:
                     TableCache<TData>.Remove(this);
-                    _ = this.entities.Remove(entry.Entity);
+                    this.entities.Remove(entry.Entity);
                     entry.Entity.ReleaseContext();
                     this.currentData = this.proposedData = default;
                     // Undoing a wire releases the row so another context may take it. The entity
@@ -1414,7 +1414,7 @@ namespace Jaltalia.PersistenceFramework.Internal
                     _ = Interlocked.Exchange(ref this.changingContext, null);
                     if (entry.DidLock)
                     {
-                        _ = DataCache.LockManager.ReleaseLock(entry.Context, this.CreateLockKey());
+                        DataCache.LockManager.ReleaseLock(entry.Context, this.CreateLockKey());
                         ClearLockInfo(entry.Context);
                     }
 
@@ -1448,7 +1448,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         internal void ReleaseLock(DataContext context)
         {
-            _ = DataCache.LockManager.ReleaseLock(context, this.CreateLockKey());
+            DataCache.LockManager.ReleaseLock(context, this.CreateLockKey());
             this.ClearLockInfo(context);
             this.changingContext = null;
         }

@@ -22,13 +22,13 @@ namespace Jaltalia.PersistenceFramework.Internal
 
 		public sealed override Blob ToField(Stream member, bool throwExceptionOnError)
 		{
-			if (member == null) { return null; }
+			if (member == null) { return default; }
 			long length = 0;
 			if (member.CanSeek)
 			{
 				// A seekable empty stream stores null, and a seekable one is rewound so the whole
 				// content is copied.
-				if ((length = member.Length) == 0L) { return null; }
+				if ((length = member.Length) == 0L) { return default; }
 				member.Seek(0L, SeekOrigin.Begin);
 			}
 			// Capacity is a hint only; 0 for non-seekable streams.
@@ -40,7 +40,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 				if (stream.Length == 0L)
 				{
 					stream.Dispose();
-					return null;
+					return default;
 				}
 				return new Blob(stream);
 			}
