@@ -7,7 +7,6 @@ using Jaltalia.Reflection;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Resolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Unresolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
-using Remotion.Linq.SqlBackend.SqlGeneration.RenderingStrategies;
 using System.Reflection;
 using System.Linq;
 using System.Linq.Expressions;

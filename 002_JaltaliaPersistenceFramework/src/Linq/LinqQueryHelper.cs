@@ -11,7 +11,6 @@ using Jaltalia.PersistenceFramework.Linq.QueryExecution;
 using Jaltalia.Reflection;
 using Remotion.Linq;
 using Remotion.Linq.SqlBackend.SqlGeneration;
-using Remotion.Linq.SqlBackend.SqlGeneration.RenderingStrategies;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
 using Remotion.Linq.SqlBackend.SqlStatementModel.SqlSpecificExpressions;
 using Check = Jaltalia.PersistenceFramework.Internal.Check;

@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using Jaltalia.PersistenceFramework.Internal;
 using Remotion.Linq;
 using Remotion.Linq.Clauses.ResultOperators;

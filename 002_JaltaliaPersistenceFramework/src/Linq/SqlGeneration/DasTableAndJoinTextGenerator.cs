@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System.Linq;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;

@@ -7,7 +7,6 @@ using System.Reflection;
 using Jaltalia.PersistenceFramework.Internal;
 using Remotion.Linq.Parsing.Structure.NodeTypeProviders;
 using Remotion.Linq.Parsing.ExpressionVisitors.Transformation;
-using Remotion.Linq.Utilities;
 
 namespace Jaltalia.PersistenceFramework.Linq.Transformers
 {
@@ -31,7 +30,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
 
         static MethodInfo ExtractMethod<T>(Expression<Func<T>> methodCall)
         {
-            var method = ReflectionUtility.GetMethod(methodCall);
+            var method = ((MethodCallExpression)methodCall.Body).Method;
             return MethodInfoBasedNodeTypeRegistry.GetRegisterableMethodDefinition(method, true);
         }
 
@@ -44,7 +43,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
 
         private static Expression ConvertToKeyComparison(Expression entity, BinaryExpression expression)
         {
-            DataContextHelper helper = DataContextHelper.GetHelper(entity.Type);
+            IDataContextHelper helper = DataContextHelper.GetHelper(entity.Type);
             // One equality per primary key field; a two-field key yields Left.A == Right.A &&
             // Left.B == Right.B.
             var keyComparison = from fieldInfo in helper.PrimaryKeyFields
