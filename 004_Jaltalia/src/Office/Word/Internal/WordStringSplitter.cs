@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace Jaltalia.Office.Word.Internal
 {
+    using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
     /// <summary>
     /// Converts between plain strings and the Text and Break children of a run, with each newline
     /// in the string becoming a Break.
