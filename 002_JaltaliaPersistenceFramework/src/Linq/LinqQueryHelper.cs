@@ -167,6 +167,13 @@ public static class LinqQueryHelper
         return GetConstantValue<T>(methodCallExpression.Arguments[parameterPosition]);
     }
 
+    /// <summary>
+    /// A DateTime (also boxed or nullable) gets the Unspecified kind, so it is not shifted between time
+    /// zones on its way to and from the server; other values are returned unchanged.
+    /// </summary>
+    internal static T AdjustDateTime<T>(T value)
+        => value is DateTime dateTime ? (T)(object)DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified) : value;
+
     internal static Type GetNonNullableValueType(this Type type)
     {
         return Nullable.GetUnderlyingType(type) ?? type;

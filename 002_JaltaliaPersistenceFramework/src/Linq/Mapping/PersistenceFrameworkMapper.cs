@@ -42,8 +42,8 @@ namespace Jaltalia.PersistenceFramework.Linq.Mapping
 
          // By default we only differentiate between MS SQL (default) and Oracle, as far
          // as syntax is concerned.
-         if (DatabaseType == DatabaseType.Undefined)
-            DatabaseType = DatabaseType.MsSql;
+         if (DatabaseType == DatabaseType.Unknown)
+            DatabaseType = DatabaseType.SqlServer;
 
          // Seeding the root helper here keeps GetHelperChecked from running for it; every later
          // helper is checked for joinability against this one.
@@ -58,8 +58,8 @@ namespace Jaltalia.PersistenceFramework.Linq.Mapping
       {
          switch (DatabaseType)
          {
-            case DatabaseType.MsSql:
-            case DatabaseType.MsSqlMock:
+            case DatabaseType.SqlServer:
+            case DatabaseType.LocalSqlServer:
                return new MsSqlGenerationStage(this, generator);
 
             case DatabaseType.Oracle:

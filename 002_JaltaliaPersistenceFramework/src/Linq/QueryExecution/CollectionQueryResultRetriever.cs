@@ -132,7 +132,7 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
 
         private void RetrieveCore(Stream stream)
         {
-            using (XmlReader reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Microsoft4))
+            using (XmlReader reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.One))
             {
                 if (!reader.ReadToFollowing("root")) throw WrongXmlFormat("root");
                 if (!reader.Read()) throw WrongXmlFormat("???");

@@ -20,8 +20,8 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
     /// </summary>
     internal sealed class QueryExecutionContext
     {
-        private static readonly Lazy<QueryExecutionContext> msSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.Mssql), true);
-        private static readonly Lazy<QueryExecutionContext> localMsSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.LocalMsSql), true);
+        private static readonly Lazy<QueryExecutionContext> msSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.SqlServer), true);
+        private static readonly Lazy<QueryExecutionContext> localMsSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.LocalSqlServer), true);
         private static readonly Lazy<QueryExecutionContext> oracleContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.Oracle), true);
         private readonly IMethodCallTransformerProvider methodCallTransformerProvider;
         private readonly ResultOperatorHandlerRegistry resultOperatorHandlerRegistry;
@@ -32,8 +32,8 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
             switch (databaseType)
             {
                 case DatabaseType.Oracle:
-                case DatabaseType.Mssql:
-                case DatabaseType.LocalMsSql:
+                case DatabaseType.SqlServer:
+                case DatabaseType.LocalSqlServer:
                     break;
                 default:
                     throw ExceptionBuilder.SwitchClauseDefaultError(databaseType);

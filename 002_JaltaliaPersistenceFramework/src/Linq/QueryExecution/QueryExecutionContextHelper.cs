@@ -117,18 +117,18 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
             methodInfoBasedRegistry.Register(MathMethodCallTransformer.SupportedMethods, new MathMethodCallTransformer(databaseType));
             // The flag is true for both SQL Server kinds (Sql and Local) and false for Oracle, so
             // one transformer class serves every database.
-            methodInfoBasedRegistry.Register(DasContainsMethodCallTransformer.SupportedMethods, new DasContainsMethodCallTransformer(databaseType == DatabaseType.Sql || databaseType == DatabaseType.Local));
+            methodInfoBasedRegistry.Register(DasContainsMethodCallTransformer.SupportedMethods, new DasContainsMethodCallTransformer(databaseType == DatabaseType.SqlServer || databaseType == DatabaseType.LocalSqlServer));
 
             // Unknown kinds get only the shared registrations and none of the kind-specific ones.
             if(databaseType == DatabaseType.Oracle)
             {
                 RegisterOracleSpecificTransformers(methodInfoBasedRegistry);
             }
-            else if(databaseType == DatabaseType.Sql)
+            else if(databaseType == DatabaseType.SqlServer)
             {
                 RegisterRealSqlServerSpecificTransformers(methodInfoBasedRegistry);
             }
-            else if(databaseType == DatabaseType.Local)
+            else if(databaseType == DatabaseType.LocalSqlServer)
             {                
                 RegisterLocalSqlServerSpecificTransformers(methodInfoBasedRegistry);
             }

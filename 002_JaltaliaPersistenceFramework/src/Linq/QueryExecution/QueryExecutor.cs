@@ -105,13 +105,11 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
 			QueryExecutionContext context;
 			switch (databaseType)
 			{
-				// SQL Express and full SQL Server share one execution context.
-				case DatabaseType.SqlExpress:
 				case DatabaseType.SqlServer:
 					context = QueryExecutionContext.MsSql;
 					break;
 
-				case DatabaseType.SqlServerLocalDb:
+				case DatabaseType.LocalSqlServer:
 					context = QueryExecutionContext.LocalMsSql;
 					break;
 

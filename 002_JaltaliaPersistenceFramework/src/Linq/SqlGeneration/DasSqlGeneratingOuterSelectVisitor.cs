@@ -127,7 +127,7 @@ namespace Jaltalia.PersistenceFramework.Linq.SqlGeneration
             // An unnamed value gets the column name "value".
             var projectionColumn = CreateProjectionColumn(
                 expression.Name ?? "value", (expression.Expression as IMappedField)?.FieldInfo);
-            this.mapper.AddProjectionColumns(projectionColumn);
+            this.mapper.AddProjectionColumns(new[] { projectionColumn });
 
             // What type do we need at the precise location?
             var memberType = projectionColumn.FieldInfo != null ? projectionColumn.FieldInfo.MemberType : expression.Type;

@@ -42,14 +42,14 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
             MethodCallTransformerUtility.CheckInstanceMethod(methodCallExpression);
             Expression argument = methodCallExpression.Object;
 
-            // Database types other than Oracle, SqlServer and SqlServerCE throw rather than
+            // Database types other than Oracle, SqlServer and LocalSqlServer throw rather than
             // produce SQL.
             switch(databaseType)
             {
                 case DatabaseType.Oracle:
                     return TransformToOracle(argument);
                 case DatabaseType.SqlServer:
-                case DatabaseType.SqlServerCE:
+                case DatabaseType.LocalSqlServer:
                     return TransformToSqlServer(argument);
                 default:
                     throw ExceptionBuilder.SwitchClauseDefaultError(this.databaseType);

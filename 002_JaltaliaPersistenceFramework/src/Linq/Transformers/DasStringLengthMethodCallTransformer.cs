@@ -26,7 +26,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
                 case DatabaseType.Oracle:
                     return "LENGTH";
                 case DatabaseType.SqlServer:
-                case DatabaseType.SqlServerCE:
+                case DatabaseType.LocalSqlServer:
                     return "LEN";
                 default:
                     throw ExceptionBuilder.SwitchClauseDefaultError(databaseType);

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using Remotion.Linq.SqlBackend.SqlPreparation;
 using Remotion.Linq.SqlBackend.SqlPreparation.MethodCallTransformers;
-using Remotion.Utilities;
+using Jaltalia.PersistenceFramework.Internal;
 using Remotion.Linq.SqlBackend.SqlStatementModel.SqlSpecificExpressions;
 using Remotion.Linq.Parsing.ExpressionVisitors;
 
@@ -26,7 +26,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
 
         public Expression Transform(MethodCallExpression methodCallExpression)
         {
-            ArgumentUtility.CheckNotNull(nameof(methodCallExpression), methodCallExpression);
+            Check.Argument(methodCallExpression, nameof(methodCallExpression));
             MethodCallTransformerUtility.CheckInstanceMethod(methodCallExpression);
             return new SqlFunctionExpression(methodCallExpression.Type, "UPPER", methodCallExpression.Object);
         }
