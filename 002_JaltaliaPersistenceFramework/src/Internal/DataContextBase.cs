@@ -83,13 +83,14 @@ namespace Jaltalia.PersistenceFramework.Internal {
 		}
 
 		/// <summary>
-		/// Only Default and ReadOnly are unlocked; every other state, including
+		/// Only Default, InCommit and ReadOnly are unlocked; every other state, including
 		/// Disposing and Disposed, reports locked.
 		/// </summary>
 		public bool IsLocked {
 			get {
 				switch (State) {
 					case DataContextState.Default:
+					case DataContextState.InCommit:
 					case DataContextState.ReadOnly:
 						return false;
 					default:
