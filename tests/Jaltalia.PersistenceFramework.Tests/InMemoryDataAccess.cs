@@ -82,9 +82,25 @@ namespace Jaltalia.PersistenceFramework.Tests
             _ => value.ToString()
         };
 
+        private sealed class NonClosingStream(Stream inner) : MemoryStream
+        {
+            public override void Write(byte[] buffer, int offset, int count) => inner.Write(buffer, offset, count);
+        }
+
         public object GetSequenceValue(string databaseName, string schemaName, string sequenceName) => throw new NotSupportedException();
         public int ExecuteNonQuery(string databaseName, string sqlCommand, object[] sqlParameters, bool skipTransaction = false) => throw new NotSupportedException();
-        public void QueryDataStreamed(Action<Stream> readerCallback, params QueryDataParameter[] queries) => throw new NotSupportedException();
+        /// <summary>The SQL queries asked for; they are answered with an empty result.</summary>
+        internal List<QueryDataParameter> Queries { get; } = new();
+
+        public void QueryDataStreamed(Action<Stream> readerCallback, params QueryDataParameter[] queries)
+        {
+            Queries.AddRange(queries);
+            var stream = new MemoryStream();
+            using (var writer = Jaltalia.Serialization.SerializationHelper.CreateCompressingXmlWriter(new NonClosingStream(stream)))
+                writer.WriteRaw("<root><NewDataSet/></root>");
+            stream.Position = 0;
+            readerCallback(stream);
+        }
         public T QueryScalar<T>(string database, string sqlCommand, object[] sqlParameters) => throw new NotSupportedException();
         public IPersistenceDataAccess WithCancellation(CancellationToken token) => this;
     }
