@@ -11,19 +11,16 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Jaltalia.Core;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Events;
 using Jaltalia.Gui;
 using Jaltalia.Internal;
 using Jaltalia.Locking;
-using Jaltalia.PersistenceFramework.Collections;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Internal.Helpers;
-using Jaltalia.PersistenceFramework.Queries;
 using Jaltalia.PersistenceFramework.Validation;
-using Jaltalia.Subscription;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Jaltalia.PersistenceFramework
 {
@@ -1070,7 +1067,7 @@ namespace Jaltalia.PersistenceFramework
             {
                 if (!((BusinessEntityBase)entity).TryValidate(
                     EntityValidationAction.CommittingEntity,
-                    createProblemCaptureContext: true,
+                    shouldValidateReadOnlyProperties: true,
                     out var entityErrors))
                 {
                     if (errors == null)
@@ -1096,7 +1093,7 @@ namespace Jaltalia.PersistenceFramework
         {
             using (WaitCursorOperation.Create(null))
             {
-                var action = releaseLocks ? DataContextAction.CommitAndReleaseLocks : DataContextAction.CommitAndKeepLocks;
+                var action = releaseLocks ? DataContextAction.CommitFinal : DataContextAction.CommitTemporary;
 
                 CheckTransaction(InternalErrors.CannotCommit);
 
@@ -1273,8 +1270,8 @@ namespace Jaltalia.PersistenceFramework
             // allowCreationOfTenantAwareEntities selects which of the two locked states is stored.
             // The lock is never lifted in this class.
             NeutralLockState = allowCreationOfTenantAwareEntities
-                ? NeutralTenantLockState.Locked_CreationsAllowed
-                : NeutralTenantLockState.Locked_CreationsNotAllowed;
+                ? NeutralTenantLockState.LockedWithCreate
+                : NeutralTenantLockState.Locked;
         }
 
         /// <summary>

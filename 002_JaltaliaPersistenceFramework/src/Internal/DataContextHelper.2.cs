@@ -11,7 +11,6 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
 using Jaltalia.Reflection;
 using Jaltalia.PersistenceFramework.Linq;
-using Jaltalia.PersistenceFramework.Reflection;
 
 namespace Jaltalia.PersistenceFramework.Internal
 {
@@ -70,7 +69,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         }
     }
 
-    internal sealed class DataContextHelper<TEntity, TData> : IDataContextHelper<TEntity>
+    internal sealed class DataContextHelper<TEntity, TData> : IDataContextHelper<TEntity>, IDataContextHelper, IEntityCreator<TData>
         where TEntity : class, IBusinessEntity<TData>
         where TData : class, new()
     {
@@ -162,7 +161,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             // the entity is bound to the context.
             using (var lockState = TableCache<TData>.Lock(SlimLockState.Write))
             {
-                rows = TableCache<TData>.UpdateCache(new TData[] { data }, null, bypassBinding: false);
+                rows = TableCache<TData>.UpdateCache(new TData[] { data }, null, assumeCacheConsistent: false);
             }
 
             // An empty result means the cache produced no row for this data, and the caller gets
@@ -292,7 +291,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             return keyFields
                 .Cast<DataMemberInfoBase<TData>>()
                 .DefineListKey()
-                .LoadRowList(key, bypassManagedData: false, hasUnattachedChanges: false, context)
+                .LoadRowList(key, newList: false, mustRefresh: false, context)
                 .InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache));
         }
 
@@ -303,13 +302,13 @@ namespace Jaltalia.PersistenceFramework.Internal
             var tableCacheLists = keyFields
                 .Cast<DataMemberInfoBase<TData>>()
                 .DefineListKey()
-                .LoadRowLists(keys, bypassManagedData: false, hasUnattachedChanges: false, context, wasLock: true);
+                .LoadRowLists(keys, newList: false, mustRefresh: false, context, isBulkLoading: true);
 
             // BulkLoadFinished runs for every loaded list even if binding one to the context
             // throws.
             try
             {
-                return tableCacheLists.Select(list => list.InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache))).ToList();
+                return tableCacheLists.Select(list => list.InContext<TEntity>(context, new FloatingReferenceRoot(TableCache<TData>.Rows as ISetupCache))).ToList<BusinessEntityList<TEntity>>();
             }
             finally
             {

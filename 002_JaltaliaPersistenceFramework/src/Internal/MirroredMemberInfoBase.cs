@@ -60,7 +60,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         internal sealed override TMember? GetEntityProperty(TEntity entity)
         {
-            _ = Check.Entity(entity);
+            Check.Entity(entity);
 
             // A disposed context yields the default instead of touching released data.
             if (entity.IsContextDisposed)
@@ -86,7 +86,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         internal sealed override bool SetEntityProperty(TEntity entity, TMember? value)
         {
-            _ = Check.Entity(entity);
+            Check.Entity(entity);
 
             if (entity.IsContextDisposed)
             {
@@ -113,7 +113,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             return true;
         }
 
-        internal sealed override IEnumerable<(System.Reflection.Assembly assembly, string name, string? label)> NamesForLocalization => base.NamesForLocalization.Concat((accessor.MemberInfo as IMemberInfoInternal)?.NamesForLocalization ?? Array.Empty<(System.Reflection.Assembly assembly, string name, string? label)>());
+        internal sealed override IEnumerable<(System.Reflection.Assembly, string, string?)> NamesForLocalization => base.NamesForLocalization.Concat((accessor.MemberInfo as IMemberInfoInternal)?.NamesForLocalization ?? Array.Empty<(System.Reflection.Assembly assembly, string name, string? label)>());
 
         /// <summary>
         /// A member that cannot be edited is never required, even when the accessed member is.

@@ -30,7 +30,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
             var myKeyDef = reference.MyKeyDefinition.ToList();
 
             foreach (var keyInfo in keyDefinition) {
-                var index = myKeyDef.IndexOf(keyInfo);
+                var index = myKeyDef.IndexOf(keyInfo as IFieldInfo);
 
                 if (index < 0) {
                     yield break;
@@ -98,7 +98,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
             keyDefinition.SetKey(data, key);
             var queryObjectParameter = keyDefinition.CreateQueryParameter(data, false);
             // Metadata is denied for these parameters.
-            queryObjectParameter.MetadataOption = MetadataOption.Deny;
+            queryObjectParameter.MetadataOption = MetadataOption.ExcludeMetadata;
             parameters.Add(queryObjectParameter);
         }
 

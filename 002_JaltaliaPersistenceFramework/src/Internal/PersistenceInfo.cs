@@ -471,10 +471,10 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 					return true;
 				}
 
-				// Setup types load with the default option; every other type asks for all columns.
+				// Setup types load their rows with the metadata; every other type asks for the metadata only.
 				var option = IsSetup
-					? MetadataOption.Default
-					: MetadataOption.LoadAllColumns;
+					? MetadataOption.IncludeMetadata
+					: MetadataOption.OnlyMetadata;
 				var query = new SingleQuery<TData>( option );
 				var queryResult = DataCache.ExecuteQuery( query );
 				queryResult.StoreQueryResult();
@@ -578,7 +578,7 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 			return false;
 		}
 
-		return dataMemberInfos.Values.All( member => member.EqualsValue( first, second ) );
+		return dataMemberInfos.Values.All( member => member.EqualsValue( first, second, false ) );
 	}
 
 	internal static void CompareAndExchangeValues(TData target, TData source, TData comparand)
@@ -586,7 +586,7 @@ internal static class PersistenceInfo<TData> where TData : class, new()
 		foreach ( var member in dataMemberInfos.Values ) {
 			// Only members still equal to the comparand are overwritten from source, so values
 			// changed in target since the comparand was taken are kept.
-			if ( member.EqualsValue( target, comparand ) ) {
+			if ( member.EqualsValue( target, comparand, false ) ) {
 				member.CopyValue( source, target );
 			}
 		}

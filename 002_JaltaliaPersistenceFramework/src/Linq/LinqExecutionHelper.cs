@@ -4,11 +4,9 @@ using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.StatementModel;
 using Jaltalia.Reflection;
 
-using Jaltalia.PersistenceFramework.Abstractions;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Resolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel.Unresolved;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
-using Remotion.Linq.SqlBackend.SqlGeneration.RenderingStrategies;
 using System.Reflection;
 using System.Linq;
 using System.Linq.Expressions;

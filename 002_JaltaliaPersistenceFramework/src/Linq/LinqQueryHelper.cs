@@ -6,13 +6,11 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using Jaltalia.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.QueryExecution;
 using Jaltalia.Reflection;
 using Remotion.Linq;
 using Remotion.Linq.SqlBackend.SqlGeneration;
-using Remotion.Linq.SqlBackend.SqlGeneration.RenderingStrategies;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
 using Remotion.Linq.SqlBackend.SqlStatementModel.SqlSpecificExpressions;
 using Check = Jaltalia.PersistenceFramework.Internal.Check;
@@ -169,7 +167,14 @@ public static class LinqQueryHelper
         return GetConstantValue<T>(methodCallExpression.Arguments[parameterPosition]);
     }
 
-    internal static Type GetNonNullableValueType(Type type)
+    /// <summary>
+    /// A DateTime (also boxed or nullable) gets the Unspecified kind, so it is not shifted between time
+    /// zones on its way to and from the server; other values are returned unchanged.
+    /// </summary>
+    internal static T AdjustDateTime<T>(T value)
+        => value is DateTime dateTime ? (T)(object)DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified) : value;
+
+    internal static Type GetNonNullableValueType(this Type type)
     {
         return Nullable.GetUnderlyingType(type) ?? type;
     }
@@ -203,17 +208,17 @@ public static class LinqQueryHelper
         return ex.GenerateSqlCommand(model).CommandText;
     }
 
-    internal static MethodInfo GetStaticMethod(Type declaringType, string methodName, params Type[] argumentTypes)
+    internal static MethodInfo GetStaticMethod(this Type declaringType, string methodName, params Type[] argumentTypes)
     {
         return declaringType.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static, null, argumentTypes, null)!;
     }
 
-    internal static bool IsBoolType(Type type)
+    internal static bool IsBoolType(this Type type)
     {
         return type == typeof(bool) || type == typeof(bool?);
     }
 
-    internal static bool IsEnumType(Type type)
+    internal static bool IsEnumType(this Type type)
     {
         if (type.IsEnum)
         {
@@ -228,7 +233,7 @@ public static class LinqQueryHelper
     /// Bool, native-sized integers and enums are not counted as numeric. Char is primitive, so it
     /// counts. A nullable type counts when its underlying type does.
     /// </summary>
-    internal static bool IsNumericType(Type type)
+    internal static bool IsNumericType(this Type type)
     {
         if (type == typeof(bool) || type == typeof(nint) || type == typeof(nuint) || type.IsEnum)
         {

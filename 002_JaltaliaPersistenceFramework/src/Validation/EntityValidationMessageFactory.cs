@@ -11,7 +11,7 @@ namespace Jaltalia.PersistenceFramework.Validation
 		/// Constructor
 		/// </summary>
 		/// <param name="entity"></param>
-		internal EntityValidationMessageFactory(Internal.BusinessEntityBase entity)
+		internal EntityValidationMessageFactory(PersistenceFramework.Internal.BusinessEntityBase entity)
 			: base(entity)
 		{
 		}
@@ -23,13 +23,13 @@ namespace Jaltalia.PersistenceFramework.Validation
 		/// <param name="property"></param>
 		/// <param name="exception"></param>
 		/// <returns></returns>
-		internal override sealed bool ShouldShow(Internal.IDataContextHelper helper, string property, Exception exception)
+		internal override sealed bool ShouldShow(PersistenceFramework.Internal.IDataContextHelper helper, string property, Exception exception)
 		{
 			if (!property.IsNullOrEmpty())
 			{
 				// Mirrored members show their error only when the reference has an LCID field; all
 				// other properties, and errors without a property, are shown.
-				var mirroredMemberInfo = helper.GetMemberInformation(property) as Internal.IMirroredMemberInfo;
+				var mirroredMemberInfo = helper.GetMemberInformation(property) as PersistenceFramework.Internal.IMirroredMemberInfo;
 
 				if (mirroredMemberInfo != null)
 				{

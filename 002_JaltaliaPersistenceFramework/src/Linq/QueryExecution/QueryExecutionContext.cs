@@ -2,19 +2,12 @@ using System;
 using System.Linq.Expressions;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;
-using Jaltalia.PersistenceFramework.Linq.ExpressionTransformers;
-using Jaltalia.PersistenceFramework.Linq.MethodCallTransformers;
 using Jaltalia.PersistenceFramework.Linq.ResultOperatorHandlers;
 using Jaltalia.PersistenceFramework.Linq.Transformers;
-using Remotion.Linq.Parsing.ExpressionTreeVisitors;
-using Remotion.Linq.Parsing.ExpressionTreeVisitors.Transformation;
-using Remotion.Linq.Parsing.ExpressionTreeVisitors.Transformation.PredefinedTransformations;
 using Remotion.Linq.Parsing.Structure;
 using Remotion.Linq.Parsing.Structure.ExpressionTreeProcessors;
 using Remotion.Linq.Parsing.Structure.IntermediateModel;
-using Remotion.Linq.SqlBackend.SqlGeneration.MethodCallTransformers;
 using Remotion.Linq.SqlBackend.SqlPreparation;
-using Remotion.Linq.SqlBackend.SqlPreparation.ExpressionTransformers;
 using Remotion.Linq.SqlBackend.SqlPreparation.MethodCallTransformers;
 using Remotion.Linq.SqlBackend.SqlPreparation.ResultOperatorHandlers;
 using Remotion.Linq;
@@ -27,8 +20,8 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
     /// </summary>
     internal sealed class QueryExecutionContext
     {
-        private static readonly Lazy<QueryExecutionContext> msSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.Mssql), true);
-        private static readonly Lazy<QueryExecutionContext> localMsSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.LocalMsSql), true);
+        private static readonly Lazy<QueryExecutionContext> msSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.SqlServer), true);
+        private static readonly Lazy<QueryExecutionContext> localMsSqlContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.LocalSqlServer), true);
         private static readonly Lazy<QueryExecutionContext> oracleContext = new Lazy<QueryExecutionContext>(() => new QueryExecutionContext(DatabaseType.Oracle), true);
         private readonly IMethodCallTransformerProvider methodCallTransformerProvider;
         private readonly ResultOperatorHandlerRegistry resultOperatorHandlerRegistry;
@@ -39,8 +32,8 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
             switch (databaseType)
             {
                 case DatabaseType.Oracle:
-                case DatabaseType.Mssql:
-                case DatabaseType.LocalMsSql:
+                case DatabaseType.SqlServer:
+                case DatabaseType.LocalSqlServer:
                     break;
                 default:
                     throw ExceptionBuilder.SwitchClauseDefaultError(databaseType);
