@@ -79,9 +79,9 @@ namespace Jaltalia.Data.Server
 				return;
 
 			foreach (MetaColumn column in table.Columns)
-				if (column.LogChanges == LogChangesKind.Monitored &&
+				if (column.LogChanges == LogChangesKind.Never &&
 					column.PrimaryKeyIndex < 0)
-					column.LogChanges = LogChangesKind.Changes;
+					column.LogChanges = LogChangesKind.OnlyWhenChanged;
 		}
 
 		public static void LogChanges(UpdateDatabase changeSet, string userIdentifier)

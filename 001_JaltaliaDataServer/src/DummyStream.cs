@@ -59,7 +59,7 @@ namespace Jaltalia.Data.Server
           {
             sw = Stopwatch.StartNew();
           }
-          using (var xmlWriter = DataAccessContract.CreateXmlWriter(this, DataAccessXmlVersion.Current))
+          using (var xmlWriter = DataAccessContract.CreateXmlWriter(this, DataAccessXmlVersion.Default))
           {
             xmlWriter.WriteStartElement("root");
             try

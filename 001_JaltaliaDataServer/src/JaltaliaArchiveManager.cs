@@ -129,11 +129,11 @@ namespace Jaltalia.Data.Server
 			{
 				FileMask = fileMask,
 				SearchDirectory = GetFullFilePath(applicationName, archiveName, path, ArchiveAccessOption.Read),
-				Options = FileFindOptions.Files,
-				SortOrder = FileSortOrder.AscendingPath,
+				Options = FileFindOptions.AddDirectory,
+				SortOrder = FileSortOrder.Name,
 			};
 			if (recursive)
-				fileFinder.Options |= FileFindOptions.IncludeSubDirectories;
+				fileFinder.Options |= FileFindOptions.SearchSubdirectories;
 
 			fileFinder.Find();
 			// The selection is deferred, so file sizes and times are read when the caller

@@ -3,6 +3,7 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Data.Internal;
 using Jaltalia.Data.Server.Internal;
 using Jaltalia.Data.Server.Locking;
+using Jaltalia.Annotations;
 using Jaltalia.Diagnostics;
 using Jaltalia.Locking;
 using Jaltalia.ServiceModel;
@@ -42,8 +43,8 @@ namespace Jaltalia.Data.Server
 		private readonly MultipleStopwatch stopwatch = new MultipleStopwatch();
 
 		// all flags up to and including Nullable
-		private const DataTableConstraints allTableConstraints = DataTableConstraints.Nullable
-			| (DataTableConstraints.Nullable - 1);
+		private const DataTableConstraints allTableConstraints = DataTableConstraints.NullCheck
+			| (DataTableConstraints.NullCheck - 1);
 
 		protected abstract LockProviderBase LockProviderCore { get; }
 
@@ -376,12 +377,12 @@ namespace Jaltalia.Data.Server
 
 				// A table requested as updatable but with no readable columns is refused instead
 				// of being returned empty.
-				if (constraints.HasFlag(DataTableConstraints.Updatable) && result.Columns.Count == 0)
+				if (constraints.HasFlag(DataTableConstraints.RequiresData) && result.Columns.Count == 0)
 				{
 					throw new UnauthorizedAccessException(ServerErrors.UpdatesNotAllowed);
 				}
 
-				if (query.MetadataOption != MetadataOption.None)
+				if (query.MetadataOption != MetadataOption.ExcludeMetadata)
 				{
 					// DateTime columns are set to Unspecified so values are not shifted between
 					// time zones when the table is serialized to the client.
@@ -432,7 +433,7 @@ namespace Jaltalia.Data.Server
 			dataTable.ExtendedProperties["SchemaName"] = schemaName;
 			dataTable.ExtendedProperties["TableName"] = tableName;
 
-			if (constraints.HasFlag(DataTableConstraints.PrimaryKey) && TrySetPrimaryKey(dataTable, metaTable))
+			if (constraints.HasFlag(DataTableConstraints.PrimaryKeys) && TrySetPrimaryKey(dataTable, metaTable))
 			{
 				foreach (MetaColumn metaColumn in metaTable.Columns)
 				{
@@ -443,7 +444,7 @@ namespace Jaltalia.Data.Server
 						// A length is applied only where the column has none yet and metadata
 						// gives a positive one. If the existing data violates it, the
 						// ArgumentException is ignored and the column stays unlimited.
-						if (constraints.HasFlag(DataTableConstraints.MaxLength) && dataColumn.DataType == typeof(string) && dataColumn.MaxLength <= 0 && metaColumn.Length > 0)
+						if (constraints.HasFlag(DataTableConstraints.MaxLengths) && dataColumn.DataType == typeof(string) && dataColumn.MaxLength <= 0 && metaColumn.Length > 0)
 						{
 							try
 							{
@@ -457,7 +458,7 @@ namespace Jaltalia.Data.Server
 
 						// Default values come from metadata text. Values that do not convert to
 						// the column type are logged and skipped instead of failing the query.
-						if (constraints.HasFlag(DataTableConstraints.DefaultValue) && !metaColumn.DefaultValue.IsNullOrEmpty())
+						if (constraints.HasFlag(DataTableConstraints.DefaultValues) && !metaColumn.DefaultValue.IsNullOrEmpty())
 						{
 							try
 							{
@@ -475,7 +476,7 @@ namespace Jaltalia.Data.Server
 							}
 						}
 
-						if (constraints.HasFlag(DataTableConstraints.Nullable))
+						if (constraints.HasFlag(DataTableConstraints.NullCheck))
 						{
 							try
 							{
@@ -503,6 +504,10 @@ namespace Jaltalia.Data.Server
 				}
 			}
 		}
+
+		public object QueryScalar(string sqlCommand) => QueryScalar(sqlCommand, null, null);
+
+		public object QueryScalar(string sqlCommand, object[] sqlParameters) => QueryScalar(sqlCommand, sqlParameters, null);
 
 		public object QueryScalar(string sqlCommand, object[] sqlParameters, TimeSpan? commandTimeout)
 		{
@@ -970,7 +975,7 @@ namespace Jaltalia.Data.Server
 
 			// QueryOnly only prepares and logs the command here. No reader is opened and 0 is
 			// returned.
-			if (query.MetadataOption == MetadataOption.QueryOnly)
+			if (query.MetadataOption == MetadataOption.OnlyMetadata)
 			{
 				LogSql(nameof(QueryData), true);
 			}
@@ -997,7 +1002,7 @@ namespace Jaltalia.Data.Server
 				{
 					LogSql(nameof(QueryData), true);
 
-					if (query.MetadataOption == MetadataOption.Full || query.MetadataOption == MetadataOption.QueryOnly)
+					if (query.MetadataOption == MetadataOption.IncludeMetadata || query.MetadataOption == MetadataOption.OnlyMetadata)
 					{
 						using (var schemaTable = reader.GetSchemaTable())
 						{
@@ -1068,7 +1073,7 @@ namespace Jaltalia.Data.Server
 			BeforeQueryObject(query);
 
 			StartLogTimer(false);
-			bool shouldWriteMetaData = query.MetadataOption == MetadataOption.Full || query.MetadataOption == MetadataOption.QueryOnly;
+			bool shouldWriteMetaData = query.MetadataOption == MetadataOption.IncludeMetadata || query.MetadataOption == MetadataOption.OnlyMetadata;
 
 			// Metadata is resolved before the QueryOnly check, because the schema is written even
 			// when no data is read.
@@ -1078,7 +1083,7 @@ namespace Jaltalia.Data.Server
 				metaTable.WriteXml(writer);
 			}
 
-			if (query.MetadataOption == MetadataOption.QueryOnly)
+			if (query.MetadataOption == MetadataOption.OnlyMetadata)
 			{
 				return 0;
 			}

@@ -14,7 +14,7 @@ using LdapSearchResultCollection = System.DirectoryServices.SearchResultCollecti
 
 namespace Jaltalia.Data.Server
 {
-    [ DatabaseType(DatabaseType.LDAP) ]
+    [ DatabaseType(DatabaseType.Ldap) ]
     public sealed partial class JaltaliaLdapServer : IJaltaliaDbServer
     {
         private const string propertySeparator = ";";

@@ -4,7 +4,6 @@ namespace Jaltalia.Data.Server
 	using Jaltalia.Configuration.DataAccessServer;
 	using Jaltalia.Data.Server.Locking;
 	using Jaltalia.Extensions;
-	using Jaltalia.Extensions.StringExtensions;
 	using Jaltalia.Reflection;
 	using Jaltalia.ServiceModel;
 	using Oracle.ManagedDataAccess.Client;
@@ -410,14 +409,14 @@ namespace Jaltalia.Data.Server
 		protected override void SetSequenceNamesSql(string schemaName)
 		{
 			// The schema name is bound to :SEQUENCE_OWNER, not formatted into the SQL text.
-			SqlParser.PrepareCommand(GetSequenceNamesSql, CommandType.Text, schemaName);
+			SqlParser.PrepareCommand(GetSequenceNamesSql, CommandType.Text, new object[] { schemaName });
 		}
 
 		protected sealed override string GetSchemaNamesSql(SchemaKind schemaKind)
 		{
 			switch (schemaKind)
 			{
-				case SchemaKind.TableOrView: return extendedMetadata ? GetTableSchemaNamesSqlExtended : GetTableSchemaNamesSqlSimple;
+				case SchemaKind.Table: return extendedMetadata ? GetTableSchemaNamesSqlExtended : GetTableSchemaNamesSqlSimple;
 				case SchemaKind.Sequence: return GetSequenceSchemaNamesSql;
 				// Only the table/view and sequence schema kinds are supported.
 				default: throw new ArgumentOutOfRangeException("schemaKind");

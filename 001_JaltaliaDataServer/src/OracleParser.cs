@@ -17,8 +17,8 @@ namespace Jaltalia.Data.Server
     /// <para>Straight from BabelSqlWrapper.xml.</para>
     /// </remarks>
     public OracleParser()
-      : base(parameterIndicator: ':', parametersAreGlobal: false, attributeQuoteChar: "\"", attributeQuoteCharClose: "\"",
-                   logicalFalse: "if (sql%rowcount = 0) then", logicalFalseClose: "\r  end if;")
+      : base(parameterMarker: ':', markerInParameterName: false, quotePrefix: "\"", quoteSuffix: "\"",
+                   ifNoRowsAffectedStatementStart: "if (sql%rowcount = 0) then", ifNoRowsAffectedStatementEnd: "\r  end if;")
     {
     }
 
@@ -81,7 +81,7 @@ namespace Jaltalia.Data.Server
 
     internal sealed override void CreateSqlParameters(IList<object> sqlParameters)
     {
-      new SqlParameterCreator(this, sqlParameters, isOracle: true, addAllColumns: true).Execute();
+      new SqlParameterCreator(this, sqlParameters, forceUniqueParameterNames: true, areParameterNamesCaseSensitive: true).Execute();
     }
 
     protected sealed override void SetParameterValue(DbParameter parameter, object value)

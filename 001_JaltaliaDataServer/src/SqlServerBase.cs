@@ -564,7 +564,7 @@ namespace Jaltalia.Data.Server
       // Only domain-object and sequence schema kinds are supported; any other kind throws.
       switch (schemaKind)
       {
-        case SchemaKind.DomainObject:
+        case SchemaKind.Table:
           return TableSchemaNamesCommand;
 
         case SchemaKind.Sequence:

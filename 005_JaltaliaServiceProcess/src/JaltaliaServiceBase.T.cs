@@ -244,7 +244,7 @@ namespace Jaltalia.ServiceProcess
             var builder = new StringBuilder();
             // systemKind holds its default value until the worker thread has started, so mails
             // sent before that point use the default.
-            if (systemKind != SystemKind.Prod)
+            if (systemKind != SystemKind.Live)
             {
                 builder.Append(JaltaliaServiceBaseResources.TestSystemHint);
             }

@@ -50,11 +50,10 @@ namespace Jaltalia.Data.Server.ChangeDataCapture
                     var table = new CdcTable(logOnlyManualChanges);
                     schema.Add(tableName, table);
 
-                    // Key fields are always logged as KeyOnly; a monitor entry listed later for
-                    // the same field overrides this with Always.
+                    // Key fields are always logged, so that each log row names its record.
                     foreach (var primaryKeyFieldName in reader.GetString(IndexFieldsIndex).Split(','))
                     {
-                        table[primaryKeyFieldName] = LogChangesKind.KeyOnly;
+                        table[primaryKeyFieldName] = LogChangesKind.Always;
                     }
 
                     if (!reader.IsDBNull(MonitorFieldsIndex))

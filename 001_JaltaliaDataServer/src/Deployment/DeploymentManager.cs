@@ -63,7 +63,7 @@ namespace Jaltalia.Data.Server.Deployment
 
             // Uncompressed requests stream the file directly with a 64 KB buffer and shared read
             // access.
-            if (!options.HasFlag(StreamOptions.Compressed))
+            if (!options.HasFlag(StreamOptions.IsCompressed))
             {
                 return new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read, 0x10000);
             }

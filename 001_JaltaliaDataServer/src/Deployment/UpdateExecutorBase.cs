@@ -69,12 +69,12 @@ namespace Jaltalia.Data.Server.Deployment
                             value = a.metaLineItems[1] 
                         }).ToDictionary(item => item.key, item => item.value);
 
-                    if (metaValues.TryGetValue(nameof(NameResolver.LastChangeUser), out var lastChangeUser))
+                    if (metaValues.TryGetValue(nameof(FieldKind.LastChangeUser), out var lastChangeUser))
                     {
                         columns.Add(new UpdateMetaColumn(lastChangeUser, typeof(string), 150, FieldKind.LastChangeUser));
                     }
 
-                    if (metaValues.TryGetValue(nameof(NameResolver.LastChangeDate), out var lastChangeDate))
+                    if (metaValues.TryGetValue(nameof(FieldKind.LastChangeDate), out var lastChangeDate))
                     {
                         columns.Add(new UpdateMetaColumn(lastChangeDate, typeof(DateTime), 4, FieldKind.LastChangeDate));
                     }
@@ -163,7 +163,7 @@ namespace Jaltalia.Data.Server.Deployment
 
             var metaTable = new UpdateMetaTable(this.databaseName, file, conditionLiteralParts[0], valueLiteral);
             var table = new UpdateTable(metaTable.Identifier);
-            var update = table.AddObject(UpdateKind.Put);
+            var update = table.AddObject(UpdateKind.Update);
             var condition = update.AddColumn(conditionLiteralParts[0]);
 
             condition.Value = conditionLiteralParts[1];

@@ -1,4 +1,3 @@
-using Jaltalia.Ldap;
 using Jaltalia.Configuration.DataAccessServer;
 
 namespace Jaltalia.Security
