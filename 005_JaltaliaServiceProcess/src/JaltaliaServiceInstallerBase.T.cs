@@ -7,6 +7,7 @@ using System.ServiceProcess;
 using Jaltalia.Annotations;
 using Jaltalia.Configuration;
 using Jaltalia.Diagnostics;
+using JetBrains.Annotations;
 
 namespace Jaltalia.ServiceProcess
 {

@@ -5,6 +5,7 @@ using Jaltalia.Annotations;
 using Jaltalia.Configuration;
 using Jaltalia.Diagnostics;
 using Jaltalia.Serialization;
+using JetBrains.Annotations;
 
 namespace Jaltalia.ServiceProcess
 {
