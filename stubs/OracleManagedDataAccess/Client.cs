@@ -102,7 +102,7 @@ namespace Oracle.ManagedDataAccess.Client
     private sealed class CommandState { internal bool m_bServerExecutionComplete; }
   }
 
-  public sealed class OracleParameter : DbParameter, ICloneable
+  public sealed class OracleParameter : DbParameter, ICloneable, IDisposable
   {
     private OracleDbType? oracleDbType;
     private object? value;
@@ -124,6 +124,7 @@ namespace Oracle.ManagedDataAccess.Client
     public override object? Value { get => value; set => this.value = value; }
     public override void ResetDbType() => oracleDbType = null;
     public object Clone() => MemberwiseClone();
+    public void Dispose() => value = null;
 
     // The provider's type for a value whose type was not set.
     private static OracleDbType TypeOf(object? value)
