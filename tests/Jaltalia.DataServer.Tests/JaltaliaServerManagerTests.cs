@@ -1,0 +1,82 @@
+using System.ServiceModel;
+using System.Text;
+using System.Xml.Linq;
+using Jaltalia.Data.Interfaces;
+using Jaltalia.Data.Server;
+using Jaltalia.ServiceModel;
+using Xunit;
+
+namespace Jaltalia.DataServer.Tests
+{
+    public class JaltaliaServerManagerTests
+    {
+        private readonly JaltaliaServerManager manager = new JaltaliaServerManager();
+
+        public JaltaliaServerManagerTests()
+        {
+            // The archive path of App.config is relative.
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        [Fact]
+        public void QueryDummyDataStreamsTheRequestedRows()
+        {
+            using (var stream = manager.QueryDummyData("user", "TestApp", 3))
+            {
+                var root = XDocument.Load(stream).Root;
+                Assert.Equal(3, root.Descendants().Count(element => element.Elements().Count() == 20));
+            }
+        }
+
+        [Fact]
+        public void GetSystemKindReturnsTheConfiguredKind()
+        {
+            Assert.Equal(SystemKind.Test, manager.GetSystemKind("user", "TestApp"));
+        }
+
+        [Fact]
+        public void ArchiveFilesCanBeUploadedListedReadAndDeleted()
+        {
+            var content = Encoding.UTF8.GetBytes("archived text");
+            manager.ArchiveUploadStream(new UploadArchiveFileRequest { UserIdentifier = "user", ApplicationName = "TestApp", ArchiveName = "Docs", FilePath = "sub/a.txt", Content = new MemoryStream(content) });
+
+            Assert.Equal(content.Length, manager.ArchiveGetFileInfo("user", "TestApp", "Docs", "sub/a.txt").FileSize);
+            Assert.Contains(manager.ArchiveListFiles("user", "TestApp", "Docs", string.Empty, "*.txt", true), info => info.FilePath.EndsWith("a.txt", StringComparison.Ordinal));
+            using (var reader = new StreamReader(manager.ArchiveDownloadStream("user", "ReaderApp", "Docs", "sub/a.txt")))
+            {
+                Assert.Equal("archived text", reader.ReadToEnd());
+            }
+
+            manager.ArchiveDeleteFile("user", "TestApp", "Docs", "sub/a.txt");
+            Assert.Null(manager.ArchiveGetFileInfo("user", "TestApp", "Docs", "sub/a.txt"));
+        }
+
+        [Theory]
+        [InlineData("ReaderApp", "b.txt")]
+        [InlineData("TestApp", "../outside.txt")]
+        [InlineData("OtherApp", "b.txt")]
+        public void RefusedArchiveWritesBecomeFaults(string applicationName, string filePath)
+        {
+            Assert.Throws<FaultException<FaultDetail>>(() => manager.ArchiveUploadStream(new UploadArchiveFileRequest { UserIdentifier = "user", ApplicationName = applicationName, ArchiveName = "Docs", FilePath = filePath, Content = new MemoryStream(new byte[1]) }));
+            Assert.False(File.Exists(Path.Combine("TestArchive", filePath)));
+        }
+
+        [Fact]
+        public void UnknownDatabaseBecomesAFault()
+        {
+            Assert.Throws<FaultException<FaultDetail>>(() => manager.GetDbNow("user", "TestApp", "NoSuchDatabase"));
+        }
+
+        [Fact]
+        public void UnreachableOracleServerBecomesAFault()
+        {
+            Assert.Throws<FaultException<FaultDetail>>(() => manager.QueryScalar("user", "TestApp", "Ora", "select 1 from dual", null, null, "c1"));
+        }
+
+        [Fact]
+        public void CancelOfNothingRunningDoesNotThrow()
+        {
+            manager.Cancel("user", "TestApp", "unknown");
+        }
+    }
+}
