@@ -22,9 +22,11 @@ namespace Jaltalia.DataServer.Tests
         public void QueryDummyDataStreamsTheRequestedRows()
         {
             using (var stream = manager.QueryDummyData("user", "TestApp", 3))
+            using (var reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Default))
             {
-                var root = XDocument.Load(stream).Root;
-                Assert.Equal(3, root.Descendants().Count(element => element.Elements().Count() == 20));
+                var rows = XDocument.Load(reader).Root.Descendants("Row").ToList();
+                Assert.Equal(3, rows.Count);
+                Assert.All(rows, row => Assert.Equal(20, row.Attributes().Count()));
             }
         }
 
