@@ -375,8 +375,8 @@ namespace Jaltalia.Data.Server
 						"Adapter.Fill");
 				}
 
-				// A table requested as updatable but with no readable columns is refused instead
-				// of being returned empty.
+				// A table that must carry data but has no readable columns is refused instead of
+				// being returned empty.
 				if (constraints.HasFlag(DataTableConstraints.RequiresData) && result.Columns.Count == 0)
 				{
 					throw new UnauthorizedAccessException(ServerErrors.UpdatesNotAllowed);
