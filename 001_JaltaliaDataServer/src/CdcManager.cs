@@ -73,8 +73,8 @@ namespace Jaltalia.Data.Server
 			if (!isEnabled)
 				return;
 
-			// A provider that revises the table alone takes over. Otherwise non-key monitored
-			// columns fall back to logging changes.
+			// A provider that revises the table alone takes over. Otherwise non-key columns that
+			// are not logged fall back to logging changes.
 			if (providers.Any(provider => provider.TryReviseMetaTable(table)))
 				return;
 

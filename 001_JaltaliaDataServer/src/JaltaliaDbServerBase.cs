@@ -973,7 +973,7 @@ namespace Jaltalia.Data.Server
 
 			int recordCount = 0;
 
-			// QueryOnly only prepares and logs the command here. No reader is opened and 0 is
+			// OnlyMetadata only prepares and logs the command here. No reader is opened and 0 is
 			// returned.
 			if (query.MetadataOption == MetadataOption.OnlyMetadata)
 			{
@@ -1075,7 +1075,7 @@ namespace Jaltalia.Data.Server
 			StartLogTimer(false);
 			bool shouldWriteMetaData = query.MetadataOption == MetadataOption.IncludeMetadata || query.MetadataOption == MetadataOption.OnlyMetadata;
 
-			// Metadata is resolved before the QueryOnly check, because the schema is written even
+			// Metadata is resolved before the OnlyMetadata check, because the schema is written even
 			// when no data is read.
 			MetaTable metaTable = dataDictionary.GetMetaTable(query, applicationName, this);
 			if (shouldWriteMetaData)

@@ -561,7 +561,7 @@ namespace Jaltalia.Data.Server
     /// <returns>Der SQL-Befehl.</returns>
     protected sealed override String GetSchemaNamesSql(SchemaKind schemaKind)
     {
-      // Only domain-object and sequence schema kinds are supported; any other kind throws.
+      // Only table and sequence schema kinds are supported; any other kind throws.
       switch (schemaKind)
       {
         case SchemaKind.Table:
