@@ -54,12 +54,12 @@ namespace Jaltalia.Messaging
 					catch (OperationCanceledException e) when (wrapper.CancellationToken != CancellationToken.None && wrapper.CancellationToken == e.CancellationToken)
 					{
 						methodLogger.LogError(e, "Canceled");
-						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, metadata?.CancellationId), checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(new JaltaliaOperationCanceledException(e, metadata?.CancellationId), fillRemoteStackTrace: true);
 					}
 					catch (Exception e)
 					{
 						methodLogger.LogError(e);
-						throw ExceptionConverter.GetFaultException(e, checkForFatalException: true);
+						throw ExceptionConverter.GetFaultException(e, fillRemoteStackTrace: true);
 					}
 				}
 			}
@@ -88,7 +88,7 @@ namespace Jaltalia.Messaging
 				/* KA0027 */
 				reply.Validate();
 
-				return executionInfo.MethodLogger?.LogResult(reply) ?? reply;
+				return executionInfo.MethodLogger is { } methodLogger ? methodLogger.LogResult(reply) : reply;
 			}
 		}
 

@@ -1,3 +1,12 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Security.Cryptography.X509Certificates;
+using System.IdentityModel.Claims;
+using System.ServiceModel;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Diagnostics;
+using Jaltalia.Messaging;
+using Jaltalia.Security.Internal;
+
 namespace Jaltalia.Security;
 
 public sealed partial class ClientIdentity

@@ -1,3 +1,5 @@
+using System.Data;
+using Jaltalia.Data;
 using System.Collections.Concurrent;
 
 namespace Jaltalia.Security.Internal;

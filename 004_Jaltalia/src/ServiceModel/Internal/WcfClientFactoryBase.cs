@@ -1,3 +1,12 @@
+using System.ServiceModel;
+using System.Security.Cryptography.X509Certificates;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using SecurityMode = System.ServiceModel.SecurityMode;
+using Jaltalia.Collections.Concurrent;
+using Jaltalia.Diagnostics;
+using Jaltalia.Messaging.Internal;
+
 namespace Jaltalia.ServiceModel.Internal;
 
 // Address CA1063 and CA2213: WCF manager will be disposed by WCF manager factory
@@ -5,7 +14,7 @@ namespace Jaltalia.ServiceModel.Internal;
 internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFactory<TServerInterface>
     where TServerInterface : class
 {
-    private static readonly JaltaliaLog logger = new JaltaliaLog(typeof(WcfClientFactoryBase<TServerInterface>).GetTypeName(simplify: true));
+    private static readonly JaltaliaLog logger = new JaltaliaLog(typeof(WcfClientFactoryBase<TServerInterface>).GetTypeName(addNamespace: false, addGenericParameters: true));
 
     private readonly CacheDictionary<IWcfEndpoint<Binding, EndpointAddress>, ChannelFactory<TServerInterface>> wcfFactories = [];
     private readonly EndpointSelector endpointSelector;
@@ -50,7 +59,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
                 }
 
                 // If the session is stateful (or one specific endpoint is requested), selecting the next available endpoint does not make sense
-                if (sessionToken.IsFixed)
+                if (sessionToken.EndpointId.HasValue)
                 {
                     throw;
                 }
@@ -72,7 +81,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
     {
         return new WcfClient<TServerInterface>(
             endpoint: endpoint,
-            wcfFactory: wcfFactories.GetValue(endpoint, CreateFactory)
+            factory: wcfFactories.GetValue(endpoint, CreateFactory)
             );
     }
 
@@ -91,7 +100,7 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
         {
             // Message-level credentials need a client certificate; bindings with other security
             // modes leave the factory credentials unchanged.
-            factory.Credentials.ClientCertificate.Certificate = CertificateSelector.SelectClientCertificate(isUnitTestRunning: true);
+            factory.Credentials.ClientCertificate.Certificate = CertificateSelector.SelectClientCertificate(mustBeIssuedByJaltalia: !EnvironmentHelper.IsUnitTestRunning);
         }
 
         // Revocation of the service certificate is never checked, so a revoked server certificate
