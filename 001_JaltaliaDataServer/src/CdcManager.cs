@@ -73,15 +73,15 @@ namespace Jaltalia.Data.Server
 			if (!isEnabled)
 				return;
 
-			// A provider that revises the table alone takes over. Otherwise non-key monitored
-			// columns fall back to logging changes.
+			// A provider that revises the table alone takes over. Otherwise non-key columns that
+			// are not logged fall back to logging changes.
 			if (providers.Any(provider => provider.TryReviseMetaTable(table)))
 				return;
 
 			foreach (MetaColumn column in table.Columns)
-				if (column.LogChanges == LogChangesKind.Monitored &&
+				if (column.LogChanges == LogChangesKind.Never &&
 					column.PrimaryKeyIndex < 0)
-					column.LogChanges = LogChangesKind.Changes;
+					column.LogChanges = LogChangesKind.OnlyWhenChanged;
 		}
 
 		public static void LogChanges(UpdateDatabase changeSet, string userIdentifier)

@@ -561,10 +561,10 @@ namespace Jaltalia.Data.Server
     /// <returns>Der SQL-Befehl.</returns>
     protected sealed override String GetSchemaNamesSql(SchemaKind schemaKind)
     {
-      // Only domain-object and sequence schema kinds are supported; any other kind throws.
+      // Only table and sequence schema kinds are supported; any other kind throws.
       switch (schemaKind)
       {
-        case SchemaKind.DomainObject:
+        case SchemaKind.Table:
           return TableSchemaNamesCommand;
 
         case SchemaKind.Sequence:
