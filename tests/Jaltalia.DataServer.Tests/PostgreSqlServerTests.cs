@@ -1,5 +1,6 @@
 using System.Data;
 using System.ServiceModel;
+using System.Xml.Linq;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Data.Server;
 using Jaltalia.Locking;
@@ -48,11 +49,17 @@ namespace Jaltalia.DataServer.Tests
         }
 
         [Fact]
-        public void SqlServerDialectIsAdapted()
+        public void QueryObjectsStreamsTheLiveRowsOfATable()
         {
-            var table = manager.QueryData("user", App, Db, "select top (2) [c].[name], isnull([c].[city], 'x') as city from [sales].[customer] [c] with (nolock) where [c].[id] <= 3 order by [c].[id] desc", 10, null, null);
+            var query = new QueryObjectsParameter { DatabaseName = Db, SchemaName = "sales", TableName = "orders" };
+            query.Add("customer_id", 1L);
 
-            Assert.Equal(new object[] { "Probe SA", "Beispiel GmbH" }, table.Rows.Cast<DataRow>().Select(row => row["name"]).ToArray());
+            using (var stream = manager.QueryObjects("user", App, new[] { query }, null, DataAccessXmlVersion.Default))
+            using (var reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Default))
+            {
+                var rows = XDocument.Load(reader).Root.Descendants().Where(element => element.Attribute("amount") != null).ToList();
+                Assert.Equal(new[] { "10", "11" }, rows.Select(row => row.Attribute("id").Value));
+            }
         }
 
         [Fact]
@@ -167,6 +174,18 @@ namespace Jaltalia.DataServer.Tests
             manager.ReleaseLocks("anna", App, "session-a", new[] { key });
             Assert.Null(manager.TryAcquireLocks("bert", App, "session-b", TimeSpan.FromMinutes(5), new[] { key }));
             manager.ReleaseLocks("bert", App, "session-b", null);
+        }
+
+        [Fact]
+        public void CancelStopsARunningQuery()
+        {
+            var query = Task.Run(() => manager.QueryScalar("user", App, Db, "select pg_sleep(30)", null, null, "cancel-1"));
+            Thread.Sleep(1000);
+
+            manager.Cancel("user", App, "cancel-1");
+
+            var error = Assert.Throws<AggregateException>(() => query.Wait(TimeSpan.FromSeconds(10)));
+            Assert.IsType<FaultException<FaultDetail>>(error.InnerException);
         }
 
         [Fact]
