@@ -103,6 +103,16 @@ namespace Jaltalia.Office.Excel
 			this.WorkbookPart.WorkbookStylesPart.Stylesheet = this.StyleSheet.StyleSheet;
 		}
 
+		/// <summary>
+		/// Adds a sheet with the given name after the existing ones.
+		/// </summary>
+		public ExcelSheetWriter AddSheet([Localizable(true)] string name)
+		{
+			var sheet = new ExcelSheetWriter(this, name);
+			sheetList.Add(sheet);
+			return sheet;
+		}
+
 		public void Save()
 		{
 			WorkbookPart.Workbook.Save();

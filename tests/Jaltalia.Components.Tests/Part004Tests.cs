@@ -1,0 +1,143 @@
+using System.Runtime.Serialization;
+using DocumentFormat.OpenXml.Packaging;
+using Jaltalia.Message;
+using Jaltalia.Messaging;
+using Jaltalia.Mocks.Workflow;
+using Jaltalia.Office.Excel;
+using Jaltalia.Office.Word;
+using Jaltalia.Workflow;
+using Jaltalia.Workflow.StateMachines;
+using Xunit;
+
+namespace Jaltalia.Components.Tests;
+
+[DataContract(Namespace = "http://tests.example/Part004")]
+public sealed class GreetRequest : RequestBase<GreetRequest, string>
+{
+    [DataMember]
+    public string Name { get; set; } = string.Empty;
+}
+
+public sealed class GreetServlet : IServlet<GreetRequest, string>
+{
+    public ServletResponsibility CanHandle(GreetRequest request) => ServletResponsibility.IsResponsible;
+
+    public string Execute(GreetRequest request) => "Hello " + request.Name;
+}
+
+public enum DocumentState { Draft, Review, Published }
+
+public enum DocumentEvent { Submit, Approve }
+
+public sealed class DocumentMachine : StateMachineBase<DocumentState, DocumentEvent>
+{
+    public DocumentMachine()
+    {
+        AddInitialStep(DocumentState.Draft);
+        AddDefaultStep(DocumentState.Review);
+        AddFinalStep(DocumentState.Published);
+        AddDefaultTransition(DocumentState.Draft, DocumentEvent.Submit, DocumentState.Review);
+        AddDefaultTransition(DocumentState.Review, DocumentEvent.Approve, DocumentState.Published);
+    }
+}
+
+public sealed class Article
+{
+    public string Title { get; set; } = string.Empty;
+    public int Pages { get; set; }
+    public decimal Price { get; set; }
+}
+
+/// <summary>Part 004: local request dispatch, workflow, Excel, Word and messages.</summary>
+public class Part004Tests
+{
+    [Fact]
+    public void Request_runs_locally_on_its_servlet()
+    {
+        Assert.Equal("Hello Ada", new GreetRequest { Name = "Ada" }.ExecuteSync());
+    }
+
+    [Fact]
+    public void State_machine_moves_through_its_events_and_finishes()
+    {
+        var instance = new StateMachineInstanceMock(4711, typeof(DocumentMachine).AssemblyQualifiedName!);
+
+        var reply = instance.FireEvent(DocumentEvent.Submit);
+        Assert.Equal(DocumentState.Draft, reply.StateBefore);
+        Assert.Equal(DocumentState.Review, reply.StateAfter);
+        Assert.False(instance.TryFireEvent(DocumentEvent.Submit));
+
+        instance.FireEvent(DocumentEvent.Approve);
+        Assert.Equal(nameof(DocumentState.Published), instance.CurrentStateName);
+        Assert.Equal(ExecutionState.Finished, instance.ExecutionState);
+        Assert.Equal(new[] { "Review", "Published" }, instance.History.Select(entry => entry.StateName));
+        Assert.Throws<WorkflowException>(() => instance.FireEvent(DocumentEvent.Approve));
+    }
+
+    [Fact]
+    public void State_machine_validator_accepts_a_sound_machine()
+    {
+        StateMachineValidator.Validate(new DocumentMachine());
+    }
+
+    [Fact]
+    public void Xlsx_is_written_read_back_and_imported()
+    {
+        using var stream = new MemoryStream();
+        using (var writer = new ExcelFileWriter(stream))
+        {
+            var sheet = writer.AddSheet("Articles");
+            sheet[0][0].SetValue("Title");
+            sheet[0][1].SetValue("Pages");
+            sheet[0][2].SetValue("Price");
+            sheet[1][0].SetValue("Manual");
+            sheet[1][1].SetValue(12);
+            sheet[1][2].SetValue(9.5m);
+            writer.Save();
+        }
+
+        stream.Position = 0;
+        using (var reader = new ExcelFileReader(stream))
+        {
+            var row = reader["Articles"].Rows.Skip(1).First();
+            Assert.Equal("Manual", row.Cells[0].GetValue<string>());
+            Assert.Equal(12, row.Cells[1].GetValue<int>());
+        }
+
+        stream.Position = 0;
+        var articles = new ExcelImport(new ExcelImportParameters { Stream = stream }).ReadRows<Article>().ToList();
+        var article = Assert.Single(articles);
+        Assert.Equal("Manual", article.Title);
+        Assert.Equal(12, article.Pages);
+        Assert.Equal(9.5m, article.Price);
+    }
+
+    [Fact]
+    public void Docx_is_written_with_its_paragraphs()
+    {
+        var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+        try
+        {
+            using (var writer = new WordFileWriter(filename))
+            {
+                writer.AddParagraph(new WordParagraph("First line\nSecond line"));
+            }
+
+            using var document = WordprocessingDocument.Open(filename, false);
+            Assert.Equal("First lineSecond line", document.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            File.Delete(filename);
+        }
+    }
+
+    [Fact]
+    public void Default_message_provider_answers_with_the_default_button()
+    {
+        MessageManager.Initialize();
+
+        Assert.Equal(JaltaliaDialogResult.No, MessageManager.Show("Continue?", "Question", JaltaliaMessageButtons.YesNo, JaltaliaMessageIcon.Question, JaltaliaMessageDefaultButton.Button2));
+        Assert.Throws<InvalidOperationException>(() => MessageManager.CheckInitialized(true));
+    }
+}
