@@ -273,14 +273,14 @@ public sealed partial class JaltaliaConnection : WcfConnectionBase<IJaltaliaServ
     {
         // The stream is disposed as soon as the callback returns. The callback must finish reading
         // before then and must not keep the stream.
-        using var stream = server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Latest);
+        using var stream = server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Default);
         readerCallback(stream);
     }
 
     private Stream QueryDataStreamedCore(IJaltaliaServerManager server, QueryDataParameter[] queries)
     {
         // The returned stream is not disposed here. Disposing it is up to the caller.
-        return server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Latest);
+        return server.QueryDataStreamed(UserPrincipalNameWithHost, ApplicationName, queries, cancellationId, DataAccessXmlVersion.Default);
     }
 
     /// <remarks>
@@ -893,7 +893,7 @@ public sealed partial class JaltaliaConnection : WcfConnectionBase<IJaltaliaServ
     /// <summary>
     /// Same availability tracking as above, for calls that return a value.
     /// </summary>
-    internal override TResult Invoke<TResult>(Func<IJaltaliaServerManager, RequestExecutionInfo, TResult> callback, IMethodLogger methodLogger, WcfSessionToken sessionToken, RequestExecutionInfo executionInfo)
+    internal override TResult Invoke<TResult>(Func<IJaltaliaServerManager, RequestExecutionInfo, TResult> callback, IMethodLogger methodLogger, WcfSessionToken sessionToken, RequestExecutionInfo executionInfo = null)
     {
         try
         {

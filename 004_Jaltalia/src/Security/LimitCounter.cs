@@ -1,3 +1,9 @@
+using System.Collections.Concurrent;
+using System.Diagnostics.CodeAnalysis;
+using System.ServiceModel;
+using Jaltalia.Diagnostics;
+using Jaltalia.Mail;
+
 namespace Jaltalia.Security;
 
 public sealed class LimitCounter

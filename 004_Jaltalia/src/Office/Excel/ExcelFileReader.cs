@@ -172,7 +172,7 @@ namespace Jaltalia.Office.Excel
 				.ToDictionary(nf => (int)nf.NumberFormatId.Value, nf => (IExcelNumberFormatter)new ExcelNumberFormatter(nf.FormatCode));
 		}
 
-		internal IExcelNumberFormatter GetNumberFormatterByStyleIndex(UInt32Value styleIndex)
+		internal IExcelNumberFormatter GetNumberFormatterByStyleIndex(DocumentFormat.OpenXml.UInt32Value styleIndex)
 		{
 			if (styleIndex == null)
 			{

@@ -5,23 +5,13 @@ using System.Linq;
 
 namespace Jaltalia.Office.Word.Internal
 {
+    using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
     /// <summary>
     /// Converts between plain strings and the Text and Break children of a run, with each newline
     /// in the string becoming a Break.
     /// </summary>
-    internal static class WordStringSplitter
+    internal static partial class WordStringSplitter
     {
-        internal static string GetString(Run run)
-        {
-            // Reads only the first Text element, so text written after a Break by SetString is not
-            // returned here.
-            var text = run.Descendants<Text>().FirstOrDefault();
-            if (text is null)
-                return null;
-
-            return text.Text;
-        }
-
         /// <summary>
         /// Appends to the run without clearing it, so calling this twice on the same run leaves
         /// both texts in it.
