@@ -37,3 +37,6 @@ create table it.objectlocks (
 
 insert into sales.customer (id, name, city) values (1, 'Muster AG', 'Bern'), (2, 'Beispiel GmbH', 'Basel'), (3, 'Probe SA', 'Genf');
 insert into sales.orders (id, customer_id, amount, quantity) values (10, 1, 120.50, 3), (11, 1, 80, 1), (12, 2, 15.25, 5);
+
+create function sales.order_total(customer bigint, out total numeric, out order_count bigint) language sql stable as
+  'select coalesce(sum(amount), 0), count(*) from sales.orders where customer_id = customer and deleted_ = 0';

@@ -69,6 +69,14 @@ namespace Jaltalia.DataServer.Tests
         }
 
         [Fact]
+        public void ExecuteProcedureReturnsTheOutputParameters()
+        {
+            var result = manager.ExecuteProcedure("user", App, Db, "sales.order_total", new object[] { 1L }, null, null);
+
+            Assert.Equal((200.50m, 2L), ((decimal)result["total"], (long)result["order_count"]));
+        }
+
+        [Fact]
         public void UpdateDataInsertsUpdatesAndDeletes()
         {
             long id = NewId();
