@@ -26,7 +26,7 @@ namespace Jaltalia.Data.Server
 
         /// <summary>
         /// The columns of a table or view in the layout of <see cref="Internal.MetaField"/>: types as .NET type
-        /// names, defaults without their casts (none for date and binary columns), the place in the primary key
+        /// names, lengths in characters or decimal digits, defaults without their casts (none for date and binary columns), the place in the primary key
         /// (else in the first unique key), identity and generated columns outside the key as calculated. {0} takes
         /// the COMMENTS column for extended metadata.
         /// </summary>
@@ -46,7 +46,8 @@ namespace Jaltalia.Data.Server
             "\r\n    else 'System.String' end as DATA_TYPE," +
             "\r\n  case when c.data_type = 'bytea' or c.data_type like 'date%' or c.data_type like 'time%' or c.column_default like 'nextval(%' then null" +
             "\r\n    else regexp_replace(c.column_default, '::[a-z ]+$', '') end as DATA_DEFAULT," +
-            "\r\n  cast(coalesce(c.character_maximum_length, c.numeric_precision, case when c.data_type in ('text', 'bytea') then -1 end) as int) as DATA_LENGTH," +
+            "\r\n  cast(coalesce(c.character_maximum_length, case c.data_type when 'smallint' then 5 when 'integer' then 10 when 'bigint' then 19" +
+            "\r\n    when 'text' then -1 when 'bytea' then -1 else c.numeric_precision end) as int) as DATA_LENGTH," +
             "\r\n  case c.is_nullable when 'YES' then 'Y' else 'N' end as NULLABLE," +
             "\r\n  cast(coalesce(k.key_index, -1) as int) as KEY_INDEX," +
             "\r\n  cast(coalesce(c.numeric_scale, 0) as int) as DATA_SCALE,{0}" +

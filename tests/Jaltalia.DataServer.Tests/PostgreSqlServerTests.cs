@@ -148,6 +148,7 @@ namespace Jaltalia.DataServer.Tests
 
             Assert.Equal(new[] { first + 1, first + 2, first + 3 }, next);
             Assert.Contains("order_seq", manager.GetSequenceNames("user", App, Db, "sales", true));
+            Assert.Equal(new[] { "sales" }, manager.GetSchemaNames("user", App, Db, SchemaKind.Sequence, true));
         }
 
         [Fact]
@@ -166,6 +167,7 @@ namespace Jaltalia.DataServer.Tests
             Assert.True(table["row_no"].IsCalculated);
             Assert.Equal("deleted_", table.PseudoDeleteColumn.Name);
             Assert.Contains("orders", manager.GetTableNames("user", App, Db, "sales", true));
+            Assert.Equal(new[] { "it", "sales" }, manager.GetSchemaNames("user", App, Db, SchemaKind.Table, true));
         }
 
         [Fact]
