@@ -115,6 +115,13 @@ namespace Jaltalia.Data.Server
             }
         }
 
+        /// <summary>An empty text comes back as null, as SQL Server's servers give it.</summary>
+        protected override object ReviseScalarValue(object value)
+        {
+            value = base.ReviseScalarValue(value);
+            return value is string { Length: 0 } ? null : value;
+        }
+
         protected override bool WasProcedureChanged(Exception exception) => (exception as PostgresException)?.SqlState == UndefinedFunction;
 
         protected override void BeforeExecuteCommand(DbCommand command)
