@@ -16,6 +16,38 @@ public sealed class LimitCounter
     private readonly bool shouldCreateExtendedErrorMessage;
     private readonly ConcurrentDictionary<string, CounterEntry> counters;
 
+    /// <summary>
+    /// Allows <paramref name="maximumPerInterval"/> calls per key and interval; with a mail recipient the first
+    /// call over the limit in an interval is reported by mail.
+    /// </summary>
+    public LimitCounter(string name, TimeSpan interval, long maximumPerInterval, string? errorMailerFrom = null, string? errorMailerTo = null, bool shouldCreateExtendedErrorMessage = false)
+    {
+        this.name = name;
+        this.interval = interval;
+        this.maximumPerInterval = maximumPerInterval;
+        this.errorMailerFrom = errorMailerFrom;
+        this.errorMailerTo = errorMailerTo;
+        this.shouldCreateExtendedErrorMessage = shouldCreateExtendedErrorMessage;
+        counters = new ConcurrentDictionary<string, CounterEntry>();
+    }
+
+    /// <summary>
+    /// Counts one call for the key; a call over the limit throws <see cref="QuotaExceededException"/>.
+    /// </summary>
+    public void Increment(string counterKey)
+    {
+        var counter = GetCounter(counterKey);
+        try
+        {
+            counter.Increment(this, counterKey);
+        }
+        catch (QuotaExceededException exception) when (!string.IsNullOrEmpty(errorMailerTo) && counter.Count == maximumPerInterval + 1)
+        {
+            SendErrorMail(exception);
+            throw;
+        }
+    }
+
     public void Reset() => counters.Clear();
 
     private CounterEntry GetCounter(string counterKey)
