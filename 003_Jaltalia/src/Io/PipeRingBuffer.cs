@@ -14,6 +14,10 @@ internal sealed class PipeRingBuffer : IDisposable
 	int readPointer;
 	int writePointer;
 	bool isDisposed;
+	long writeCount;
+
+	/// <summary>Milliseconds without any write after which a writer counts as stalled.</summary>
+	const int StallTimeout = 1000;
 
 	public PipeRingBuffer(int bufferSize)
 	{
@@ -127,6 +131,7 @@ internal sealed class PipeRingBuffer : IDisposable
 					return 0;
 
 				count = Math.Min(count, BufferSize - fillState);
+				writeCount++;
 				writePointer = (writePointer + count) % BufferSize;
 				fillState += count;
 				return count;
@@ -139,19 +144,21 @@ internal sealed class PipeRingBuffer : IDisposable
 	}
 
 	/// <summary>
-	/// Waits up to <see cref="WriteTimeout"/> for the writer to complete, as long as it can still make
-	/// progress (a full buffer that nobody reads any more never drains); true when writing is done.
+	/// Waits for the writer to complete while it still makes progress: the wait ends when writing is
+	/// done, the buffer is full (nobody reads it any more), nothing was written for
+	/// <see cref="StallTimeout"/> or <see cref="WriteTimeout"/> has passed. True when writing is done.
 	/// </summary>
 	public bool TryWaitForWriteCompleted()
 	{
 		lock (syncRoot)
 		{
-			try
+			var stopwatch = Stopwatch.StartNew();
+			while (!IsWriteDone && !IsReadCanceled && !isDisposed && fillState < BufferSize)
 			{
-				WaitWhile(() => !IsWriteDone && !IsReadCanceled && !isDisposed && fillState < BufferSize, WriteTimeout);
-			}
-			catch (TimeoutException)
-			{
+				var written = writeCount;
+				var remaining = WriteTimeout == Timeout.Infinite ? StallTimeout : Math.Min(StallTimeout, WriteTimeout - (int)stopwatch.ElapsedMilliseconds);
+				if (remaining <= 0 || !Monitor.Wait(syncRoot, remaining) && written == writeCount)
+					break;
 			}
 
 			return IsWriteDone;
