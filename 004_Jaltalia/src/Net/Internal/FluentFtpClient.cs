@@ -93,7 +93,15 @@ internal sealed class FluentFtpClient : FtpChannelBase, IFtpClient
             _ => FtpObjectType.File,
         })).ToList();
 
-    public void GotoParentDirectory() => client.SetWorkingDirectory("..");
+    /// <summary>
+    /// Goes up by path, since FluentFTP rejects ".." as path traversal.
+    /// </summary>
+    public void GotoParentDirectory()
+    {
+        var current = client.GetWorkingDirectory().TrimEnd('/');
+        var index = current.LastIndexOf('/');
+        client.SetWorkingDirectory(index > 0 ? current.Substring(0, index) : "/");
+    }
 
     public Stream OpenRead(string path) => client.OpenRead(path, FluentFTP.FtpDataType.Binary, 0, true);
 
