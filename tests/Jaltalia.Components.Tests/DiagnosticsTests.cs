@@ -8,6 +8,7 @@ using Xunit;
 namespace Jaltalia.Components.Tests;
 
 /// <summary>Logging, configuration sections, environment info and resources.</summary>
+[Collection("Log")]
 public class DiagnosticsTests
 {
     [Fact]

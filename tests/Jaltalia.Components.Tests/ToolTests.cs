@@ -8,6 +8,7 @@ using Xunit;
 namespace Jaltalia.Components.Tests;
 
 /// <summary>Method logging with performance counters, external processes and Graphviz output.</summary>
+[Collection("Log")]
 public class ToolTests
 {
     [JaltaliaPerformanceCategory("Jaltalia Components Tests")]
