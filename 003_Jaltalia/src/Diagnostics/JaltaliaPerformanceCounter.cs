@@ -57,7 +57,7 @@ namespace Jaltalia.Diagnostics
 
                 return new PerformanceCounter(category.CategoryName, counterName, instanceName, false);
             }
-            catch (Exception exception) when (exception is InvalidOperationException || exception is UnauthorizedAccessException || exception is System.ComponentModel.Win32Exception || exception is PlatformNotSupportedException)
+            catch (Exception exception) when (exception is InvalidOperationException || exception is UnauthorizedAccessException || exception is System.ComponentModel.Win32Exception || exception is System.Security.SecurityException || exception is PlatformNotSupportedException)
             {
                 logger.Warn($"Performance counter {category.CategoryName}/{counterName} is not available", exception);
                 return null;
