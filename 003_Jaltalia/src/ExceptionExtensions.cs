@@ -62,7 +62,7 @@ namespace Jaltalia
 		/// Caller types are merged with the defaults, never replacing them; null keeps only the
 		/// defaults. The predicate is replaced on every call.
 		/// </summary>
-		public static void Initialize (Type[] userCausedExceptionTypes, Func<Exception, bool> isUserCausedException)
+		public static void Initialize (Type[] userCausedExceptionTypes = null, Func<Exception, bool> isUserCausedException = null)
 		{
 			ExceptionExtensions.userCausedExceptionTypes =
 				userCausedExceptionTypes == null
