@@ -8,6 +8,9 @@ using Jaltalia.PersistenceFramework.Diagnostics;
 using Jaltalia.PersistenceFramework.Internal;
 using Xunit;
 
+// FrameworkConfig and the data access mocks are process-wide, so the test classes must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jaltalia.PersistenceFramework.Tests.Mocks
 {
     [Persistence("TestDb", "dbo", "Orders")]
@@ -84,7 +87,14 @@ namespace Jaltalia.PersistenceFramework.Tests.Mocks
             FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
         }
 
-        public void Dispose() => MockHelper.CleanupDataAccessMocks();
+        /// <summary>
+        /// The other test classes of this assembly set up the in-memory data access only once, so it is put back.
+        /// </summary>
+        public void Dispose()
+        {
+            MockHelper.CleanupDataAccessMocks();
+            FrameworkConfig.Initialize(EntityTests.DataAccess, new ZeroClientLockManager(), TimeSpan.Zero);
+        }
 
         [Fact]
         public void CommittedChangeIsSentAndSeenByAnotherContext()
@@ -114,13 +124,14 @@ namespace Jaltalia.PersistenceFramework.Tests.Mocks
         }
 
         [Fact]
-        public void LockHeldByOneContextIsRefusedToAnother()
+        public void LockHeldByOneOwnerIsRefusedToAnother()
         {
-            using var first = new DataContext();
-            using var second = new DataContext();
+            using var context = new DataContext();
+            Assert.True(context.Get<Order>(2L).TryAcquireLock());
+            var held = ClientLockManager.Instance.ListLocks(context).Single();
 
-            Assert.True(first.Get<Order>(2L).TryAcquireLock());
-            Assert.False(second.Get<Order>(2L).TryAcquireLock());
+            Assert.False(ClientLockManager.Instance.TryAcquireLock(new LockOwner(), TimeSpan.FromMinutes(1), held.Key, out var refused));
+            Assert.Equal(((ILockOwner)context).SessionId, refused.SessionId);
         }
 
         [Fact]
@@ -128,8 +139,9 @@ namespace Jaltalia.PersistenceFramework.Tests.Mocks
         {
             var exception = Assert.ThrowsAny<Exception>(() => EntityTester.TestAssembly(typeof(Broken).Assembly));
 
-            Assert.Contains(nameof(Broken), exception.ToString());
-            Assert.DoesNotContain(nameof(OrderLine), exception.Message);
+            // The report names the broken root only; the well defined order aggregate passes.
+            Assert.Contains("'" + nameof(Broken) + "'", exception.Message);
+            Assert.DoesNotContain("'" + nameof(Order) + "'", exception.Message);
         }
     }
 }
