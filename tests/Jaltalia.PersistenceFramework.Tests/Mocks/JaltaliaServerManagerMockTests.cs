@@ -124,6 +124,28 @@ namespace Jaltalia.PersistenceFramework.Tests.Mocks
         }
 
         [Fact]
+        public void UpdateOfAMissingRowUndoesTheWholeChange()
+        {
+            var changes = new UpdateDatabase("TestDb");
+            var orders = changes.AddTable("dbo", "Orders");
+            var insert = orders.AddObject(UpdateKind.Insert);
+            insert.AddColumn("ID").Value = 3L;
+            insert.AddColumn("NAME").Value = "Third";
+            var update = orders.AddObject(UpdateKind.Update);
+            var key = update.AddColumn("ID");
+            key.Value = 99L;
+            key.ChangeValue = false;
+            key.IsPrimaryKey = key.UseInWhereClause = true;
+            update.AddColumn("NAME").NewValue = "Lost";
+
+            IJaltaliaServerManager server = new JaltaliaServerManagerMock();
+            Assert.Throws<JaltaliaDbConcurrencyException>(() => server.UpdateData("user", "test", new[] { changes }, null!, null!));
+
+            using var context = new DataContext();
+            Assert.False(context.TryGet<Order>(out _, 3L));
+        }
+
+        [Fact]
         public void LockHeldByOneOwnerIsRefusedToAnother()
         {
             using var context = new DataContext();
