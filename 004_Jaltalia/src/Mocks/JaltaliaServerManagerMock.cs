@@ -287,25 +287,11 @@ namespace Jaltalia.Mocks
             return table.Rows[0].IsNull(0) ? null! : table.Rows[0][0];
         }
 
-        public Stream QueryDummyData(string userIdentifier, string applicationName, int length)
-        {
-            return Serialize(DataAccessXmlVersion.Default, null, writer =>
-            {
-                writer.WriteStartElement("Table");
-                for (int recordNumber = 0; recordNumber < length; recordNumber++)
-                {
-                    writer.WriteStartElement("Row");
-                    for (int fieldNumber = 0; fieldNumber < 20; fieldNumber++)
-                        writer.WriteAttributeString("Column" + fieldNumber, Guid.NewGuid().ToString());
-                    writer.WriteEndElement();
-                }
-                writer.WriteEndElement();
-            });
-        }
-
         /// <summary>
-        /// There is no SQL engine behind the mock.
+        /// There is no SQL engine behind the mock, and no transfer to measure.
         /// </summary>
+        public Stream QueryDummyData(string userIdentifier, string applicationName, int length) => throw new NotSupportedException(JaltaliaErrors.NotSupported);
+
         public int ExecuteNonQuery(string userIdentifier, string applicationName, string databaseName, string sqlCommand, object[] sqlParameters, TimeSpan? commandTimeout, string cancellationId, bool skipTransaction = false)
             => throw new NotSupportedException(JaltaliaErrors.NotSupported);
 
@@ -372,7 +358,8 @@ namespace Jaltalia.Mocks
             {
                 var newRow = NewRow();
                 rows.Add(newRow);
-                return Set(newRow, updateObject);
+                Set(newRow, updateObject);
+                return 1;
             }
 
             if (updateObject.UpdateKind == UpdateKind.Delete && metaTable.IsPseudoDeleteSupported)
@@ -398,7 +385,7 @@ namespace Jaltalia.Mocks
             return 1;
         }
 
-        private static int Set(Dictionary<string, string> row, UpdateObject updateObject)
+        private static void Set(Dictionary<string, string> row, UpdateObject updateObject)
         {
             foreach (var column in updateObject.Columns.Where(column => column.ChangeValue || updateObject.UpdateKind == UpdateKind.Insert))
             {
@@ -408,7 +395,6 @@ namespace Jaltalia.Mocks
                 else
                     row[column.Name] = value;
             }
-            return 1;
         }
 
         #endregion
