@@ -66,17 +66,21 @@ namespace Jaltalia.PersistenceFramework.Internal
         private void OnRowListChanged(NotifyCollectionChangedAction action, RowManager<TData> row)
             => entityLists.RowListChanged(this, new NotifyCollectionChangedEventArgs(action, row));
 
-        public void Add(RowManager<TData> item)
+        public void Add(RowManager<TData> item) => Add(item, false);
+
+        /// <summary>Adds the row once; the entity lists hear of it when it is new, or always if asked.</summary>
+        private void Add(RowManager<TData> item, bool notifyContained)
         {
             Check.RowManager(item);
+            bool contained;
             lock (rows)
             {
-                if (rows.Contains(item))
-                    return;
-                rows.Add(item);
+                if (!(contained = rows.Contains(item)))
+                    rows.Add(item);
             }
 
-            OnRowListChanged(NotifyCollectionChangedAction.Add, item);
+            if (!contained || notifyContained)
+                OnRowListChanged(NotifyCollectionChangedAction.Add, item);
         }
 
         public bool Remove(RowManager<TData> item)
@@ -119,11 +123,15 @@ namespace Jaltalia.PersistenceFramework.Internal
             }
         }
 
-        /// <summary>A changed row joins the list when it (still) matches the filter, and leaves it otherwise.</summary>
+        /// <summary>
+        /// A changed row joins the list when it (still) matches the filter, and leaves it otherwise. The entity
+        /// lists hear of every matching change, so a list that could not show the row before (e.g. a read-only
+        /// list and a row not yet committed) shows it now.
+        /// </summary>
         internal void RowChanged(RowManager<TData> rowManager, bool rowContained)
         {
             if (rowContained && rowManager.RowState != DataRowState.Detached && filter.Matches(rowManager))
-                Add(rowManager);
+                Add(rowManager, true);
             else
                 Remove(rowManager);
         }
