@@ -26,6 +26,50 @@ namespace Jaltalia.PersistenceFramework.Tests
             DataAccess.Updates.SelectMany(db => db.Tables).SelectMany(t => t.Objects).Where(o => o.UpdateKind == kind);
 
         [Fact]
+        public void EntityDefinitionIsInspected()
+        {
+            var helper = QueryHelper.GetHelper(typeof(Book));
+
+            Assert.Equal(new[] { "Isbn" }, helper.PrimaryKeyFields.Select(field => field.DbFieldName));
+            Assert.Equal(new[] { "Isbn", "Title", "Pages" }, helper.DatabaseFields.Select(field => field.DbFieldName));
+            Assert.Equal("Book", helper.TableIdentifier.TableName);
+        }
+
+        [Fact]
+        public void DeletedEntityIsCommittedAsDelete()
+        {
+            using (var context = new DataContext())
+            {
+                var book = context.New<Book>("888");
+                book.Title = "Short lived";
+                book.Pages = 1;
+                context.Commit(true);
+            }
+
+            using (var context = new DataContext())
+            {
+                context.Get<Book>("888").Delete();
+                context.Commit(true);
+            }
+
+            Assert.Contains(Sent(UpdateKind.Delete), o => o.Columns.Any(c => c.Name == "Isbn" && Equals(c.OldValue ?? c.Value, "888")));
+            Assert.DoesNotContain(DataAccess.Rows("dbo", "Book"), row => row["Isbn"] == "888");
+        }
+
+        [Fact]
+        public void SavePointRollbackKeepsEarlierChanges()
+        {
+            using var context = new DataContext();
+            var book = context.Get<Book>("111");
+            book.Pages = 11;
+            var savePoint = context.CreateSavePoint();
+            book.Title = "Later";
+            context.Rollback(savePoint);
+
+            Assert.Equal(("Known", 11L), (book.Title, book.Pages));
+        }
+
+        [Fact]
         public void NewEntityIsCommittedAsInsertAndTriggerFires()
         {
             using var context = new DataContext();
