@@ -1,5 +1,4 @@
 using Jaltalia.Diagnostics;
-using Jaltalia.Extensions;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Linq.StatementModel;
 using Jaltalia.Reflection;

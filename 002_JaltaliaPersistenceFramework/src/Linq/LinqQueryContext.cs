@@ -1,7 +1,6 @@
 using System;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
-using Jaltalia.Extensions;
 using Jaltalia.PersistenceFramework.Internal;
 using System.Reflection;
 using System.Threading;
