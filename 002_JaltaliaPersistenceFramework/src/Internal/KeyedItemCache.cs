@@ -33,7 +33,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         {
             lock (syncRoot)
             {
-                var oldKey = items.FirstOrDefault(pair => ReferenceEquals(pair.Value, item)).Key;
+                var oldKey = KeyOf(item);
                 if (oldKey is null || (!oldKey.Equals(newKey) && items.ContainsKey(newKey)))
                     return false;
                 items.Remove(oldKey);
@@ -84,10 +84,16 @@ namespace Jaltalia.PersistenceFramework.Internal
         {
             lock (syncRoot)
             {
-                var key = items.FirstOrDefault(pair => ReferenceEquals(pair.Value, item)).Key;
+                var key = KeyOf(item);
                 return key is not null && items.Remove(key);
             }
         }
+
+        /// <summary>The key the item is held under: its own key, or the one it had before a key change.</summary>
+        private TKey? KeyOf(TItem item)
+            => item?.Key is { } key && items.TryGetValue(key, out var held) && ReferenceEquals(held, item)
+                ? key
+                : items.FirstOrDefault(pair => ReferenceEquals(pair.Value, item)).Key;
 
         public bool TryGetItem(TKey key, [MaybeNullWhen(false), NotNullWhen(true)] out TItem? item)
         {
