@@ -3,6 +3,9 @@ using Jaltalia.Locking;
 using Jaltalia.PersistenceFramework.Tests.Model;
 using Xunit;
 
+// The framework's caches and configuration are static: the tests run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jaltalia.PersistenceFramework.Tests
 {
     public sealed class EntityTests
@@ -16,6 +19,9 @@ namespace Jaltalia.PersistenceFramework.Tests
             var rows = dataAccess.Rows("dbo", "Book");
             rows.Add(new Dictionary<string, string> { ["Isbn"] = "111", ["Title"] = "Known", ["Pages"] = "10" });
             rows.Add(new Dictionary<string, string> { ["Isbn"] = "333", ["Title"] = "Other", ["Pages"] = "30" });
+            dataAccess.AddTable("dbo", "Genre", 1, ("Code", typeof(string)), ("Name", typeof(string)));
+            dataAccess.Rows("dbo", "Genre").Add(new Dictionary<string, string> { ["Code"] = "F", ["Name"] = "Fiction" });
+            dataAccess.Rows("dbo", "Genre").Add(new Dictionary<string, string> { ["Code"] = "P", ["Name"] = "Poetry" });
             FrameworkConfig.Initialize(dataAccess, new ZeroClientLockManager(), TimeSpan.Zero);
             return dataAccess;
         }
@@ -33,6 +39,16 @@ namespace Jaltalia.PersistenceFramework.Tests
             Assert.Equal(new[] { "Isbn" }, helper.PrimaryKeyFields.Select(field => field.DbFieldName));
             Assert.Equal(new[] { "Isbn", "Title", "Pages" }, helper.DatabaseFields.Select(field => field.DbFieldName));
             Assert.Equal("Book", helper.TableIdentifier.TableName);
+        }
+
+        [Fact]
+        public void SetupEntitiesAreListedFromTheCache()
+        {
+            using var context = new DataContext();
+            var genres = context.GetList<Genre>();
+
+            Assert.Equal(new[] { "Fiction", "Poetry" }, genres.Select(genre => genre.Name).OrderBy(name => name));
+            Assert.Equal("Poetry", DataContext.ReadOnly.Get<Genre>("P").Name);
         }
 
         [Fact]

@@ -21,6 +21,23 @@ namespace Jaltalia.PersistenceFramework.Tests.Model
         public long? Pages { get => GetValue(PagesInfo); set => SetValue(PagesInfo, value); }
     }
 
+    [Persistence(InMemoryDataAccess.Database, "dbo", "Genre"), Setup]
+    public sealed class GenreData
+    {
+        public string Code;
+        public string Name;
+    }
+
+    /// <summary>A setup entity: the whole table is cached.</summary>
+    public sealed class Genre : BusinessEntity<Genre, GenreData>, ISetupEntity
+    {
+        public static readonly Properties<GenreData>.StringMemberInfo CodeInfo = new(nameof(Code), "Code", d => d.Code, (d, v) => d.Code = v);
+        public static readonly Properties<GenreData>.StringMemberInfo NameInfo = new(nameof(Name), "Name", d => d.Name, (d, v) => d.Name = v);
+
+        public string Code { get => GetValue(CodeInfo); set => SetValue(CodeInfo, value); }
+        public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
+    }
+
     /// <summary>A book must have a title.</summary>
     [PropertyValidator(nameof(Book.Title), PropertyValidationActions.CommittingEntity)]
     public sealed class BookTitleValidator : IPropertyValidator<Book, string>
