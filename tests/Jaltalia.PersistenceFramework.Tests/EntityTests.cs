@@ -15,7 +15,7 @@ namespace Jaltalia.PersistenceFramework.Tests
         private static InMemoryDataAccess CreateDataAccess()
         {
             var dataAccess = new InMemoryDataAccess();
-            dataAccess.AddTable("dbo", "Book", 1, ("Isbn", typeof(string)), ("Title", typeof(string)), ("Pages", typeof(long)));
+            dataAccess.AddTable("dbo", "Book", 1, ("Isbn", typeof(string)), ("Title", typeof(string)), ("Pages", typeof(long)), ("Available", typeof(string)));
             var rows = dataAccess.Rows("dbo", "Book");
             rows.Add(new Dictionary<string, string> { ["Isbn"] = "111", ["Title"] = "Known", ["Pages"] = "10" });
             rows.Add(new Dictionary<string, string> { ["Isbn"] = "333", ["Title"] = "Other", ["Pages"] = "30" });
@@ -37,7 +37,7 @@ namespace Jaltalia.PersistenceFramework.Tests
             var helper = QueryHelper.GetHelper(typeof(Book));
 
             Assert.Equal(new[] { "Isbn" }, helper.PrimaryKeyFields.Select(field => field.DbFieldName));
-            Assert.Equal(new[] { "Isbn", "Title", "Pages" }, helper.DatabaseFields.Select(field => field.DbFieldName));
+            Assert.Equal(new[] { "Isbn", "Title", "Pages", "Available" }, helper.DatabaseFields.Select(field => field.DbFieldName));
             Assert.Equal("Book", helper.TableIdentifier.TableName);
         }
 

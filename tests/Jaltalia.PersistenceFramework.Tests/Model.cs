@@ -8,6 +8,7 @@ namespace Jaltalia.PersistenceFramework.Tests.Model
         public string Isbn;
         public string Title;
         public long? Pages;
+        public string Available;
     }
 
     public sealed class Book : BusinessEntity<Book, BookData>, IMasterTransactionalEntity
@@ -16,7 +17,10 @@ namespace Jaltalia.PersistenceFramework.Tests.Model
         public static readonly Properties<BookData>.StringMemberInfo TitleInfo = new(nameof(Title), "Title", d => d.Title, (d, v) => d.Title = v);
         public static readonly Properties<BookData>.NullableLongMemberInfo PagesInfo = new(nameof(Pages), "Pages", d => d.Pages, (d, v) => d.Pages = v);
 
+        public static readonly Properties<BookData>.StringBoolMemberInfo AvailableInfo = new(nameof(Available), "Available", d => d.Available, (d, v) => d.Available = v);
+
         public string Isbn { get => GetValue(IsbnInfo); set => SetValue(IsbnInfo, value); }
+        public bool Available { get => GetValue(AvailableInfo); set => SetValue(AvailableInfo, value); }
         public string Title { get => GetValue(TitleInfo); set => SetValue(TitleInfo, value); }
         public long? Pages { get => GetValue(PagesInfo); set => SetValue(PagesInfo, value); }
     }
