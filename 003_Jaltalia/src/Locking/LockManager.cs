@@ -82,6 +82,12 @@ namespace Jaltalia.Locking
             this.LockedUntil = lockedUntil;
         }
 
+        public LockInfo(LockKey key, ILockOwner owner)
+            : this(key, null, null, owner?.SessionId, DateTime.Now, DateTime.MaxValue)
+        {
+            this.owner = new Jaltalia.Internal.WeakReference<ILockOwner>(owner);
+        }
+
         /// <summary>
         ///  composite key of lock type and id
         /// </summary>

@@ -29,5 +29,8 @@ namespace Jaltalia.Security
 
         [EnumMember]
         Minimum = 4,
+
+        [EnumMember]
+        Copy = 5,
     }
 }

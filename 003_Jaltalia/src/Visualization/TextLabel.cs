@@ -15,7 +15,7 @@ namespace Jaltalia.Visualization
         /// Record label with three fields stacked: heading, sub-heading and the lines, each left-aligned.
         /// </summary>
         public TextLabel(string heading, string subHeading, IEnumerable<string> lines)
-            : base("label", "{" + heading + "|" + subHeading + "|" + string.Concat(lines.Select(line => line + "\\l")) + "}")
+            : base("label", "{" + heading + "|" + subHeading + "|" + string.Concat((lines ?? Enumerable.Empty<string>()).Select(line => line + "\\l")) + "}")
         {
         }
 

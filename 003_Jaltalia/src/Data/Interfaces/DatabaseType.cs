@@ -13,5 +13,6 @@ namespace Jaltalia.Data.Interfaces
     [EnumMember] Oracle,
     [EnumMember] Ldap,
     [EnumMember] LocalSqlServer,
+    [EnumMember] PostgreSql,
   }
 }
