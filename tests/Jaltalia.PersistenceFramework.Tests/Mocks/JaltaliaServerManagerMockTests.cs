@@ -8,9 +8,6 @@ using Jaltalia.PersistenceFramework.Diagnostics;
 using Jaltalia.PersistenceFramework.Internal;
 using Xunit;
 
-// FrameworkConfig and the data access mocks are process-wide, so the test classes must not run side by side.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Jaltalia.PersistenceFramework.Tests.Mocks
 {
     [Persistence("TestDb", "dbo", "Orders")]
