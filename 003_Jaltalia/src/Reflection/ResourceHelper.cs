@@ -67,7 +67,7 @@ public static class ResourceHelper
         // assembly's. Because the sequence is lazy, the remaining matches are never opened.
         var stream = resourceAssembly.CreateStreamsForResource(new[] { resourceName }, false).FirstOrDefault();
         if (stream == null)
-            throw new ArgumentException(JaltaliaErrors.ResourceNotFound.FormatWith(resourceName));
+            throw new ArgumentException(JaltaliaErrors.ResourceNotFound.FormatWith(resourceName, resourceAssembly.GetName().Name));
 
         return stream;
     }
@@ -85,7 +85,7 @@ public static class ResourceHelper
         // front.
         var stream = assembly.CreateStreamsForResource(new[] { resourceName }, false).FirstOrDefault();
         if (stream == null)
-            throw new ArgumentException(JaltaliaErrors.ResourceNotFound.FormatWith(resourceName));
+            throw new ArgumentException(JaltaliaErrors.ResourceNotFound.FormatWith(resourceName, assembly.GetName().Name));
 
         return stream;
     }
