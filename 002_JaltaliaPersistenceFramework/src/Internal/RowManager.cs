@@ -21,7 +21,7 @@ namespace Jaltalia.PersistenceFramework.Internal
     {
         internal bool IsCacheConsistent { get; private set; } = true;
 
-        readonly IntervalTimer expiredInterval = new IntervalTimer(PersistenceInfo<TData>.RefreshInfo.Interval, continuous: true);
+        readonly IntervalTimer expiredInterval = new IntervalTimer(PersistenceInfo<TData>.RefreshInfo.Interval, start: true);
         readonly IContextAwareCache<IBusinessEntity<TData>> entities = DataCache.CreateContextAwareCache<IBusinessEntity<TData>>();
 
         ITenantInfo tenantInfo;
@@ -260,7 +260,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             }
             else if (this.refreshRequested != Environment.CurrentManagedThreadId)
             {
-                var refreshTimeout = new IntervalTimer(5000, continuous: true);
+                var refreshTimeout = new IntervalTimer(5000, start: true);
                 // Polls every 5 ms. Any thread id is greater than 0, so the loop runs until the
                 // refreshing thread resets the field to 0.
                 while (this.refreshRequested > 0)
@@ -1308,7 +1308,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             // Outside the Normal context state (for example during rollback or disposal),
             // canceling only drops the proposed data. No events fire and no log entry is written.
-            if (this.changingContext.State != DataContextState.Normal)
+            if (this.changingContext.State != DataContextState.Default)
             {
                 return true;
             }
@@ -1719,7 +1719,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
         private UpdateObject CreateModifyObject(PseudoDeletedColumnInfo deletedColumnInfo)
         {
-            UpdateObject result = new() { UpdateKind = Data.Interfaces.UpdateKind.Modify };
+            UpdateObject result = new() { UpdateKind = Data.Interfaces.UpdateKind.Update };
 
             var current = this.currentData;
             if (deletedColumnInfo != null)
@@ -1731,7 +1731,7 @@ namespace Jaltalia.PersistenceFramework.Internal
             foreach (var field in OrderedFields)
             {
                 var valueChanged = field.HasValueChanged(current, this.committedData);
-                var log = field.LogChanges == LogChangesKind.Always || (field.LogChanges == LogChangesKind.Change && valueChanged);
+                var log = field.LogChanges == LogChangesKind.Always || (field.LogChanges == LogChangesKind.OnlyWhenChanged && valueChanged);
                 if (log || valueChanged || field.IsPrimaryKeyField)
                 {
                     var column = result.AddColumn(field.DbFieldName);
