@@ -22,7 +22,7 @@ internal static class JaltaliaMessageBox
     internal static JaltaliaDialogResult Show(string text, [CanBeNull] string? caption, JaltaliaMessageButtons buttons, JaltaliaMessageIcon icon, JaltaliaMessageDefaultButton defaultButton, [CanBeNull] Icon? specialIcon)
     {
         // A special icon takes precedence over the one derived from the icon kind.
-        return XtraMessageBox.Show((IWin32Window?)null, text, caption, XtraMessageHelper.MessageBoxButtonsToDialogResults(buttons), specialIcon ?? ToIcon(icon), XtraMessageHelper.MessageBoxDefaultButtonToInt(defaultButton), icon);
+        return XtraMessageHelper.ToJaltaliaDialogResult(XtraMessageBox.Show((IWin32Window?)null, text, caption, XtraMessageHelper.MessageBoxButtonsToDialogResults(buttons), specialIcon ?? ToIcon(icon), XtraMessageHelper.MessageBoxDefaultButtonToInt(defaultButton), XtraMessageHelper.ToMessageBoxIcon(icon)));
     }
     
     /// <summary>

@@ -18,6 +18,13 @@ namespace Jaltalia.Windows.Forms.Message.Internal
 
         private TDecision decision;
 
+        internal JaltaliaMessageBoxForm(JaltaliaMessageBoxArgs<TDecision> message)
+        {
+            // The base keeps the message behind a private setter; the buttons and bounds are made by ShowBox.
+            typeof(XtraMessageBoxForm).GetProperty(nameof(Message)).SetValue(this, message);
+            showDialog = ShowDialog;
+        }
+
         internal new IList<SimpleButton> Buttons => base.Buttons;
         internal new JaltaliaMessageBoxArgs<TDecision> Message => (JaltaliaMessageBoxArgs<TDecision>)base.Message;
         internal bool CenterScreen { get; set; }
