@@ -18,5 +18,5 @@ public sealed class KeyboardLock : IDisposable, IMessageFilter
     public void Dispose() => Application.RemoveMessageFilter(this);
 
     /// <inheritdoc cref="M:IMessageFilter.PreFilterMessage(ref Message)"/>
-    public bool PreFilterMessage(ref Message m) => ((m.Msg >= WM_KEYFIRST) && (m.Msg <= WM_KEYLAST));
+    public bool PreFilterMessage(ref System.Windows.Forms.Message m) => ((m.Msg >= WM_KEYFIRST) && (m.Msg <= WM_KEYLAST));
 }

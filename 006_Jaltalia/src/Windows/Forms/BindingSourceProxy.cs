@@ -14,9 +14,6 @@ using Jaltalia.Globalization;
 using Jaltalia.Gui;
 using Jaltalia.Internal;
 using Jaltalia.Locking;
-using Jaltalia.Logging;
-using Jaltalia.Modeling;
-using Jaltalia.Modeling.Metadata;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.Printing;
@@ -24,10 +21,8 @@ using Jaltalia.Reflection;
 using Jaltalia.Security;
 using Jaltalia.Windows.Forms.DataBinding.Interfaces;
 using Jaltalia.Windows.Forms.EntitySupport.Internal;
-using Jaltalia.Windows.Forms.EntitySupport.Scripting;
 using Jaltalia.Windows.Forms.Interfaces;
 using Jaltalia.Windows.Forms.Internal;
-using Jaltalia.Windows.Forms.Orm.Metadata;
 
 namespace Jaltalia.Windows.Forms
 {
@@ -365,7 +360,7 @@ namespace Jaltalia.Windows.Forms
                 return;
 
             if (this.Current is IBusinessEntity entity)
-                PermissionContext.CheckEntityPermission(entity, entity.IsReadOnly ? EntityPermission.Read : EntityPermission.Write);
+                PermissionContext.CheckEntityPermission(entity, entity.IsReadOnly ? EntityPermission.View : EntityPermission.Edit);
         }
 
         private void CheckViewModel()

@@ -35,12 +35,12 @@ namespace Jaltalia.Windows.Forms
             return GetControlsCore(container, predicate);
         }
 
-        public static IEnumerable<TControl> GetControlsOfType<TControl>(Control container) where TControl : Control
+        public static IEnumerable<TControl> GetControlsOfType<TControl>(this Control container) where TControl : Control
         {
             return GetControlsCore<TControl>(container, dummy => true);
         }
 
-        public static IEnumerable<TControl> GetControlsOfType<TControl>(Control container, Func<TControl, bool> predicate) where TControl : Control
+        public static IEnumerable<TControl> GetControlsOfType<TControl>(this Control container, Func<TControl, bool> predicate) where TControl : Control
         {
             return GetControlsCore(container, predicate);
         }

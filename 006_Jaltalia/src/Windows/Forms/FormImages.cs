@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Resources;
 using System.Runtime.CompilerServices;
 using Jaltalia.Diagnostics;
-using Jaltalia.Rules;
 
 namespace Jaltalia.Windows.Forms {
 

@@ -139,7 +139,7 @@ namespace Jaltalia.Windows.Forms
 			}
 			catch (Exception)
 			{
-				formRestoreInfo?.Dispose();
+				((IDisposable)formRestoreInfo)?.Dispose();
 
 				throw;
 			}

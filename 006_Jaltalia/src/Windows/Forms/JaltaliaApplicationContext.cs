@@ -16,6 +16,7 @@ using Jaltalia.Runtime.InteropServices.Internal;
 using Jaltalia.Windows.Forms.EntitySupport;
 using Jaltalia.Windows.Forms.Internal;
 using Jaltalia.Windows.Forms.Runtime.InteropServices.Internal;
+using NativeMethods = Jaltalia.Windows.Forms.Runtime.InteropServices.Internal.NativeMethods;
 
 #endregion
 

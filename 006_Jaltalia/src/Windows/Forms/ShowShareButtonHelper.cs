@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Jaltalia.Composition;
 using Jaltalia.Diagnostics;
-using Jaltalia.Domain;
 using Jaltalia.Gui;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.EntitySupport;

@@ -1,4 +1,3 @@
-using Jaltalia.Windows.Forms.Resources;
 using System;
 using System.ComponentModel;
 using Jaltalia.PersistenceFramework;

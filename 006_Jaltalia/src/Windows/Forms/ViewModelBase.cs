@@ -13,7 +13,6 @@ namespace Jaltalia.Windows.Forms {
 	using Jaltalia.ComponentModel;
 	using Jaltalia.Diagnostics;
 	using Jaltalia.Internal;
-	using Jaltalia.Internal.DesignTime;
 	using Jaltalia.Message;
 	using Jaltalia.PersistenceFramework;
 	using Jaltalia.PersistenceFramework.Internal;
@@ -423,7 +422,7 @@ namespace Jaltalia.Windows.Forms {
 			if (saveMessage == null) {
 				saveMessage = GetSaveChangesMessage(mainBindingSource);
 			}
-			SaveChangesDecision decision = MessageManager.Show<SaveChangesDecision>(saveMessage, FormMessages.Save, JaltaliaMessageIcon.Question);
+			SaveChangesDecision decision = MessageManager.Show<SaveChangesDecision>(saveMessage, FormMessages.Save, JaltaliaMessageIcon.Question, SaveChangesDecision.Save);
 			switch (decision) {
 				// Save and Revert both report success. Exceptions from the commit or revert
 				// propagate to the caller.

@@ -1,5 +1,6 @@
 using System;
 using Jaltalia.PersistenceFramework;
+using Jaltalia.Windows.Forms.Internal;
 
 namespace Jaltalia.Windows.Forms
 {

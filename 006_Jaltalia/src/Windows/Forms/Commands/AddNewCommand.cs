@@ -103,6 +103,6 @@ namespace Jaltalia.Windows.Forms.Commands
 		/// <summary>
 		/// No entity permission is required to add.
 		/// </summary>
-		internal override EntityPermission RequiredPermission => EntityPermission.None;
+		internal override EntityPermission RequiredPermission => EntityPermission.Minimum;
 	}
 }

@@ -291,7 +291,7 @@ public abstract class CommandBase : Component, IJaltaliaCommand {
 			if (StringExtensions.IsNullOrEmpty(this.Name)) {
 				if (this.HasViewModel) {
 					var viewModel = this.commandProvider.ViewModel;
-					var fieldInfo = viewModel.GetFieldInfos(this.GetType()).FirstOrDefault(fi => fi.GetValue(viewModel) == this);
+					var fieldInfo = ((IViewModel)viewModel).GetFieldInfos(this.GetType()).FirstOrDefault(fi => fi.GetValue(viewModel) == this);
 					if (fieldInfo != null)
 						this.Name = fieldInfo.Name;
 				}

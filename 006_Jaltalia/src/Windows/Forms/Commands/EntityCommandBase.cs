@@ -83,7 +83,7 @@ namespace Jaltalia.Windows.Forms.Commands
         #region Protected Overrides
 
         /// <inheritdoc/>
-        protected internal virtual EntityPermission RequiredPermission => EntityPermission.ReadWrite;
+        protected internal virtual EntityPermission RequiredPermission => EntityPermission.Edit;
 
         /// <inheritdoc/>
         protected internal override bool IsTargetReady => BindingSource?.Current is not null;

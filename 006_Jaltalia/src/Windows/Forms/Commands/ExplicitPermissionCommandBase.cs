@@ -132,7 +132,7 @@ public abstract class ExplicitPermissionCommandBase : CommandBase, IHasGlobalPer
 	/// </summary>
 	[Description("Entity-Berechtigung, welche für die Ausführung des Commands erforderlich ist")]
 	[Category("Security")]
-	[DefaultValue(EntityPermission.Add)]
+	[DefaultValue(EntityPermission.Create)]
 	public EntityPermission EntityPermission
 	{
 		get { return this.entityPermission; }

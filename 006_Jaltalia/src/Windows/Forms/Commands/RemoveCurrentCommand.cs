@@ -5,6 +5,7 @@ using Jaltalia.ComponentModel;
 using Jaltalia.Diagnostics;
 using Jaltalia.Message;
 using Jaltalia.Security;
+using Jaltalia.Windows.Forms.Commands.Shortcuts;
 
 namespace Jaltalia.Windows.Forms.Commands
 {
@@ -61,7 +62,7 @@ namespace Jaltalia.Windows.Forms.Commands
             if (ConfirmDelete)
             {
                 // Only an explicit No cancels; any other decision lets removal proceed.
-                if (MessageManager.Show<DeleteObjectDecision>(string.Format(FormMessages.DeleteEntity, BindingSourceChecked.Current), FormMessages.Delete, JaltaliaMessageIcon.Question) == DeleteObjectDecision.No)
+                if (MessageManager.Show<DeleteObjectDecision>(string.Format(FormMessages.DeleteEntity, BindingSourceChecked.Current), FormMessages.Delete, JaltaliaMessageIcon.Question, DeleteObjectDecision.DoNotDelete) == DeleteObjectDecision.DoNotDelete)
                 {
                     e.Cancel = true;
                 }

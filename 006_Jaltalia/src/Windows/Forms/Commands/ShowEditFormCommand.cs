@@ -101,7 +101,7 @@ public sealed class ShowEditFormCommand : ShowFormCommandBase
 		var owner = this.CommandProvider?.OwnerForm;
 		if (this.ModalState == ModalState.Auto && owner != null)
 		{
-			modal = owner.IsModal;
+			modal = owner.Modal;
 		}
 
 		// The parameter collection is created lazily, so an unused collection still passes an

@@ -1,4 +1,5 @@
 using Jaltalia.Security;
+using Jaltalia.ComponentModel;
 
 namespace Jaltalia.Windows.Forms.Commands;
 
@@ -16,7 +17,7 @@ public abstract class ShowFormCommandBase : CommandBase
 	/// </summary>
 	protected virtual EntityPermission RequiredPermission
 	{
-		get { return EntityPermission.ReadOnly; }
+		get { return EntityPermission.View; }
 	}
 
 	protected override bool HasPermission

@@ -55,7 +55,7 @@ public sealed class ShowNewFormCommand : ShowFormCommandBase
 	/// </summary>
 	protected override sealed EntityPermission RequiredPermission
 	{
-		get { return EntityPermission.Add; }
+		get { return EntityPermission.Create; }
 	}
 
 	/// <summary>
@@ -78,7 +78,7 @@ public sealed class ShowNewFormCommand : ShowFormCommandBase
 			var owner = this.CommandProvider?.OwnerForm;
 			if (owner != null)
 			{
-				modal = owner.IsModal;
+				modal = owner.Modal;
 			}
 		}
 

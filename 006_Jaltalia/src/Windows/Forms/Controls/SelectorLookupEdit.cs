@@ -16,7 +16,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Popup;
 using DevExpress.XtraEditors.Repository;
 using Jaltalia.Components;
-using Jaltalia.Exceptions;
 using Jaltalia.Extensions;
 using Jaltalia.Reflection;
 

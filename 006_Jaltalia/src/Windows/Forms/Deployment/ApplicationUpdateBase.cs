@@ -10,8 +10,6 @@ namespace Jaltalia.Windows.Forms.Deployment
 
    using Jaltalia.Annotations;
    using Jaltalia.Data.Interfaces;
-   using Jaltalia.Deployment;
-   using Jaltalia.Desktop;
    using Jaltalia.Diagnostics;
    using Jaltalia.Io;
    using Jaltalia.Reflection.Internal;
@@ -129,7 +127,7 @@ namespace Jaltalia.Windows.Forms.Deployment
          var fileFinder = new FileFinder
          {
             SearchDirectory = JaltaliaDeployment.BaseDirectory.FullName,
-            Options = FileFindOptions.Files | FileFindOptions.Recursive | FileFindOptions.IncludeRootDirectory
+            Options = FileFindOptions.AddDirectory | FileFindOptions.SearchSubdirectories
          };
 
          if (fileFinder.Find())

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using Jaltalia.Data.Interfaces;
-using Jaltalia.Deployment;
 using Jaltalia.Diagnostics;
 using Jaltalia.Windows.Forms.Dialogs;
 

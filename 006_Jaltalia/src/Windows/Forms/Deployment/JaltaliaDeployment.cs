@@ -59,7 +59,7 @@ namespace Jaltalia.Windows.Forms.Deployment
         /// <summary>
         /// true if the skip update switch was passed on the command line of a non-development system.
         /// </summary>
-        public static bool ShouldSkipUpdate => JaltaliaConnection.SystemKind != Data.Interfaces.SystemKind.Development && Environment.GetCommandLineArgs().Any(argument => StringComparer.OrdinalIgnoreCase.Equals(argument, skipUpdateSwitch));
+        public static bool ShouldSkipUpdate => JaltaliaConnection.SystemKind != Data.Interfaces.SystemKind.Dev && Environment.GetCommandLineArgs().Any(argument => StringComparer.OrdinalIgnoreCase.Equals(argument, skipUpdateSwitch));
 
         /// <summary>
         /// get the interactive or silent application update, depending on forced or not

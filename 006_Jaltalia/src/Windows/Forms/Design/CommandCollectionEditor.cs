@@ -66,7 +66,7 @@ namespace Jaltalia.Windows.Forms.Design
             {
                 // Types from the discovery service are added only if they are not already known,
                 // so the menu has no duplicates.
-                foreach (var type in discoveryService.GetTypes(typeof(object), true))
+                foreach (Type type in discoveryService.GetTypes(typeof(object), true))
                     if (IsCommandType(type) && !commandTypes.Contains(type))
                         commandTypes.Add(type);
             }

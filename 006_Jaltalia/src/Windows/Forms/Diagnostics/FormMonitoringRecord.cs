@@ -263,7 +263,7 @@ namespace Jaltalia.Windows.Forms.Diagnostics
         {
             var parameter = e.Parameter;
             // Queries without metadata are not recorded.
-            if (parameter == null || parameter.MetadataOption == MetadataOption.NoMetadata)
+            if (parameter == null || parameter.MetadataOption == MetadataOption.ExcludeMetadata)
                 return;
 
             e.Monitor = new FormMonitoringRecord(FormMonitoringEntryType.Search, null)
@@ -281,7 +281,7 @@ namespace Jaltalia.Windows.Forms.Diagnostics
         private static void JaltaliaConnection_BeforeQueryObjects(object sender, QueryObjectsEventArgs e)
         {
             var parameter = e.Parameter;
-            if (parameter == null || parameter.MetadataOption == MetadataOption.NoMetadata)
+            if (parameter == null || parameter.MetadataOption == MetadataOption.ExcludeMetadata)
                 return;
 
             e.Monitor = new FormMonitoringRecord(FormMonitoringEntryType.Entity, null)

@@ -329,7 +329,7 @@ namespace Jaltalia.Windows.Forms.Dialogs
         /// <summary />
         public static void Reset()
         {
-            ExceptionExtensions.Initialize();
+            ExceptionExtensions.Initialize(null, null);
             ErrorMailHelper.MailReceiver = null;
             ErrorMailHelper.MailSender = null;
 

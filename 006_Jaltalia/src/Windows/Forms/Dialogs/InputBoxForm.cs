@@ -210,7 +210,7 @@ namespace Jaltalia.Windows.Forms.Dialogs
     {
       switch (buttons)
       {
-        case JaltaliaMessageButtons.CancelRetryIgnore:
+        case JaltaliaMessageButtons.AbortRetryIgnore:
           // Custom captions replace only the text; the result each position returns is fixed by
           // the button set.
           UpdateButton(button1, button1Text ?? FormMessages.MessageButtonCancelText, JaltaliaDialogResult.Cancel);

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using Jaltalia.Collections.Concurrent;
-using Jaltalia.Collections.Extensions;
 using Jaltalia.Internal;
 using Jaltalia.Windows.Forms.EntitySupport.Internal;
 

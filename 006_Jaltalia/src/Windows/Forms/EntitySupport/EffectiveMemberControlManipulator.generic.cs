@@ -239,10 +239,10 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         {
             // Raising property changed on the current entity makes bound controls re-read values
             // that may now come from the changed defaults.
-            CurrentEntity?.FirePropertyChanged();
+            CurrentEntity?.FirePropertyChanged(string.Empty);
 
             foreach (var mapping in mappings.Values) {
-                mapping.AdjustControls();
+                mapping.AdjustControls(true);
             }
 
             // Cleared last so notifications arriving during the run do not start a second

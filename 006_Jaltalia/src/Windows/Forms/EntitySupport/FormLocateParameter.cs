@@ -7,7 +7,6 @@ using Jaltalia.Internal;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.EntitySupport.Internal;
-using Jaltalia.Windows.Forms.Gui;
 
 namespace Jaltalia.Windows.Forms.EntitySupport
 {
@@ -201,7 +200,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         {
             var result = SynchronizeParameters(editParameters);
 
-            var entity = result.MainViewModel.RootBindingSource.DataSource as IGuiEditable;
+            var entity = result.MainViewModel.mainBindingSource.DataSource as IGuiEditable;
             if (result is IJaltaliaEditFormInternal internalForm) {
                 EditFormHelper.Edit(internalForm, entity, false, dataContextMaster, takeDataContextOwnership);
             }
@@ -288,7 +287,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
                 return false;
             }
 
-            ViewModelBindingSource bindingSource = viewModel.RootBindingSource;
+            ViewModelBindingSource bindingSource = viewModel.mainBindingSource;
             if (bindingSource == null) {
                 return false;
             }

@@ -10,12 +10,11 @@ using Jaltalia.Collections.Generic;
 using Jaltalia.Diagnostics;
 using Jaltalia.Gui;
 using Jaltalia.Internal;
-using Jaltalia.Logging;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.Runtime.InteropServices.Internal;
-using Jaltalia.Windows.Framework.Validation;
+using NativeMethods = Jaltalia.Windows.Forms.Runtime.InteropServices.Internal.NativeMethods;
 
 namespace Jaltalia.Windows.Forms.EntitySupport
 {

@@ -105,7 +105,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         }
 
         /// <inheritdoc/>
-        protected override void WndProc(ref Message msg)
+        protected override void WndProc(ref System.Windows.Forms.Message msg)
         {
             // 28 is the value of WM_ACTIVATEAPP; a non-zero WParam means the application is being
             // activated, despite the variable's name.

@@ -1,10 +1,8 @@
 using DevExpress.XtraEditors;
-using Jaltalia.ComponentModel.WhereFilter;
 using Jaltalia.Diagnostics;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.Commands;
 using Jaltalia.Windows.Forms.EntitySupport.Internal;
-using Jaltalia.Windows.Internal;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -77,7 +77,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
             parameter.MustCloseLocatedForm = !matchingTypes.Contains(editForm.GetType()) || editForm.FormLayout.IsNullOrWhiteSpace();
             if (parameter.MustCloseLocatedForm)
             {
-                parameter.RequiredFormType = AttributeBasedFormProvider.GetBestMatch(parameter.EntityType, parameter.Layout, matchingTypes);
+                parameter.RequiredFormType = GetBestMatch(parameter.EntityType, parameter.Layout, matchingTypes);
             }
             else
             {

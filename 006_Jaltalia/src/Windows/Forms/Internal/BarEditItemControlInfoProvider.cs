@@ -92,7 +92,7 @@ namespace Jaltalia.Windows.Forms.Internal
 				}
 			}
 
-			public DataBindingType DataBindingType => DataBindingType.Unknown;
+			public DataBindingType DataBindingType => DataBindingType.Simple;
 
 			public object Control => barEditItem;
 

@@ -63,7 +63,7 @@ namespace Jaltalia.Windows.Forms.Internal
 
 			public object Control => Binding.Control;
 
-			public DataBindingType DataBindingType => DataBindingType.Unknown;
+			public DataBindingType DataBindingType => DataBindingType.Simple;
 
 			public bool IsReadOnly
 			{

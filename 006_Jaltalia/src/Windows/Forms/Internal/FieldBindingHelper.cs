@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Jaltalia.Gui;
-using Jaltalia.Linq;
 using Jaltalia.Windows.Forms.Interfaces;
 
 namespace Jaltalia.Windows.Forms.Internal;

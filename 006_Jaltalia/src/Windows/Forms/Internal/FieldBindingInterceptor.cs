@@ -11,6 +11,7 @@ using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.EntitySupport;
 using Jaltalia.Windows.Forms.Interfaces;
 using Jaltalia.Windows.Forms.Runtime.InteropServices.Internal;
+using NativeMethods = Jaltalia.Windows.Forms.Runtime.InteropServices.Internal.NativeMethods;
 
 namespace Jaltalia.Windows.Forms.Internal;
 

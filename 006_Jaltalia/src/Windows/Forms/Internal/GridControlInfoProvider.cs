@@ -91,7 +91,7 @@ internal sealed class GridControlInfoProvider(IBindingSource bindingSource) : IC
         /// </summary>
         public int MaxLength { get => 0; set { } }
 
-        public DataBindingType DataBindingType => DataBindingType.Bound;
+        public DataBindingType DataBindingType => DataBindingType.Complex;
 
         public object Control => column;
 
@@ -124,7 +124,7 @@ internal sealed class GridControlInfoProvider(IBindingSource bindingSource) : IC
 
         public bool IsReadOnly { get => gridView.OptionsBehavior.ReadOnly; set => gridView.OptionsBehavior.ReadOnly = value; }
         public int MaxLength { get => 0; set { } }
-        public DataBindingType DataBindingType => DataBindingType.Collection;
+        public DataBindingType DataBindingType => DataBindingType.Complex;
         /// <summary>
         /// Stands for the whole collection, so there is no single control to return.
         /// </summary>

@@ -60,7 +60,7 @@ namespace Jaltalia.Windows.Forms.Internal
 				}
 			}
 
-			public DataBindingType DataBindingType => DataBindingType.Unknown;
+			public DataBindingType DataBindingType => DataBindingType.Complex;
 			public object Control => column;
 
 			public override bool Equals(object obj) => Equals(obj as ColumnInfo);
@@ -117,7 +117,7 @@ namespace Jaltalia.Windows.Forms.Internal
 				}
 			}
 
-			public DataBindingType DataBindingType => DataBindingType.Child;
+			public DataBindingType DataBindingType => DataBindingType.Complex;
 			/// <summary>
 			/// No control is exposed; the info only stands for the tree list's child binding.
 			/// </summary>

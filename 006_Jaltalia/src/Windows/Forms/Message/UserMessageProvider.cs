@@ -12,10 +12,7 @@ using Jaltalia.Collections.Concurrent;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Validation;
 using JetBrains.Annotations;
-using Jaltalia.EntitySupport;
-using Jaltalia.PersistenceFramework.Material.Validation;
 using Jaltalia.Windows.Forms.Message.Internal;
-using Jaltalia.Windows.Forms.Entities;
 
 namespace Jaltalia.Windows.Forms.Message;
 
@@ -87,7 +84,7 @@ public static class UserMessageProvider
     }
 
     ///<summary>Zeigt diese Meldung an.</summary>
-    public static void ShowMessage(string messageSource, string message, TimeSpan lifetime, MessageKind messageKind = MessageKind.Information)
+    public static void ShowMessage(string messageSource, string message, TimeSpan lifetime, MessageKind messageKind = MessageKind.None)
     {
         ShowMessage(new UserMessageWrapper(messageSource, message, lifetime, messageKind));
     }

@@ -179,7 +179,7 @@ namespace Jaltalia.Windows.Forms.Test
     {
       // Retries only when the first attempt reports Disabled. Any other result, including failure,
       // returns at once.
-      if (command.TryExecute() != CommandExecutionResult.Disabled)
+      if (command.TryExecute() != TryExecuteCommandResult.Disabled)
         return;
 
       // Pumps idle and messages and asks the provider to refresh enablement, for up to five
@@ -194,7 +194,7 @@ namespace Jaltalia.Windows.Forms.Test
 
       // A second TryExecute runs even when the wait timed out, so a command enabled at the last
       // moment still executes.
-      if (command.TryExecute() == CommandExecutionResult.Disabled)
+      if (command.TryExecute() == TryExecuteCommandResult.Disabled)
         throw new InvalidOperationException(FormErrors.CodedUiTestCommandNotEnabled.FormatWith(command.Name));
     }
 
@@ -259,14 +259,14 @@ namespace Jaltalia.Windows.Forms.Test
 
     public static void SetControlValue(string formName, string controlName, string propertyName, object value, SetControlValueOptions options, int? partialIndex)
     {
-      Form form = GetForm(formName, options.HasFlag(SetControlValueOptions.AllowReadOnly));
+      Form form = GetForm(formName, options.HasFlag(SetControlValueOptions.IgnoreModal));
       IComponent control = GetControl(form, controlName);
 
       if (control is Control visualControl)
       {
         // Without UnfocusedChange, a disabled or read-only control rejects the value as a user
         // would be rejected. With it, the check is skipped.
-        if (!options.HasFlag(SetControlValueOptions.UnfocusedChange) &&
+        if (!options.HasFlag(SetControlValueOptions.IgnoreReadOnly) &&
             (!visualControl.Enabled || ReadOnlyInformation.Get(visualControl).GetIsReadOnly(visualControl)))
           throw new InvalidOperationException(FormErrors.CodedUiTestControlIsReadOnly.FormatWith(formName, controlName, propertyName));
 
@@ -277,7 +277,7 @@ namespace Jaltalia.Windows.Forms.Test
 
       SetValueCore(control, propertyName, value, options, partialIndex);
 
-      if (options.HasFlag(SetControlValueOptions.Confirm))
+      if (options.HasFlag(SetControlValueOptions.PressEnter))
       {
         // With KeyPreview the form gets the Enter key first. The control receives it only when the
         // form does not handle it.
@@ -359,7 +359,7 @@ namespace Jaltalia.Windows.Forms.Test
         {
           // With DeepSearch the lookup edit may replace the value with a revised one. partialIndex
           // is passed on to that lookup.
-          if (options.HasFlag(SetControlValueOptions.DeepSearch))
+          if (options.HasFlag(SetControlValueOptions.AllowPartialMatch))
             value = selectorLookupEdit.ReviseSelectedValue(value, value as string, partialIndex);
         }
       }

@@ -12,7 +12,7 @@ namespace Jaltalia.Windows.Forms.Diagnostics.Internal
     {
         private IntPtr recentHandle;
 
-        public bool PreFilterMessage(ref Message m)
+        public bool PreFilterMessage(ref System.Windows.Forms.Message m)
         {
             var handle = NativeMethods.GetFocus();
             // A record is created only when focus moves to a different handle, so repeated

@@ -2,7 +2,6 @@ using Jaltalia.Diagnostics;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.Windows.Forms.Commands;
 using Jaltalia.Windows.Forms.Controls;
-using Jaltalia.Windows.Forms.Utility;
 using System;
 using System.Windows.Forms;
 
