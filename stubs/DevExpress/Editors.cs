@@ -258,7 +258,7 @@ namespace DevExpress.XtraEditors
     public class TextEdit : BaseEdit
     {
         readonly TextBoxMaskBox maskBox;
-        bool updating;
+        bool updating, parsing;
         public TextEdit()
         {
             maskBox = new TextBoxMaskBox(this) { Dock = DockStyle.Fill };
@@ -286,15 +286,15 @@ namespace DevExpress.XtraEditors
             maskBox.PasswordChar = p.PasswordChar;
             p.Appearance.ApplyTo(maskBox);
         }
-        internal override void UpdateDisplayText() { if (maskBox != null) SetTextCore(Focused || maskBox.Focused ? Properties.GetEditText(EditValue) : GetDisplayText(EditValue)); }
+        internal override void UpdateDisplayText() { if (maskBox != null && !parsing) SetTextCore(Focused || maskBox.Focused ? Properties.GetEditText(EditValue) : GetDisplayText(EditValue)); }
         /// <summary>Typed text is parsed into the edit value as it changes.</summary>
         internal virtual void OnMaskBoxTextChanged() => ParseEditorValue();
         protected override void ParseEditorValue()
         {
             if (maskBox == null) return;
             var value = Properties.ParseText(maskBox.Text, EditValue);
-            updating = true;
-            try { EditValue = value; } finally { updating = false; }
+            parsing = true;
+            try { EditValue = value; } finally { parsing = false; }
         }
         protected override void OnEnter(EventArgs e) { base.OnEnter(e); if (!Properties.ReadOnly) SetTextCore(Properties.GetEditText(EditValue)); }
         protected override void OnLeave(EventArgs e) { ParseEditorValue(); base.OnLeave(e); SetTextCore(GetDisplayText(EditValue)); }
@@ -340,15 +340,14 @@ namespace DevExpress.XtraEditors
             ButtonPredefines.Minus => "-",
             _ => "·",
         };
-        public event ButtonPressedEventHandler ButtonClick;
-        internal virtual void OnEditorButtonClick(EditorButton button) { if (!Properties.ReadOnly) ButtonClick?.Invoke(this, new ButtonPressedEventArgs(button)); }
+        internal virtual void OnEditorButtonClick(EditorButton button) { }
     }
 
     public class HyperLinkEdit : ButtonEdit
     {
-        public HyperLinkEdit() { MaskBox.ReadOnly = true; MaskBox.ForeColor = Color.Blue; MaskBox.Font = new Font(MaskBox.Font, FontStyle.Underline); MaskBox.Cursor = Cursors.Hand; MaskBox.Click += (s, e) => OpenLink?.Invoke(this, EventArgs.Empty); }
+        public HyperLinkEdit() { MaskBox.ReadOnly = true; MaskBox.ForeColor = Color.Blue; MaskBox.Font = new Font(MaskBox.Font, FontStyle.Underline); MaskBox.Cursor = Cursors.Hand; MaskBox.Click += (s, e) => OpenLink(); }
         public override string EditorTypeName => "HyperLinkEdit";
-        public event EventHandler OpenLink;
+        void OpenLink() { if (!string.IsNullOrEmpty(Text)) System.Diagnostics.Process.Start(Text); }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (MaskBox != null) MaskBox.ReadOnly = true; }
     }
 
@@ -413,7 +412,6 @@ namespace DevExpress.XtraEditors
     {
         public override string EditorTypeName => "DateEdit";
         public new RepositoryItemDateEdit Properties => (RepositoryItemDateEdit)base.Properties;
-        public DateTime DateTime { get => EditValue is DateTime d ? d : DateTime.MinValue; set => EditValue = value; }
         internal override Form CreatePopupForm() => new PopupDateEditForm(this);
         internal override object GetPopupValue() => ((PopupDateEditForm)PopupFormCore).Calendar.SelectionStart;
         internal override void UpdatePopup() { if (EditValue is DateTime d) ((PopupDateEditForm)PopupFormCore).Calendar.SetDate(d); }
@@ -423,7 +421,7 @@ namespace DevExpress.XtraEditors
     {
         public override string EditorTypeName => "ComboBoxEdit";
         public new RepositoryItemComboBox Properties => (RepositoryItemComboBox)base.Properties;
-        public int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.Cast<object>().FirstOrDefault(i => Equals(ItemValue(i), EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? ItemValue(Properties.Items[value]) : null; }
+        internal int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.Cast<object>().FirstOrDefault(i => Equals(ItemValue(i), EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? ItemValue(Properties.Items[value]) : null; }
         internal virtual object ItemValue(object item) => item;
         internal virtual string ItemText(object item) => Properties.PopupDisplayFormat.IsEmpty ? Properties.GetDisplayText(item) : Properties.PopupDisplayFormat.GetDisplayText(item);
         internal override Form CreatePopupForm() => new PopupListForm(this, () => Properties.Items.Cast<object>().Select(ItemText).ToList(), () => SelectedIndex, i => SelectedIndex = i);
@@ -496,8 +494,8 @@ namespace DevExpress.XtraEditors
         public override string EditorTypeName => "LookUpEdit";
         public new RepositoryItemLookUpEdit Properties => (RepositoryItemLookUpEdit)base.Properties;
         protected PopupLookUpEditForm PopupForm => PopupFormCore as PopupLookUpEditForm;
-        public object GetSelectedDataRow() => Properties.Adapter.GetRowByValue(EditValue);
         internal override Form CreatePopupForm() => new PopupLookUpEditForm(this);
+        internal override void OnMaskBoxTextChanged() => isDisplayTextValid = false;
         internal override object GetPopupValue() => PopupForm.ResultValue;
         internal override void UpdatePopup() { Properties.Adapter.FilterPrefix = null; PopupForm.Filter.FilterPrefix = null; PopupForm.SetResultValue(EditValue); }
         internal override string GetDisplayText(object value) => Properties.GetDisplayValueText(value);
@@ -559,9 +557,7 @@ namespace DevExpress.XtraEditors
         }
         public override string EditorTypeName => "CheckEdit";
         public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
-        public bool Checked { get => EditValue is true; set => EditValue = value; }
-        public CheckState CheckState { get => box.CheckState; set => Checked = value == CheckState.Checked; }
-        public event EventHandler CheckedChanged { add => box.CheckedChanged += value; remove => box.CheckedChanged -= value; }
+        public override string Text { get => Properties.Caption; set => Properties.Caption = value; }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (box != null) { box.Text = Properties.Caption; box.AutoCheck = !Properties.ReadOnly; } }
         internal override void UpdateDisplayText() { if (box == null) return; updating = true; try { box.Checked = EditValue is true; } finally { updating = false; } }
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); box.Focus(); }
@@ -574,7 +570,6 @@ namespace DevExpress.XtraEditors
         public RadioGroup() { Controls.Add(panel); OnPropertiesChanged(); }
         public override string EditorTypeName => "RadioGroup";
         public new RepositoryItemRadioGroup Properties => (RepositoryItemRadioGroup)base.Properties;
-        public int SelectedIndex { get => Properties.Items.IndexOf(Properties.Items.FirstOrDefault(i => Equals(i.Value, EditValue))); set => EditValue = value >= 0 && value < Properties.Items.Count ? Properties.Items[value].Value : null; }
         internal override void OnPropertiesChanged()
         {
             base.OnPropertiesChanged();
@@ -648,7 +643,7 @@ namespace DevExpress.XtraEditors
             foreach (var b in Buttons) { b.Location = new Point(x, top); x += b.Width + 6; }
             if (AcceptButton is Control accept) ActiveControl = accept;
         }
-        public DialogResult ShowMessageBoxDialog(XtraMessageBoxArgs message)
+        internal DialogResult ShowMessageBoxDialog(XtraMessageBoxArgs message)
         {
             Message = message;
             Text = message.Caption;
@@ -665,7 +660,6 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
-        public static DialogResult Show(string text) => Show(null, text, string.Empty, new[] { DialogResult.OK }, null, 0, MessageBoxIcon.None);
         public static DialogResult Show(IWin32Window owner, string text, string caption, DialogResult[] buttons, Icon icon, int defaultButton, MessageBoxIcon messageBeepSound)
         {
             using var form = new XtraMessageBoxForm();
@@ -709,13 +703,6 @@ namespace DevExpress.XtraEditors.Controls
         public PopupCloseMode CloseMode { get; }
     }
     public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);
-
-    public class ButtonPressedEventArgs : EventArgs
-    {
-        public ButtonPressedEventArgs(EditorButton button) => Button = button;
-        public EditorButton Button { get; }
-    }
-    public delegate void ButtonPressedEventHandler(object sender, ButtonPressedEventArgs e);
 
     /// <summary>A collection that tells its owner when it changed (after EndUpdate when batched).</summary>
     public class NotifyingCollection<T> : Collection<T>
@@ -779,10 +766,7 @@ namespace DevExpress.XtraEditors.Controls
         public bool Visible { get; set; } = true;
         public DevExpress.Data.ColumnSortOrder SortOrder { get; set; }
     }
-    public class LookUpColumnInfoCollection : NotifyingCollection<LookUpColumnInfo>
-    {
-        public LookUpColumnInfo this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName);
-    }
+    public class LookUpColumnInfoCollection : NotifyingCollection<LookUpColumnInfo> { }
 
     public class RadioGroupItem
     {
@@ -796,17 +780,30 @@ namespace DevExpress.XtraEditors.Controls
 
 namespace DevExpress.XtraEditors.DXErrorProvider
 {
-    /// <summary>Shows errors next to controls; reads IDataErrorInfo of the bound data source.</summary>
+    /// <summary>Shows errors next to controls: those set, those the bound data reports (IDataErrorInfo) and failed bindings.</summary>
     public class DXErrorProvider : Component
     {
         readonly ErrorProvider provider = new ErrorProvider { BlinkStyle = ErrorBlinkStyle.NeverBlink };
         readonly Dictionary<Control, string> errors = new Dictionary<Control, string>();
+        readonly HashSet<Binding> watched = new HashSet<Binding>();
         public DXErrorProvider() { }
         public DXErrorProvider(IContainer container) : this() => container?.Add(this);
-        public event EventHandler BindingError;
-        public ContainerControl ContainerControl { get => provider.ContainerControl; set => provider.ContainerControl = value; }
+        public event BindingCompleteEventHandler BindingError;
+        public ContainerControl ContainerControl { get => provider.ContainerControl; set { provider.ContainerControl = value; WatchBindings(); } }
         public string DataMember { get => provider.DataMember; set => provider.DataMember = value; }
-        public object DataSource { get => provider.DataSource; set => provider.DataSource = value; }
+        public object DataSource { get => provider.DataSource; set { provider.DataSource = value; WatchBindings(); } }
+        void WatchBindings()
+        {
+            if (ContainerControl == null) return;
+            foreach (var binding in All(ContainerControl).SelectMany(c => c.DataBindings.Cast<Binding>()).Where(b => watched.Add(b)))
+                binding.BindingComplete += HandleBindingComplete;
+        }
+        void HandleBindingComplete(object sender, BindingCompleteEventArgs e)
+        {
+            if (e.BindingCompleteState == BindingCompleteState.Success) return;
+            BindingError?.Invoke(this, e);
+            if (!e.Cancel && e.Binding?.Control != null) SetError(e.Binding.Control, e.ErrorText);
+        }
         public void SetError(Control control, string errorText)
         {
             if (control == null) return;
@@ -816,21 +813,22 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         public string GetError(Control control)
         {
             if (control == null) return string.Empty;
-            if (errors.TryGetValue(control, out var text)) return text;
-            try { return provider.GetError(control); }
-            catch (Exception ex) { BindingError?.Invoke(this, new ThreadExceptionEventArgs(ex)); return string.Empty; }
+            return errors.TryGetValue(control, out var text) ? text : provider.GetError(control);
         }
         public IList<Control> GetControlsWithError()
         {
             var result = errors.Keys.ToList();
             var root = ContainerControl;
-            if (root != null) result.AddRange(All(root).Where(c => !errors.ContainsKey(c) && !string.IsNullOrEmpty(GetError(c))));
+            if (root != null) result.AddRange(All(root).Where(c => !errors.ContainsKey(c) && !string.IsNullOrEmpty(provider.GetError(c))));
             return result;
         }
         static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        protected override void Dispose(bool disposing) { if (disposing) provider.Dispose(); base.Dispose(disposing); }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) { foreach (var b in watched) b.BindingComplete -= HandleBindingComplete; provider.Dispose(); }
+            base.Dispose(disposing);
+        }
     }
-    internal sealed class ThreadExceptionEventArgs : EventArgs { internal ThreadExceptionEventArgs(Exception ex) => Exception = ex; internal Exception Exception { get; } }
 }
 
 namespace DevExpress.XtraEditors.ListControls
@@ -941,7 +939,7 @@ namespace DevExpress.XtraEditors.Mask
         public Type MaskManagerType { get => Get("MaskManagerType") as Type; set => Set("MaskManagerType", value); }
         public string MaskExpression { get => Get("mask") as string; set => Set("mask", value); }
         public void Set(string name, object value) => values[name] = value;
-        public object Get(string name) => values.TryGetValue(name, out var v) ? v : null;
+        internal object Get(string name) => values.TryGetValue(name, out var v) ? v : null;
         public T Configure<T>(Action<T> configure) where T : new()
         {
             var settings = new T();
@@ -964,7 +962,7 @@ namespace DevExpress.XtraEditors.Popup
     }
 
     /// <summary>A borderless window that shows under its editor without taking focus.</summary>
-    public class PopupListForm : Form
+    internal class PopupListForm : Form
     {
         readonly Func<IList<string>> items;
         readonly Func<int> getIndex;

@@ -70,8 +70,10 @@ namespace DevExpress.XtraGrid
     {
         public SummaryItemType SummaryType { get; set; } = SummaryItemType.None;
         public string DisplayFormat { get; set; }
+        public IFormatProvider Format { get; set; }
+        public SummaryMode Mode { get; set; }
         public string FieldName { get; set; }
-        public void SetSummary(SummaryItemType summaryType, string displayFormat) { SummaryType = summaryType; DisplayFormat = displayFormat; }
+        public void SetSummary(SummaryItemType summaryType, string displayFormat, IFormatProvider format, SummaryMode mode) { SummaryType = summaryType; DisplayFormat = displayFormat; Format = format; Mode = mode; }
     }
     public class GridColumnSummaryItemCollection : Collection<GridColumnSummaryItem> { }
 }
@@ -117,7 +119,7 @@ namespace DevExpress.XtraGrid.Columns
         readonly ColumnView view;
         internal GridColumnCollection(ColumnView view) => this.view = view;
         public GridColumn this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName || c.Name == fieldName);
-        public GridColumn AddField(string fieldName) { var c = new GridColumn { FieldName = fieldName, VisibleIndex = Count }; Add(c); return c; }
+        internal GridColumn AddField(string fieldName) { var c = new GridColumn { FieldName = fieldName, VisibleIndex = Count }; Add(c); return c; }
         public void AddRange(IEnumerable<GridColumn> columns) { foreach (var c in columns) Add(c); }
         protected override void InsertItem(int index, GridColumn item) { item.View = view; base.InsertItem(index, item); view.Bind(); }
         protected override void RemoveItem(int index) { this[index].View = null; base.RemoveItem(index); view.Bind(); }
@@ -197,14 +199,21 @@ namespace DevExpress.XtraGrid.Views.Base
         public int DataRowCount => RowCount;
         public bool IsMultiSelect => Grid?.MultiSelect ?? false;
         internal override void OnGridControlChanged() { if (Grid != null) Grid.KeyDown += (s, e) => RaiseKeyDown(e); Bind(); }
-        /// <summary>Builds the grid's columns from this view's columns and binds the data source.</summary>
+        bool binding;
+        /// <summary>Builds the grid's columns from this view's columns (made from the data source's fields when there are none) and binds the data source.</summary>
         internal void Bind()
         {
             var grid = Grid;
-            if (grid == null || GridControl.MainView != this) return;
+            if (grid == null || GridControl.MainView != this || binding) return;
+            binding = true;
+            try
+            {
+                if (Columns.Count == 0 && GridControl.DataSource != null)
+                    foreach (PropertyDescriptor property in ListBindingHelper.GetListItemProperties(GridControl.DataSource)) Columns.AddField(property.Name);
+            }
+            finally { binding = false; }
             grid.DataSource = null;
             grid.Columns.Clear();
-            grid.AutoGenerateColumns = Columns.Count == 0;
             foreach (var column in VisibleColumns)
             {
                 var c = CreateGridColumn(column.RealColumnEdit);

@@ -11,7 +11,6 @@ using Jaltalia.PersistenceFramework.Linq.QueryExecution;
 using Jaltalia.Reflection;
 using Remotion.Linq;
 using Remotion.Linq.SqlBackend.SqlGeneration;
-using Remotion.Linq.SqlBackend.SqlGeneration.RenderingStrategies;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
 using Remotion.Linq.SqlBackend.SqlStatementModel.SqlSpecificExpressions;
 using Check = Jaltalia.PersistenceFramework.Internal.Check;
@@ -167,6 +166,13 @@ public static class LinqQueryHelper
 
         return GetConstantValue<T>(methodCallExpression.Arguments[parameterPosition]);
     }
+
+    /// <summary>
+    /// A DateTime (also boxed or nullable) gets the Unspecified kind, so it is not shifted between time
+    /// zones on its way to and from the server; other values are returned unchanged.
+    /// </summary>
+    internal static T AdjustDateTime<T>(T value)
+        => value is DateTime dateTime ? (T)(object)DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified) : value;
 
     internal static Type GetNonNullableValueType(this Type type)
     {
