@@ -10,6 +10,7 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraTreeList.Columns;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.Serialization;

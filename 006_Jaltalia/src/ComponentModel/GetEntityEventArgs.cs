@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 using Jaltalia.Internal;
 using Jaltalia.PersistenceFramework;
 

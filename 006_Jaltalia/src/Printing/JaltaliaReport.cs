@@ -14,6 +14,7 @@ using DevExpress.XtraReports.Serialization;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Diagnostics;
 using Jaltalia.Io;

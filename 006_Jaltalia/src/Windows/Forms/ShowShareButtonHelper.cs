@@ -18,7 +18,7 @@ namespace Jaltalia.Windows.Forms
 				return;
 
 			// Each missing piece below ends quietly, leaving the form without a share button.
-			if (!(form.GetPropertyValueOrDefault("MainViewModel") is IViewModel mainViewModel))
+			if (!(form.GetPropertyValueOrDefault<object>("MainViewModel") is IViewModel mainViewModel))
 				return;
 
 			CommandProvider? commandProvider = mainViewModel.GetFieldValuesOfType<CommandProvider>().FirstOrDefault();

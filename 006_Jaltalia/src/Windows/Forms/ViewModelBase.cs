@@ -850,7 +850,7 @@ namespace Jaltalia.Windows.Forms {
 		{
 			// Maps each property named in a DependsOn attribute to the properties declaring it.
 			// Names that match no property are dropped by the join.
-			IList<PropertyInfo> directProperties = GetType().GetPropertyInfos().ToList();
+			IList<PropertyInfo> directProperties = GetType().GetPropertyInfos(typeof(object), true).ToList();
 			return (
 				from b in from property in directProperties 
 						  from attribute in property.GetCustomAttributes<DependsOnAttribute>(false)

@@ -18,6 +18,7 @@ using DevExpress.Office;
 using SDoc = DevExpress.XtraRichEdit.API.Native.Document;
 using SDocument = DevExpress.XtraRichEdit.API.Native.SubDocument;
 using SSection = DevExpress.XtraRichEdit.API.Native.Section;
+using TextBox = DevExpress.XtraRichEdit.API.Native.TextBox;
 
 namespace Jaltalia.Windows.Forms
 {

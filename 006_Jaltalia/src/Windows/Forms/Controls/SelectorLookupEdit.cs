@@ -167,7 +167,7 @@ public class SelectorLookupEdit : LookUpEdit
         // The display text counts as valid only on an exact match in the display column; the
         // partial and not-matched branches below override this depending on whether a mask box is
         // available.
-        _ = this.SetFieldValue("isDisplayTextValid", result == TryFindItemResult.ExactMatchDisplayText);
+        this.SetFieldValue("isDisplayTextValid", result == TryFindItemResult.ExactMatchDisplayText);
 
         int? newSelectionStart = null;
         int? newSelectionLength = null;
@@ -188,7 +188,7 @@ public class SelectorLookupEdit : LookUpEdit
                 else
                 {
                     AutoSearchText = LastText;
-                    _ = this.SetFieldValue("isDisplayTextValid", true);
+                    this.SetFieldValue("isDisplayTextValid", true);
                 }
 
                 break;
@@ -217,7 +217,7 @@ public class SelectorLookupEdit : LookUpEdit
                         AutoSearchText = string.Empty;
                     }
 
-                    _ = this.SetFieldValue("isDisplayTextValid", true);
+                    this.SetFieldValue("isDisplayTextValid", true);
                 }
 
                 break;
@@ -462,7 +462,7 @@ public class SelectorLookupEdit : LookUpEdit
     private static Func<object, object> GetSortPropertyValue(IEnumerable list, string propertyName)
     {
         var elementType = Jaltalia.Reflection.ReflectionExtensions.GetElementType(list.GetType());
-        var property = elementType.GetPropertyInfo(propertyName);
+        var property = elementType.GetPropertyInfo(propertyName, BindingFlags.Public | BindingFlags.Instance);
         return typeof(SelectorLookupEdit)
             .InvokeGeneric<Func<object, object>>(
               nameof(GetSortPropertyFunc), [elementType, property.PropertyType], property).EnsureNotNull();

@@ -121,7 +121,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
 
         IDictionary<IMemberInfo, ControlMapping<TEntity>> CreateMappings(Control owner)
         {
-            IQueryHelper helper = QueryHelper.GetHelper<TEntity>();
+            IQueryHelper helper = QueryHelper.GetHelper(typeof(TEntity));
             var mappings = new Dictionary<IMemberInfo, ControlMapping<TEntity>>(13);
 
             // Only controls with at least one binding are inspected, and only bindings to a proxy

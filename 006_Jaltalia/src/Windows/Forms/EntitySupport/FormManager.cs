@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Jaltalia;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 using Jaltalia.Collections.Generic;
 using Jaltalia.Diagnostics;
 using Jaltalia.Gui;

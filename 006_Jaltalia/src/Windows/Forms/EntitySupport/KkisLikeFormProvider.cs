@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 
 namespace Jaltalia.Windows.Forms.EntitySupport
 {

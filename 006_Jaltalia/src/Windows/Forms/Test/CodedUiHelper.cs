@@ -30,6 +30,7 @@ using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using Jaltalia.Office.Excel;
 using Jaltalia.Mapping;
+using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Linq;
 using Jaltalia.Reflection;
 using Jaltalia.Serialization;

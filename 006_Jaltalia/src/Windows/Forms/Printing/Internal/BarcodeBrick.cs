@@ -1,6 +1,7 @@
 using System.Drawing;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.BarCode.Native;
+using DevExpress.XtraReports.UI;
 
 namespace Jaltalia.Windows.Forms.Printing.Internal
 {
@@ -8,11 +9,10 @@ namespace Jaltalia.Windows.Forms.Printing.Internal
 	/// The brick of a <see cref="Jaltalia.Printing.JaltaliaBarcode"/> in a printing document: holds the barcode settings that
 	/// the <see cref="BarcodeBrickExporter"/> draws.
 	/// </summary>
-	[BrickExporter(typeof(BarcodeBrickExporter))]
 	public sealed class BarcodeBrick : VisualBrick
 	{
-		public BarcodeBrick(IBrickOwner brickOwner)
-			: base(brickOwner)
+		/// <summary>Creates the brick for the report control <paramref name="owner"/>, which then puts its state into it.</summary>
+		public BarcodeBrick(XRControl owner)
 		{
 		}
 
@@ -37,6 +37,6 @@ namespace Jaltalia.Windows.Forms.Printing.Internal
 
 		public Font Font { get; set; }
 
-		public Color ForeColor { get; set; } = Color.Black;
+		public PaddingInfo Padding { get; set; }
 	}
 }
