@@ -113,8 +113,6 @@ namespace Jaltalia.Windows.Forms
          }
       }
 
-      public bool IsCurrentEntity(IBusinessEntity entity) => entity != null && !IsCascaded && ReferenceEquals(DataSource, entity);
-
       public bool TryGetDisplayName(out string displayName)
       {
          displayName = (Current as IBusinessEntity)?.DisplayName;
