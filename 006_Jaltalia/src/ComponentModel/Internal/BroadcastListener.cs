@@ -50,6 +50,9 @@ namespace Jaltalia.ComponentModel.Internal
 			Application.ApplicationExit += ApplicationExit;
 
 			this.wndProc = WindowProc;
+			// Broadcast window messages exist on Windows only; elsewhere the listener receives nothing.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return;
 			var ndc = new Runtime.InteropServices.Internal.WindowClass
 				{
 					lpszClassName = className,
