@@ -181,7 +181,7 @@ public sealed class SyncInvokerCommand : ExplicitPermissionCommandBase, ISyncInv
 
 			// While initializing, registration is deferred to EndInit; the previous registration
 			// is released before the new name registers.
-			if (!this.isInitializing && EnvironmentHelper.IsRuntimeMode)
+			if (!this.isInitializing && EnvironmentHelper.IsRuntimeMode && Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
 				this.syncInvokerToken?.Dispose();
 				this.syncInvokerToken = SyncInvokerObject.RegisterCommand(value, this);
@@ -199,7 +199,7 @@ public sealed class SyncInvokerCommand : ExplicitPermissionCommandBase, ISyncInv
 	void ISupportInitialize.EndInit()
 	{
 		this.isInitializing = false;
-		if (EnvironmentHelper.IsRuntimeMode)
+		if (EnvironmentHelper.IsRuntimeMode && Environment.OSVersion.Platform == PlatformID.Win32NT) // the running object table is Windows only
 		{
 			// Registers with the final method name once designer initialization is done, at
 			// runtime only.
