@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Jaltalia.Composition;
 using Jaltalia.Diagnostics;
-using Jaltalia.Domain;
 using Jaltalia.Gui;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.EntitySupport;
@@ -20,7 +18,7 @@ namespace Jaltalia.Windows.Forms
 				return;
 
 			// Each missing piece below ends quietly, leaving the form without a share button.
-			if (!(form.GetPropertyValueOrDefault("MainViewModel") is IViewModel mainViewModel))
+			if (!(form.GetPropertyValueOrDefault<object>("MainViewModel") is IViewModel mainViewModel))
 				return;
 
 			CommandProvider? commandProvider = mainViewModel.GetFieldValuesOfType<CommandProvider>().FirstOrDefault();

@@ -16,7 +16,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Popup;
 using DevExpress.XtraEditors.Repository;
 using Jaltalia.Components;
-using Jaltalia.Exceptions;
 using Jaltalia.Extensions;
 using Jaltalia.Reflection;
 
@@ -168,7 +167,7 @@ public class SelectorLookupEdit : LookUpEdit
         // The display text counts as valid only on an exact match in the display column; the
         // partial and not-matched branches below override this depending on whether a mask box is
         // available.
-        _ = this.SetFieldValue("isDisplayTextValid", result == TryFindItemResult.ExactMatchDisplayText);
+        this.SetFieldValue("isDisplayTextValid", result == TryFindItemResult.ExactMatchDisplayText);
 
         int? newSelectionStart = null;
         int? newSelectionLength = null;
@@ -189,7 +188,7 @@ public class SelectorLookupEdit : LookUpEdit
                 else
                 {
                     AutoSearchText = LastText;
-                    _ = this.SetFieldValue("isDisplayTextValid", true);
+                    this.SetFieldValue("isDisplayTextValid", true);
                 }
 
                 break;
@@ -218,7 +217,7 @@ public class SelectorLookupEdit : LookUpEdit
                         AutoSearchText = string.Empty;
                     }
 
-                    _ = this.SetFieldValue("isDisplayTextValid", true);
+                    this.SetFieldValue("isDisplayTextValid", true);
                 }
 
                 break;
@@ -463,7 +462,7 @@ public class SelectorLookupEdit : LookUpEdit
     private static Func<object, object> GetSortPropertyValue(IEnumerable list, string propertyName)
     {
         var elementType = Jaltalia.Reflection.ReflectionExtensions.GetElementType(list.GetType());
-        var property = elementType.GetPropertyInfo(propertyName);
+        var property = elementType.GetPropertyInfo(propertyName, BindingFlags.Public | BindingFlags.Instance);
         return typeof(SelectorLookupEdit)
             .InvokeGeneric<Func<object, object>>(
               nameof(GetSortPropertyFunc), [elementType, property.PropertyType], property).EnsureNotNull();

@@ -121,7 +121,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
 
         IDictionary<IMemberInfo, ControlMapping<TEntity>> CreateMappings(Control owner)
         {
-            IQueryHelper helper = QueryHelper.GetHelper<TEntity>();
+            IQueryHelper helper = QueryHelper.GetHelper(typeof(TEntity));
             var mappings = new Dictionary<IMemberInfo, ControlMapping<TEntity>>(13);
 
             // Only controls with at least one binding are inspected, and only bindings to a proxy
@@ -239,10 +239,10 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         {
             // Raising property changed on the current entity makes bound controls re-read values
             // that may now come from the changed defaults.
-            CurrentEntity?.FirePropertyChanged();
+            CurrentEntity?.FirePropertyChanged(string.Empty);
 
             foreach (var mapping in mappings.Values) {
-                mapping.AdjustControls();
+                mapping.AdjustControls(true);
             }
 
             // Cleared last so notifications arriving during the run do not start a second

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 
 namespace Jaltalia.Windows.Forms.EntitySupport
 {
@@ -77,7 +78,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
             parameter.MustCloseLocatedForm = !matchingTypes.Contains(editForm.GetType()) || editForm.FormLayout.IsNullOrWhiteSpace();
             if (parameter.MustCloseLocatedForm)
             {
-                parameter.RequiredFormType = AttributeBasedFormProvider.GetBestMatch(parameter.EntityType, parameter.Layout, matchingTypes);
+                parameter.RequiredFormType = GetBestMatch(parameter.EntityType, parameter.Layout, matchingTypes);
             }
             else
             {
