@@ -8,6 +8,8 @@ using Jaltalia.Diagnostics;
 using Jaltalia.Locking;
 using Jaltalia.PersistenceFramework.Internal;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Jaltalia.Windows.Forms")]
+
 namespace Jaltalia.PersistenceFramework
 {
     /// <summary>

@@ -85,7 +85,7 @@ namespace Jaltalia.Globalization
             return GetLongName(Diagnostics.TypeDisplayHelper.GetQualifiedTypeName(type), memberName);
         }
 
-        public static string GetDisplayName(Type type, CultureInfo cultureInfo)
+        public static string GetDisplayName(this Type type, CultureInfo cultureInfo)
         {
             if (type == null)
             {
@@ -109,7 +109,7 @@ namespace Jaltalia.Globalization
             return GetDisplayNameCore(type, cultureInfo, canFallbackToShortName: true, names);
         }
 
-        public static string GetDisplayName(Type type, string memberName, CultureInfo cultureInfo)
+        public static string GetDisplayName(this Type type, string memberName, CultureInfo cultureInfo)
         {
             // The keys are "Qualified_Type_Member" followed by the bare member name, which is also
             // the fallback.

@@ -172,7 +172,7 @@ namespace Jaltalia.Serialization
         /// </typeparam>
         /// <param name="graph">The object to serialize.</param>
         /// <returns>The <paramref name="graph"/> serialized as binary encoded XML and compressed using the DeflateStream algorithm.</returns>
-        public static byte[] ToBinaryXml<T>(T graph)
+        public static byte[] ToBinaryXml<T>(this T graph)
         {
             var type = GetTypeForSerialization(graph);
             // The memory stream outlives the deflate stream (leaveOpen true), so ms.ToArray runs
@@ -341,7 +341,7 @@ namespace Jaltalia.Serialization
         /// <para>The specified <paramref name="binaryXml"/> is deserialized into an object.</para>
         /// <para>The object can be cast to the specified type.</para>
         /// </returns>
-        public static TDataContract ToObject<TDataContract>(byte[] binaryXml)
+        public static TDataContract ToObject<TDataContract>(this byte[] binaryXml)
         {
             return (TDataContract)ToObject(typeof(TDataContract), binaryXml);
         }

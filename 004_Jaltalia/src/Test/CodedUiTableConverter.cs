@@ -4,7 +4,7 @@ namespace Jaltalia.Test
 {
     public static class CodedUiTableConverter
     {
-        public static CodedUiTable ToCodedUiTable(System.Data.DataTable table)
+        public static CodedUiTable ToCodedUiTable(this System.Data.DataTable table)
         {
             // A null table throws rather than giving an empty result.
             JaltaliaAssert.EnsureNotNull(table, nameof(table));

@@ -6,5 +6,6 @@ namespace Jaltalia.Messaging.Internal;
 internal enum RequestCallingType
 {
 	Async,
-	Sync
+	Sync,
+	Local
 }

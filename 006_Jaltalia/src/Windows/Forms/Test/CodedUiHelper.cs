@@ -654,7 +654,7 @@ namespace Jaltalia.Windows.Forms.Test
     public static void SetValueOfDataGridCell(string formName, string gridName, int rowId, string propertyName, bool useDisplayText, object value, bool ignoreModal)
     {
       // In this system kind, setting grid cells is skipped without error.
-      if (JaltaliaConnection.SystemKind == SystemKind.ServerFremdcheck)
+      if (JaltaliaConnection.SystemKind == SystemKind.RegressionTest)
         return;
 
       ExecuteForGrid(formName, gridName, rowId, false, 
@@ -924,20 +924,20 @@ namespace Jaltalia.Windows.Forms.Test
       OutlookMailer.Initialize(MailClient);
     }
 
-    internal static string ExecuteRequest(string requestName, string requestContent, ServiceRepositoryEntryType executionType)
+    internal static string ExecuteRequest(string requestName, string requestContent, RequestCallingType executionType)
     {
       // requestName must resolve as a type, otherwise Type.GetType throws. The content is
       // deserialized into that type.
       IRequestBase request = (IRequestBase)SerializationHelper.ToObject(Type.GetType(requestName, true), requestContent);
       switch (executionType)
       {
-        case ServiceRepositoryEntryType.Async:
+        case RequestCallingType.Async:
           // Async returns only the id of the started execution, not its result.
           return request.ExecuteAsync().Id;
-        case ServiceRepositoryEntryType.Sync:
+        case RequestCallingType.Sync:
           return StringConvert.ToString(request.ExecuteSync());
-        case ServiceRepositoryEntryType.Local:
-          return StringConvert.ToString(request.ExecuteLocal(throwExceptionOnFormError: true));
+        case RequestCallingType.Local:
+          return StringConvert.ToString(request.ExecuteLocal());
       }
 
       throw BasicExceptionBuilder.SwitchClauseDefaultError(executionType);

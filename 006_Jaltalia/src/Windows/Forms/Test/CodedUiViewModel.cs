@@ -273,7 +273,7 @@ public sealed class CodedUiViewModel : ViewModelBase
     {
         // The entry type arrives as an int and is cast without a range check. The second string is
         // read without the null-forgiving operator.
-        e.Result = CodedUiHelper.ExecuteRequest(e.Get<string>(0)!, e.Get<string>(1), (Jaltalia.Messaging.Internal.ServiceRepositoryEntryType)e.Get<int>(2));
+        e.Result = CodedUiHelper.ExecuteRequest(e.Get<string>(0)!, e.Get<string>(1), (Jaltalia.Messaging.Internal.RequestCallingType)e.Get<int>(2));
     }
 
     private void printToPdfCommand_RemoteExecute(object? sender, RemoteExecuteEventArgs e)
