@@ -33,8 +33,10 @@ namespace DevExpress.XtraLayout
     public class OptionsFocus { public bool EnableAutoTabOrder { get; set; } = true; public MoveFocusDirection MoveFocusDirection { get; set; } }
 
     /// <summary>An item of a layout: a rectangle in its group, with an optional caption.</summary>
-    public class BaseLayoutItem : Component
+    public class BaseLayoutItem : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         Point location;
         Size size;
         string text;
