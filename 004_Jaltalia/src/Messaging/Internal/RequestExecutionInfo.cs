@@ -89,7 +89,7 @@ namespace Jaltalia.Messaging.Internal
             // Local executions record the caller's database as owner, taken from the execution
             // running at construction time.
             if (ExecutionType == ServiceRepositoryEntryType.Local)
-                OwnerId = ServiceMonitor.CurrentExecutionInfo.DatabaseId;
+                OwnerId = ServiceMonitor.CurrentExecutionInfo?.DatabaseId;
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]

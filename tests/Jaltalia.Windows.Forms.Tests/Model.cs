@@ -1,0 +1,48 @@
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using Jaltalia.PersistenceFramework;
+using Jaltalia.Windows.Forms.Commands;
+using Jaltalia.Windows.Forms.EntitySupport;
+
+namespace Jaltalia.Windows.Forms.Tests
+{
+    [Persistence("TestDb", "dbo", "Orders")]
+    public sealed class OrderData
+    {
+        public long? Id;
+        public string Name;
+    }
+
+    public sealed class Order : BusinessEntity<Order, OrderData>, IAggregateRoot
+    {
+        public static readonly Properties<OrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
+        public static readonly Properties<OrderData>.StringMemberInfo NameInfo = new("Name", "NAME", data => data.Name, (data, value) => data.Name = value);
+
+        public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
+
+        public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
+    }
+
+    public sealed class OrderViewModel : ViewModelBase<Order> { }
+
+    /// <summary>The edit form of an order: the name in a text box, saved by a commit command.</summary>
+    [Form(typeof(Order))]
+    public sealed class OrderEditForm : JaltaliaEditForm
+    {
+        private readonly OrderViewModel mainViewModel;
+        internal readonly TextEdit NameEdit = new();
+        internal readonly DataContextCommitCommand Save = new();
+
+        public OrderEditForm()
+        {
+            mainViewModel = new OrderViewModel { ContainerControl = this };
+            Controls.Add(NameEdit);
+            var source = ((IViewModel)mainViewModel).RootBindingSource;
+            source.DataSource = typeof(Order);
+            NameEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Name), true, DataSourceUpdateMode.OnPropertyChanged);
+            new CommandProvider { ViewModel = mainViewModel }.Commands.Add(Save);
+        }
+
+        internal OrderViewModel ViewModel => mainViewModel;
+    }
+}
