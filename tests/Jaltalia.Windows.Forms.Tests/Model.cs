@@ -46,3 +46,31 @@ namespace Jaltalia.Windows.Forms.Tests
         internal OrderViewModel ViewModel => mainViewModel;
     }
 }
+
+namespace Jaltalia.Windows.Forms.Tests
+{
+    using System.Drawing.Printing;
+    using DevExpress.XtraReports.UI;
+    using Jaltalia.Printing;
+
+    /// <summary>A report of an order: its name on a line.</summary>
+    public sealed class OrderReport : JaltaliaReport
+    {
+        private readonly OrderViewModel model = new();
+
+        public OrderReport()
+        {
+            DataSource = ((IViewModel)model).RootBindingSource;
+            var name = new XRControl { Name = "name" };
+            name.DataBindings.Add("Text", null, nameof(Order.Name), "Order {0}");
+            Controls.Add(name);
+        }
+
+        protected override ViewModelBase ReportModel => model;
+
+        /// <summary>Name and copies of the document handed to the printer.</summary>
+        internal (string Name, short Copies) Document { get; private set; }
+
+        protected override void OnStartPrint(PrintDocument document) => Document = (document.DocumentName, document.PrinterSettings.Copies);
+    }
+}
