@@ -781,8 +781,10 @@ namespace DevExpress.XtraEditors.Controls
 namespace DevExpress.XtraEditors.DXErrorProvider
 {
     /// <summary>Shows errors next to controls: those set, those the bound data reports (IDataErrorInfo) and failed bindings.</summary>
-    public class DXErrorProvider : Component
+    public class DXErrorProvider : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         readonly ErrorProvider provider = new ErrorProvider { BlinkStyle = ErrorBlinkStyle.NeverBlink };
         readonly Dictionary<Control, string> errors = new Dictionary<Control, string>();
         readonly HashSet<Binding> watched = new HashSet<Binding>();

@@ -15,6 +15,7 @@ namespace Jaltalia.Windows.Forms.Tests
             MockHelper.InitializeDataAccessMocks<EntityFormTests>();
             FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
             FormManager.Initialize(new AttributeBasedFormProvider());
+            Jaltalia.Security.PermissionContext.Initialize();
         }
 
         public void Dispose() => MockHelper.CleanupDataAccessMocks();

@@ -37,9 +37,14 @@ namespace Jaltalia.Windows.Forms.Tests
         {
             mainViewModel = new OrderViewModel { ContainerControl = this };
             Controls.Add(NameEdit);
-            var source = ((IViewModel)mainViewModel).RootBindingSource;
-            source.DataSource = typeof(Order);
+            var source = new BindingSourceProxy();
+            source.BeginInit();
+            ((IViewModel)mainViewModel).RootBindingSource.DataSource = typeof(Order);
+            source.ContainerControl = this;
+            source.ViewModel = mainViewModel;
+            source.ViewModelBindingSourceName = "mainBindingSource";
             NameEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Name), true, DataSourceUpdateMode.OnPropertyChanged);
+            source.EndInit();
             new CommandProvider { ViewModel = mainViewModel }.Commands.Add(Save);
         }
 

@@ -484,7 +484,10 @@ namespace Jaltalia.Windows.Forms
             // source switches to an inner binding source, the old manager is unwired and released
             // and the field is overwritten by reflection so that events come from the connected
             // manager.
-            var oldCurrencyManager = this.GetFieldValue<CurrencyManager>(currencyManagerFieldName);
+            // Mono's BindingSource has no such field: its own manager, over the connected source, stays wired.
+            var oldCurrencyManager = this.GetFieldValueOrDefault<CurrencyManager>(currencyManagerFieldName);
+            if (oldCurrencyManager == null)
+                return;
             var newCurrencyManager = this.CurrencyManager;
             // Same manager means nothing to rewire; releasing it here would leave the proxy
             // without a wired manager.
