@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using DevExpress.XtraLayout;
 using Jaltalia.Message;
 using Jaltalia.Security.Internal;
 using Jaltalia.Windows.Forms.Dialogs;
@@ -67,6 +68,135 @@ namespace Jaltalia.Windows.Forms.Tests
 
             Assert.True(logon.Committed);
             Assert.Equal(("EXAMPLE", "anna", "secret"), (logon.Domain, logon.UserName, logon.Password));
+        }
+
+        [Fact]
+        public void UserCausedErrorShowsOkInsteadOfDetails()
+        {
+            ExceptionExtensions.Initialize(new[] { typeof(FormatException) });
+            try
+            {
+                var (okVisible, detailsVisible, result) = Ui.Run(() =>
+                {
+                    using var dialog = new ExceptionDialog(new FormatException("Not a date"));
+                    bool ok = false, details = true;
+                    Ui.When<ExceptionDialog>(form =>
+                    {
+                        ok = Ui.Field<LayoutControlGroup>(form, "okLayoutControlGroup").IsVisible();
+                        details = Ui.Field<LayoutControlGroup>(form, "detailsLayoutControlGroup").IsVisible();
+                        Ui.Field<SimpleButton>(form, "okButton").PerformClick();
+                    });
+                    var shown = dialog.ShowDialog();
+                    return (ok, details, shown);
+                });
+
+                Assert.True(okVisible);
+                Assert.False(detailsVisible);
+                Assert.Equal(DialogResult.Ignore, result);
+            }
+            finally
+            {
+                ExceptionExtensions.Initialize();
+            }
+        }
+
+        [Fact]
+        public void DetailsButtonOpensTheDetailsBelowTheMessage()
+        {
+            var (before, after) = Ui.Run(() =>
+            {
+                using var dialog = new ExceptionDialog(new InvalidOperationException("Disk full"));
+                int closed = 0, open = 0;
+                Ui.When<ExceptionDialog>(form =>
+                {
+                    closed = form.Height;
+                    Ui.Field<SimpleButton>(form, "detailsButton").PerformClick();
+                    open = form.Height;
+                    Ui.Field<SimpleButton>(form, "closeButton").PerformClick();
+                });
+                dialog.ShowDialog();
+                return (closed, open);
+            });
+
+            Assert.True(after > before, $"{before} -> {after}");
+        }
+
+        [Theory]
+        [InlineData(JaltaliaMessageButtons.OkCancel, "button2", JaltaliaDialogResult.Cancel)]
+        [InlineData(JaltaliaMessageButtons.YesNoCancel, "button1", JaltaliaDialogResult.Yes)]
+        [InlineData(JaltaliaMessageButtons.YesNoCancel, "button3", JaltaliaDialogResult.Cancel)]
+        [InlineData(JaltaliaMessageButtons.AbortRetryIgnore, "button2", JaltaliaDialogResult.Retry)]
+        public void InputBoxButtonsGiveTheirResults(JaltaliaMessageButtons buttons, string button, JaltaliaDialogResult expected)
+        {
+            var result = Ui.Run(() =>
+            {
+                bool? value = null;
+                Ui.When<InputBoxForm>(form => Ui.Field<SimpleButton>(form, button).PerformClick());
+                return InputBoxForm.ShowDialog("Ship now?", "Order", "Ship now", buttons, JaltaliaMessageIcon.None, ref value);
+            });
+
+            Assert.Equal(expected, result);
+        }
+
+        [Fact]
+        public void InputBoxEditsAFlagWithACheckBox()
+        {
+            var (result, value) = Ui.Run(() =>
+            {
+                bool? value = false;
+                Ui.When<InputBoxForm>(form =>
+                {
+                    Ui.Field<CheckEdit>(form, "checkEdit").EditValue = true;
+                    Ui.Field<SimpleButton>(form, "button1").PerformClick();
+                });
+                var result = InputBoxForm.ShowDialog("Express?", "Order", "Express", JaltaliaMessageButtons.YesNo, JaltaliaMessageIcon.Question, ref value);
+                return (result, value);
+            });
+
+            Assert.Equal(JaltaliaDialogResult.Yes, result);
+            Assert.True(value);
+        }
+
+        [Fact]
+        public void RequiredValueKeepsOkDisabledUntilTextIsTyped()
+        {
+            var (enabledEmpty, enabledTyped, value) = Ui.Run(() =>
+            {
+                string value = null;
+                bool empty = true, typed = false;
+                Ui.When<InputBoxForm>(form =>
+                {
+                    var ok = Ui.Field<SimpleButton>(form, "button1");
+                    empty = ok.Enabled;
+                    ok.PerformClick();
+                    Ui.Field<TextEdit>(form, "textEdit").EditValue = "Anna";
+                    typed = ok.Enabled;
+                    ok.PerformClick();
+                });
+                InputBoxForm.ShowDialog("Name?", "Customer", "Name", JaltaliaMessageButtons.OkCancel, JaltaliaMessageIcon.None, ref value, isResultValueRequired: true);
+                return (empty, typed, value);
+            });
+
+            Assert.False(enabledEmpty);
+            Assert.True(enabledTyped);
+            Assert.Equal("Anna", value);
+        }
+
+        [Fact]
+        public void CanceledLogonGivesNoCredentials()
+        {
+            var logon = Ui.Run(() =>
+            {
+                using var dialog = new XtraLogonDialog();
+                Ui.When<XtraLogonDialog>(form =>
+                {
+                    Ui.Field<TextEdit>(form, "edPassword").Text = "secret";
+                    Ui.Field<SimpleButton>(form, "btnCancel").PerformClick();
+                });
+                return ((ILogonDialog)dialog).ShowDialog();
+            });
+
+            Assert.Same(LogonInformation.Canceled, logon);
         }
     }
 }

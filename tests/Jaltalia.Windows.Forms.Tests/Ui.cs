@@ -13,6 +13,7 @@ namespace Jaltalia.Windows.Forms.Tests
     internal static class Ui
     {
         private static readonly BlockingCollection<Action> work = new();
+        private static readonly List<System.Windows.Forms.Timer> timers = new();
 
         static Ui()
         {
@@ -24,7 +25,12 @@ namespace Jaltalia.Windows.Forms.Tests
         public static T Run<T>(Func<T> body, int timeoutSeconds = 30)
         {
             var result = new TaskCompletionSource<T>();
-            work.Add(() => { try { result.SetResult(body()); } catch (Exception e) { result.SetException(e); } });
+            work.Add(() =>
+            {
+                try { result.SetResult(body()); }
+                catch (Exception e) { result.SetException(e); }
+                finally { timers.ForEach(timer => timer.Dispose()); timers.Clear(); }
+            });
             if (!result.Task.Wait(TimeSpan.FromSeconds(timeoutSeconds)))
                 throw new TimeoutException("The form did not close in time.");
             return result.Task.Result;
@@ -36,9 +42,10 @@ namespace Jaltalia.Windows.Forms.Tests
         public static void When<TForm>(Action<TForm> act) where TForm : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timers.Add(timer);
             timer.Tick += (_, _) =>
             {
-                var form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
+                var form = Application.OpenForms.OfType<TForm>().LastOrDefault(f => f.Visible && !f.IsDisposed);
                 if (form == null)
                     return;
                 timer.Dispose();
