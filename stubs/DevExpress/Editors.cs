@@ -557,7 +557,7 @@ namespace DevExpress.XtraEditors
         }
         public override string EditorTypeName => "CheckEdit";
         public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
-        public override string Text { get => Properties.Caption; set => Properties.Caption = value; }
+        public override string Text { get => Properties.Caption ?? string.Empty; set => Properties.Caption = value; }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (box != null) { box.Text = Properties.Caption; box.AutoCheck = !Properties.ReadOnly; } }
         internal override void UpdateDisplayText() { if (box == null) return; updating = true; try { box.Checked = EditValue is true; } finally { updating = false; } }
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); box.Focus(); }

@@ -132,7 +132,7 @@ namespace Jaltalia.Windows.Forms.Tests
             {
                 bool? value = null;
                 Ui.When<InputBoxForm>(form => Ui.Field<SimpleButton>(form, button).PerformClick());
-                return InputBoxForm.ShowDialog("Ship now?", "Order", "Ship now", buttons, JaltaliaMessageIcon.None, ref value);
+                return InputBoxForm.ShowDialog("Ship now?", "Order", null, buttons, JaltaliaMessageIcon.None, ref value);
             });
 
             Assert.Equal(expected, result);
