@@ -45,5 +45,60 @@ namespace Jaltalia.Windows.Forms.Tests
             using var reader = new DataContext();
             Assert.Equal("Renamed", reader.Get<Order>(1L).Name);
         }
+
+        private static T WithEditForm<T>(Func<OrderEditForm, T> act) => Ui.Run(() =>
+        {
+            using var context = new DataContext();
+            var form = (OrderEditForm)FormManager.Edit(context.Get<Order>(2L));
+            try { return act(form); }
+            finally { form.Close(); }
+        });
+
+        [Fact]
+        public void CommitIsEnabledOnlyWithChanges()
+        {
+            var (before, after) = WithEditForm(form =>
+            {
+                bool unchanged = form.Save.IsEffectiveEnabled;
+                form.Save.ExecuteCommand();
+                form.NameEdit.EditValue = "Other";
+                return (unchanged, form.Save.IsEffectiveEnabled);
+            });
+
+            Assert.False(before);
+            Assert.True(after);
+            Assert.Equal(0, MockHelper.UpdateDataCalls);
+        }
+
+        [Fact]
+        public void RollbackBringsBackTheStoredValue()
+        {
+            var (shown, name) = WithEditForm(form =>
+            {
+                form.NameEdit.EditValue = "Other";
+                form.Revert.ExecuteCommand();
+                return (form.NameEdit.Text, form.ViewModel.RootEntity.Name);
+            });
+
+            Assert.Equal(("Second", "Second"), (shown, name));
+            Assert.Equal(0, MockHelper.UpdateDataCalls);
+        }
+
+        [Fact]
+        public void EditFormsAreKnownByEntityType()
+        {
+            Assert.True(FormManager.HasEditForm(typeof(Order)));
+            Assert.False(FormManager.HasEditForm(typeof(OrderData)));
+            Assert.False(FormManager.HasEditForm("No.Such.Entity"));
+        }
+
+        [Fact]
+        public void ViewModelWithoutEntityRefusesItsRootEntity()
+        {
+            using var model = new OrderViewModel();
+
+            Assert.False(model.HasRootEntity);
+            Assert.Throws<InvalidOperationException>(() => model.RootEntity);
+        }
     }
 }

@@ -32,6 +32,7 @@ namespace Jaltalia.Windows.Forms.Tests
         private readonly OrderViewModel mainViewModel;
         internal readonly TextEdit NameEdit = new();
         internal readonly DataContextCommitCommand Save = new();
+        internal readonly DataContextRollbackCommand Revert = new();
 
         public OrderEditForm()
         {
@@ -45,7 +46,9 @@ namespace Jaltalia.Windows.Forms.Tests
             source.ViewModelBindingSourceName = "mainBindingSource";
             NameEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Name), true, DataSourceUpdateMode.OnPropertyChanged);
             source.EndInit();
-            new CommandProvider { ViewModel = mainViewModel }.Commands.Add(Save);
+            var commands = new CommandProvider { ViewModel = mainViewModel };
+            commands.Commands.Add(Save);
+            commands.Commands.Add(Revert);
         }
 
         internal OrderViewModel ViewModel => mainViewModel;
