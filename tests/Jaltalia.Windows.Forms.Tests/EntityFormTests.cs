@@ -62,7 +62,9 @@ namespace Jaltalia.Windows.Forms.Tests
                 bool unchanged = form.Save.IsEffectiveEnabled;
                 form.Save.ExecuteCommand();
                 form.NameEdit.EditValue = "Other";
-                return (unchanged, form.Save.IsEffectiveEnabled);
+                bool changed = form.Save.IsEffectiveEnabled;
+                form.Revert.ExecuteCommand();
+                return (unchanged, changed);
             });
 
             Assert.False(before);
