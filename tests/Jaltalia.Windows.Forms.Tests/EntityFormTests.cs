@@ -102,5 +102,20 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.False(model.HasRootEntity);
             Assert.Throws<InvalidOperationException>(() => model.RootEntity);
         }
+
+        [Fact]
+        public void ClearedNumberBecomesNull()
+        {
+            var (quantity, changed) = WithEditForm(form =>
+            {
+                form.QuantityEdit.EditValue = "";
+                var result = (form.ViewModel.RootEntity.Quantity, form.Save.IsEffectiveEnabled);
+                form.Revert.ExecuteCommand();
+                return result;
+            });
+
+            Assert.Null(quantity);
+            Assert.True(changed);
+        }
     }
 }

@@ -11,6 +11,7 @@ namespace Jaltalia.Windows.Forms.Tests
     {
         public long? Id;
         public string Name;
+        public long? Quantity;
     }
 
     public sealed class Order : BusinessEntity<Order, OrderData>, IAggregateRoot
@@ -18,7 +19,11 @@ namespace Jaltalia.Windows.Forms.Tests
         public static readonly Properties<OrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
         public static readonly Properties<OrderData>.StringMemberInfo NameInfo = new("Name", "NAME", data => data.Name, (data, value) => data.Name = value);
 
+        public static readonly Properties<OrderData>.NullableLongMemberInfo QuantityInfo = new("Quantity", "QTY", data => data.Quantity, (data, value) => data.Quantity = value);
+
         public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
+
+        public long? Quantity { get => GetValue(QuantityInfo); set => SetValue(QuantityInfo, value); }
 
         public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
     }
@@ -31,6 +36,7 @@ namespace Jaltalia.Windows.Forms.Tests
     {
         private readonly OrderViewModel mainViewModel;
         internal readonly TextEdit NameEdit = new();
+        internal readonly TextEdit QuantityEdit = new();
         internal readonly DataContextCommitCommand Save = new();
         internal readonly DataContextRollbackCommand Revert = new();
 
@@ -38,6 +44,7 @@ namespace Jaltalia.Windows.Forms.Tests
         {
             mainViewModel = new OrderViewModel { ContainerControl = this };
             Controls.Add(NameEdit);
+            Controls.Add(QuantityEdit);
             var source = new BindingSourceProxy();
             source.BeginInit();
             ((IViewModel)mainViewModel).RootBindingSource.DataSource = typeof(Order);
@@ -45,6 +52,7 @@ namespace Jaltalia.Windows.Forms.Tests
             source.ViewModel = mainViewModel;
             source.ViewModelBindingSourceName = "mainBindingSource";
             NameEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Name), true, DataSourceUpdateMode.OnPropertyChanged);
+            QuantityEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Quantity), true, DataSourceUpdateMode.OnPropertyChanged);
             source.EndInit();
             var commands = new CommandProvider { ViewModel = mainViewModel };
             commands.Commands.Add(Save);
