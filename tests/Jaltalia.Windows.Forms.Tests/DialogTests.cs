@@ -198,5 +198,32 @@ namespace Jaltalia.Windows.Forms.Tests
 
             Assert.Same(LogonInformation.Canceled, logon);
         }
+
+        [Fact]
+        public void UnhandledErrorsOpenTheDialogButCancellationsDoNot()
+        {
+            ExceptionDialog.Initialize();
+            try
+            {
+                var shown = Ui.Run(() =>
+                {
+                    var messages = new List<string>();
+                    Ui.When<ExceptionDialog>(form =>
+                    {
+                        messages.Add(Ui.Field<Label>(form, "errorLabel").Text);
+                        Ui.Field<SimpleButton>(form, "closeButton").PerformClick();
+                    });
+                    Jaltalia.Diagnostics.ExceptionMonitor.TryHandleException(new OperationCanceledException("Stopped"));
+                    Jaltalia.Diagnostics.ExceptionMonitor.TryHandleException(new InvalidOperationException("Printer offline"));
+                    return messages;
+                });
+
+                Assert.Equal(new[] { "Printer offline" }, shown);
+            }
+            finally
+            {
+                ExceptionDialog.Reset();
+            }
+        }
     }
 }

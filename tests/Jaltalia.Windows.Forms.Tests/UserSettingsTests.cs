@@ -15,7 +15,7 @@ namespace Jaltalia.Windows.Forms.Tests
 
         public UserSettingsTests() => UserSettingsPersister.Initialize(new RegistryPersistenceProvider());
 
-        private static (Rectangle Bounds, int? Zoom) SaveAndReload(Rectangle bounds, FormWindowState state, int zoom)
+        private static (Rectangle Bounds, int? Zoom, FormWindowState State) SaveAndReload(Rectangle bounds, FormWindowState state, int zoom)
         {
             return Ui.Run(() =>
             {
@@ -33,7 +33,7 @@ namespace Jaltalia.Windows.Forms.Tests
                     var persister = new UserSettingsPersister { ContainerControl = form, AutoLoadSettings = false };
                     persister.Loading += (_, e) => read = e.Properties.Get<int>(Setting.Zoom);
                     persister.Load();
-                    return (form.Bounds, read);
+                    return (form.Bounds, read, form.WindowState);
                 }
             });
         }
@@ -41,7 +41,7 @@ namespace Jaltalia.Windows.Forms.Tests
         [Fact]
         public void BoundsAndPropertiesOfAFormAreSavedAndReadBack()
         {
-            var (bounds, zoom) = SaveAndReload(new Rectangle(40, 30, 420, 310), FormWindowState.Normal, 150);
+            var (bounds, zoom, _) = SaveAndReload(new Rectangle(40, 30, 420, 310), FormWindowState.Normal, 150);
 
             Assert.Equal(new Rectangle(40, 30, 420, 310), bounds);
             Assert.Equal(150, zoom);
@@ -50,7 +50,7 @@ namespace Jaltalia.Windows.Forms.Tests
         [Fact]
         public void BoundsOutsideTheScreenAreNotRestored()
         {
-            var (bounds, zoom) = SaveAndReload(new Rectangle(-5000, -5000, 420, 310), FormWindowState.Normal, 80);
+            var (bounds, zoom, _) = SaveAndReload(new Rectangle(-5000, -5000, 420, 310), FormWindowState.Normal, 80);
 
             Assert.Equal(new Rectangle(0, 0, 300, 200), bounds);
             Assert.Equal(80, zoom);
@@ -73,6 +73,14 @@ namespace Jaltalia.Windows.Forms.Tests
             });
 
             Assert.False(loaded);
+        }
+
+        [Theory]
+        [InlineData(FormWindowState.Maximized, FormWindowState.Maximized)]
+        [InlineData(FormWindowState.Minimized, FormWindowState.Normal)]
+        public void MinimizedWindowsAreNotRestoredMinimized(FormWindowState saved, FormWindowState restored)
+        {
+            Assert.Equal(restored, SaveAndReload(new Rectangle(40, 30, 420, 310), saved, 100).State);
         }
     }
 }
