@@ -557,7 +557,7 @@ namespace DevExpress.XtraEditors
         }
         public override string EditorTypeName => "CheckEdit";
         public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
-        public override string Text { get => Properties.Caption; set => Properties.Caption = value; }
+        public override string Text { get => Properties.Caption ?? string.Empty; set => Properties.Caption = value; }
         internal override void OnPropertiesChanged() { base.OnPropertiesChanged(); if (box != null) { box.Text = Properties.Caption; box.AutoCheck = !Properties.ReadOnly; } }
         internal override void UpdateDisplayText() { if (box == null) return; updating = true; try { box.Checked = EditValue is true; } finally { updating = false; } }
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); box.Focus(); }
@@ -781,8 +781,10 @@ namespace DevExpress.XtraEditors.Controls
 namespace DevExpress.XtraEditors.DXErrorProvider
 {
     /// <summary>Shows errors next to controls: those set, those the bound data reports (IDataErrorInfo) and failed bindings.</summary>
-    public class DXErrorProvider : Component
+    public class DXErrorProvider : Component, ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         readonly ErrorProvider provider = new ErrorProvider { BlinkStyle = ErrorBlinkStyle.NeverBlink };
         readonly Dictionary<Control, string> errors = new Dictionary<Control, string>();
         readonly HashSet<Binding> watched = new HashSet<Binding>();

@@ -6,16 +6,16 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Jaltalia;
 using Jaltalia.Annotations;
+using JetBrains.Annotations;
 using Jaltalia.Collections.Generic;
 using Jaltalia.Diagnostics;
 using Jaltalia.Gui;
 using Jaltalia.Internal;
-using Jaltalia.Logging;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.Runtime.InteropServices.Internal;
-using Jaltalia.Windows.Framework.Validation;
+using NativeMethods = Jaltalia.Windows.Forms.Runtime.InteropServices.Internal.NativeMethods;
 
 namespace Jaltalia.Windows.Forms.EntitySupport
 {

@@ -30,6 +30,7 @@ using Jaltalia.Messaging;
 using Jaltalia.Messaging.Internal;
 using Jaltalia.Office.Excel;
 using Jaltalia.Mapping;
+using Jaltalia.PersistenceFramework;
 using Jaltalia.PersistenceFramework.Linq;
 using Jaltalia.Reflection;
 using Jaltalia.Serialization;
@@ -179,7 +180,7 @@ namespace Jaltalia.Windows.Forms.Test
     {
       // Retries only when the first attempt reports Disabled. Any other result, including failure,
       // returns at once.
-      if (command.TryExecute() != CommandExecutionResult.Disabled)
+      if (command.TryExecute() != TryExecuteCommandResult.Disabled)
         return;
 
       // Pumps idle and messages and asks the provider to refresh enablement, for up to five
@@ -194,7 +195,7 @@ namespace Jaltalia.Windows.Forms.Test
 
       // A second TryExecute runs even when the wait timed out, so a command enabled at the last
       // moment still executes.
-      if (command.TryExecute() == CommandExecutionResult.Disabled)
+      if (command.TryExecute() == TryExecuteCommandResult.Disabled)
         throw new InvalidOperationException(FormErrors.CodedUiTestCommandNotEnabled.FormatWith(command.Name));
     }
 
@@ -259,14 +260,14 @@ namespace Jaltalia.Windows.Forms.Test
 
     public static void SetControlValue(string formName, string controlName, string propertyName, object value, SetControlValueOptions options, int? partialIndex)
     {
-      Form form = GetForm(formName, options.HasFlag(SetControlValueOptions.AllowReadOnly));
+      Form form = GetForm(formName, options.HasFlag(SetControlValueOptions.IgnoreModal));
       IComponent control = GetControl(form, controlName);
 
       if (control is Control visualControl)
       {
         // Without UnfocusedChange, a disabled or read-only control rejects the value as a user
         // would be rejected. With it, the check is skipped.
-        if (!options.HasFlag(SetControlValueOptions.UnfocusedChange) &&
+        if (!options.HasFlag(SetControlValueOptions.IgnoreReadOnly) &&
             (!visualControl.Enabled || ReadOnlyInformation.Get(visualControl).GetIsReadOnly(visualControl)))
           throw new InvalidOperationException(FormErrors.CodedUiTestControlIsReadOnly.FormatWith(formName, controlName, propertyName));
 
@@ -277,7 +278,7 @@ namespace Jaltalia.Windows.Forms.Test
 
       SetValueCore(control, propertyName, value, options, partialIndex);
 
-      if (options.HasFlag(SetControlValueOptions.Confirm))
+      if (options.HasFlag(SetControlValueOptions.PressEnter))
       {
         // With KeyPreview the form gets the Enter key first. The control receives it only when the
         // form does not handle it.
@@ -359,7 +360,7 @@ namespace Jaltalia.Windows.Forms.Test
         {
           // With DeepSearch the lookup edit may replace the value with a revised one. partialIndex
           // is passed on to that lookup.
-          if (options.HasFlag(SetControlValueOptions.DeepSearch))
+          if (options.HasFlag(SetControlValueOptions.AllowPartialMatch))
             value = selectorLookupEdit.ReviseSelectedValue(value, value as string, partialIndex);
         }
       }
@@ -653,7 +654,7 @@ namespace Jaltalia.Windows.Forms.Test
     public static void SetValueOfDataGridCell(string formName, string gridName, int rowId, string propertyName, bool useDisplayText, object value, bool ignoreModal)
     {
       // In this system kind, setting grid cells is skipped without error.
-      if (JaltaliaConnection.SystemKind == SystemKind.ServerFremdcheck)
+      if (JaltaliaConnection.SystemKind == SystemKind.RegressionTest)
         return;
 
       ExecuteForGrid(formName, gridName, rowId, false, 
@@ -923,20 +924,20 @@ namespace Jaltalia.Windows.Forms.Test
       OutlookMailer.Initialize(MailClient);
     }
 
-    internal static string ExecuteRequest(string requestName, string requestContent, ServiceRepositoryEntryType executionType)
+    internal static string ExecuteRequest(string requestName, string requestContent, RequestCallingType executionType)
     {
       // requestName must resolve as a type, otherwise Type.GetType throws. The content is
       // deserialized into that type.
       IRequestBase request = (IRequestBase)SerializationHelper.ToObject(Type.GetType(requestName, true), requestContent);
       switch (executionType)
       {
-        case ServiceRepositoryEntryType.Async:
+        case RequestCallingType.Async:
           // Async returns only the id of the started execution, not its result.
           return request.ExecuteAsync().Id;
-        case ServiceRepositoryEntryType.Sync:
+        case RequestCallingType.Sync:
           return StringConvert.ToString(request.ExecuteSync());
-        case ServiceRepositoryEntryType.Local:
-          return StringConvert.ToString(request.ExecuteLocal(throwExceptionOnFormError: true));
+        case RequestCallingType.Local:
+          return StringConvert.ToString(request.ExecuteLocal());
       }
 
       throw BasicExceptionBuilder.SwitchClauseDefaultError(executionType);

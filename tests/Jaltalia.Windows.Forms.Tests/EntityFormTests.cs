@@ -1,0 +1,121 @@
+using System.Windows.Forms;
+using Jaltalia.Data;
+using Jaltalia.Locking;
+using Jaltalia.Mocks;
+using Jaltalia.PersistenceFramework;
+using Jaltalia.Windows.Forms.EntitySupport;
+using Xunit;
+
+namespace Jaltalia.Windows.Forms.Tests
+{
+    public sealed class EntityFormTests : IDisposable
+    {
+        public EntityFormTests()
+        {
+            MockHelper.InitializeDataAccessMocks<EntityFormTests>();
+            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
+            FormManager.Initialize(new AttributeBasedFormProvider());
+            Jaltalia.Security.PermissionContext.Initialize();
+        }
+
+        public void Dispose() => MockHelper.CleanupDataAccessMocks();
+
+        [Fact]
+        public void EditFormShowsTheEntityAndTheCommandSavesTheEditedName()
+        {
+            var (shown, type) = Ui.Run(() =>
+            {
+                using var context = new DataContext();
+                var form = (OrderEditForm)FormManager.Edit(context.Get<Order>(1L));
+                try
+                {
+                    string text = form.NameEdit.Text;
+                    form.NameEdit.EditValue = "Renamed";
+                    form.Save.ExecuteCommand();
+                    return (text, form.ViewModel.RootEntity.GetType());
+                }
+                finally
+                {
+                    form.Close();
+                }
+            });
+
+            Assert.Equal("First", shown);
+            Assert.Equal(typeof(Order), type);
+            using var reader = new DataContext();
+            Assert.Equal("Renamed", reader.Get<Order>(1L).Name);
+        }
+
+        private static T WithEditForm<T>(Func<OrderEditForm, T> act) => Ui.Run(() =>
+        {
+            using var context = new DataContext();
+            var form = (OrderEditForm)FormManager.Edit(context.Get<Order>(2L));
+            try { return act(form); }
+            finally { form.Close(); }
+        });
+
+        [Fact]
+        public void CommitIsEnabledOnlyWithChanges()
+        {
+            var (before, after) = WithEditForm(form =>
+            {
+                bool unchanged = form.Save.IsEffectiveEnabled;
+                form.Save.ExecuteCommand();
+                form.NameEdit.EditValue = "Other";
+                bool changed = form.Save.IsEffectiveEnabled;
+                form.Revert.ExecuteCommand();
+                return (unchanged, changed);
+            });
+
+            Assert.False(before);
+            Assert.True(after);
+            Assert.Equal(0, MockHelper.UpdateDataCalls);
+        }
+
+        [Fact]
+        public void RollbackBringsBackTheStoredValue()
+        {
+            var (shown, name) = WithEditForm(form =>
+            {
+                form.NameEdit.EditValue = "Other";
+                form.Revert.ExecuteCommand();
+                return (form.NameEdit.Text, form.ViewModel.RootEntity.Name);
+            });
+
+            Assert.Equal(("Second", "Second"), (shown, name));
+            Assert.Equal(0, MockHelper.UpdateDataCalls);
+        }
+
+        [Fact]
+        public void EditFormsAreKnownByEntityType()
+        {
+            Assert.True(FormManager.HasEditForm(typeof(Order)));
+            Assert.False(FormManager.HasEditForm(typeof(OrderData)));
+            Assert.False(FormManager.HasEditForm("No.Such.Entity"));
+        }
+
+        [Fact]
+        public void ViewModelWithoutEntityRefusesItsRootEntity()
+        {
+            using var model = new OrderViewModel();
+
+            Assert.False(model.HasRootEntity);
+            Assert.Throws<InvalidOperationException>(() => model.RootEntity);
+        }
+
+        [Fact]
+        public void ClearedNumberBecomesNull()
+        {
+            var (quantity, changed) = WithEditForm(form =>
+            {
+                form.QuantityEdit.EditValue = "";
+                var result = (form.ViewModel.RootEntity.Quantity, form.Save.IsEffectiveEnabled);
+                form.Revert.ExecuteCommand();
+                return result;
+            });
+
+            Assert.Null(quantity);
+            Assert.True(changed);
+        }
+    }
+}
