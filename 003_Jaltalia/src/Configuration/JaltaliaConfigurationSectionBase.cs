@@ -165,7 +165,10 @@ namespace Jaltalia.Configuration
             {
                 if (allSettings == null)
                 {
-                    return TryGetAllSettings(out allSettings, out _);
+                    // Filled in a local first: another thread must not see the list while it is still empty.
+                    var available = TryGetAllSettings(out var sections, out _);
+                    allSettings = sections;
+                    return available;
                 }
                 else
                 {
