@@ -190,7 +190,8 @@ namespace Jaltalia.DataServer.Tests
         public void CancelStopsARunningQuery()
         {
             var query = Task.Run(() => manager.QueryScalar("user", App, Db, "select pg_sleep(30)", null, null, "cancel-1"));
-            Thread.Sleep(1000);
+            // a cancel reaches only a statement the database already runs
+            Assert.True(SpinWait.SpinUntil(() => 0L < (long)manager.QueryScalar("user", App, Db, "select count(*) from pg_stat_activity where state = 'active' and query like '%pg_sleep(30)%' and pid <> pg_backend_pid()", null, null, null), TimeSpan.FromSeconds(20)));
 
             manager.Cancel("user", App, "cancel-1");
 
