@@ -6,27 +6,28 @@ namespace Jaltalia.PersistenceFramework.Tests
 {
     public sealed class DiagramTests
     {
-        public DiagramTests() => _ = EntityTests.DataAccess;
+        /// <summary>The diagrams read the tables' metadata.</summary>
+        public DiagramTests() => MockDataAccess.Initialize();
 
         [Fact]
         public void ClassDiagramIsWrittenAsDot()
         {
-            var dot = ClassDiagramCreator.CreateGraph(typeof(Book).Assembly, typeof(Book).Namespace).ToString();
+            var dot = ClassDiagramCreator.CreateGraph(typeof(Order).Assembly, typeof(Order).Namespace).ToString();
 
             Assert.StartsWith("digraph", dot);
             Assert.Contains("<TABLE", dot);
-            Assert.Contains("+ Title : ", dot);
+            Assert.Contains("+ Name : ", dot);
             Assert.Contains("splines=\"ortho\"", dot);
         }
 
         [Fact]
         public void DatabaseDiagramIsWrittenAsDot()
         {
-            var dot = DatabaseDiagramCreator.CreateGraph(typeof(Book).Assembly, typeof(Book).Namespace).ToString();
+            var dot = DatabaseDiagramCreator.CreateGraph(typeof(Order).Assembly, typeof(Order).Namespace).ToString();
 
             Assert.StartsWith("digraph", dot);
-            Assert.Contains("Book", dot);
-            Assert.Contains("Pages", dot);
+            Assert.Contains("OrderLines", dot);
+            Assert.Contains("LINE_NO", dot);
             Assert.Contains("shape=\"record\"", dot);
         }
     }

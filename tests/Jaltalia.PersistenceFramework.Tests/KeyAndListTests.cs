@@ -5,8 +5,6 @@ namespace Jaltalia.PersistenceFramework.Tests
 {
     public sealed class KeyAndListTests
     {
-        public KeyAndListTests() => _ = EntityTests.DataAccess;
-
         [Fact]
         public void StringKeysCompareByTheirCaseRule()
         {
@@ -28,18 +26,18 @@ namespace Jaltalia.PersistenceFramework.Tests
         [Fact]
         public void ListByFieldFollowsCommittedChanges()
         {
-            var list = DataContext.ReadOnly.GetList<Book>(EntityKey.Create("Listed"), Book.TitleInfo);
+            MockDataAccess.Initialize();
+            var list = DataContext.ReadOnly.GetList<Order>(EntityKey.Create("Listed"), Order.NameInfo);
             Assert.Empty(list);
 
             using (var context = new DataContext())
             {
-                var book = context.New<Book>("777");
-                book.Title = "Listed";
-                book.Pages = 3;
+                context.New<Order>(7L).Name = "Listed";
+                context.Get<Order>(1L).Name = "Listed";
                 context.Commit(true);
             }
 
-            Assert.Equal(new[] { "777" }, list.Select(book => book.Isbn));
+            Assert.Equal(new[] { 1L, 7L }, list.Select(order => order.Id).OrderBy(id => id));
         }
     }
 }

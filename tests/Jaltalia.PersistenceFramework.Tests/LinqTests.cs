@@ -1,3 +1,4 @@
+using Jaltalia.PersistenceFramework.Linq;
 using Jaltalia.PersistenceFramework.Tests.Model;
 using Xunit;
 
@@ -5,46 +6,44 @@ namespace Jaltalia.PersistenceFramework.Tests
 {
     public sealed class LinqTests
     {
-        public LinqTests() => _ = EntityTests.DataAccess;
+        public LinqTests() => MockDataAccess.Initialize();
+
+        /// <summary>The SQL text of 002's MsSql stage, without the comment line naming the caller.</summary>
+        private static string Sql(IQueryable query) => LinqQueryHelper.GetSqlCommand(query).Split('\n').Last();
 
         [Fact]
-        public void QueryIsTranslatedToSqlWithParameters()
+        public void QueryReturnsTheEntitiesOfItsContext()
         {
             using var context = new DataContext();
-            var result = context.GetTable<Book>().Where(book => book.Pages > 5).OrderBy(book => book.Title).ToList();
+            var query = context.GetTable<Order>().OrderBy(order => order.Name);
+            var orders = query.ToList();
 
-            Assert.Empty(result);
-            var query = EntityTests.DataAccess.Queries.Last();
-            Assert.Contains("Book", query.SqlCommand);
-            Assert.Contains("Pages", query.SqlCommand);
-            Assert.Contains("ORDER BY", query.SqlCommand);
-            Assert.Contains(5L, query.Parameters.Select(p => Convert.ToInt64(p)));
+            Assert.Equal("SELECT \"t0\".\"ID\",\"t0\".\"NAME\" FROM \"dbo\".\"Orders\" \"t0\" ORDER BY \"t0\".\"NAME\" ASC", Sql(query));
+            Assert.Equal(new[] { "First", "Second" }, orders.Select(order => order.Name));
+            Assert.Same(context.Get<Order>(1L), orders[0]);
         }
 
+        /// <summary>The mock does not run SQL: these queries are checked for their text and parameters.</summary>
         [Fact]
-        public void ProjectionSelectsOnlyItsColumns()
+        public void FilterAndProjectionAreTranslatedWithParameters()
         {
             using var context = new DataContext();
-            var titles = context.GetTable<Book>().Where(book => book.Isbn != "x").Select(book => new { book.Title, book.Pages }).ToList();
+            var query = context.GetTable<Order>().Where(order => order.Id > 1).Select(order => new { order.Name });
 
-            Assert.Empty(titles);
-            var sql = EntityTests.DataAccess.Queries.Last().SqlCommand;
-            Assert.Contains("\"t0\".\"Title\"", sql);
-            Assert.DoesNotContain("\"Available\"", sql);
+            Assert.Equal("SELECT \"t0\".\"NAME\" AS \"Name\" FROM \"dbo\".\"Orders\" \"t0\" WHERE (\"t0\".\"ID\" > :1)", Sql(query));
+            Assert.Equal(1L, LinqQueryHelper.GetParameters(query).Values.Single());
         }
 
         [Fact]
         public void BooleanColumnIsComparedWithItsStoredValues()
         {
             using var context = new DataContext();
-            _ = context.GetTable<Book>().Where(book => book.Available).ToList();
-            var available = EntityTests.DataAccess.Queries.Last();
-            _ = context.GetTable<Book>().Where(book => !book.Available).ToList();
-            var notAvailable = EntityTests.DataAccess.Queries.Last();
+            var members = context.GetTable<Country>().Where(country => country.Member);
+            var others = context.GetTable<Country>().Where(country => !country.Member);
 
-            Assert.Contains("\"Available\" = :1", available.SqlCommand);
-            Assert.Equal("J", available.Parameters.Single());
-            Assert.Equal("N", notAvailable.Parameters.Single());
+            Assert.EndsWith("WHERE (\"t0\".\"MEMBER\" = :1)", Sql(members));
+            Assert.Equal("J", LinqQueryHelper.GetParameters(members).Values.Single());
+            Assert.Equal("N", LinqQueryHelper.GetParameters(others).Values.Single());
         }
     }
 }

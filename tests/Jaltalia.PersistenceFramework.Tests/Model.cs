@@ -1,73 +1,114 @@
+using Jaltalia.Data;
+using Jaltalia.Data.Interfaces;
+using Jaltalia.Locking;
+using Jaltalia.Mocks;
+using Jaltalia.PersistenceFramework.Internal;
 using Jaltalia.PersistenceFramework.Validation;
+
+// The framework's caches and configuration are static: the tests run one after the other.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Jaltalia.PersistenceFramework.Tests.Model
 {
-    [Persistence(InMemoryDataAccess.Database, "dbo", "Book")]
-    public sealed class BookData
+    /// <summary>The data access of the program on the in-memory server with the rows of Mocks/MockXml, fresh for each test.</summary>
+    internal static class MockDataAccess
     {
-        public string Isbn;
-        public string Title;
-        public long? Pages;
-        public string Available;
+        internal static void Initialize()
+        {
+            MockHelper.InitializeDataAccessMocks();
+            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
+        }
     }
 
-    public sealed class Book : BusinessEntity<Book, BookData>, IMasterTransactionalEntity
+    [Persistence("TestDb", "dbo", "Orders")]
+    public sealed class OrderData
     {
-        public static readonly Properties<BookData>.StringMemberInfo IsbnInfo = new(nameof(Isbn), "Isbn", d => d.Isbn, (d, v) => d.Isbn = v);
-        public static readonly Properties<BookData>.StringMemberInfo TitleInfo = new(nameof(Title), "Title", d => d.Title, (d, v) => d.Title = v);
-        public static readonly Properties<BookData>.NullableLongMemberInfo PagesInfo = new(nameof(Pages), "Pages", d => d.Pages, (d, v) => d.Pages = v);
-
-        public static readonly Properties<BookData>.StringBoolMemberInfo AvailableInfo = new(nameof(Available), "Available", d => d.Available, (d, v) => d.Available = v);
-
-        public string Isbn { get => GetValue(IsbnInfo); set => SetValue(IsbnInfo, value); }
-        public bool Available { get => GetValue(AvailableInfo); set => SetValue(AvailableInfo, value); }
-        public string Title { get => GetValue(TitleInfo); set => SetValue(TitleInfo, value); }
-        public long? Pages { get => GetValue(PagesInfo); set => SetValue(PagesInfo, value); }
-    }
-
-    [Persistence(InMemoryDataAccess.Database, "dbo", "Genre"), Setup]
-    public sealed class GenreData
-    {
-        public string Code;
+        public long? Id;
         public string Name;
     }
 
-    /// <summary>A setup entity: the whole table is cached.</summary>
-    public sealed class Genre : BusinessEntity<Genre, GenreData>, ISetupEntity
+    public sealed class Order : BusinessEntity<Order, OrderData>, IAggregateRoot
     {
-        public static readonly Properties<GenreData>.StringMemberInfo CodeInfo = new(nameof(Code), "Code", d => d.Code, (d, v) => d.Code = v);
-        public static readonly Properties<GenreData>.StringMemberInfo NameInfo = new(nameof(Name), "Name", d => d.Name, (d, v) => d.Name = v);
+        public static readonly Properties<OrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
+        public static readonly Properties<OrderData>.StringMemberInfo NameInfo = new("Name", "NAME", data => data.Name, (data, value) => data.Name = value);
+        public static readonly ReferenceMemberInfo<OrderLine> LinesInfo = ReferenceHelper.CreateMemberInfo<Order, OrderData, OrderLine, OrderLineData>(
+            "Lines", EntityReferenceOptions.MasterDetail, order => order.lines, ReferenceHelper.DefineKey(IdInfo), ReferenceHelper.DefineKey(OrderLine.OrderIdInfo));
+
+        private readonly EntityReference<OrderLine> lines = LinesInfo.CreateReference();
+
+        public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
+
+        public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
+
+        public BusinessEntityList<OrderLine> Lines => lines.InternalItems;
+    }
+
+    [Persistence("TestDb", "dbo", "OrderLines"), Aggregated(typeof(OrderData))]
+    public sealed class OrderLineData
+    {
+        public long? OrderId;
+        public long? LineNo;
+        public string Item;
+    }
+
+    public sealed class OrderLine : BusinessEntity<OrderLine, OrderLineData>, IAggregated<Order>
+    {
+        public static readonly Properties<OrderLineData>.LongMemberInfo OrderIdInfo = new("OrderId", "ORDER_ID", data => data.OrderId, (data, value) => data.OrderId = value);
+        public static readonly Properties<OrderLineData>.LongMemberInfo LineNoInfo = new("LineNo", "LINE_NO", data => data.LineNo, (data, value) => data.LineNo = value);
+        public static readonly Properties<OrderLineData>.StringMemberInfo ItemInfo = new("Item", "ITEM", data => data.Item, (data, value) => data.Item = value);
+
+        public long OrderId { get => GetValue(OrderIdInfo); set => SetValue(OrderIdInfo, value); }
+
+        public long LineNo { get => GetValue(LineNoInfo); set => SetValue(LineNoInfo, value); }
+
+        public string Item { get => GetValue(ItemInfo); set => SetValue(ItemInfo, value); }
+    }
+
+    [Persistence("TestDb", "dbo", "Countries"), Setup]
+    public sealed class CountryData
+    {
+        public string Code;
+        public string Name;
+        public string Member;
+    }
+
+    /// <summary>A setup entity: the whole table is cached.</summary>
+    public sealed class Country : BusinessEntity<Country, CountryData>, ISetupEntity
+    {
+        public static readonly Properties<CountryData>.StringMemberInfo CodeInfo = new(nameof(Code), "CODE", d => d.Code, (d, v) => d.Code = v);
+        public static readonly Properties<CountryData>.StringMemberInfo NameInfo = new(nameof(Name), "NAME", d => d.Name, (d, v) => d.Name = v);
+        public static readonly Properties<CountryData>.StringBoolMemberInfo MemberInfo = new(nameof(Member), "MEMBER", d => d.Member, (d, v) => d.Member = v);
 
         public string Code { get => GetValue(CodeInfo); set => SetValue(CodeInfo, value); }
         public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
+        public bool Member { get => GetValue(MemberInfo); set => SetValue(MemberInfo, value); }
     }
 
-    /// <summary>A book must have a title.</summary>
-    [PropertyValidator(nameof(Book.Title), PropertyValidationActions.CommittingEntity)]
-    public sealed class BookTitleValidator : IPropertyValidator<Book, string>
+    /// <summary>An order must have a name.</summary>
+    [PropertyValidator(nameof(Order.Name), PropertyValidationActions.CommittingEntity)]
+    public sealed class OrderNameValidator : IPropertyValidator<Order, string>
     {
-        public Exception Validate(Book entity, string newValue) => string.IsNullOrEmpty(newValue) ? new ArgumentException("A book needs a title.") : null;
+        public Exception Validate(Order entity, string newValue) => string.IsNullOrEmpty(newValue) ? new ArgumentException("An order needs a name.") : null;
     }
 
-    /// <summary>A book has pages.</summary>
+    /// <summary>An order line names its item.</summary>
     [EntityValidator(EntityValidationAction.CommittingEntity)]
-    public sealed class BookValidator : IEntityValidator<Book>
+    public sealed class OrderLineValidator : IEntityValidator<OrderLine>
     {
-        public Exception Validate(Book entity) => entity.Pages <= 0 ? new ArgumentException("A book has pages.") : null;
+        public Exception Validate(OrderLine entity) => string.IsNullOrEmpty(entity.Item) ? new ArgumentException("An order line needs an item.") : null;
     }
 
-    public sealed class BookTrigger : Trigger<Book>
+    public sealed class OrderTrigger : Trigger<Order>
     {
-        internal static readonly List<string> Inserted = new();
+        internal static readonly List<long> Inserted = new();
 
-        protected override void OnInsert(Book newEntity) => Inserted.Add(newEntity.Isbn);
+        protected override void OnInsert(Order newEntity) => Inserted.Add(newEntity.Id);
     }
 
     /// <summary>Plain object for the copy helpers.</summary>
-    public sealed class BookDto
+    public sealed class OrderDto
     {
-        public string Isbn { get; set; }
-        public string Title { get; set; }
-        public long? Pages { get; set; }
+        public long Id { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -32,7 +32,7 @@ namespace Jaltalia.Mocks
         private static readonly object syncRoot = new object();
         private static readonly Dictionary<TableIdentifier, List<Dictionary<string, string>>> tables = new Dictionary<TableIdentifier, List<Dictionary<string, string>>>();
         private static readonly ConcurrentDictionary<string, SequenceMock> sequences = new ConcurrentDictionary<string, SequenceMock>();
-        private static readonly Regex fromClause = new Regex(@"\bfrom\s+\[?(\w+)\]?\s*\.\s*\[?(\w+)\]?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex fromClause = new Regex(@"\bfrom\s+[\[""]?(\w+)[\]""]?\s*\.\s*[\[""]?(\w+)[\]""]?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static int selectDataCalls;
         private static int updateDataCalls;
 

@@ -1,59 +1,15 @@
 using System;
 using System.Linq;
-using Jaltalia.Data;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Locking;
 using Jaltalia.Mocks;
 using Jaltalia.PersistenceFramework.Diagnostics;
 using Jaltalia.PersistenceFramework.Internal;
+using Jaltalia.PersistenceFramework.Tests.Model;
 using Xunit;
 
 namespace Jaltalia.PersistenceFramework.Tests.Mocks
 {
-    [Persistence("TestDb", "dbo", "Orders")]
-    public sealed class OrderData
-    {
-        public long? Id;
-        public string Name;
-    }
-
-    public sealed class Order : BusinessEntity<Order, OrderData>, IAggregateRoot
-    {
-        public static readonly Properties<OrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
-        public static readonly Properties<OrderData>.StringMemberInfo NameInfo = new("Name", "NAME", data => data.Name, (data, value) => data.Name = value);
-        public static readonly ReferenceMemberInfo<OrderLine> LinesInfo = ReferenceHelper.CreateMemberInfo<Order, OrderData, OrderLine, OrderLineData>(
-            "Lines", EntityReferenceOptions.MasterDetail, order => order.lines, ReferenceHelper.DefineKey(IdInfo), ReferenceHelper.DefineKey(OrderLine.OrderIdInfo));
-
-        private readonly EntityReference<OrderLine> lines = LinesInfo.CreateReference();
-
-        public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
-
-        public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
-
-        public BusinessEntityList<OrderLine> Lines => lines.InternalItems;
-    }
-
-    [Persistence("TestDb", "dbo", "OrderLines"), Aggregated(typeof(OrderData))]
-    public sealed class OrderLineData
-    {
-        public long? OrderId;
-        public long? LineNo;
-        public string Item;
-    }
-
-    public sealed class OrderLine : BusinessEntity<OrderLine, OrderLineData>, IAggregated<Order>
-    {
-        public static readonly Properties<OrderLineData>.LongMemberInfo OrderIdInfo = new("OrderId", "ORDER_ID", data => data.OrderId, (data, value) => data.OrderId = value);
-        public static readonly Properties<OrderLineData>.LongMemberInfo LineNoInfo = new("LineNo", "LINE_NO", data => data.LineNo, (data, value) => data.LineNo = value);
-        public static readonly Properties<OrderLineData>.StringMemberInfo ItemInfo = new("Item", "ITEM", data => data.Item, (data, value) => data.Item = value);
-
-        public long OrderId { get => GetValue(OrderIdInfo); set => SetValue(OrderIdInfo, value); }
-
-        public long LineNo { get => GetValue(LineNoInfo); set => SetValue(LineNoInfo, value); }
-
-        public string Item { get => GetValue(ItemInfo); set => SetValue(ItemInfo, value); }
-    }
-
     /// <summary>
     /// Refers to an order with two key members against its one.
     /// </summary>
@@ -76,22 +32,9 @@ namespace Jaltalia.PersistenceFramework.Tests.Mocks
         public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
     }
 
-    public sealed class JaltaliaServerManagerMockTests : IDisposable
+    public sealed class JaltaliaServerManagerMockTests
     {
-        public JaltaliaServerManagerMockTests()
-        {
-            MockHelper.InitializeDataAccessMocks();
-            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
-        }
-
-        /// <summary>
-        /// The other test classes of this assembly set up the in-memory data access only once, so it is put back.
-        /// </summary>
-        public void Dispose()
-        {
-            MockHelper.CleanupDataAccessMocks();
-            FrameworkConfig.Initialize(EntityTests.DataAccess, new ZeroClientLockManager(), TimeSpan.Zero);
-        }
+        public JaltaliaServerManagerMockTests() => MockDataAccess.Initialize();
 
         [Fact]
         public void CommittedChangeIsSentAndSeenByAnotherContext()
