@@ -26,7 +26,7 @@ namespace Jaltalia.Data.Server
         // begin <update>; if not found then <insert>; end if; end;  (the merge of SqlParserBase)
         private static readonly Regex merge = new Regex(@"^\s*begin\s+(update\b.*?;)\s*if not found then\s+(insert\b.*?);\s*end if;\s*end;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex top = new Regex(@"\bselect\s+(distinct\s+)?top\s*(\(\s*([^()]+?)\s*\)|(\d+))\s*", RegexOptions.IgnoreCase);
-        private static readonly Regex updateAlias = new Regex(@"^\s*update\s+(""[^""]+""\.)?""[^""]+""\s+as\s+(""[^""]+"")\s+set\s", RegexOptions.IgnoreCase);
+        private static readonly Regex updateAlias = new Regex(@"^(?:\s*/\*.*?\*/)?\s*update\s+(""[^""]+""\.)?""[^""]+""\s+(?:as\s+)?(""[^""]+"")\s+set\s", RegexOptions.IgnoreCase);
         private const string subStatement = @"(\((?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!))\)\s+as\s+""[^""]+"")";
         private static readonly (Regex Pattern, string Replacement)[] replacements =
         {
@@ -37,6 +37,10 @@ namespace Jaltalia.Data.Server
             (new Regex(@"\bcross\s+apply\b", RegexOptions.IgnoreCase), "cross join lateral"),
             (new Regex(@"\bouter\s+apply\s*" + subStatement, RegexOptions.IgnoreCase), "left join lateral $1 on true"),
             (new Regex(@"^\s*delete\s+(?!from\b)", RegexOptions.IgnoreCase), "delete from "),
+            // delete from "t" from "t" "a" where / update "a" set ... from "t" "a" where: SQL Server binds the target
+            // to the table's one reference in FROM; PostgreSQL names the table once, with its alias
+            (new Regex(@"^(?<c>(\s*/\*.*?\*/)?\s*)delete\s+from\s+(?<t>(""[^""]+""\.)?""[^""]+"")\s+from\s+\k<t>\s+(?=""[^""]+""(\s+where\b|\s*$))", RegexOptions.IgnoreCase), "${c}delete from ${t} "),
+            (new Regex(@"^(?<c>(\s*/\*.*?\*/)?\s*)update\s+(?<a>""[^""]+"")\s+set\s+(?<s>.*?)\s+from\s+(?<t>(""[^""]+""\.)?""[^""]+"")\s+\k<a>(?=\s+where\b|\s*$)", RegexOptions.IgnoreCase), "${c}update ${t} ${a} set ${s}"),
         };
 
         public PostgreSqlParser() : base('@', true, "\"", "\"", "if not found then", "end if;")
@@ -107,7 +111,7 @@ namespace Jaltalia.Data.Server
                 sql = pattern.Replace(sql, replacement);
             }
 
-            // update "t" as "a" set "a"."c" = ...: PostgreSQL names the set columns without the alias
+            // update "t" [as] "a" set "a"."c" = ...: PostgreSQL names the set columns without the alias
             Match alias = updateAlias.Match(sql);
             if (alias.Success)
             {

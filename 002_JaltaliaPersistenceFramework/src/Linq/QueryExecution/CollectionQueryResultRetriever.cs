@@ -116,7 +116,7 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
                 DatabaseName = Database,
                 MaxRecordCount = maxRows,
                 MaxStringLength = maxStringLength,
-                MetadataOption = MetadataOption.IncludeMetadata,
+                MetadataOption = MetadataOption.ExcludeMetadata,
                 Parameters = Parameters,
                 SqlCommand = Command,
                 CommandTimeout = timeout

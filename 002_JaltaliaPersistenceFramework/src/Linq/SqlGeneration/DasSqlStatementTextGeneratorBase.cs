@@ -22,14 +22,7 @@ namespace Jaltalia.PersistenceFramework.Linq.SqlGeneration
             var sqlTable = sqlStatement.SqlTables[0];
             if (sqlTable?.TableInfo is DasResolvedSimpleTableInfo tableInfo && tableInfo.Helper.DeletedColumnInfo != null)
             {
-                commandBuilder.Append("UPDATE ");
-                // The table text comes from the stage's FROM generator, so the alias used in SET
-                // matches the one the WHERE part refers to.
-                Stage.GenerateTextForFromTable(commandBuilder, sqlTable, true);
-                commandBuilder.AppendFormat(" SET \"{0}\".\"{1}\" = {2} ",
-                    tableInfo.TableAlias, tableInfo.Helper.DeletedColumnInfo.ColumnName, tableInfo.Helper.DeletedColumnInfo.IsDeletedLiteral);
-                // The WHERE part is shared by both forms, so both touch the same rows.
-                BuildWherePart(sqlStatement, commandBuilder);
+                BuildPseudoDelete(sqlStatement, sqlTable, tableInfo, commandBuilder);
             }
             else
             {
@@ -37,6 +30,18 @@ namespace Jaltalia.PersistenceFramework.Linq.SqlGeneration
                 BuildFromPart(sqlStatement, commandBuilder);
                 BuildWherePart(sqlStatement, commandBuilder);
             }
+        }
+
+        internal virtual void BuildPseudoDelete(SqlStatement sqlStatement, SqlTable sqlTable, DasResolvedSimpleTableInfo tableInfo, ISqlCommandBuilder commandBuilder)
+        {
+            commandBuilder.Append("UPDATE ");
+            // The table text comes from the stage's FROM generator, so the alias used in SET
+            // matches the one the WHERE part refers to.
+            Stage.GenerateTextForFromTable(commandBuilder, sqlTable, true);
+            commandBuilder.AppendFormat(" SET \"{0}\".\"{1}\" = {2} ",
+                tableInfo.TableAlias, tableInfo.Helper.DeletedColumnInfo.ColumnName, tableInfo.Helper.DeletedColumnInfo.IsDeletedLiteral);
+            // The WHERE part is shared by both forms, so both touch the same rows.
+            BuildWherePart(sqlStatement, commandBuilder);
         }
 
         internal virtual void BuildDeleteCore(SqlStatement sqlStatement, ISqlCommandBuilder commandBuilder)

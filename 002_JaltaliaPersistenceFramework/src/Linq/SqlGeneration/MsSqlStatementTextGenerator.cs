@@ -19,6 +19,18 @@ namespace Jaltalia.PersistenceFramework.Linq.SqlGeneration
         {
         }
 
+        /// <summary>
+        /// SQL Server takes no alias after the UPDATE target: the alias is the target and the
+        /// table follows in FROM.
+        /// </summary>
+        internal override void BuildPseudoDelete(SqlStatement sqlStatement, SqlTable sqlTable, DasResolvedSimpleTableInfo tableInfo, ISqlCommandBuilder commandBuilder)
+        {
+            commandBuilder.AppendFormat("UPDATE \"{0}\" SET \"{0}\".\"{1}\" = {2}",
+                tableInfo.TableAlias, tableInfo.Helper.DeletedColumnInfo.ColumnName, tableInfo.Helper.DeletedColumnInfo.IsDeletedLiteral);
+            BuildFromPart(sqlStatement, commandBuilder);
+            BuildWherePart(sqlStatement, commandBuilder);
+        }
+
         internal override void BuildDeleteCore(SqlStatement sqlStatement, ISqlCommandBuilder commandBuilder)
         {
             base.BuildDeleteCore(sqlStatement, commandBuilder);
