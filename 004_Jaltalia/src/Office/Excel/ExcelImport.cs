@@ -11,7 +11,6 @@ using Jaltalia.Extensions.Internal;
 using Jaltalia.Internal;
 using Jaltalia.Mapping;
 using Jaltalia.Office.Excel;
-using R = Jaltalia.Office.Excel.Properties.Resources;
 
 namespace Jaltalia.Office.Excel
 {
@@ -173,7 +172,7 @@ namespace Jaltalia.Office.Excel
 
                     var item = createItem();
                     // LineNumber is one-based: a row with zero-based Index 4 gets line 5.
-                    item.Write(line: row.Index + 1); // sets LineNumber
+                    item.Write(lineNumber: row.Index + 1); // sets LineNumber
 
                     bool isOk = true;
                     foreach (var wrapper in wrappers) {
@@ -226,7 +225,7 @@ namespace Jaltalia.Office.Excel
                         }
 
                         var item = createItem();
-                        item.Write(line: lineNumber); // sets LineNumber
+                        item.Write(lineNumber: lineNumber); // sets LineNumber
 
                         bool isOk = true;
                         foreach (var wrapper in wrappers) {

@@ -6,6 +6,7 @@ using System.Linq;
 
 namespace Jaltalia.Office.Word
 {
+    using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
     /// <summary>
     /// Represents the table.
     /// </summary>
