@@ -1,0 +1,10 @@
+using System.ComponentModel;
+using Jaltalia.ServiceProcess;
+
+namespace Jaltalia.DataAccessService
+{
+    [RunInstaller(true)]
+    public sealed class DataAccessServiceInstaller : JaltaliaServiceInstallerBase<DataAccessServiceConfigurationSection>
+    {
+    }
+}
