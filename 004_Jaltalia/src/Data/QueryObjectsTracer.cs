@@ -119,9 +119,9 @@ namespace Jaltalia.Data
 			}
 
 			var first = parameters?.FirstOrDefault();
-			// Calls without parameters, or with MetadataOption.None, are not counted and do not
+			// Calls without parameters, or with MetadataOption.ExcludeMetadata, are not counted and do not
 			// end the current run.
-			if (first == null || first.MetadataOption == MetadataOption.None)
+			if (first == null || first.MetadataOption == MetadataOption.ExcludeMetadata)
 			{
 				return;
 			}
@@ -172,7 +172,7 @@ namespace Jaltalia.Data
 		private void Log()
 		{
 			// After Reset the table is null, so a second report of the same run is skipped.
-			if (tableIdentifier == null)
+			if (tableIdentifier is null)
 			{
 				return;
 			}
