@@ -147,7 +147,10 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
                     case "FaultException.FaultDetail":
                         throw ServiceModel.ExceptionConverter.GetOriginalException(reader);
                     case "NewDataSet":
-                        return; // NewDataSet is always empty.
+                        // NewDataSet holds no rows: the schema of the result (IncludeMetadata), with the rows in the DataTable after it.
+                        reader.Skip();
+                        if (reader.LocalName == "DataTable") goto case "DataTable";
+                        return;
                     default:
                         throw WrongXmlFormat(reader.LocalName);
                 }
