@@ -59,7 +59,10 @@ namespace Jaltalia.Examples
                     {
                         form.SaveButton.PerformClick();
                         using (var reader = new DataContext())
-                            Console.WriteLine("Saved by the commit command, read back: {0} ({1})", reader.Get<Customer>(1L).Name, reader.Get<Customer>(1L).City);
+                        {
+                            var saved = reader.Get<Customer>(1L);
+                            Console.WriteLine("Saved by the commit command, read back: {0} ({1})", saved.Name, saved.City);
+                        }
                         After(2000, () =>
                         {
                             var dialog = Application.OpenForms.OfType<ExceptionDialog>().Single();
