@@ -147,10 +147,7 @@ namespace Jaltalia.PersistenceFramework.Linq.QueryExecution
                     case "FaultException.FaultDetail":
                         throw ServiceModel.ExceptionConverter.GetOriginalException(reader);
                     case "NewDataSet":
-                        // NewDataSet holds no rows: the schema of the result (IncludeMetadata), with the rows in the DataTable after it.
-                        reader.Skip();
-                        if (reader.LocalName == "DataTable") goto case "DataTable";
-                        return;
+                        return; // NewDataSet is always empty.
                     default:
                         throw WrongXmlFormat(reader.LocalName);
                 }
