@@ -14,7 +14,9 @@ public static partial class HttpWebRequestExtensions
         try
         {
             using var response = (HttpWebResponse)request.GetResponse();
-            var encoding = string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet);
+            // CharacterSet reports ISO-8859-1 when the Content-Type names no charset, so it is read only when one is named.
+            var charset = response.ContentType?.IndexOf("charset=", StringComparison.OrdinalIgnoreCase) >= 0 ? response.CharacterSet : null;
+            var encoding = string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset);
             using var reader = new StreamReader(response.GetResponseStream()!, encoding);
             return reader.ReadToEnd();
         }
