@@ -25,6 +25,43 @@ public sealed class GreetServlet : IServlet<GreetRequest, string>
     public string Execute(GreetRequest request) => "Hello " + request.Name;
 }
 
+[DataContract(Namespace = "http://tests.example/Part004")]
+public sealed class TranslateRequest : RequestBase<TranslateRequest, string>
+{
+    [DataMember]
+    public string Language { get; set; } = string.Empty;
+}
+
+/// <summary>Answers every language, but only as a fallback.</summary>
+public sealed class EchoTranslateServlet : IServlet<TranslateRequest, string>
+{
+    public ServletResponsibility CanHandle(TranslateRequest request) => ServletResponsibility.IsFallback;
+
+    public string Execute(TranslateRequest request) => "echo";
+}
+
+/// <summary>Responsible for French; two servlets are responsible for Latin.</summary>
+public sealed class FrenchTranslateServlet : IServlet<TranslateRequest, string>
+{
+    public ServletResponsibility CanHandle(TranslateRequest request)
+        => request.Language is "fr" or "la" ? ServletResponsibility.IsResponsible : ServletResponsibility.IsNotResponsible;
+
+    public string Execute(TranslateRequest request) => "bonjour";
+}
+
+public sealed class LatinTranslateServlet : IServlet<TranslateRequest, string>
+{
+    public ServletResponsibility CanHandle(TranslateRequest request)
+        => request.Language == "la" ? ServletResponsibility.IsResponsible : ServletResponsibility.IsNotResponsible;
+
+    public string Execute(TranslateRequest request) => "salve";
+}
+
+[DataContract(Namespace = "http://tests.example/Part004")]
+public sealed class UnservedRequest : RequestBase<UnservedRequest, string>
+{
+}
+
 public enum DocumentState { Draft, Review, Published }
 
 public enum DocumentEvent { Submit, Approve }
@@ -55,6 +92,15 @@ public class Part004Tests
     public void Request_runs_locally_on_its_servlet()
     {
         Assert.Equal("Hello Ada", new GreetRequest { Name = "Ada" }.ExecuteSync());
+    }
+
+    [Fact]
+    public void The_most_responsible_servlet_runs_and_none_or_a_tie_fails()
+    {
+        Assert.Equal("bonjour", new TranslateRequest { Language = "fr" }.ExecuteSync());
+        Assert.Equal("echo", new TranslateRequest { Language = "de" }.ExecuteSync());
+        Assert.Contains(nameof(LatinTranslateServlet), Assert.ThrowsAny<InvalidOperationException>(() => new TranslateRequest { Language = "la" }.ExecuteSync()).Message);
+        Assert.Contains("No implementation", Assert.ThrowsAny<InvalidOperationException>(() => new UnservedRequest().ExecuteSync()).Message);
     }
 
     [Fact]
