@@ -226,7 +226,8 @@ public sealed class Part004HttpTests : IDisposable
 
         Assert.Equal("welcome", client.DownloadString(prefix + "login"));
         Assert.Equal("s42", client.DownloadString(prefix + "whoami"));
-        Assert.Equal("nobody", new JaltaliaWebClient { Timeout = TimeSpan.FromSeconds(10) }.DownloadString(prefix + "whoami"));
+        using var stranger = new JaltaliaWebClient { Timeout = TimeSpan.FromSeconds(10) };
+        Assert.Equal("nobody", stranger.DownloadString(prefix + "whoami"));
     }
 
     [Fact]
