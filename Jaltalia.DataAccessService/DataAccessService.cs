@@ -28,6 +28,8 @@ namespace Jaltalia.DataAccessService
             hostManager?.Dispose();
             hostManager = null;
             DbServerPoolManager.Shutdown();
+            CdcManager.Flush();
+            CdcManager.Cleanup();
             // Stops the shared workers and queues.
             base.OnStop();
         }

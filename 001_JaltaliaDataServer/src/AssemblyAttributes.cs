@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Jaltalia.PostgreSqlServer")]
+[assembly: InternalsVisibleTo("Jaltalia.DataAccessService")]

@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Jaltalia.Configuration.DataAccessServer;
 using Jaltalia.Data.Interfaces;
+using Jaltalia.ServiceModel;
 using Xunit;
 
 namespace Jaltalia.DataAccessService.Tests
@@ -90,10 +91,8 @@ namespace Jaltalia.DataAccessService.Tests
         [Fact]
         public void PathsOutsideTheArchiveAreRefused()
         {
-            // The server throws FaultException<FaultDetail>; on Mono it reaches the client as a
-            // plain FaultException while MethodLogger.FilterException cannot print the request.
-            Assert.ThrowsAny<FaultException>(() => client.ArchiveUploadStream(new UploadArchiveFileRequest { UserIdentifier = User, ApplicationName = App, ArchiveName = Archive, FilePath = "../outside.txt", Content = new MemoryStream(new byte[1]) }));
-            Assert.ThrowsAny<FaultException>(() => client.ArchiveGetFileInfo(User, App, Archive, "../Deployment/Client.dll"));
+            Assert.Throws<FaultException<FaultDetail>>(() => client.ArchiveUploadStream(new UploadArchiveFileRequest { UserIdentifier = User, ApplicationName = App, ArchiveName = Archive, FilePath = "../outside.txt", Content = new MemoryStream(new byte[1]) }));
+            Assert.Throws<FaultException<FaultDetail>>(() => client.ArchiveGetFileInfo(User, App, Archive, "../Deployment/Client.dll"));
             Assert.False(File.Exists(Path.Combine(host.ArchiveFolder, "..", "outside.txt")));
         }
 

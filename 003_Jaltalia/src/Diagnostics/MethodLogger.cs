@@ -266,7 +266,9 @@ namespace Jaltalia.Diagnostics
 				// context's "Request" property is tried, else the content stays empty.
 				if (OperationContext.Current is not null)
 				{
-					requestContent = OperationContext.Current.RequestContext.RequestMessage.ToString();
+					// Mono cannot print a message whose body the operation has already read.
+					try { requestContent = OperationContext.Current.RequestContext.RequestMessage.ToString(); }
+					catch (InvalidOperationException) { }
 				}
 				else if (CallContext.HostContext is { } hostContext)
 				{
