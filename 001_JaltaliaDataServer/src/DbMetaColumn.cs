@@ -12,7 +12,7 @@ namespace Jaltalia.Data.Server
 	/// (columns in the order of <see cref="MetaField"/>, then CALCULATED and, where the query has it,
 	/// CASE_SENSITIVE).
 	/// </summary>
-	[DataContract(Name = "MetaColumn", Namespace = "http://vendor.example/DataAccess")]
+	[DataContract(Name = "MetaColumn", Namespace = DataAccessContract.Namespace)]
 	internal sealed class DbMetaColumn : MetaColumn
 	{
 		public DbMetaColumn(DbDataReader reader, string pseudoDeleteColumnName)

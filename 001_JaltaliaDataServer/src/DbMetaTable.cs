@@ -7,7 +7,7 @@ namespace Jaltalia.Data.Server
 
 	using Interfaces;
 
-	[DataContract(Name = "MetaTable", Namespace = "http://vendor.example/DataAccess")]
+	[DataContract(Name = "MetaTable", Namespace = DataAccessContract.Namespace)]
 	internal sealed class DbMetaTable : MetaTable
 	{
 		/// <summary>

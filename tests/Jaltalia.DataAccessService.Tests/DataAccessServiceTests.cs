@@ -52,7 +52,15 @@ namespace Jaltalia.DataAccessService.Tests
         }
     }
 
-    public class DataAccessServiceTests : IClassFixture<RunningService>
+    /// <summary>The test classes share one host: it holds the port.</summary>
+    [CollectionDefinition(Name)]
+    public sealed class ServiceCollection : ICollectionFixture<RunningService>
+    {
+        internal const string Name = "Service";
+    }
+
+    [Collection(ServiceCollection.Name)]
+    public class DataAccessServiceTests
     {
         private const string User = RunningService.User, App = RunningService.App, Archive = RunningService.Archive;
         private readonly RunningService host;
@@ -68,7 +76,7 @@ namespace Jaltalia.DataAccessService.Tests
         public void ServiceAnswersWithItsConfiguration()
         {
             Assert.Equal(SystemKind.Test, client.GetSystemKind(User, App));
-            Assert.Equal(new[] { "Jaltalia" }, client.GetDatabases(User, App).Select(database => database.Name));
+            Assert.Equal(new[] { "Jaltalia", "Pg" }, client.GetDatabases(User, App).Select(database => database.Name));
         }
 
         [Fact]

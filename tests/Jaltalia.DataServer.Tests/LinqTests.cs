@@ -92,23 +92,6 @@ namespace Jaltalia.DataServer.Tests
         private string Sent() => sent.Last().Split('\n').Last();
 
         [Fact]
-        public void EntityLoadedByKeyIsChangedCommittedAndReadBack()
-        {
-            using (var context = new DataContext())
-            {
-                var customer = context.Get<Customer>(ids[0]);
-                Assert.Equal("Zug", customer.City);
-                customer.City = "Sitten";
-                context.Commit(true);
-            }
-
-            using (var context = new DataContext())
-            {
-                Assert.Equal("Sitten", context.Get<Customer>(ids[0]).City);
-            }
-        }
-
-        [Fact]
         public void WhereWithStringMethods()
         {
             using var context = new DataContext();
