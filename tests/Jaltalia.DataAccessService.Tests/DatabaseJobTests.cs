@@ -9,33 +9,16 @@ using Jaltalia.Locking;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.ServiceModel;
 using log4net.Appender;
+using Jaltalia.DataServer.Tests;
 using Xunit;
 
 namespace Jaltalia.DataAccessService.Tests
 {
-    [Persistence("Pg", "sales", "customer")]
-    public sealed class CustomerData
-    {
-        public long? Id;
-        public string Name;
-        public string City;
-    }
-
-    public sealed class Customer : BusinessEntity<Customer, CustomerData>, IAggregateRoot
-    {
-        public static readonly Properties<CustomerData>.LongMemberInfo IdInfo = new("Id", "id", data => data.Id, (data, value) => data.Id = value);
-        public static readonly Properties<CustomerData>.StringMemberInfo NameInfo = new("Name", "name", data => data.Name, (data, value) => data.Name = value);
-        public static readonly Properties<CustomerData>.StringMemberInfo CityInfo = new("City", "city", data => data.City, (data, value) => data.City = value);
-
-        public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
-        public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
-        public string City { get => GetValue(CityInfo); set => SetValue(CityInfo, value); }
-    }
-
     /// <summary>
     /// The server's database jobs over WCF against database Pg of App.config (PostgreSQL standing in for SQL Server;
     /// stubs/PostgreSqlServer/setup.sh creates it with its sample rows). Each test takes new ids from the sequence and
     /// removes the rows it writes. Cancel of a running query stays in-process (Jaltalia.DataServer.Tests, CancelTests).
+    /// The entity Customer is the one of Jaltalia.DataServer.Tests (Customer.cs, linked in).
     /// </summary>
     [Collection(ServiceCollection.Name)]
     public class DatabaseJobTests
