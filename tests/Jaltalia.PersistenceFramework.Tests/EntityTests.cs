@@ -40,6 +40,21 @@ namespace Jaltalia.PersistenceFramework.Tests
         }
 
         [Fact]
+        public void NewOrderRefersToANewCustomerOfItsContext()
+        {
+            using (var context = new DataContext())
+            {
+                var customer = context.New<Customer>(103L);
+                var order = context.New<CustomerOrder>(1L);
+                order.CustomerId = 103L;
+                Assert.Same(customer, order.Customer);
+                context.Commit(true);
+            }
+
+            Assert.Equal(new[] { "Customers", "CustomerOrders" }, Sent(UpdateKind.Insert).Select(table => table.TableName));
+        }
+
+        [Fact]
         public void DeletedOrderIsDeletedWithItsLines()
         {
             using (var context = new DataContext())

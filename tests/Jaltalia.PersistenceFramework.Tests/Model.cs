@@ -64,6 +64,39 @@ namespace Jaltalia.PersistenceFramework.Tests.Model
         public string Item { get => GetValue(ItemInfo); set => SetValue(ItemInfo, value); }
     }
 
+    [Persistence("TestDb", "dbo", "Customers")]
+    public sealed class CustomerData
+    {
+        public long? Id;
+    }
+
+    public sealed class Customer : BusinessEntity<Customer, CustomerData>, IAggregateRoot
+    {
+        public static readonly Properties<CustomerData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
+    }
+
+    /// <summary>An order of a customer, referring to it by key.</summary>
+    [Persistence("TestDb", "dbo", "CustomerOrders")]
+    public sealed class CustomerOrderData
+    {
+        public long? Id;
+        public long? CustomerId;
+    }
+
+    public sealed class CustomerOrder : BusinessEntity<CustomerOrder, CustomerOrderData>, IAggregateRoot
+    {
+        public static readonly Properties<CustomerOrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
+        public static readonly Properties<CustomerOrderData>.LongMemberInfo CustomerIdInfo = new("CustomerId", "CUSTOMER_ID", data => data.CustomerId, (data, value) => data.CustomerId = value);
+        public static readonly ReferenceMemberInfo<Customer> CustomerInfo = ReferenceHelper.CreateMemberInfo<CustomerOrder, CustomerOrderData, Customer, CustomerData>(
+            "Customer", EntityReferenceOptions.ForeignKey, order => order.customer, ReferenceHelper.DefineKey(CustomerIdInfo), ReferenceHelper.DefineKey(Customer.IdInfo));
+
+        private readonly EntityReference<Customer> customer = CustomerInfo.CreateReference();
+
+        public long CustomerId { get => GetValue(CustomerIdInfo); set => SetValue(CustomerIdInfo, value); }
+
+        public Customer Customer => GetValue(CustomerInfo);
+    }
+
     [Persistence("TestDb", "dbo", "Countries"), Setup]
     public sealed class CountryData
     {

@@ -410,7 +410,9 @@ namespace Jaltalia.PersistenceFramework.Internal
 
 				MustRefresh = false;
 
-				var referenceCollection = rows.InContext<TRefEntity>(Context, this);
+				// A row that the owner's writable context adds exists there only, so its list is
+				// taken in that context.
+				var referenceCollection = rows.InContext<TRefEntity>(rows.Any(row => row.RowState == DataRowState.Added && row.IsContextLocked(Owner?.Context)) ? Owner.Context : Context, this);
 
 				bool hook = false;
 				// if the reference is not resolved and mandatory and not read only, let the reference go to the deleted state
@@ -789,7 +791,8 @@ namespace Jaltalia.PersistenceFramework.Internal
 
 		bool IReferenceRoot.IsSingle => ReferenceInfo.IsSingle;
 
-		bool IReferenceRoot.EntitiesInListContext => ReferenceInfo.UseListContext;
+		// A list in another context than the reference's read-only one holds that context's entities.
+		bool IReferenceRoot.EntitiesInListContext => ReferenceInfo.UseListContext || Context.IsReadOnly;
 
 		bool IReferenceRoot.IsNew => Owner.RowState == DataRowState.Added;
 
