@@ -248,9 +248,7 @@ namespace Jaltalia.DataAccessService.Tests
         {
             long id = NewId();
             Execute("insert into sales.customer (id, name, city) values (:1, :2, 'Zug')", id, "Context " + id);
-            DataAccessServerEndpointElement.DefaultBinding = new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue };
-            EnvironmentHelper.ApplicationName = App;
-            JaltaliaConnection.Initialize(false);
+            ConnectToHost();
             FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
 
             using (var context = new DataContext())
@@ -266,6 +264,24 @@ namespace Jaltalia.DataAccessService.Tests
                 Assert.Equal("Sitten", context.Get<Customer>(id).City);
             }
             Execute("delete from sales.customer where id = :id", id);
+        }
+
+        /// <summary>Under Mono the aborted channel of a failed call takes its channel factory with it.</summary>
+        [Fact]
+        public void ConnectionQueriesAgainAfterAFault()
+        {
+            ConnectToHost();
+            var connection = new JaltaliaConnection(Db);
+
+            Assert.ThrowsAny<Exception>(() => connection.QueryData("select no_such_column from sales.customer"));
+            Assert.Equal(new object[] { "Muster AG", "Beispiel GmbH" }, connection.QueryData("select name from sales.customer where id <= 2 order by id").Rows.Cast<DataRow>().Select(row => row["name"]));
+        }
+
+        private static void ConnectToHost()
+        {
+            DataAccessServerEndpointElement.DefaultBinding = new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue };
+            EnvironmentHelper.ApplicationName = App;
+            JaltaliaConnection.Initialize(false);
         }
     }
 }

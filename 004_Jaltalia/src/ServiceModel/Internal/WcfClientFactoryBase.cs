@@ -75,14 +75,23 @@ internal abstract class WcfClientFactoryBase<TServerInterface> : IWcfClientFacto
 
     /// <summary>
     /// Channel factories are cached per endpoint and shared by every client created for that
-    /// endpoint, so only the lightweight client is new per call.
+    /// endpoint, so only the lightweight client is new per call. A cached factory that can no longer
+    /// create a client (under Mono an aborted channel disposes the factory it shares) is created anew once.
     /// </summary>
     protected virtual IWcfClient<TServerInterface> CreateClientCore(IWcfEndpoint<Binding, EndpointAddress> endpoint)
     {
-        return new WcfClient<TServerInterface>(
-            endpoint: endpoint,
-            factory: wcfFactories.GetValue(endpoint, CreateFactory)
-            );
+        try
+        {
+            return new WcfClient<TServerInterface>(
+                endpoint: endpoint,
+                factory: wcfFactories.GetValue(endpoint, CreateFactory)
+                );
+        }
+        catch (Exception exception) when (exception is ObjectDisposedException or CommunicationObjectFaultedException or CommunicationObjectAbortedException)
+        {
+            wcfFactories.TryRemove(endpoint);
+            return new WcfClient<TServerInterface>(endpoint: endpoint, factory: wcfFactories.GetValue(endpoint, CreateFactory));
+        }
     }
 
     /// <summary>
