@@ -113,11 +113,12 @@ namespace Jaltalia.PersistenceFramework
             if (result != null)
                 return result;
 
-            var tenant = MakeNeutral(tenantFactory());
+            var tenant = tenantFactory();
             // The factory returned null, so no tenant matches the id; tenantId is used only for
             // the message.
             if (tenant is null)
                 throw ExceptionBuilder.InvalidOperation(InternalErrors.TenantNotFound, tenantId.ToString());
+            tenant = MakeNeutral(tenant);
 
             lock (knownTenants)
             {

@@ -113,6 +113,14 @@ namespace Jaltalia.PersistenceFramework.Tests
         }
 
         [Fact]
+        public void UnknownTenantIsRefused()
+        {
+            EntityBasedTenantManager.Initialize<Tenant>();
+
+            Assert.Equal("Tenant not found: 99.", Assert.Throws<InvalidOperationException>(() => new DataContext(99L)).Message);
+        }
+
+        [Fact]
         public void SetupEntitiesAreReadOnceAndServedFromTheCache()
         {
             using var context = new DataContext();

@@ -35,6 +35,15 @@ namespace Jaltalia.PersistenceFramework.Tests
         }
 
         [Fact]
+        public void QueryInATenantsContextReadsTheTenantsLiveRowsOnly()
+        {
+            EntityBasedTenantManager.Initialize<Tenant>();
+            using var context = new DataContext(1L);
+
+            Assert.EndsWith("FROM \"dbo\".\"Articles\" \"t0\" WHERE ((\"t0\".\"DELETED_\" = 'N') AND (\"t0\".\"TENANT_ID\" = 1))", Sql(context.GetTable<Article>()));
+        }
+
+        [Fact]
         public void BooleanColumnIsComparedWithItsStoredValues()
         {
             using var context = new DataContext();

@@ -84,6 +84,39 @@ namespace Jaltalia.PersistenceFramework.Tests.Model
         public bool Member { get => GetValue(MemberInfo); set => SetValue(MemberInfo, value); }
     }
 
+    [Persistence("TestDb", "dbo", "Tenants"), Setup]
+    public sealed class TenantData
+    {
+        public long? Id;
+        public string Name;
+    }
+
+    public sealed class Tenant : BusinessEntity<Tenant, TenantData>, ISetupEntity, ITenant
+    {
+        public static readonly Properties<TenantData>.LongMemberInfo IdInfo = new("Id", "ID", d => d.Id, (d, v) => d.Id = v);
+        public static readonly Properties<TenantData>.StringMemberInfo NameInfo = new("Name", "NAME", d => d.Name, (d, v) => d.Name = v);
+
+        string ITenant.DisplayName => GetValue(NameInfo);
+        string ITenant.StringIdentifier => GetValue(NameInfo);
+        long ITenant.NumericalIdentifier => GetValue(IdInfo);
+    }
+
+    /// <summary>Keyed per tenant; the table has a pseudo-delete column.</summary>
+    [Persistence("TestDb", "dbo", "Articles")]
+    public sealed class ArticleData
+    {
+        public long? TenantId;
+        public long? Id;
+        public string Name;
+    }
+
+    public sealed class Article : BusinessEntity<Article, ArticleData>, IAggregateRoot
+    {
+        public static readonly Properties<ArticleData>.LongTenantMemberInfo TenantIdInfo = new("TenantId", "TENANT_ID", d => d.TenantId, (d, v) => d.TenantId = v);
+        public static readonly Properties<ArticleData>.LongMemberInfo IdInfo = new("Id", "ID", d => d.Id, (d, v) => d.Id = v);
+        public static readonly Properties<ArticleData>.StringMemberInfo NameInfo = new("Name", "NAME", d => d.Name, (d, v) => d.Name = v);
+    }
+
     /// <summary>An order must have a name.</summary>
     [PropertyValidator(nameof(Order.Name), PropertyValidationActions.CommittingEntity)]
     public sealed class OrderNameValidator : IPropertyValidator<Order, string>

@@ -2,6 +2,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.PersistenceFramework.Internal;
+using Jaltalia.PersistenceFramework.Linq.StatementModel;
 using Remotion.Linq;
 using Remotion.Linq.SqlBackend.MappingResolution;
 using Remotion.Linq.SqlBackend.SqlStatementModel;
@@ -43,6 +44,12 @@ namespace Jaltalia.PersistenceFramework.Linq.Mapping
 			SqlStatementBuilder sqlStatementBuilder,
 			IMappingResolutionContext context)
 		{
+			// Each table of the statement keeps to the context's tenant and, for reads, to the rows
+			// not pseudo-deleted.
+			foreach (var table in sqlStatementBuilder.SqlTables)
+				if (table.TableInfo is DasResolvedSimpleTableInfo tableInfo)
+					((DasEntityDefinitionExpression)((IResolvedTableInfo)tableInfo).ResolveReference(table, this.Resolver, context, this.UniqueIdentifierGenerator)).InjectWhereClause(sqlStatementBuilder, this.DataContext.TenantInfo);
+
 			var selectList = DasResolvingSelectExpressionVisitor.ResolveExpression(expression, this.Resolver, this, context, this.UniqueIdentifierGenerator, sqlStatementBuilder);
 			// The resolved select list is put into a value-required context.
 			return this.ApplyContext(selectList, SqlExpressionContext.ValueRequired, context);
