@@ -88,7 +88,7 @@ namespace Jaltalia.DataServer.Tests
             using var context = new DataContext();
             var orders = context.GetTable<SalesOrder>().Where(o => o.CustomerId == ids[0] || o.CustomerId == ids[1]).OrderByDescending(o => o.Amount).Take(2).ToList();
 
-            Assert.Equal("SELECT TOP (:1) \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" WHERE ((\"t0\".\"customer_id\" = :2) OR (\"t0\".\"customer_id\" = :3)) ORDER BY \"t0\".\"amount\" DESC", Sent());
+            Assert.Equal("SELECT TOP (:1) \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" WHERE (((\"t0\".\"customer_id\" = :2) OR (\"t0\".\"customer_id\" = :3)) AND (\"t0\".\"deleted_\" = 0)) ORDER BY \"t0\".\"amount\" DESC", Sent());
             Assert.Equal(new[] { ids[4], ids[3] }, orders.Select(o => o.Id));
             Assert.Equal(3, context.GetTable<Customer>().Count(c => c.Name.StartsWith(prefix)));
             Assert.Equal("SELECT COUNT(*) AS \"value\" FROM \"sales\".\"customer\" \"t0\" WHERE \"t0\".\"name\" LIKE :1 ESCAPE '\\'", Sent());
@@ -100,7 +100,7 @@ namespace Jaltalia.DataServer.Tests
             using var context = new DataContext();
             var orders = context.GetTable<SalesOrder>().Where(o => o.Customer.City == "Chur" && o.Customer.Name.StartsWith(prefix)).ToList();
 
-            Assert.Equal("SELECT \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" INNER JOIN \"sales\".\"customer\" \"t1\" ON (\"t0\".\"customer_id\" = \"t1\".\"id\") WHERE ((\"t1\".\"city\" = :1) AND \"t1\".\"name\" LIKE :2 ESCAPE '\\')", Sent());
+            Assert.Equal("SELECT \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" INNER JOIN \"sales\".\"customer\" \"t1\" ON (\"t0\".\"customer_id\" = \"t1\".\"id\") WHERE (((\"t1\".\"city\" = :1) AND \"t1\".\"name\" LIKE :2 ESCAPE '\\') AND (\"t0\".\"deleted_\" = 0))", Sent());
             Assert.Equal(new[] { ids[5] }, orders.Select(o => o.Id));
             Assert.Equal(ids[1], orders[0].Customer.Id);
         }
@@ -112,7 +112,7 @@ namespace Jaltalia.DataServer.Tests
             var wanted = new List<long> { ids[3], ids[5], -1 };
             var orders = context.GetTable<SalesOrder>().Where(o => wanted.Contains(o.Id)).OrderBy(o => o.Id).ToList();
 
-            Assert.Equal("SELECT \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" WHERE \"t0\".\"id\" IN (:1, :2, :3) ORDER BY \"t0\".\"id\" ASC", Sent());
+            Assert.Equal("SELECT \"t0\".\"id\",\"t0\".\"customer_id\",\"t0\".\"amount\" FROM \"sales\".\"orders\" \"t0\" WHERE (\"t0\".\"id\" IN (:1, :2, :3) AND (\"t0\".\"deleted_\" = 0)) ORDER BY \"t0\".\"id\" ASC", Sent());
             Assert.Equal(new[] { ids[3], ids[5] }, orders.Select(o => o.Id));
         }
 
@@ -134,7 +134,7 @@ namespace Jaltalia.DataServer.Tests
             using var context = new DataContext();
 
             Assert.Equal(1, context.GetTable<SalesOrder>().Where(o => o.Id == ids[4]).Delete());
-            Assert.Equal("UPDATE \"t0\" SET \"t0\".\"deleted_\" = 1 FROM \"sales\".\"orders\" \"t0\" WHERE EXISTS(SELECT \"t1\".\"id\",\"t1\".\"customer_id\",\"t1\".\"amount\" FROM \"sales\".\"orders\" \"t1\" WHERE ((\"t1\".\"id\" = :1) AND (\"t1\".\"id\" = \"t0\".\"id\")))", Sent());
+            Assert.Equal("UPDATE \"t0\" SET \"t0\".\"deleted_\" = 1 FROM \"sales\".\"orders\" \"t0\" WHERE (EXISTS(SELECT \"t1\".\"id\",\"t1\".\"customer_id\",\"t1\".\"amount\" FROM \"sales\".\"orders\" \"t1\" WHERE (((\"t1\".\"id\" = :1) AND (\"t1\".\"id\" = \"t0\".\"id\")) AND (\"t1\".\"deleted_\" = 0))) AND (\"t0\".\"deleted_\" = 0))", Sent());
             Assert.Equal(1L, manager.QueryScalar("user", "TestApp", "Pg", "select count(*) from sales.orders where deleted_ = 1 and customer_id in (:1, :2)", new object[] { ids[0], ids[1] }, null, null));
         }
 
