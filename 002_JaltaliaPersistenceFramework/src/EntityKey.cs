@@ -676,9 +676,10 @@ namespace Jaltalia.PersistenceFramework
 
       internal sealed override bool InternalEquals(EntityKey other)
       {
-        // Comparer references must match, so a case-insensitive key never equals a case-sensitive
-        // key with the same text.
-        return other is EntityKeyBase<T> that && comparer == that.comparer && comparer.Equals(key, that.key) && parent == that.parent;
+        // Comparers must be equal, so a case-insensitive key never equals a case-sensitive key with
+        // the same text. Equal comparers need not be one instance: threads that first use
+        // EqualityComparer<T>.Default at the same time may each get their own.
+        return other is EntityKeyBase<T> that && comparer.Equals(that.comparer) && comparer.Equals(key, that.key) && parent == that.parent;
       }
 
       internal sealed override int InternalGetHashCode()

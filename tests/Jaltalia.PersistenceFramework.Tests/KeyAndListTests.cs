@@ -23,6 +23,44 @@ namespace Jaltalia.PersistenceFramework.Tests
             Assert.Equal(EntityKey.Create("A"), key.StripKey());
         }
 
+        /// <summary>
+        /// Contexts on several threads get the same key at once, as the first keys of a fresh client: each run takes a new
+        /// domain, where the framework's and the runtime's statics are new. The threads collide in about four runs of five,
+        /// hence three runs.
+        /// </summary>
+        [Fact]
+        public void ContextsOnSeveralThreadsGetTheSameKeyAtOnce()
+        {
+            for (var run = 0; run < 3; run++)
+            {
+                var domain = AppDomain.CreateDomain("Parallel" + run, null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    var client = (FreshClient)domain.CreateInstanceAndUnwrap(typeof(FreshClient).Assembly.FullName, typeof(FreshClient).FullName);
+                    Assert.Equal(new[] { "First", "First", "First", "First" }, client.GetAtOnce(4));
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
+            }
+        }
+
+        private sealed class FreshClient : MarshalByRefObject
+        {
+            public string[] GetAtOnce(int threads)
+            {
+                MockDataAccess.Initialize();
+                using var start = new Barrier(threads);
+                return Task.WhenAll(Enumerable.Range(0, threads).Select(_ => Task.Factory.StartNew(() =>
+                {
+                    start.SignalAndWait();
+                    using var context = new DataContext();
+                    return context.Get<Order>(1L).Name;
+                }, TaskCreationOptions.LongRunning))).Result;
+            }
+        }
+
         [Fact]
         public void ListByFieldFollowsCommittedChanges()
         {
