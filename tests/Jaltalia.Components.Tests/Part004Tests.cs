@@ -145,6 +145,7 @@ public class Part004Tests
         stream.Position = 0;
         using (var reader = new ExcelFileReader(stream))
         {
+            Assert.Equal(2, reader["Articles"].RowCount);
             var row = reader["Articles"].Rows.Skip(1).First();
             Assert.Equal("Manual", row.Cells[0].GetValue<string>());
             Assert.Equal(12, row.Cells[1].GetValue<int>());

@@ -149,7 +149,7 @@ namespace Jaltalia.Office.Excel
             }
 
             if (shouldSetRef) {
-                this.sheetDimension.Reference = ExcelConvert.GetCellReference(this.maxRowIndex, this.maxColumnIndex);
+                this.sheetDimension.Reference = "A1:" + ExcelConvert.GetCellReference(this.maxRowIndex, this.maxColumnIndex);
             }
         }
 
@@ -428,7 +428,7 @@ namespace Jaltalia.Office.Excel
             // Reduces the largest column index by the number of columns removed, then rewrites the
             // dimension. The row range is unchanged.
             this.maxColumnIndex -= csvHelper.Count;
-            this.sheetDimension.Reference = ExcelConvert.GetCellReference(this.maxRowIndex, this.maxColumnIndex);
+            this.sheetDimension.Reference = "A1:" + ExcelConvert.GetCellReference(this.maxRowIndex, this.maxColumnIndex);
         }
 
         /// <summary>
