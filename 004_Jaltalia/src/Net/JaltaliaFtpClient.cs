@@ -13,6 +13,7 @@ public sealed class JaltaliaFtpClient : IJaltaliaFtpClient
 
     private readonly IFtpClient client;
     private readonly string? startingPath;
+    private string? reconnectPath;
 
     private JaltaliaFtpClient(IFtpClient client, string? startingPath)
     {
@@ -61,8 +62,11 @@ public sealed class JaltaliaFtpClient : IJaltaliaFtpClient
                     throw new TimeoutException(string.Format(ComponentErrors.FtpConnectionTimedOut, exception.Message), exception);
                 }
 
-                if (!string.IsNullOrEmpty(startingPath))
-                    client.SetWorkingDirectory(startingPath!);
+                // A reconnect after a failed transfer returns to the directory the client was in.
+                var path = reconnectPath ?? startingPath;
+                if (!string.IsNullOrEmpty(path))
+                    client.SetWorkingDirectory(path!);
+                reconnectPath = null;
             }
 
             return client;
@@ -130,7 +134,10 @@ public sealed class JaltaliaFtpClient : IJaltaliaFtpClient
                     throw new IOException(string.Format(ComponentErrors.FtpRetry, operation, file, transferRetries) + " " + exception.Message, exception);
 
                 if (client.IsConnected)
+                {
+                    reconnectPath = client.CurrentPath;
                     client.Disconnect();
+                }
             }
         }
     }

@@ -61,7 +61,8 @@ internal sealed class SshFtpClient : IFtpClient
 
     public void GotoParentDirectory() => client.ChangeDirectory("..");
 
-    public Stream OpenRead(string path) => client.OpenRead(path);
+    // SSH.NET's OpenRead does not resolve a relative path against the working directory.
+    public Stream OpenRead(string path) => client.OpenRead(path.StartsWith("/", StringComparison.Ordinal) ? path : client.WorkingDirectory.TrimEnd('/') + "/" + path);
 
     public void RemoveDirectory(string path) => client.DeleteDirectory(path);
 
