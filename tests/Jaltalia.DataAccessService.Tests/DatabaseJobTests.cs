@@ -196,7 +196,9 @@ namespace Jaltalia.DataAccessService.Tests
             long first = NewId();
             var next = client.GetSequenceValues(User, App, Db, "sales", "order_seq", 3);
 
-            Assert.Equal(new[] { first + 1, first + 2, first + 3 }, next);
+            // The data server's tests draw from the same sequence at the same time, so the values need only rise.
+            Assert.Equal(3, next.Count);
+            Assert.True(first < next[0] && next[0] < next[1] && next[1] < next[2]);
             Assert.Contains("order_seq", client.GetSequenceNames(User, App, Db, "sales", true));
             Assert.Equal(new[] { "sales" }, client.GetSchemaNames(User, App, Db, SchemaKind.Sequence, true));
         }
