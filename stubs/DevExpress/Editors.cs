@@ -207,8 +207,8 @@ namespace DevExpress.XtraEditors
         }
         internal virtual void UpdateDisplayText() { }
         internal virtual string GetDisplayText(object value) => properties.GetDisplayText(value);
-        /// <summary>Re-reads the display and refreshes the control.</summary>
-        public void LayoutChanged() { UpdateDisplayText(); PerformLayout(); Invalidate(true); }
+        /// <summary>Refreshes the control; a typed text stays.</summary>
+        public void LayoutChanged() { PerformLayout(); Invalidate(true); }
         /// <summary>Takes the typed text over into the edit value.</summary>
         protected virtual void ParseEditorValue() { }
         internal void DoParseEditorValue() => ParseEditorValue();

@@ -3,6 +3,7 @@ using Jaltalia.Data;
 using Jaltalia.Locking;
 using Jaltalia.Mocks;
 using Jaltalia.PersistenceFramework;
+using Jaltalia.Reflection;
 using Jaltalia.Windows.Forms.EntitySupport;
 using Xunit;
 
@@ -116,6 +117,24 @@ namespace Jaltalia.Windows.Forms.Tests
 
             Assert.Null(quantity);
             Assert.True(changed);
+        }
+
+        [Fact]
+        public void TypedLookupTextBecomesTheReference()
+        {
+            WithEditForm(form =>
+            {
+                form.QuantityLookup.Focus();
+                form.QuantityLookup.SelectAll();
+                foreach (char key in "Three")
+                    form.QuantityLookup.MaskBox.TryInvoke("OnKeyPress", new KeyPressEventArgs(key));
+                form.QuantityLookup.MaskBox.TryInvoke("OnKeyDown", new KeyEventArgs(Keys.Enter));
+                form.Save.ExecuteCommand();
+                return 0;
+            });
+
+            using var reader = new DataContext();
+            Assert.Equal(3L, reader.Get<Order>(2L).Quantity);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
 using Jaltalia.PersistenceFramework;
 using Jaltalia.Windows.Forms.Commands;
+using Jaltalia.Windows.Forms.Controls;
 using Jaltalia.Windows.Forms.EntitySupport;
 
 namespace Jaltalia.Windows.Forms.Tests
@@ -30,13 +32,14 @@ namespace Jaltalia.Windows.Forms.Tests
 
     public sealed class OrderViewModel : ViewModelBase<Order> { }
 
-    /// <summary>The edit form of an order: the name in a text box, saved by a commit command.</summary>
+    /// <summary>The edit form of an order: the name in a text box, the quantity also picked by its text in a lookup, saved by a commit command.</summary>
     [Form(typeof(Order))]
     public sealed class OrderEditForm : JaltaliaEditForm
     {
         private readonly OrderViewModel mainViewModel;
         internal readonly TextEdit NameEdit = new();
         internal readonly TextEdit QuantityEdit = new();
+        internal readonly SelectorLookupEdit QuantityLookup = new();
         internal readonly DataContextCommitCommand Save = new();
         internal readonly DataContextRollbackCommand Revert = new();
 
@@ -45,6 +48,11 @@ namespace Jaltalia.Windows.Forms.Tests
             mainViewModel = new OrderViewModel { ContainerControl = this };
             Controls.Add(NameEdit);
             Controls.Add(QuantityEdit);
+            Controls.Add(QuantityLookup);
+            QuantityLookup.Properties.DataSource = new[] { new { Id = 3L, Text = "Three" }, new { Id = 5L, Text = "Five" } };
+            QuantityLookup.Properties.ValueMember = "Id";
+            QuantityLookup.Properties.DisplayMember = "Text";
+            QuantityLookup.Properties.Columns.Add(new LookUpColumnInfo("Text"));
             var source = new BindingSourceProxy();
             source.BeginInit();
             ((IViewModel)mainViewModel).RootBindingSource.DataSource = typeof(Order);
@@ -53,6 +61,7 @@ namespace Jaltalia.Windows.Forms.Tests
             source.ViewModelBindingSourceName = "mainBindingSource";
             NameEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Name), true, DataSourceUpdateMode.OnPropertyChanged);
             QuantityEdit.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Quantity), true, DataSourceUpdateMode.OnPropertyChanged);
+            QuantityLookup.DataBindings.Add(nameof(TextEdit.EditValue), source, nameof(Order.Quantity), true, DataSourceUpdateMode.OnPropertyChanged);
             source.EndInit();
             var commands = new CommandProvider { ViewModel = mainViewModel };
             commands.Commands.Add(Save);
