@@ -802,9 +802,16 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         }
         void HandleBindingComplete(object sender, BindingCompleteEventArgs e)
         {
-            if (e.BindingCompleteState == BindingCompleteState.Success) return;
+            if (e.BindingCompleteState == BindingCompleteState.Success) { ShowDataErrors(); return; }
             BindingError?.Invoke(this, e);
             if (!e.Cancel && e.Binding?.Control != null) SetError(e.Binding.Control, e.ErrorText);
+        }
+        /// <summary>Shows at each control bound to the current item the error that the item reports for its field.</summary>
+        void ShowDataErrors()
+        {
+            var current = DataSource == null ? null : ContainerControl?.BindingContext[DataSource, DataMember].Current;
+            foreach (var b in watched.Where(b => b.Control != null && current is IDataErrorInfo && ReferenceEquals(b.BindingManagerBase?.Current, current)))
+                SetError(b.Control, ((IDataErrorInfo)current)[b.BindingMemberInfo.BindingField]);
         }
         public void SetError(Control control, string errorText)
         {

@@ -136,5 +136,21 @@ namespace Jaltalia.Windows.Forms.Tests
             using var reader = new DataContext();
             Assert.Equal(3L, reader.Get<Order>(2L).Quantity);
         }
+
+        [Fact]
+        public void EmptyRequiredFieldShowsItsErrorAtTheControl()
+        {
+            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5), enableDataErrorInfo: true);
+
+            var error = WithEditForm(form =>
+            {
+                form.NameEdit.EditValue = "";
+                string text = Test.CodedUiHelper.GetControlError(nameof(OrderEditForm), nameof(form.NameEdit), true);
+                form.Revert.ExecuteCommand();
+                return text;
+            });
+
+            Assert.Equal("Mandatory field: Name.", error);
+        }
     }
 }

@@ -37,6 +37,7 @@ namespace Jaltalia.Windows.Forms.Tests
     public sealed class OrderEditForm : JaltaliaEditForm
     {
         private readonly OrderViewModel mainViewModel;
+        private readonly System.ComponentModel.Container components = new();
         internal readonly TextEdit NameEdit = new();
         internal readonly TextEdit QuantityEdit = new();
         internal readonly SelectorLookupEdit QuantityLookup = new();
@@ -53,7 +54,7 @@ namespace Jaltalia.Windows.Forms.Tests
             QuantityLookup.Properties.ValueMember = "Id";
             QuantityLookup.Properties.DisplayMember = "Text";
             QuantityLookup.Properties.Columns.Add(new LookUpColumnInfo("Text"));
-            var source = new BindingSourceProxy();
+            var source = new BindingSourceProxy(components);
             source.BeginInit();
             ((IViewModel)mainViewModel).RootBindingSource.DataSource = typeof(Order);
             source.ContainerControl = this;
