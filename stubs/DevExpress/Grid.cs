@@ -251,7 +251,9 @@ namespace DevExpress.XtraGrid.Views.Base
         void ApplyEditable() { if (Grid != null) Grid.ReadOnly = OptionsBehavior.ReadOnly || !OptionsBehavior.Editable; }
         internal void FormatCell(DataGridViewCellFormattingEventArgs e)
         {
-            if (e.ColumnIndex < 0 || Grid.Columns[e.ColumnIndex].Tag is not GridColumn column || Grid.Columns[e.ColumnIndex] is not DataGridViewTextBoxColumn) return;
+            if (e.ColumnIndex < 0 || Grid.Columns[e.ColumnIndex].Tag is not GridColumn column) return;
+            if (column.RealColumnEdit is RepositoryItemLookUpEdit lookUp) { e.Value = lookUp.GetDisplayText(e.Value); e.FormattingApplied = true; return; }
+            if (Grid.Columns[e.ColumnIndex] is not DataGridViewTextBoxColumn) return;
             var format = column.DisplayFormat.IsEmpty ? column.RealColumnEdit.DisplayFormat : column.DisplayFormat;
             if (format.IsEmpty) return;
             e.Value = format.GetDisplayText(e.Value);
