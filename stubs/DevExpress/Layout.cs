@@ -43,7 +43,7 @@ namespace DevExpress.XtraLayout
         bool textVisible = true;
         LayoutVisibility visibility;
         public string Name { get; set; }
-        public string Text { get => text ?? Name; set { text = value; Changed(); } }
+        public string Text { get => text; set { text = value; Changed(); } }
         public bool TextVisible { get => textVisible; set { textVisible = value; Changed(); } }
         public Size TextSize { get; set; }
         public Point Location { get => location; set { location = value; Changed(); } }
@@ -153,6 +153,7 @@ namespace DevExpress.XtraLayout
             foreach (var item in items)
             {
                 if (item is LayoutGroup child) { PaintCaptions(g, child, inner, true); continue; }
+                if (item is SimpleLabelItem { Image: { } image } && item.IsVisible) g.DrawImage(image, inner.X + item.Location.X + item.Padding.Left, inner.Y + item.Location.Y + item.Padding.Top, image.Width, image.Height);
                 if (!item.IsVisible || !item.ShowsText) continue;
                 var rect = new Rectangle(inner.X + item.Location.X + item.Padding.Left, inner.Y + item.Location.Y + item.Padding.Top, item.TextWidth, item.Size.Height - item.Padding.Top - item.Padding.Bottom);
                 var enabled = (item as LayoutControlItem)?.Control?.Enabled ?? true;
