@@ -82,10 +82,22 @@ namespace DevExpress.XtraEditors
         {
             var s = !Enabled ? PushButtonState.Disabled : IsDown ? PushButtonState.Pressed : state;
             var image = DisplayImage;
+            var textBounds = ClientRectangle;
+            ButtonRenderer.DrawButton(e.Graphics, ClientRectangle, Focused, s);
             if (image != null)
-                ButtonRenderer.DrawButton(e.Graphics, ClientRectangle, Text, Font, image, new Rectangle(4, (Height - image.Height) / 2, image.Width, image.Height), Focused, s);
-            else
-                ButtonRenderer.DrawButton(e.Graphics, ClientRectangle, Text, Font, Focused, s);
+            {
+                // The image sits where ImageOptions.Location says (left middle by default); the text takes the space beside it.
+                var place = ((this as SimpleButton)?.ImageOptions.Location ?? ImageLocation.Default).ToString();
+                var b = new Rectangle(place.EndsWith("Center") ? (Width - image.Width) / 2 : place.EndsWith("Right") ? Width - image.Width - 4 : 4,
+                    place.StartsWith("Top") ? 4 : place.StartsWith("Bottom") ? Height - image.Height - 4 : (Height - image.Height) / 2, image.Width, image.Height);
+                e.Graphics.DrawImage(image, b);
+                textBounds = place.StartsWith("Top") ? Rectangle.FromLTRB(0, b.Bottom, Width, Height) : place.StartsWith("Bottom") ? Rectangle.FromLTRB(0, 0, Width, b.Top)
+                    : place.EndsWith("Right") ? Rectangle.FromLTRB(0, 0, b.Left, Height) : place.EndsWith("Center") ? textBounds : Rectangle.FromLTRB(b.Right, 0, Width, Height);
+            }
+            var t = Appearance.TextOptions;
+            TextRenderer.DrawText(e.Graphics, Text, Font, textBounds, Enabled ? ForeColor : SystemColors.GrayText, TextFormatFlags.HorizontalCenter | TextFormatFlags.EndEllipsis
+                | (t.WordWrap == WordWrap.NoWrap ? TextFormatFlags.SingleLine : TextFormatFlags.WordBreak)
+                | (t.VAlignment == VertAlignment.Top ? TextFormatFlags.Top : t.VAlignment == VertAlignment.Bottom ? TextFormatFlags.Bottom : TextFormatFlags.VerticalCenter));
         }
     }
 
@@ -633,11 +645,11 @@ namespace DevExpress.XtraEditors
             if (Message.DefaultButtonIndex >= 0 && Message.DefaultButtonIndex < Buttons.Length) AcceptButton = Buttons[Message.DefaultButtonIndex];
         }
         void CalcIconBounds() { iconBox.Image = Message.Icon?.ToBitmap(); iconBox.Visible = iconBox.Image != null; }
-        void CalcMessageBounds() { messageLabel.Text = Message.Text; messageLabel.Location = new Point(iconBox.Visible ? iconBox.Right + 12 : 12, 12); }
+        void CalcMessageBounds() { messageLabel.Text = Message.Text; messageLabel.Location = new Point(iconBox.Image != null ? iconBox.Right + 12 : 12, 12); }
         void CalcFinalSizes(bool _)
         {
             int buttonsWidth = Buttons.Sum(b => b.Width + 6);
-            int top = Math.Max(messageLabel.Bottom, iconBox.Visible ? iconBox.Bottom : 0) + 16;
+            int top = Math.Max(messageLabel.Bottom, iconBox.Image != null ? iconBox.Bottom : 0) + 16;
             ClientSize = new Size(Math.Max(messageLabel.Right + 12, buttonsWidth + 18), top + (Buttons.Length > 0 ? Buttons.Max(b => b.Height) : 0) + 12);
             int x = (ClientSize.Width - buttonsWidth) / 2;
             foreach (var b in Buttons) { b.Location = new Point(x, top); x += b.Width + 6; }
