@@ -400,7 +400,7 @@ namespace DevExpress.XtraReports.UI
 
         internal PrintDocument CreatePrintDocument()
         {
-            var document = new PrintDocument { DocumentName = Name ?? GetType().Name };
+            var document = new PagedDocument { DocumentName = Name ?? GetType().Name };
             if (!string.IsNullOrEmpty(PrinterName)) document.PrinterSettings.PrinterName = PrinterName;
             List<VisualBrick> bricks = null;
             int next = 0;
@@ -501,14 +501,42 @@ namespace DevExpress.XtraReports.UI
             report.PrintingSystem.RaiseStartPrint(document);
             return document;
         }
-        public void Print() { using (var document = Prepare()) document.Print(); }
+        public void Print() { using (var document = Prepare()) { if (!document.PrinterSettings.IsValid) throw new InvalidPrinterException(document.PrinterSettings); document.Print(); } }
+        /// <summary>Shows the pages, drawn on bitmaps, in a window; no printer is needed.</summary>
         public void ShowPreviewDialog()
         {
             using (var document = Prepare())
-            using (var dialog = new PrintPreviewDialog { Document = document })
-                dialog.ShowDialog();
+            using (var form = new Form { Text = document.DocumentName, Size = new Size(700, 700), StartPosition = FormStartPosition.CenterScreen, ShowInTaskbar = false })
+            {
+                var pages = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = SystemColors.AppWorkspace };
+                foreach (var page in ((PagedDocument)document).DrawPages()) pages.Controls.Add(new PictureBox { Image = page, SizeMode = PictureBoxSizeMode.AutoSize, Margin = new Padding(12) });
+                form.Controls.Add(pages);
+                form.ShowDialog();
+            }
         }
         public void Dispose() { }
+    }
+
+    /// <summary>A print document that also draws its pages on bitmaps of an A4 sheet (hundredths of an inch, one-inch margins) without a printer.</summary>
+    internal class PagedDocument : PrintDocument
+    {
+        internal List<Image> DrawPages()
+        {
+            var pages = new List<Image>();
+            OnBeginPrint(new PrintEventArgs());
+            PrintPageEventArgs e;
+            do
+            {
+                var page = new Bitmap(827, 1169);
+                using (var g = Graphics.FromImage(page))
+                {
+                    g.Clear(Color.White);
+                    OnPrintPage(e = new PrintPageEventArgs(g, new Rectangle(100, 100, 627, 969), new Rectangle(0, 0, 827, 1169), null));
+                }
+                pages.Add(page);
+            } while (e.HasMorePages);
+            return pages;
+        }
     }
 }
 
