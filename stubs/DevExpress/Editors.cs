@@ -316,6 +316,8 @@ namespace DevExpress.XtraEditors
     {
         public MemoEdit() { MaskBox.Multiline = true; MaskBox.ScrollBars = ScrollBars.Vertical; MaskBox.AcceptsReturn = true; Size = new Size(100, 96); }
         public override string EditorTypeName => "MemoEdit";
+        /// <summary>Mono keeps the text box one line high until the editor lays it out again once shown.</summary>
+        protected override void OnVisibleChanged(EventArgs e) { base.OnVisibleChanged(e); PerformLayout(); }
     }
 
     /// <summary>A text editor with buttons at its right side.</summary>
