@@ -24,12 +24,9 @@ namespace Jaltalia.Data.Server.Locking
       private static readonly ConcurrentHashSet<string> previouslyUnavailableLockDatabases = CreatePreviouslyUnavailableLockDatabases();
 
       private static readonly JaltaliaPerformanceCounter requestedLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.RequestedLocksPerSecond);
-      /// <summary>
-      /// All four counters are obtained from the same RequestedLocksPerSecond definition.
-      /// </summary>
-      private static readonly JaltaliaPerformanceCounter acquiredLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.RequestedLocksPerSecond);
-      private static readonly JaltaliaPerformanceCounter failedLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.RequestedLocksPerSecond);
-      private static readonly JaltaliaPerformanceCounter releasedLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.RequestedLocksPerSecond);
+      private static readonly JaltaliaPerformanceCounter acquiredLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.AcquiredLocksPerSecond);
+      private static readonly JaltaliaPerformanceCounter failedLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.FailedLocksPerSecond);
+      private static readonly JaltaliaPerformanceCounter releasedLocksPerSecondCounter = JaltaliaPerformanceCounter.Get(DbLockingPerformance.ReleasedLocksPerSecond);
 
       private static readonly string appName = typeof(DbLockManager).FullName;
 
