@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Jaltalia.Collections.Concurrent;
+using Jaltalia.Collections.Generic;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Events;
 using Jaltalia.Locking;
@@ -71,6 +72,25 @@ public class CollectionTests
         Assert.Null(manager.TryAcquireLocks("ann", "app", "s1", TimeSpan.FromMilliseconds(-1), keys));
         Assert.Null(manager.TryAcquireLocks("bob", "app", "s2", TimeSpan.FromMinutes(1), keys));
         Assert.Equal("s2", Assert.Single(manager.ListLocks(new ListLocksRequest())).SessionId);
+    }
+
+    [Fact]
+    public void Parameter_dictionary_typed_lookup_finds_a_present_key_only()
+    {
+        var parameters = new ParameterDictionary { ["Count"] = 3 };
+        var found = new bool[2];
+        var count = 0;
+        string? missing = "";
+
+        // A StackOverflowException that reaches xunit hangs Mono's test host, so only its type leaves the lookup.
+        Assert.Null(Record.Exception(() =>
+        {
+            found[0] = parameters.TryGetValue("Count", out count);
+            found[1] = parameters.TryGetValue(DayOfWeek.Monday, out missing);
+        })?.GetType());
+        Assert.Equal(new[] { true, false }, found);
+        Assert.Equal(3, count);
+        Assert.Null(missing);
     }
 
     public sealed class OrderSaved : ActionEvent<string>

@@ -17,6 +17,7 @@ using Jaltalia.Mocks.DataBinding;
 using Jaltalia.Mocks.Printing;
 using Jaltalia.Printing;
 using Jaltalia.Security;
+using Jaltalia.Security.Internal;
 using Jaltalia.Web;
 using Xunit;
 
@@ -99,10 +100,15 @@ public sealed class Part004MailTests : IDisposable
         MockHelper.CleanupDataAccessMocks();
     }
 
-    private static SmtpMailer CreateMailer(int port, params string[] hosts)
+    private static void UseSmtpServer(int port, params string[] hosts)
     {
         SmtpMailer.OverrideDefaultConfiguration(hosts, "mailer", "secret");
         SmtpMailer.Initialize(() => new JaltaliaSmtpClient { Port = port, Timeout = 10000 });
+    }
+
+    private static SmtpMailer CreateMailer(int port, params string[] hosts)
+    {
+        UseSmtpServer(port, hosts);
         return new SmtpMailer { From = "app@example.test", To = "ada@example.test; bob@example.test", Subject = "Invoice", Body = "Total: 42" };
     }
 
@@ -144,6 +150,19 @@ public sealed class Part004MailTests : IDisposable
         var exception = Assert.Throws<SmtpException>(mailer.Send);
         Assert.Contains("127.0.0.1", exception.Message);
         Assert.Empty(server.Messages);
+    }
+
+    [Fact]
+    public void A_call_over_the_limit_is_refused_though_the_error_mail_fails()
+    {
+        int port;
+        using (var server = new LoopbackSmtpServer())
+            port = server.Port;
+        UseSmtpServer(port, "127.0.0.1");
+        var counter = new LimitCounter("logons", TimeSpan.FromMinutes(1), 1, "app@example.test", "ops@example.test");
+
+        counter.Increment("ann");
+        Assert.Throws<System.ServiceModel.QuotaExceededException>(() => counter.Increment("ann"));
     }
 }
 
@@ -268,7 +287,12 @@ public sealed class LockedDeveloperController(Developer developer) : ReadOnlyIns
     protected override bool IsReadOnly => true;
 }
 
-/// <summary>Part 004: read-only rules of records for the GUI (controllers, instance controllers, triggers).</summary>
+[GlobalPermission]
+public enum ShopPermission { Refund }
+
+public sealed class AnnsPermissionProvider() : PermissionProviderBase(new PermissionProviderConfiguration(new UserInformation(7, "ann", "Ann", "ann@example.test", null), [], []));
+
+/// <summary>Part 004: read-only rules of records for the GUI (controllers, instance controllers, triggers) and the global permission check.</summary>
 public class Part004ReadOnlyTests
 {
     public Part004ReadOnlyTests() => PermissionContext.Initialize();
@@ -334,6 +358,15 @@ public class Part004ReadOnlyTests
 
         Assert.False(locked.IsReadOnlyInGui());
         Assert.True(locked.IsPropertyWritable(Developer.SkillMemberInfo));
+    }
+
+    [Fact]
+    public void A_missing_global_permission_is_refused_naming_the_user()
+    {
+        PermissionContext.Initialize(new WinAppPermissionStorage(new AnnsPermissionProvider()));
+
+        var exception = Assert.Throws<UnauthorizedAccessException>(() => PermissionContext.CheckGlobalPermission(ShopPermission.Refund, DBNull.Value));
+        Assert.Contains("ann@example.test", exception.Message);
     }
 
     [Fact]

@@ -1,5 +1,8 @@
 using System.Runtime.Serialization;
+using System.Xml.Xsl;
 using DocumentFormat.OpenXml.Packaging;
+using Jaltalia.Data;
+using Jaltalia.Edi;
 using Jaltalia.Message;
 using Jaltalia.Messaging;
 using Jaltalia.Mocks.Workflow;
@@ -101,6 +104,26 @@ public class Part004Tests
         Assert.Equal("echo", new TranslateRequest { Language = "de" }.ExecuteSync());
         Assert.Contains(nameof(LatinTranslateServlet), Assert.ThrowsAny<InvalidOperationException>(() => new TranslateRequest { Language = "la" }.ExecuteSync()).Message);
         Assert.Contains("No implementation", Assert.ThrowsAny<InvalidOperationException>(() => new UnservedRequest().ExecuteSync()).Message);
+    }
+
+    [Fact]
+    public void Query_parameters_take_their_clauses_settings()
+    {
+        var query = new QueryBuilder("select * from Pens where");
+        query.AddStringClause("Name like {0}", ParameterFormats.LikeRightSide | ParameterFormats.Uppercase, "pen");
+        query.AddClause("Stock > 0");
+        query.AddBooleanClause("Active = {0}", "Y", "N", true);
+        query.AddFormattedClause("Price < {0}", "0.00", 2.5m);
+
+        Assert.Equal(new object[] { "PEN%", "Y", "2.50" }, query.Parameters);
+        Assert.Equal("select * from Pens where Name like :p0 and Stock > 0 and Active = :p1 and Price < :p2", query.ToString());
+    }
+
+    [Fact]
+    public void Mapping_that_cannot_run_throws_an_xslt_exception()
+    {
+        var exception = Assert.Throws<XsltException>(() => BizTalk2002.XslTransform("<order/>", "<mapsource/>"));
+        Assert.Contains("<mapsource/>", exception.Message);
     }
 
     [Fact]

@@ -62,10 +62,24 @@ public sealed partial class QueryBuilder
         var field = parameterFormat.HasFlag(ParameterFormats.Uppercase) ? "upper(" + fieldName + ")" : fieldName;
         var names = values.Select((_, index) => ":" + parameterPrefix + (offset + index).ToString(CultureInfo.InvariantCulture));
         clauses.Add(new QueryParameter(string.Format(CultureInfo.InvariantCulture, template, field, string.Join(", ", names)),
-                                       values.Select(value => FormatValue(value, parameterFormat)).ToArray())
+                                       values)
         {
             ParameterFormat = parameterFormat
         });
+    }
+
+    /// <summary>
+    /// A value as its clause passes it on: a bool becomes the clause's true or false value where set,
+    /// a formattable value is written with the clause's format, a string gets the parameter format.
+    /// </summary>
+    private static object ClauseValue(QueryParameter clause, object value)
+    {
+        if (value is bool flag)
+            value = (flag ? clause.BooleanTrueValue : clause.BooleanFalseValue) ?? value;
+        if (clause.Format != null && value is IFormattable formattable)
+            value = formattable.ToString(clause.Format, CultureInfo.InvariantCulture);
+
+        return FormatValue(value, clause.ParameterFormat);
     }
 
     private static object FormatValue(object value, ParameterFormats parameterFormat)

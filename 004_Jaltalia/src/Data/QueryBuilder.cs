@@ -359,7 +359,7 @@ namespace Jaltalia.Data
 		{
 			// Each call builds a new array, so changes to the returned array do not reach the
 			// stored clauses.
-			get { return clauses.SelectMany(clause => clause.parameter).ToArray(); }
+			get { return clauses.Where(clause => clause.parameter != null).SelectMany(clause => clause.parameter.Select(value => ClauseValue(clause, value))).ToArray(); }
 		}
 
 		/// <summary>

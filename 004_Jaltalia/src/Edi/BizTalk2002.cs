@@ -59,7 +59,7 @@ namespace Jaltalia.Edi
             }
             catch (Exception e)
             {
-                throw new XsltException(string.Format(CultureInfo.InvariantCulture, ComponentErrors.MappingException, sourceXml), e);
+                throw new XsltException(string.Format(CultureInfo.InvariantCulture, ComponentErrors.MappingException, sourceXml, mapping), e);
             }
         }
 

@@ -8,6 +8,7 @@ namespace Jaltalia.Security;
 
 public sealed class LimitCounter
 {
+    private static readonly JaltaliaLog logger = new JaltaliaLog(typeof(LimitCounter));
     private readonly TimeSpan interval;
     private readonly long maximumPerInterval;
     private readonly string name;
@@ -43,7 +44,15 @@ public sealed class LimitCounter
         }
         catch (QuotaExceededException exception) when (!string.IsNullOrEmpty(errorMailerTo) && counter.Count == maximumPerInterval + 1)
         {
-            SendErrorMail(exception);
+            try
+            {
+                SendErrorMail(exception);
+            }
+            catch (Exception mailException)
+            {
+                logger.Error(nameof(SendErrorMail), mailException);
+            }
+
             throw;
         }
     }

@@ -50,7 +50,7 @@ namespace Jaltalia.Collections.Generic
 
         public bool TryGetValue<TValue>(string key, out TValue value)
         {
-            bool found = this.TryGetValue(key, out object? tmpValue);
+            bool found = base.TryGetValue(key, out object? tmpValue);
             // A stored value of another type throws InvalidCastException here.
             TValue result = found
                             ? (TValue)tmpValue
@@ -94,7 +94,7 @@ namespace Jaltalia.Collections.Generic
 
             foreach (KeyValuePair<string, object?> keyValuePair in other)
             {
-                if (!this.TryGetValue(keyValuePair.Key, out object? val) || !object.Equals(val, keyValuePair.Value))
+                if (!base.TryGetValue(keyValuePair.Key, out object? val) || !object.Equals(val, keyValuePair.Value))
                 {
                     hasChanges = true;
                     this[keyValuePair.Key] = keyValuePair.Value;

@@ -327,7 +327,7 @@ namespace Jaltalia.Security
         public static void CheckGlobalPermission<TParameter>(Enum permission, TParameter parameter)
         {
             if (HasGlobalPermission(permission, parameter)) return;
-            throw new UnauthorizedAccessException(JaltaliaErrors.MissingGlobalPermission.FormatWith(permission));
+            throw new UnauthorizedAccessException(JaltaliaErrors.MissingGlobalPermission.FormatWith(permission, CurrentUser));
         }
 
         private static Exception UnauthorizedException(EntityPermission permission, string name, string fullName) =>
