@@ -248,10 +248,7 @@ namespace Jaltalia.DataAccessService.Tests
         [Fact]
         public void EntityLoadedByKeyIsChangedCommittedAndReadBack()
         {
-            long id = NewId();
-            Execute("insert into sales.customer (id, name, city) values (:1, :2, 'Zug')", id, "Context " + id);
-            ConnectToHost();
-            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
+            long id = NewCustomerForContext();
 
             using (var context = new DataContext())
             {
@@ -279,9 +276,61 @@ namespace Jaltalia.DataAccessService.Tests
             Assert.Equal(new object[] { "Muster AG", "Beispiel GmbH" }, connection.QueryData("select name from sales.customer where id <= 2 order by id").Rows.Cast<DataRow>().Select(row => row["name"]));
         }
 
+        /// <summary>
+        /// A blocked UI thread runs nothing posted to its context until the call returns: each load and commit on such a
+        /// thread returns within the short send timeout.
+        /// </summary>
+        [Fact]
+        public void CallsOnAThreadWhoseContextRunsNothingPostedReturn()
+        {
+            long id = NewCustomerForContext();
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                try
+                {
+                    for (int round = 0; round < 10; round++)
+                    {
+                        using var context = new DataContext();
+                        context.Get<Customer>(id).City = "Ort " + round;
+                        context.Commit(true);
+                    }
+                    Assert.IsType<BlockedContext>(SynchronizationContext.Current);
+                }
+                catch (Exception exception)
+                {
+                    error = exception;
+                }
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.Null(error);
+            Assert.Equal("Ort 9", Customer(id).Rows[0]["city"]);
+            Execute("delete from sales.customer where id = :id", id);
+        }
+
+        private sealed class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+            }
+        }
+
+        /// <summary>Inserts a customer in Zug and lets 002's DataContext reach the host.</summary>
+        private long NewCustomerForContext()
+        {
+            long id = NewId();
+            Execute("insert into sales.customer (id, name, city) values (:1, :2, 'Zug')", id, "Context " + id);
+            ConnectToHost();
+            FrameworkConfig.Initialize(new JaltaliaConnection(), ClientLockManager.Instance, TimeSpan.FromMinutes(5));
+            return id;
+        }
+
         private static void ConnectToHost()
         {
-            DataAccessServerEndpointElement.DefaultBinding = new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue };
+            DataAccessServerEndpointElement.DefaultBinding = new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue, SendTimeout = TimeSpan.FromSeconds(5) };
             EnvironmentHelper.ApplicationName = App;
             JaltaliaConnection.Initialize(false);
         }

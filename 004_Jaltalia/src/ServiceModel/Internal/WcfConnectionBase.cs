@@ -60,7 +60,19 @@ public abstract partial class WcfConnectionBase<TServerInterface> : WcfConnectio
                         methodLogger.EndpointAddress = wrapper.Client.EndpointAddress;
 
                         SimulateNetworkLatency();
-                        var result = callback(wrapper.ServerInterface, executionInfo);
+                        // Mono completes an HTTP call through the caller's SynchronizationContext, which a UI
+                        // thread that waits for the call never runs, so the call runs without it.
+                        var synchronizationContext = SynchronizationContext.Current;
+                        SynchronizationContext.SetSynchronizationContext(null);
+                        TResult result;
+                        try
+                        {
+                            result = callback(wrapper.ServerInterface, executionInfo);
+                        }
+                        finally
+                        {
+                            SynchronizationContext.SetSynchronizationContext(synchronizationContext);
+                        }
 
                         if (logResult)
                         {
