@@ -115,12 +115,13 @@ namespace Jaltalia.Data.Server
 		{
 			// Turned off first so that no new sets are queued while providers are disposed.
 			isEnabled = false;
+			// Disposing the queue dispatches the sets already queued, so it goes before the providers.
+			queue?.Dispose();
+			queue = null;
+
 			foreach (var disposableProvider in providers.OfType<IDisposable>())
 				disposableProvider.Dispose();
 			providers.Clear();
-
-			queue?.Dispose();
-			queue = null;
 		}
 
 		public static void Flush()
