@@ -342,6 +342,10 @@ namespace Jaltalia.Data.Server
     /// Function to check for cancellation.
     /// </summary>
     private readonly Func<bool> wasCanceled;
+    /// <summary>
+    /// The reader ordinal of each entry in <see cref="Fields"/>, at the same position.
+    /// </summary>
+    private readonly List<int> fieldOrdinals;
 
     internal IList<DbFieldSerializer> Fields { get; }
 
@@ -377,6 +381,7 @@ namespace Jaltalia.Data.Server
         createFieldSerializer = CreateFieldSerializer;
       }
       Fields = new List<DbFieldSerializer>(dataReader.FieldCount);
+      fieldOrdinals = new List<int>(dataReader.FieldCount);
       ISet<string> duplicationDetector = new HashSet<string>();
       for (int ordinal = 0; ordinal < dataReader.FieldCount; ordinal++)
       {
@@ -385,6 +390,7 @@ namespace Jaltalia.Data.Server
         if (duplicationDetector.Add(dataReader.GetName(ordinal)))
         {
           Fields.Add(createFieldSerializer(this, ordinal, shouldEncodeAttributeNames));
+          fieldOrdinals.Add(ordinal);
         }
       }
     }
@@ -418,9 +424,9 @@ namespace Jaltalia.Data.Server
       {
         for (int recordFieldNumber = 0; recordFieldNumber < Fields.Count; recordFieldNumber++)
         {
-          // Fields is indexed by the same position as the reader ordinal; NULL columns are omitted
+          // The NULL check uses the reader ordinal of each field; NULL columns are omitted
           // rather than written as empty attributes.
-          if (!Reader.IsDBNull(recordFieldNumber))
+          if (!Reader.IsDBNull(fieldOrdinals[recordFieldNumber]))
           {
             Fields[recordFieldNumber].WriteAttribute();
           }
