@@ -110,17 +110,21 @@ namespace Jaltalia.Data.Server
 			this.serversSemaphore.Wait();
 			try
 			{
-				DbServerEntry entry;
-				// The list is read without the lock; the semaphore limits this path to one caller
-				// at a time.
-				if (this.servers.Count == 0)
+				DbServerEntry? entry = null;
+				// The list is read under the lock since Clean may run at the same time; the
+				// semaphore limits this path to one caller at a time.
+				lock(this.serversLock)
+				{
+					if (this.servers.Count > 0)
+					{
+						entry = this.servers[0];
+						entry.Activate(cancellationId);
+					}
+				}
+
+				if (entry == null)
 				{
 					entry = this.CreateEntry(cancellationId);
-				}
-				else
-				{
-					entry = this.servers[0];
-					entry.Activate(cancellationId);
 				}
 
 				return new DbServerWrapper(entry, beginTransaction);
