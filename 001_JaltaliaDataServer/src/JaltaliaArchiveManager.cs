@@ -122,7 +122,7 @@ namespace Jaltalia.Data.Server
 
 		public static IEnumerable<ArchiveFileInfo> ListFiles(string applicationName, string archiveName, string path, string fileMask, bool recursive)
 		{
-			// The base has no trailing separator, so GetRelativePath skips one extra character.
+			// Unless the base ends in a separator, GetRelativePath skips one extra character.
 			// For example, base "C:\arc" and file "C:\arc\a\b.txt" give "a\b.txt".
 			string basePath = Path.GetFullPath(GetFullFilePath(applicationName, archiveName, string.Empty, ArchiveAccessOption.Read));
 			var fileFinder = new FileFinder
@@ -158,7 +158,8 @@ namespace Jaltalia.Data.Server
 			if (!file.FullName.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentOutOfRangeException(nameof(file));
 
-			return file.FullName.Right(file.FullName.Length - basePath.Length - 1);
+			return file.FullName.Right(file.FullName.Length - basePath.Length -
+				(basePath.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal) ? 0 : 1));
 		}
 
 		#endregion Methods
