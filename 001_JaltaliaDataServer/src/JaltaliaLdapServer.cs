@@ -292,13 +292,18 @@ namespace Jaltalia.Data.Server
 
         private static DataColumn CreateDataColumn(string fieldName, SearchResult searchResult)
         {
-            // A type seen in the result wins over the static map; the map only applies when there
-            // is no sample entry or the first entry lacks the attribute.
-            Type type = GetProperty(searchResult, fieldName)?.GetType();
+            // The static map wins over a type seen in the result; otherwise only DateTime and byte[]
+            // seen in the first entry are kept, and every other attribute is read as a string.
+            Type type;
 
-            if (type is null && !dataTypes.TryGetValue(fieldName, out type))
+            if (!dataTypes.TryGetValue(fieldName, out type))
             {
-                type = typeof(string);
+                type = GetProperty(searchResult, fieldName)?.GetType();
+
+                if (type != typeof(DateTime) && type != typeof(byte[]))
+                {
+                    type = typeof(string);
+                }
             }
 
             return new DataColumn(fieldName, type);
