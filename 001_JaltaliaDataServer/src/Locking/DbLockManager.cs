@@ -76,8 +76,8 @@ namespace Jaltalia.Data.Server.Locking
             database => !previouslyUnavailableLockDatabases.Contains(database));
 
       /// <summary>
-      /// Groups with a recorded unavailable database are dropped silently, so their keys are
-      /// neither locked nor reported as failed.
+      /// Groups with a recorded unavailable database are dropped silently, so their keys are not
+      /// released.
       /// </summary>
       private static IEnumerable<IGrouping<string, LockKey>> GetLocksGroupedByLockDatabaseName(ICollection<LockKey> keys)
          => keys.GroupBy(key => key.LockType.DatabaseName).Where(group => !previouslyUnavailableLockDatabases.Contains(group.Key));
@@ -130,7 +130,7 @@ namespace Jaltalia.Data.Server.Locking
          ICollection<LockInfo> failedLocks = null;
          // Each call adds to the same failedLocks reference; it stays null when no database
          // reports a failure.
-         foreach (IGrouping<string, LockKey> group in GetLocksGroupedByLockDatabaseName(keys))
+         foreach (IGrouping<string, LockKey> group in keys.GroupBy(key => key.LockType.DatabaseName))
          {
             using (DbServerWrapper wrapper = GetLockServer(group.Key))
             {
@@ -145,7 +145,7 @@ namespace Jaltalia.Data.Server.Locking
          }
 
          int failedCount = failedLocks?.Count ?? 0;
-         // Keys from skipped databases are still counted as acquired.
+         // Keys not reported as failed are counted as acquired.
          acquiredLocksPerSecondCounter.IncrementBy(keys.Count - failedCount);
          if (failedCount > 0)
          {
