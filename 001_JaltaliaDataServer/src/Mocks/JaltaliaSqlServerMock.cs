@@ -38,6 +38,7 @@ namespace Jaltalia.Data.Server.Mocks
       /// re-register the factory and clean the databases.
       /// </summary>
       private static bool wasOneTimeInitializationDone;
+      private static readonly object oneTimeInitializationLock = new object();
       private static SequenceMockHelper sequenceMock = null;
 
       //this here is to: =) not overcomplicate the ideas (design) and balance with unit tests
@@ -117,19 +118,22 @@ namespace Jaltalia.Data.Server.Mocks
       /// <param name="sqlLocalDbVersion">If specified, maximizes the mock server's chances running as a single component / system wide singleton.</param>
       public static void Initialize(string relativeDatabaseSourceFolder, string sqlLocalDbVersion = null)
       {
-         // Static state is not locked; parallel test classes calling Initialize at the same time
-         // may both pass this check.
-         if (!wasOneTimeInitializationDone)
+         // The one-time setup is locked, so parallel test classes calling Initialize at the same
+         // time run it only once.
+         lock (oneTimeInitializationLock)
          {
-            databaseDestinationFolder = GetDatabaseDestinationFolder();
-            databaseSourceFolder = GetAbsoluteDatabaseSourceFolder(relativeDatabaseSourceFolder);
-            // Makes |DataDirectory| in connection strings resolve to the per-run copy rather than
-            // the source files.
-            AppDomain.CurrentDomain.SetData("DataDirectory", databaseDestinationFolder);
-            // Must run after both folders are set, because it copies files from the source folder
-            // to the destination folder.
-            InitializeAssembly(sqlLocalDbVersion);
-            wasOneTimeInitializationDone = true;
+            if (!wasOneTimeInitializationDone)
+            {
+               databaseDestinationFolder = GetDatabaseDestinationFolder();
+               databaseSourceFolder = GetAbsoluteDatabaseSourceFolder(relativeDatabaseSourceFolder);
+               // Makes |DataDirectory| in connection strings resolve to the per-run copy rather than
+               // the source files.
+               AppDomain.CurrentDomain.SetData("DataDirectory", databaseDestinationFolder);
+               // Must run after both folders are set, because it copies files from the source folder
+               // to the destination folder.
+               InitializeAssembly(sqlLocalDbVersion);
+               wasOneTimeInitializationDone = true;
+            }
          }
 
          // If two or more test classes setup this mock,
