@@ -180,9 +180,9 @@ namespace Jaltalia.PersistenceFramework.Internal
         internal int GetStepId()
         {
             CheckForInvalidThreadAccess();
-            // The first request while no step is open opens one; all later requests until it
-            // closes get the intermediate id.
-            return stepCounter == currentStep
+            // The first request while no step is open and no rollback runs opens one; all other
+            // requests get the intermediate id.
+            return !IsRollingBack && stepCounter == currentStep
                 ? stepCounter++
                 : IntermediateStep;
         }
