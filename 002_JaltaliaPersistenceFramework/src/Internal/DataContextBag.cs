@@ -356,8 +356,14 @@ namespace Jaltalia.PersistenceFramework.Internal
         {
             // The re-add happens only if the entity was actually in the deleted list;
             // ImmutableList.Remove returns the same instance when nothing is removed.
-            return this.deletedEntities.Remove(entity) != this.deletedEntities
-               && this.Add(entity);
+            ImmutableList<IBusinessEntity> remaining = this.deletedEntities.Remove(entity);
+            if (remaining == this.deletedEntities)
+            {
+                return false;
+            }
+
+            this.deletedEntities = remaining;
+            return this.Add(entity);
         }
 
         internal void UpdateChanges(IList<IBusinessEntity> changedEntities, string? lockString)
