@@ -74,9 +74,9 @@ namespace Jaltalia.PersistenceFramework.Internal
         private static Type AbstractTypeToInterface(Type abstractType)
         {
             // For a non-generic type GetGenericTypeDefinition throws InvalidOperationException.
-            var definition = abstractType.IsGenericType && abstractType.IsGenericTypeDefinition
-                                 ? abstractType
-                                 : abstractType.GetGenericTypeDefinition();
+            var definition = abstractType.IsGenericType && !abstractType.IsGenericTypeDefinition
+                                 ? abstractType.GetGenericTypeDefinition()
+                                 : abstractType;
 
             foreach (var type in abstractType.GetInterfaces())
             {
