@@ -812,9 +812,9 @@ namespace Jaltalia.PersistenceFramework.Internal
 			{
 				Owner?.Refresh();
 			}
-			else if (PersistenceInfo<TData>.IsSetup)
+			else if (PersistenceInfo<TRefData>.IsSetup)
 			{
-				TableCache<TData>.Instance.Cache.Refresh();
+				TableCache<TRefData>.Instance.Cache.Refresh();
 			}
 			else
 			{
