@@ -127,14 +127,15 @@ namespace Jaltalia.PersistenceFramework.Internal
         }
 
         /// <summary>
-        /// A deleted element can no longer be inspected, so a deletion always counts as a change;
-        /// for additions and edits only a matching element at NewIndex matters.
+        /// A deleted element can no longer be inspected and an edited element may have stopped
+        /// matching, so a deletion or an edit always counts as a change;
+        /// for additions only a matching element at NewIndex matters.
         /// </summary>
         private bool WasCurrentItemChanged(BusinessEntityList<TListEntity> entities, ListChangedEventArgs eventArgs) =>
             eventArgs.ListChangedType switch
             {
-                ListChangedType.ItemDeleted => true,
-                ListChangedType.ItemAdded or ListChangedType.ItemChanged => IsMatchingElement(entities[eventArgs.NewIndex]),
+                ListChangedType.ItemDeleted or ListChangedType.ItemChanged => true,
+                ListChangedType.ItemAdded => IsMatchingElement(entities[eventArgs.NewIndex]),
                 _ => false
             };
 
