@@ -39,9 +39,9 @@ namespace Jaltalia.PersistenceFramework.Internal
         internal sealed override TRefEntity? GetGetReference(EntityReference<TEntity, TData, TRefEntity, TRefData> entityReference)
         {
             var cachedLocale = entityReference.Cache;
-            // Compares only the low 8 bits (the primary language), so a cached record for any
-            // sublanguage of the UI language is reused, e.g. 0x0407 and 0x0807 both give 0x07.
-            if (cachedLocale is not null && (GetLcidValue(cachedLocale) & 255L) == (entityReference.Context.UiCulture.LCID & 255))
+            // Reuses the cached record only when its LCID matches the UI culture exactly;
+            // otherwise the list is searched again.
+            if (cachedLocale is not null && GetLcidValue(cachedLocale) == entityReference.Context.UiCulture.LCID)
             {
                 return cachedLocale;
             }
