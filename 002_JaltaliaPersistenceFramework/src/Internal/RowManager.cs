@@ -880,7 +880,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             // An open edit with real changes keeps them. Only values the user has not touched are
             // updated from the new data, with current as the baseline.
-            if (this.CurrentEqualsProposed == false && this.currentData != null && this.proposedData != null && !PersistenceInfo<TData>.AreEqual(this.proposedData, data))
+            if (this.currentData != null && this.proposedData != null && this.CurrentEqualsProposed == false && !PersistenceInfo<TData>.AreEqual(this.proposedData, data))
             {
                 PersistenceInfo<TData>.CompareAndExchangeValues(this.proposedData, data, this.currentData);
             }
@@ -1449,8 +1449,8 @@ namespace Jaltalia.PersistenceFramework.Internal
         internal void ReleaseLock(DataContext context)
         {
             DataCache.LockManager.ReleaseLock(context, this.CreateLockKey());
-            this.ClearLockInfo(context);
             this.changingContext = null;
+            this.ClearLockInfo(context);
         }
 
         /// <summary>
