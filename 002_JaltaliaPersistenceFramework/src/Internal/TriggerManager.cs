@@ -15,9 +15,9 @@ namespace Jaltalia.PersistenceFramework.Internal {
 
 		internal static void Register(Trigger<TEntity> trigger) {
 			Check.Argument(trigger, nameof(trigger));
-			// Registering before Triggers is read creates an empty list, so the inspector snapshot
-			// is then skipped for this entity type.
-			LazyInitializer.EnsureInitialized(ref triggers).Add(trigger);
+			// Registering goes through Triggers, so the inspector snapshot is loaded first for
+			// this entity type.
+			Triggers.Add(trigger);
 		}
 
 		/// <summary>
