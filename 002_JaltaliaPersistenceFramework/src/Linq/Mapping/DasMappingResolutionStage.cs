@@ -91,13 +91,13 @@ namespace Jaltalia.PersistenceFramework.Linq.Mapping
 				if (fieldInfo != null)
 				{
 					var value = fieldInfo.GetValue(constantExpression.Value);
-					return Expression.Constant(value);
+					return Expression.Constant(value, fieldInfo.FieldType);
 				}
 				var propertyInfo = memberInfo as PropertyInfo;
 				if (propertyInfo != null)
 				{
 					var value = propertyInfo.GetValue(constantExpression.Value, null);
-					return Expression.Constant(value);
+					return Expression.Constant(value, propertyInfo.PropertyType);
 				}
 			}
 
