@@ -42,7 +42,7 @@ namespace Jaltalia.PersistenceFramework.Linq.StatementModel
         /// <param name="rightKeys">The right keys.</param>
         /// <param name="additionalJoinExpression">An optional expression to and with the added keys.</param>
         internal DasResolvedJoinInfo([NotNull] IResolvedTableInfo foreignTableInfo,[NotNull] IEnumerable<Expression>leftKeys,[NotNull] IEnumerable<Expression>rightKeys,Expression additionalJoinExpression)
-			:	base ( foreignTableInfo,Expression.AndAlso ( GenerateJoinCondition ( leftKeys,rightKeys ),additionalJoinExpression ) )
+			:	base ( foreignTableInfo,additionalJoinExpression == null ? GenerateJoinCondition ( leftKeys,rightKeys ) : Expression.AndAlso ( GenerateJoinCondition ( leftKeys,rightKeys ),additionalJoinExpression ) )
 		{
 			// When an extra join expression is supplied the join is always treated as a left outer
 			// join.
