@@ -34,11 +34,11 @@ namespace Jaltalia.PersistenceFramework.Linq.StatementModel
 	        bool			isSimpleRegexSupported,
 	        bool			shouldEscapeSearchText )
         {
-	        // When no escaping is requested the search expression is used as given, so any
+	        // When no escaping is requested the search expression is not escaped, so any
 	        // wildcards it holds stay active.
 	        var rightExpression = shouldEscapeSearchText
 		        ?	BuildRightExpression ( unescapedSearchText,likePrefix,likePostfix,isBinaryContent,isSimpleRegexSupported )
-		        :	unescapedSearchText;
+		        :	AddLikeAffixes ( unescapedSearchText,likePrefix,likePostfix );
 
 	        // A null constant search text yields no pattern; the comparison becomes constant false
 	        // instead of LIKE NULL.
@@ -177,6 +177,31 @@ namespace Jaltalia.PersistenceFramework.Linq.StatementModel
 			        :	prefixAdded;
 	        }
 	        return rightExpression;
+        }
+
+		/// <summary>
+		/// Places <paramref name="likePrefix"/> and <paramref name="likePostfix"/> around <paramref name="searchText"/> without escaping it.
+		/// </summary>
+		/// <param name="searchText">The <see cref="Expression"/> to surround.</param>
+		/// <param name="likePrefix">springf to be placed before the search string, usually containing a wildcard.</param>
+		/// <param name="likePostfix">springf to be placed after the search string, usually containing a wildcard.</param>
+		/// <returns>The surrounded <see cref="Expression"/>, or <paramref name="searchText"/> when both are empty.</returns>
+        private static Expression AddLikeAffixes(Expression searchText,string likePrefix,string likePostfix)
+        {
+	        if ( searchText == null || likePrefix.IsNullOrEmpty() && likePostfix.IsNullOrEmpty() )
+	        {
+		        return searchText;
+	        }
+
+	        var stringConcatMethod = typeof(string).GetMethod ( "Concat",new []{ typeof(string),typeof(string) } );
+
+	        var prefixAdded = !likePrefix.IsNullOrEmpty()
+		        ?	Expression.Add ( new SqlLiteralExpression ( likePrefix ),searchText,stringConcatMethod )
+		        :	searchText;
+
+	        return !likePostfix.IsNullOrEmpty()
+		        ?	Expression.Add ( prefixAdded,new SqlLiteralExpression ( likePostfix ),stringConcatMethod )
+		        :	prefixAdded;
         }
         #endregion
 
