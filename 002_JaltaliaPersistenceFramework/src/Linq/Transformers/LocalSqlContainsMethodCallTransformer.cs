@@ -40,7 +40,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
                         string value = extractedContent.Groups["Content"].Value;
                         // Each term gets % on both ends; "abc" becomes %abc% and terms are joined,
                         // giving %abc%%def% for two terms.
-                        if (value[0] != '%')
+                        if (value.Length == 0 || value[0] != '%')
                         {
                             value = $"%{value}";
                         }
