@@ -104,10 +104,14 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
                     checkedArgumentCount = CheckArgumentCount(methodCallExpression, allowed: new[] { 1, 2 });
 
                     // With one argument Math.Log is the natural logarithm, which PostgreSQL calls
-                    // LN; its two-argument LOG is passed through.
+                    // LN; its two-argument LOG, like Oracle's, takes the base first.
                     if (databaseType == DatabaseType.PostgreSql && methodCallExpression.Arguments.Count == 1)
                     {
                         methodName = "LN";
+                    }
+                    else if (methodCallExpression.Arguments.Count == 2 && (databaseType == DatabaseType.PostgreSql || databaseType == DatabaseType.Oracle))
+                    {
+                        return new SqlFunctionExpression(methodCallExpression.Type, "LOG", methodCallExpression.Arguments[1], methodCallExpression.Arguments[0]);
                     }
 
                     break;
@@ -117,9 +121,9 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
 
                     if (databaseType == DatabaseType.PostgreSql)
                     {
-                        // PostgreSQL has no LOG10, so this emits LOG with a literal base 10 after
+                        // PostgreSQL has no LOG10, so this emits LOG with a literal base 10 before
                         // the value.
-                        return new SqlFunctionExpression(methodCallExpression.Type, "LOG", methodCallExpression.Arguments.Single(), new SqlLiteralExpression(10, false));
+                        return new SqlFunctionExpression(methodCallExpression.Type, "LOG", new SqlLiteralExpression(10, false), methodCallExpression.Arguments.Single());
                     }
 
                     break;
