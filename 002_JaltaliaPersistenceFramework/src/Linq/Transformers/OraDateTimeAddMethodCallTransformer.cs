@@ -51,7 +51,7 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
           return AddWithDivision(arg0, 86400.0, obj);
         case nameof(DateTime.AddTicks):
           // 86,400,000 ms per day times 10,000 ticks per ms gives 864,000,000,000 ticks per day.
-          return AddWithDivision(arg0, 86400000.0 * 10000.0, obj);
+          return AddWithDivision(Expression.Convert(arg0, typeof(double)), 86400000.0 * 10000.0, obj);
         case nameof(DateTime.AddMonths):
           return AddMonths(arg0, obj);
         case nameof(DateTime.AddYears):
