@@ -62,7 +62,7 @@ namespace Jaltalia.Collections.Concurrent
 
         public IList<T> ToList()
         {
-            return (IList<T>)items.Keys;
+            return items.Keys.ToList();
         }
 
         public IEnumerator<T> GetEnumerator()
