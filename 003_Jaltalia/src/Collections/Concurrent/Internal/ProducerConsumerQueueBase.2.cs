@@ -89,7 +89,14 @@ namespace Jaltalia.Collections.Concurrent.Internal
           // the handle is still open.
           if (task.WaitHandle.SafeWaitHandle.IsClosed == false)
           {
-            task.WaitHandle.Set();
+            try
+            {
+              task.WaitHandle.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+              // The waiter disposed its handle after the check above; nobody is waiting any more.
+            }
           }
           if (task.Task == ProducerConsumerQueueTask.StopWorker)
           {
