@@ -463,9 +463,12 @@ namespace Jaltalia.Collections.Concurrent
 
                 set
                 {
-                    (this.item as IDisposable)?.Dispose();
+                    if (!ReferenceEquals(this.item, value))
+                    {
+                        (this.item as IDisposable)?.Dispose();
+                    }
 
-                    // The previous value was disposed first, even when it is the same instance as
+                    // The previous value was disposed first, unless it is the same instance as
                     // the new one.
                     this.item = value;
                     // Both timestamps are reset, so a replaced value starts a new lifetime.
