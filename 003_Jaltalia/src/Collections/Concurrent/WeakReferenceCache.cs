@@ -159,7 +159,9 @@ namespace Jaltalia.Collections.Concurrent
         {
             // When the old target was already collected, updateValueFactory receives null; the !
             // only silences the compiler.
-            return this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(addValueFactory(localKey)), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(updateValueFactory(lokalKey, oldValue.Target!))).Target!;
+            TValue result = null!;
+            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValueFactory(localKey)), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(lokalKey, oldValue.Target!)));
+            return result;
         }
 
         /// <summary>
@@ -172,7 +174,9 @@ namespace Jaltalia.Collections.Concurrent
         /// <returns>The new value for the key. This will be either be the result of <paramref name="addValue"/> (if the key was absent) or the result of <paramref name="updateValueFactory"/> (if the key was present).</returns>
         public TValue AddOrUpdate(TKey key, TValue addValue, Func<TKey, TValue, TValue> updateValueFactory)
         {
-            return this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(addValue), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(updateValueFactory(lokalKey, oldValue.Target!))).Target!;
+            TValue result = null!;
+            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValue), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(lokalKey, oldValue.Target!)));
+            return result;
         }
 
         /// <summary>
@@ -185,7 +189,15 @@ namespace Jaltalia.Collections.Concurrent
         {
             // If the key exists, its current target is returned and nothing in the cache keeps the
             // passed value alive.
-            return this.cache.GetOrAdd(key, new Jaltalia.Internal.WeakReference<TValue>(value)).Target!;
+            var target = this.cache.GetOrAdd(key, new Jaltalia.Internal.WeakReference<TValue>(value)).Target;
+
+            if (target is null)
+            {
+                this.cache[key] = new Jaltalia.Internal.WeakReference<TValue>(value);
+                target = value;
+            }
+
+            return target;
         }
 
         /// <summary>
