@@ -46,8 +46,8 @@ namespace Jaltalia.Collections.Generic
 
         public bool Equals(PrimitiveWrapper<T>? other)
         {
-            // A wrapper holding null equals nothing, not even itself.
-            return other != null && this.primitiveValue is {} && EqualityComparer<T>.Default.Equals(this.primitiveValue, other.primitiveValue);
+            // A wrapper holding null equals any other wrapper holding null.
+            return other != null && EqualityComparer<T>.Default.Equals(this.primitiveValue, other.primitiveValue);
         }
 
         public override int GetHashCode()
