@@ -266,7 +266,7 @@ namespace Jaltalia.ComponentModel
 
       #region IList specific
 
-      public bool IsReadOnly => ((IList)SelectedItems).IsReadOnly;
+      public bool IsReadOnly => !changeTrackingSupported || ((IList)SelectedItems).IsReadOnly;
 
       #endregion
 
@@ -400,7 +400,10 @@ namespace Jaltalia.ComponentModel
                   // A reset that leaves the selected list empty rebuilds the content. A non-empty
                   // reset only updates the snapshot sort.
                   if (SelectedItems.Count == 0)
+                  {
+                     selectedItemsSnapshot.Clear();
                      InitializeContent(allItems, SelectedItems);
+                  }
 
                   break;
 
@@ -432,6 +435,10 @@ namespace Jaltalia.ComponentModel
          var selected = selectedItemsSnapshot[index];
 
          selectedItemsSnapshot.Remove(selected);
+
+         if (selectedItemsWithoutKey.Remove(selected))
+            return;
+
          base.Add(TransformSelectedToItem(selected));
       }
 
@@ -441,10 +448,11 @@ namespace Jaltalia.ComponentModel
          var key = getKeyFromSelected(selected);
 
          // An item with UnknownKey is held back until a later ItemChanged gives it a real key, and
-         // it is left out of the snapshot until then.
+         // it still goes into the snapshot so that indexes stay aligned.
          if (key.Equals(UnknownKey))
          {
             selectedItemsWithoutKey.Add(selected);
+            selectedItemsSnapshot.Insert(index, selected);
 
             return;
          }
@@ -472,7 +480,7 @@ namespace Jaltalia.ComponentModel
 
          CheckItemIsPartOfAll(key);
          this.RemoveWhere(item => key.Equals(getKey(item)));
-         selectedItemsSnapshot.Insert(index, selected);
+         selectedItemsSnapshot[index] = selected;
          selectedItemsWithoutKey.Remove(selected);
       }
 
@@ -497,6 +505,7 @@ namespace Jaltalia.ComponentModel
 
                case ListChangedType.Reset:
                   InitializeContent(allItems, SelectedItems);
+                  allItemsSnapshot = new SortableBindingList<TItem>(allItems.ToList());
                   SynchronizeSort(allItems, allItemsSnapshot);
 
                   break;
