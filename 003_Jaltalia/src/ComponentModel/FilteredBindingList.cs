@@ -517,6 +517,8 @@ namespace Jaltalia.ComponentModel
 			{
 				((IBindingList)this.list).ApplySort(prop, direction);
 			}
+
+			this.Refresh();
 		}
 
 		/// <inheritdoc/>
