@@ -149,6 +149,24 @@ namespace Jaltalia.ComponentModel
 			base.RemoveItem(index);
 		}
 
+		/// <inheritdoc/>
+		protected override void SetItem(int index, T item)
+		{
+			var oldItem = this[index];
+			base.SetItem(index, item);
+			if (this.AutoRemoveOnDelete)
+			{
+				this.RegisterForDelete(item);
+
+				// The old item can still stand at another index, e.g. while SynchronizeWith reorders
+				// the list, and then stays registered.
+				if (!this.Contains(oldItem))
+				{
+					this.UnregisterForDelete(oldItem);
+				}
+			}
+		}
+
 		/// <summary>
 		/// Wird aufgerufen, um einen Listener anzumelden, falls das Element auf "Gelöscht" gesetzt wurde
 		/// </summary>
