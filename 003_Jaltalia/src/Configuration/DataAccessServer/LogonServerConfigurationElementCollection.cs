@@ -56,9 +56,9 @@ namespace Jaltalia.Configuration.DataAccessServer
 							throw new ConfigurationErrorsException(JaltaliaErrors.NoLogonServersConfigured);
 						sorted = ls;
 					}
-					// The shared list itself is returned, so later reorders are visible to callers
-					// that hold it.
-					return sorted;
+					// A copy of the list is returned, so later reorders do not change what callers
+					// that hold it enumerate.
+					return sorted.ToList();
 				}
 			}
 		}
