@@ -251,7 +251,7 @@ namespace Jaltalia.Data.Interfaces
             {
                 // Only a document whose first element is the meta table element is read; anything
                 // else returns null.
-                reader.Read();
+                reader.MoveToContent();
                 if (reader.LocalName == DataAccessContract.MetaTableElementName)
                 {
                     return new MetaTable(reader);
