@@ -135,10 +135,10 @@ namespace Jaltalia.Data.Interfaces
 
         public QueryObjectsParameter Clone()
         {
-            // Names, options and timeout are copied. The clone gets a fresh empty dictionary, so
-            // it starts without parameters and shares none.
+            // Names, options and timeout are copied. The clone gets its own copy of the
+            // dictionary, so it starts with the same parameters and shares no dictionary.
             var result = (QueryObjectsParameter)MemberwiseClone();
-            result.parameters = new Dictionary<string, object>();
+            result.parameters = new Dictionary<string, object>(parameters);
             return result;
         }
     }
