@@ -151,7 +151,7 @@ namespace Jaltalia.Data
 			// culture. For example, the string "1.5" becomes 1.5m for decimal.
 			return result == null
 					? default!
-					: (T)Convert.ChangeType(result, typeof(T), CultureInfo.InvariantCulture);
+					: (T)Convert.ChangeType(result, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
