@@ -216,8 +216,8 @@ namespace Jaltalia.Diagnostics.Internal
                 if (CallContext.HostContext != null)
                 {
                     var httpRequest = CallContext.HostContext.GetPropertyValueOrDefault<object>("Request");
-                    var ip = (httpRequest?.GetPropertyValueOrDefault<NameValueCollection>("ServerVariables")?["HTTP_X_FORWARDED_FOR"])
-                          ?? httpRequest?.GetPropertyValueOrDefault<string>("UserHostAddress");
+                    var ip = httpRequest?.GetPropertyValueOrDefault<string>("UserHostAddress")
+                          ?? (httpRequest?.GetPropertyValueOrDefault<NameValueCollection>("ServerVariables")?["HTTP_X_FORWARDED_FOR"]);
                     if (!ip.IsNullOrEmpty())
                     {
                         logger.Value.Debug("ASP.NET-Client-IP: " + ip);
@@ -246,7 +246,15 @@ namespace Jaltalia.Diagnostics.Internal
             if (ip.IsNullOrEmpty()) throw new ArgumentNullException(nameof(ip));
             if (logger.Value.IsInfoEnabled) logger.Value.Info("IsTrustedIp(): " + ip);
             return ip.StartsWith("10.", Ordinal) ||
-                   ip.StartsWith("172.", Ordinal);
+                   (ip.StartsWith("172.", Ordinal) && IsPrivate172(ip));
+        }
+
+        private static bool IsPrivate172(string ip)
+        {
+            var parts = ip.Split('.');
+            return parts.Length > 1
+                   && int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out var second)
+                   && second >= 16 && second <= 31;
         }
 
         public string MachineDomainName
@@ -332,7 +340,7 @@ namespace Jaltalia.Diagnostics.Internal
         {
             using (var principalContext = new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain, domainName))
             using (var userPrincipal = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(principalContext, userName))
-                return userPrincipal.UserPrincipalName;
+                return userPrincipal?.UserPrincipalName;
         }
 
         internal static bool IsCitrixSessionCore(string sessionName) => !sessionName.IsNullOrEmpty() && sessionName.StartsWith("ICA-", Ordinal);
