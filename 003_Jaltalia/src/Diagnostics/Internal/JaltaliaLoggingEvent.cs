@@ -104,9 +104,9 @@ namespace Jaltalia.Diagnostics.Internal
             indexOfStartBracket--;
 
           indexOfStartBracket--;
-          // Equal positions mean the element is empty, so nothing is masked and no builder is
+          // An end before the start means the element is empty, so nothing is masked and no builder is
           // allocated.
-          if (start != indexOfStartBracket)
+          if (start <= indexOfStartBracket)
           {
             if (builder == null)
               builder = new StringBuilder(value);
