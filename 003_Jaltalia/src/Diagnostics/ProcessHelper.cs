@@ -59,7 +59,7 @@ namespace Jaltalia.Diagnostics
                 }
                 catch (Win32Exception)
                 {
-                    // Ignored
+                    killed = false;
                 }
                 finally
                 {
