@@ -145,8 +145,8 @@ namespace Jaltalia.Diagnostics
         {
             if (this.Attributes.Count == 0) return;
 
-            IList<FileInfo> traceFiles = new DirectoryInfo(Path.GetDirectoryName(this.basicTraceFilename))
-                                            .EnumerateFiles("*.svclog")
+            IList<FileInfo> traceFiles = new DirectoryInfo(Path.GetDirectoryName(Path.GetFullPath(this.basicTraceFilename)))
+                                            .EnumerateFiles(Path.GetFileNameWithoutExtension(this.basicTraceFilename) + "_*" + Path.GetExtension(this.basicTraceFilename))
                                             .OrderBy(file => file.CreationTime)
                                             .ToList();
 
