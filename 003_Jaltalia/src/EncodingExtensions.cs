@@ -24,9 +24,9 @@ namespace Jaltalia
 				// ReSharper disable once MustUseReturnValue
 				value.CopyTo(0, chars, 0, value.Length);
 
-				// Two bytes per char plus the extra room the caller asks for; an encoding needing
-				// more per char would not fit.
-				var bytes = (value.Length * 2 + additionalBytes).Rent<byte>();
+				// The most bytes the encoding may need for these chars plus the extra room the
+				// caller asks for.
+				var bytes = (encoding.GetMaxByteCount(value.Length) + additionalBytes).Rent<byte>();
 				try
 				{
 					var numberOfBytes = encoding.GetBytes(chars, 0, value.Length, bytes, 0);
