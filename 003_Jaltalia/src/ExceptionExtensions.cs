@@ -107,7 +107,7 @@ namespace Jaltalia
 			var indent = 0;
 			do
 			{
-				foreach (var line in ex.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries))
+				foreach (var line in (ex.GetType().FullName + ": " + ex.Message + Environment.NewLine + ex.StackTrace).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries))
 					result.Append(' ', indent).AppendLine(line);
 
 				// ReSharper disable AssignNullToNotNullAttribute
