@@ -116,7 +116,8 @@ namespace Jaltalia
                         {
                             // The node value is unwrapped before conversion, so the caller gets
                             // the plain value and never the node.
-                            return ConvertValue<T>(getNodeValue(getMemberValue(member)!));
+                            TDataNode? node = getMemberValue(member);
+                            return node == null ? default : ConvertValue<T>(getNodeValue(node));
                         }
                     }
                 }
