@@ -40,10 +40,10 @@ namespace Jaltalia.Globalization
         {
             try
             {
-                // GetResourceSet with both flags true loads the set for the culture and walks its
-                // parent cultures. An assembly without the resource has no manager, which gives
+                // GetString looks each key up in the set for the culture and falls back through its
+                // parent cultures key by key. An assembly without the resource has no manager, which gives
                 // null for that key, so the search moves on.
-                return names.Select(name => resourceManagers[name.Assembly]?.GetResourceSet(cultureInfo, true, true)?.GetString(GetLongName(name.TypeName, name.MemberName)))
+                return names.Select(name => resourceManagers[name.Assembly]?.GetString(GetLongName(name.TypeName, name.MemberName), cultureInfo))
                             .FirstOrDefault(displayName => !displayName.IsNullOrEmpty());
             }
             catch (MissingManifestResourceException)
