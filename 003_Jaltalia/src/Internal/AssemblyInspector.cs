@@ -60,9 +60,19 @@ namespace Jaltalia.Internal
                     AppDomain.CurrentDomain.AssemblyLoad += CurrentDomain_AssemblyLoad;
                     listeners                            =  new System.Collections.Generic.List<IInspectionListener> {listener};
 
-                    foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    try
                     {
-                        InspectAssembly(assembly);
+                        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                        {
+                            InspectAssembly(assembly);
+                        }
+                    }
+                    catch
+                    {
+                        AppDomain.CurrentDomain.AssemblyLoad -= CurrentDomain_AssemblyLoad;
+                        listeners = null;
+                        inspectedAssemblies.Clear();
+                        throw;
                     }
                 }
                 else
