@@ -251,6 +251,8 @@ namespace Jaltalia.Internal
                         logger.ErrorFormat(message + $" - Dump: {ProcessDumper.Create( @"C:\Program Files\SysInternals\procdump.exe" ).Execute()}");
                     }
 
+                    NextCleanup = DateTime.UtcNow + Interval;
+
                     throw new TimeoutException(message);
                 }
 
