@@ -10,11 +10,11 @@ namespace Jaltalia.Internal
     internal sealed class SafeTokenHandle : SafeHandleZeroOrMinusOneIsInvalid
     {
         /// <summary>
-        /// Interop marshalling uses this constructor. With ownsHandle false, the handle is never
+        /// Interop marshalling uses this constructor. The handle is owned, so it is
         /// closed on release.
         /// </summary>
         public SafeTokenHandle()
-            : base(false)
+            : base(true)
         { }
 
         /// <summary>
