@@ -129,7 +129,7 @@ public sealed class FileFinder
 	readonly List<string> directories = new();
 	/// <summary>
 	/// Keyed by the reported name, so with AddDirectory off two folders holding the same file name
-	/// collide on Add and throw ArgumentException.
+	/// collide and only the first one found is kept.
 	/// </summary>
 	readonly Dictionary<string, FileEntry> files = new();
 
@@ -409,6 +409,9 @@ public sealed class FileFinder
 				var fileName = (Options & FileFindOptions.AddDirectory) == FileFindOptions.AddDirectory
 				  ? filePath : name;
 
+				if (files.ContainsKey(fileName))
+					continue;
+
 				// File details are read only for sorts beyond Name; None and Name store a null
 				// entry, which SortFiles never dereferences for those orders.
 				if (SortOrder > FileSortOrder.Name)
@@ -448,6 +451,10 @@ public sealed class FileFinder
 			return true;
 		}
 		catch (IOException)
+		{
+			return false;
+		}
+		catch (UnauthorizedAccessException)
 		{
 			return false;
 		}
