@@ -59,11 +59,11 @@ namespace Jaltalia
                 throw new ArgumentNullException(nameof(collection));
             }
 
-            // List<T> uses AddRange for a single grow; the cast is valid because TEnumElement
-            // derives from T.
+            // List<T> uses AddRange; Cast converts each element, including boxing value types
+            // when T is a reference type.
             if (collection is List<T> list)
             {
-                list.AddRange((IEnumerable<T>)elements);
+                list.AddRange(elements.Cast<T>());
             }
             else
             {
