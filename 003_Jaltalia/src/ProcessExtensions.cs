@@ -31,9 +31,13 @@ namespace Jaltalia
             // event thread.
             TaskCompletionSource<object?> taskCompletionSource = new(TaskCreationOptions.RunContinuationsAsynchronously);
             // Exited fires only when EnableRaisingEvents is set. A process that has already exited
-            // before this point may never raise it.
+            // before this point may never raise it, so HasExited is checked after the handler is attached.
             process.EnableRaisingEvents = true;
             process.Exited += (sender, args) => taskCompletionSource.TrySetResult(null);
+            if (process.HasExited)
+            {
+                _ = taskCompletionSource.TrySetResult(null);
+            }
 
             // Registration is skipped for a token that can never cancel. The registration is not
             // disposed, so it lives as long as the token.
