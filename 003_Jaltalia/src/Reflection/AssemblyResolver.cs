@@ -95,11 +95,24 @@ namespace Jaltalia.Reflection
         private static Assembly ResolveAssemblyHandler(string name)
         {
             // Each full display name is attempted once; a repeated request for the same name
-            // returns null even if the first attempt loaded it.
-            if (name is null || !resolvedAssemblies.TryAdd(name, name))
+            // returns the assembly the first attempt loaded, if any.
+            if (name is null)
                 return null;
 
+            if (!resolvedAssemblies.TryAdd(name, name))
+                return FindLoadedAssembly(name);
+
             return ResolveAssembly(name);
+        }
+
+        private static Assembly FindLoadedAssembly(string assemblyName)
+        {
+            var simpleName = new AssemblyName(assemblyName).Name;
+            if (simpleName is null || !foundAssemblies.TryGetValue(simpleName, out var file))
+                return null;
+
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => !assembly.IsDynamic &&
+                string.Equals(assembly.Location, file.FullName, StringComparison.OrdinalIgnoreCase));
         }
 
         internal static Assembly ResolveAssembly(string assemblyName)
