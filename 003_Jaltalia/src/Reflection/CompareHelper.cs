@@ -249,9 +249,12 @@ namespace Jaltalia.Reflection
                     if (this.PropertiesToIgnore.Any() && this.PropertiesToIgnore.Contains(property.Name, StringComparer.Ordinal))
                         return false;
 
-                    // Read-only properties count only when they are collections; indexers are not
-                    // filtered out and would fail on GetValue.
+                    // Read-only properties count only when they are collections; indexers are
+                    // filtered out since GetValue needs index arguments for them.
                     if (property.GetGetMethod() is null || (property.GetSetMethod() is null && !IsEnumerableType(property.PropertyType)))
+                        return false;
+
+                    if (property.GetIndexParameters().Length > 0)
                         return false;
 
                     return IsPropertyBrowsable(property);
