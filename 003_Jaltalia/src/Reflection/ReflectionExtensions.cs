@@ -1303,7 +1303,9 @@ namespace Jaltalia.Reflection
             // For non-array collections, the first IEnumerable<T> interface found supplies T. For
             // example, List<int> gives int and Dictionary<K, V> gives KeyValuePair<K, V>. A
             // collection implementing only the non-generic IEnumerable gives object.
-            var enumerableType = propertyType.GetInterfaces().FirstOrDefault(IsGenericEnumerable);
+            var enumerableType = IsGenericEnumerable(propertyType)
+                ? propertyType
+                : propertyType.GetInterfaces().FirstOrDefault(IsGenericEnumerable);
             return enumerableType == null ? typeof(object) : enumerableType.GetGenericArguments()[0];
         }
 
