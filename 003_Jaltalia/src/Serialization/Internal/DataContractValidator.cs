@@ -145,6 +145,15 @@ namespace Jaltalia.Serialization.Internal
                         LazyInitializer.EnsureInitialized(ref validatorList).Add(contractValidator);
                 }
             }
+            foreach (FieldInfo field in typeof(TDataContract).GetFields(instanceFlags))
+            {
+                if (!field.FieldType.IsValueType && field.IsDefined(typeof(DataMemberAttribute), false))
+                {
+                    IDataContractValidator contractValidator = ReferenceDataContractValidator.CreateValidator(field);
+                    if (contractValidator != null)
+                        LazyInitializer.EnsureInitialized(ref validatorList).Add(contractValidator);
+                }
+            }
             return validatorList;
         }
         private static IDataContractValidator GetListItemValidator()
