@@ -78,8 +78,11 @@ namespace Jaltalia.Serialization.Internal
 
         private static (string XmlNamespace, string QualifiedXmlName) GetXmlProperties(Type type, DataContractAttribute contractAttribute, CollectionDataContractAttribute collectionContractAttribute)
         {
-            if (contractAttribute != null) return GetXmlPropertiesCore(type, contractAttribute.Namespace, contractAttribute.Name);
-            return GetXmlPropertiesCore(type, collectionContractAttribute.Namespace, collectionContractAttribute.Name);
+            // Data contracts default to the serializer's namespace, where the CLR namespace keeps
+            // its dots; message contracts keep the namespace their stored XML was written with.
+            var defaultNamespace = SerializationHelper.DataContractXsdBaseNamespace + type.Namespace;
+            if (contractAttribute != null) return GetXmlPropertiesCore(type, contractAttribute.Namespace ?? defaultNamespace, contractAttribute.Name);
+            return GetXmlPropertiesCore(type, collectionContractAttribute.Namespace ?? defaultNamespace, collectionContractAttribute.Name);
         }
 
         private static (string XmlNamespace, string QualifiedXmlName) GetXmlPropertiesCore(Type type, string namespaceValue, string nameValue)
@@ -133,8 +136,8 @@ namespace Jaltalia.Security
 
         internal static bool CanIgnore(Type entityType, EntityPermission permission)
         {
-            // A null type counts as ignored, so callers get true without the provider being asked.
-            if (entityType == null) return true;
+            // A null type is rejected before the cache is consulted.
+            if (entityType == null) throw new ArgumentNullException(nameof(entityType));
             return cache.GetValue(entityType.TypeHandle, GetAttribute).ignoredPermissions.Contains(permission);
         }
 
@@ -343,8 +346,7 @@ namespace Jaltalia.Security
         /// <exception cref="UnauthorizedAccessException">No permission found.</exception>
         public static void CheckEntityPermission<TParameter>(Type entityType, EntityPermission permission, TParameter parameter)
         {
-            // The null check happens here, before the permission test, because CanIgnore would
-            // otherwise accept a null type and return early.
+            // The null check happens here, before the permission test.
             if (entityType == null) throw new ArgumentNullException(nameof(entityType));
             if (HasEntityPermission(entityType, permission, parameter)) return;
             // The message uses the localized display name in the current UI culture, plus the full
