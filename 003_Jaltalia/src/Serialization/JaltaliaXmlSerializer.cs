@@ -14,6 +14,9 @@ namespace Jaltalia.Serialization
     /// <typeparam name="T">The type that ought to be serialized.</typeparam>
     public static class JaltaliaXmlSerializer<T>
     {
+        private static readonly Lazy<XmlSerializer> defaultSerializer = new Lazy<XmlSerializer>(() => GetSerializerCore(supportBizTalk2002: false));
+        private static readonly Lazy<XmlSerializer> bizTalk2002Serializer = new Lazy<XmlSerializer>(() => GetSerializerCore(supportBizTalk2002: true));
+
         /// <summary>
         /// Returns an XmlSerializer that intelligently traverses into all nested members and subclasses.
         /// This method does NOT support traversing into Windows Communication Foundation supporting classes such as
@@ -23,7 +26,7 @@ namespace Jaltalia.Serialization
         /// <returns>An XmlSerializer for the type given in the generic parameter.</returns>
         public static XmlSerializer GetSerializer()
         {
-            return GetSerializerCore(supportBizTalk2002: false);
+            return defaultSerializer.Value;
         }
 
         /// <summary>
@@ -34,7 +37,7 @@ namespace Jaltalia.Serialization
         /// <returns>An XmlSerializer for the type given in the generic parameter.</returns>
         public static XmlSerializer GetSerializer(bool supportBizTalk2002)
         {
-            return GetSerializerCore(supportBizTalk2002);
+            return supportBizTalk2002 ? bizTalk2002Serializer.Value : defaultSerializer.Value;
         }
 
         /// <summary>
@@ -80,8 +83,6 @@ namespace Jaltalia.Serialization
                 }
             }
 
-            // A new serializer is built on every call; callers that need one repeatedly should
-            // hold on to the returned instance.
             var xmlSerializer = new XmlSerializer(t, attributeOverrides);
             // Unknown attributes, elements and nodes are turned into exceptions, so input with
             // extra content fails instead of being silently skipped.
