@@ -178,7 +178,7 @@ namespace Jaltalia.ServiceModel
             this.exceptionData = new Dictionary<object, object>();
             while (reader.MoveToNextAttribute())
             {
-                this.exceptionData.Add(reader.LocalName!, reader.Value);
+                this.exceptionData.Add(XmlConvert.DecodeName(reader.LocalName!), reader.Value);
             }
         }
 
@@ -212,7 +212,7 @@ namespace Jaltalia.ServiceModel
                 foreach (var item in this.exceptionData)
                 {
                     writer.WriteAttributeString(
-                        Convert.ToString(item.Key, CultureInfo.InvariantCulture),
+                        XmlConvert.EncodeLocalName(Convert.ToString(item.Key, CultureInfo.InvariantCulture)),
                         Convert.ToString(item.Value, CultureInfo.InvariantCulture));
                 }
 
