@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 
@@ -46,7 +47,35 @@ namespace Jaltalia.Xml {
                 memberId.AppendFormat(CultureInfo.InvariantCulture, "``{0}", sig.GetGenericArguments().Length);
             }
 
+            // Methods and constructors with parameters get the parameter type list, e.g. "M:N.C.Run(System.Int32)".
+            var parameters = (member as MethodBase)?.GetParameters();
+            if (parameters?.Length > 0) {
+                memberId.Append("(" + string.Join(",", parameters.Select(p => GetParameterTypeString(p.ParameterType))) + ")");
+            }
+
             return memberId.ToString();
+        }
+
+        private static string GetParameterTypeString(Type type) {
+            if (type.IsByRef)
+                return GetParameterTypeString(type.GetElementType()) + "@";
+            if (type.IsPointer)
+                return GetParameterTypeString(type.GetElementType()) + "*";
+            if (type.IsArray) {
+                int rank = type.GetArrayRank();
+                return GetParameterTypeString(type.GetElementType()) +
+                    (rank == 1 ? "[]" : "[" + string.Join(",", Enumerable.Repeat("0:", rank)) + "]");
+            }
+            if (type.IsGenericParameter)
+                return (type.DeclaringMethod != null ? "``" : "`") + type.GenericParameterPosition.ToString(CultureInfo.InvariantCulture);
+            if (type.IsGenericType) {
+                var defName = (type.GetGenericTypeDefinition().FullName ?? string.Empty).Replace('+', '.');
+                int tick = defName.IndexOf('`');
+                if (tick >= 0)
+                    defName = defName.Substring(0, tick);
+                return defName + "{" + string.Join(",", type.GetGenericArguments().Select(GetParameterTypeString)) + "}";
+            }
+            return (type.FullName ?? type.Name).Replace('+', '.');
         }
 
         private static char GetPrefixCharacter(MemberInfo member) {
