@@ -773,7 +773,7 @@ public sealed partial class JaltaliaConnection : WcfConnectionBase<IJaltaliaServ
     {
         using var wait = WaitCursorOperation.Create(null);
 
-        using var fileStream = File.OpenWrite(localFilePath);
+        using var fileStream = File.Create(localFilePath);
         using var dataStream = ((IJaltaliaArchiving)this).GetStream(archiveName, archiveFilePath, compressed);
         fileStream.Write(dataStream);
     }
