@@ -10,9 +10,9 @@ namespace Jaltalia.Diagnostics
     {
         public static void Execute([Localizable(true)] string filename, Action<string> export, FileExportOption option = FileExportOption.OpenFileReadOnly)
         {
-            // The task is not awaited, so errors from the export are not seen by this caller and
-            // it returns before the export is done.
-            ExecuteAsync(filename, export, option);
+            // The task is waited on, so errors from the export reach this caller and
+            // it returns after the export is done.
+            ExecuteAsync(filename, export, option).GetAwaiter().GetResult();
         }
 
         public static async Task<System.IO.FileInfo> ExecuteAsync([Localizable(true)] string filename, Action<string> export, FileExportOption option = FileExportOption.OpenFileReadOnly)
