@@ -30,8 +30,8 @@ namespace Jaltalia.Internal
 		private ExcelCellStyle cellStyle;
 
 		/// <summary>
-		/// Copy used by Clone; Format, NumberFormatString, trimOption and cellStyle are not copied
-		/// and keep their defaults here.
+		/// Copy used by Clone; all settings are copied from the source and only the column index
+		/// changes. The cell style is built again on the first write.
 		/// </summary>
 		private PropertyWrapper(PropertyWrapper<TEntity, TProperty> source, Int32 columnIndex)
 		{
@@ -45,6 +45,10 @@ namespace Jaltalia.Internal
 			this.convertToColumnValue = source.convertToColumnValue;
 			this.ColumnType = source.ColumnType;
 			this.Options = source.Options;
+			this.Format = source.Format;
+			this.NumberFormatString = source.NumberFormatString;
+			this.trimOption = source.trimOption;
+			this.ReviseStringValue = source.ReviseStringValue;
 			this.columnIndex = columnIndex;
 		}
 
