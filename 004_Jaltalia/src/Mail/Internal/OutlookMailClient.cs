@@ -107,7 +107,7 @@ namespace Jaltalia.Mail.Internal
                 dynamic inspector = ((dynamic)message).GetInspector;
                 inspector.WordEditor.Range().InsertBefore(mail.Body);
             }
-            catch (OutOfMemoryException ex)
+            catch (Exception ex) when (ex is System.Runtime.InteropServices.COMException || ex is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException || ex is OutOfMemoryException)
             {
                 logger.Error("message.GetInspector.WordEditor", ex);
                 dynamic dynamicMessage = message;
