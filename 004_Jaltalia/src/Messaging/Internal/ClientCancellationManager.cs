@@ -72,6 +72,8 @@ namespace Jaltalia.Messaging.Internal
                 // The server uses this id to tie its cancellation back to this wrapper's token.
                 executionInfo.Metadata.CancellationId = cancellationId;
 
+                CancellationTokenRegistration registration = default(CancellationTokenRegistration);
+
                 try
                 {
                     // The call starts before the token registration, so a token already cancelled
@@ -86,7 +88,7 @@ namespace Jaltalia.Messaging.Internal
                         // On cancellation a separate cancel call goes to the same endpoint through
                         // a new operation. Removing the operation under the lock makes sure each
                         // operation is cancelled at most once.
-                        cancellationToken.Register(() =>
+                        registration = cancellationToken.Register(() =>
                         {
                             bool shouldCancel;
 
@@ -120,6 +122,8 @@ namespace Jaltalia.Messaging.Internal
                     // for an operation that has already finished.
                     lock (syncRoot)
                         operationsToCancel.Remove(operation);
+
+                    registration.Dispose();
                 }
             }
 
