@@ -83,11 +83,12 @@ namespace Jaltalia.Messaging.Internal.Interop
                 return result;
             }
 
-            // Each child of assemblyBinding needs both an assemblyIdentity and a bindingRedirect
-            // with newVersion; a missing one throws NullReferenceException.
+            // Children of assemblyBinding without both an assemblyIdentity and a bindingRedirect
+            // are skipped; a bindingRedirect without newVersion throws NullReferenceException.
             var enumerable = from assembly in assemblyBindingElement.Elements()
                              let identity = assembly.Element(assemblyIdentity)
                              let redirect = assembly.Element(bindingRedirect)
+                             where identity != null && redirect != null
                              select new
                              {
                                  Name = identity.Attribute("name").Value,
