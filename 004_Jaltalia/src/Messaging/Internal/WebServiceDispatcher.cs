@@ -177,21 +177,21 @@ namespace Jaltalia.Messaging.Internal
         }
 
         /// <summary>
-        /// The InvokeAsync task is wrapped without being awaited, so the using scope may dispose
-        /// the logger while the call is still running.
+        /// The InvokeAsync task is awaited inside the using scope, so the logger is disposed only
+        /// after the call completes.
         /// </summary>
-        private ValueTask<TReply> ExecuteMessageCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
+        private async ValueTask<TReply> ExecuteMessageCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
             where TRequest : RequestMessageBase<TRequest, TReply>
         {
             WcfServletClientFactory<IRequestMessageServletHost<TRequest, TReply>>.Initialize((IWebServiceRepositoryEntry)(executionInfo.RepositoryEntry!));
             using IMethodLogger? logger = GetLogger(executionInfo.Request);
 
-            return new ValueTask<TReply>(WcfServletConnection<IRequestMessageServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
+            return await WcfServletConnection<IRequestMessageServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
                 MessageDelegates<TRequest, TReply>.ExecuteServerAsync,
                 logger,
                 GetSessionToken(executionInfo),
                 executionInfo,
-                MessageDelegates<TRequest, TReply>.Cancel));
+                MessageDelegates<TRequest, TReply>.Cancel).ConfigureAwait(false);
         }
 
         private ValueTask<TReply> ExecuteMessageCoreSync<TRequest, TReply>(RequestExecutionInfo executionInfo)
@@ -223,20 +223,20 @@ namespace Jaltalia.Messaging.Internal
         }
 
         /// <summary>
-        /// The returned task is not awaited here, so the logger is disposed when this method
-        /// returns rather than when the call finishes.
+        /// The task is awaited here, so the logger is disposed when the call finishes rather than
+        /// when this method first returns.
         /// </summary>
-        private ValueTask<TReply> ExecuteMessageFunctionCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
+        private async ValueTask<TReply> ExecuteMessageFunctionCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
             where TRequest : RequestBase<TRequest, TReply>
         {
             using IMethodLogger? logger = GetLogger(executionInfo.Request);
 
-            return new ValueTask<TReply>(WcfServletConnection<IMessageServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
+            return await WcfServletConnection<IMessageServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
                 Delegates<TRequest, TReply>.ExecuteServerMessageAsync,
                 logger,
                 GetSessionToken(executionInfo),
                 executionInfo,
-                Delegates<TRequest, TReply>.CancelMessage));
+                Delegates<TRequest, TReply>.CancelMessage).ConfigureAwait(false);
         }
 
         private ValueTask<TReply> ExecuteMessageFunctionCoreSync<TRequest, TReply>(RequestExecutionInfo executionInfo)
@@ -266,17 +266,17 @@ namespace Jaltalia.Messaging.Internal
             };
         }
 
-        private ValueTask<TReply> ExecuteRequestFunctionCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
+        private async ValueTask<TReply> ExecuteRequestFunctionCoreAsync<TRequest, TReply>(RequestExecutionInfo executionInfo)
             where TRequest : RequestBase<TRequest, TReply>
         {
             using IMethodLogger? logger = GetLogger(executionInfo.Request);
 
-            return new ValueTask<TReply>(WcfServletConnection<IServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
+            return await WcfServletConnection<IServletHost<TRequest, TReply>>.DefaultInstance.InvokeAsync(
                 Delegates<TRequest, TReply>.ExecuteServerFunction,
                 logger,
                 GetSessionToken(executionInfo),
                 executionInfo,
-                Delegates<TRequest, TReply>.CancelFunction));
+                Delegates<TRequest, TReply>.CancelFunction).ConfigureAwait(false);
         }
 
         private ValueTask<TReply> ExecuteRequestFunctionCoreSync<TRequest, TReply>(RequestExecutionInfo executionInfo)
