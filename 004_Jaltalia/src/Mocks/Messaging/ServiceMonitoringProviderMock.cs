@@ -13,8 +13,8 @@ namespace Jaltalia.Mocks.Messaging
 
 		public void Persist(IEnumerable<MonitoringRecord> records)
 		{
-			// Each call adds the whole batch as one entry, so Records counts batches, not single
-			// records.
+			// Each call adds every record of the batch, so Records counts single records, not
+			// batches.
 			Records.Add(records);
 		}
 
