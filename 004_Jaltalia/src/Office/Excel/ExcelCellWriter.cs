@@ -66,6 +66,7 @@ namespace Jaltalia.Office.Excel {
 						if (style == ExcelCellStyle.Empty) {
 							Cell.StyleIndex = GetStyle((DateTime)(object)value);
 						}
+						Cell.DataType = null;
 						Cell.CellValue.Text = ExcelConvert.ToString(value);
 						break;
 					default:
