@@ -29,7 +29,7 @@ namespace Jaltalia.Office.Excel {
 		}
 
 		public bool BestFit {
-			get { return Column.BestFit; }
+			get { return Column.BestFit != null && Column.BestFit.Value; }
 			set { Column.BestFit = value; }
 		}
 
