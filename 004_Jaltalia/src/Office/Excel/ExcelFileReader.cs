@@ -185,6 +185,11 @@ namespace Jaltalia.Office.Excel
 				return DefaultNumberFormatters.GeneralFormatter;
 			}
 
+			if (cellFormat.NumberFormatId == null)
+			{
+				return DefaultNumberFormatters.GeneralFormatter;
+			}
+
 			return GetNumberFormatter((int)cellFormat.NumberFormatId.Value);
 		}
 
