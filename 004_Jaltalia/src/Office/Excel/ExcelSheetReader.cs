@@ -118,6 +118,7 @@ namespace Jaltalia.Office.Excel
         private void ReadDimension(DI.OpenXmlReader xmlReader)
         {
             while (!isDimensionRead && xmlReader.Read()) {
+                if (xmlReader.IsStartElement && xmlReader.ElementType == typeof(DS.SheetData)) break;
                 if (xmlReader.IsStartElement && xmlReader.ElementType == typeof(DS.SheetDimension)) {
                     // A reference such as "B2:D10" gives 4 columns (index of D is 3, plus 1) and 9
                     // rows (10 - 2 + 1), counting columns from A and rows from the first row.
