@@ -62,7 +62,7 @@ namespace Jaltalia.Office.Word.Style
                 if (spacing is null)
                 {
                     spacing = this.StyleParagraphProperties
-                        .AppendChild(new SpacingBetweenLines());
+                        .SpacingBetweenLines = new SpacingBetweenLines();
                 }
 
                 spacing.Before = value.Before.ToString(CultureInfo.InvariantCulture);
@@ -100,7 +100,7 @@ namespace Jaltalia.Office.Word.Style
                 var indentation = this.StyleParagraphProperties.Elements<Indentation>().FirstOrDefault();
 
                 if (indentation is null)
-                    indentation = this.StyleParagraphProperties.AppendChild(new Indentation());
+                    indentation = this.StyleParagraphProperties.Indentation = new Indentation();
 
                 indentation.Left = value.Left.ToString(CultureInfo.InvariantCulture);
                 indentation.Right = value.Right.ToString(CultureInfo.InvariantCulture);
@@ -130,7 +130,7 @@ namespace Jaltalia.Office.Word.Style
                 // Unlike the cell shading, the pattern value and colour are not set here, only the
                 // fill.
                 if (shading is null)
-                    shading = this.StyleParagraphProperties.AppendChild(new Shading());
+                    shading = this.StyleParagraphProperties.Shading = new Shading();
 
                 shading.Fill = WordColorConverter.CreateRRBBGGColorString(value);
             }
