@@ -49,7 +49,7 @@ namespace Jaltalia.Office.Word.Style
             {
                 var fontSize = this.StyleRunProperties.Elements<FontSize>().FirstOrDefault();
                 if (fontSize is null)
-                    fontSize = this.StyleRunProperties.AppendChild(new FontSize());
+                    fontSize = this.StyleRunProperties.FontSize = new FontSize();
 
                 // Written as given; no unit conversion happens here.
                 fontSize.Val = value.ToString(CultureInfo.InvariantCulture);
@@ -71,7 +71,7 @@ namespace Jaltalia.Office.Word.Style
             {
                 var runFont = this.StyleRunProperties.Elements<RunFonts>().FirstOrDefault();
                 if (runFont is null)
-                    runFont = this.StyleRunProperties.AppendChild(new RunFonts());
+                    runFont = this.StyleRunProperties.RunFonts = new RunFonts();
 
                 runFont.Ascii = value;
             }
@@ -92,7 +92,7 @@ namespace Jaltalia.Office.Word.Style
             {
                 var color = this.StyleRunProperties.Elements<Color>().FirstOrDefault();
                 if (color is null)
-                    color = this.StyleRunProperties.AppendChild(new Color());
+                    color = this.StyleRunProperties.Color = new Color();
 
                 color.Val = WordColorConverter.CreateRRBBGGColorString(value);
             }
@@ -115,14 +115,14 @@ namespace Jaltalia.Office.Word.Style
         /// <summary>
         /// An existing element gets its value updated, so each flag appears at most once.
         /// </summary>
-        private static void SetOnOffType<T>(T onOffType, OpenXmlElement element) where T : OnOffType
+        private static void SetOnOffType<T>(T onOffType, OpenXmlCompositeElement element) where T : OnOffType
         {
             var internalOnOffType = element.Elements<T>().FirstOrDefault();
 
             if (internalOnOffType != null)
                 internalOnOffType.Val = onOffType.Val;
             else
-                element.AppendChild(onOffType);
+                element.AddChild(onOffType);
         }
     }
 }
