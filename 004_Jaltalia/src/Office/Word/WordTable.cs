@@ -101,7 +101,7 @@ namespace Jaltalia.Office.Word
         {
             // Both start/end and left/right borders are set, so readers that know either naming
             // draw the outer lines.
-            this.tableProperties.Append(
+            this.tableProperties.TableBorders =
                 new TableBorders()
                 {
                     TopBorder = new TopBorder()
@@ -136,7 +136,7 @@ namespace Jaltalia.Office.Word
                     {
                         Val = BorderValues.Single
                     }
-                });
+                };
         }
     }
 }
