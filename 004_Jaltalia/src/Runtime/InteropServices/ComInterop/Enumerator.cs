@@ -72,8 +72,18 @@ namespace Jaltalia.Runtime.InteropServices.ComInterop
                 {
                     rgVar[0] = DispatchTypeConverter.ConvertForIDispatch(this.enumerator.Current);
 
+                    if (pceltFetched != 0)
+                    {
+                        Marshal.WriteInt32(pceltFetched, 1);
+                    }
+
                     return S_OK;
                 }
+            }
+
+            if (pceltFetched != 0)
+            {
+                Marshal.WriteInt32(pceltFetched, 0);
             }
 
             return S_FALSE;
