@@ -254,6 +254,9 @@ namespace Jaltalia.Runtime.InteropServices.Internal
                 Result = null,
                 RetryNumber = this.RetryNumber + 1,
                 ParentId = this.ParentId ?? this.Id,
+                MethodName = this.MethodName,
+                ParameterCount = this.ParameterCount,
+                Priority = this.Priority,
             };
             retry.Save();
 
