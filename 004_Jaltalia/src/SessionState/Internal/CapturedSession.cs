@@ -16,12 +16,12 @@ namespace Jaltalia.SessionState.Internal
 
 
 		/// <summary>
-		/// With the Dictionary built by WebSession.Capture, a missing key throws
-		/// KeyNotFoundException instead of returning null.
+		/// With the Dictionary built by WebSession.Capture, a missing key returns
+		/// null, as in a live session.
 		/// </summary>
 		public object? this [string name]
 		{
-			get { return session[name]; }
+			get { return session.TryGetValue(name, out var value) ? value : null; }
 			set { session[name] = value; }
 		}
 
