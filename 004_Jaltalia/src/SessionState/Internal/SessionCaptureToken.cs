@@ -9,6 +9,7 @@ namespace Jaltalia.SessionState.Internal
 		internal SessionCaptureToken(ISession? session)
 		{
 			// The logical call context flows to tasks and threads started afterwards on this path.
+			previousSession = Current;
 			CallContext.LogicalSetData(sessionSlotName, session);
 		}
 
@@ -21,11 +22,13 @@ namespace Jaltalia.SessionState.Internal
 
 		void IDisposable.Dispose()
 		{
-			// Clears the slot, so SessionContext falls back to the initialized session.
-			CallContext.LogicalSetData(sessionSlotName, null);
+			// Restores the slot to the session captured before this one, if any; when none, SessionContext falls back to the initialized session.
+			CallContext.LogicalSetData(sessionSlotName, previousSession);
 		}
 
 
 		private const string sessionSlotName = "SessionContext.Session";
+
+		private readonly ISession? previousSession;
 	}
 }
