@@ -136,9 +136,9 @@ namespace Jaltalia.Test
         public int GetRowIndex<TFilter>(string whereColumnName, Func<TFilter, bool> filter)
         {
             var whereColumnIndex = GetColumnIndex(whereColumnName);
-            var row = Rows.FirstOrDefault(item => filter((TFilter)item.Cells[whereColumnIndex].Value));
+            var match = Rows.Select((item, index) => (item, index)).FirstOrDefault(entry => filter((TFilter)entry.item.Cells[whereColumnIndex].Value));
             // -1 means no row matched.
-            return row?.Index ?? -1;
+            return match.item != null ? match.index : -1;
         }
 
         /// <summary>
