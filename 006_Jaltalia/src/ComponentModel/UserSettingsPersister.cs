@@ -355,12 +355,13 @@ namespace Jaltalia.ComponentModel
 
             if (ContainerControl is Form form)
             {
+                var bounds = form.WindowState == FormWindowState.Normal ? form.Bounds : form.RestoreBounds;
                 settings = new UserSettings
                 {
-                    Left = AutoSavePosition ? form.Left : 0,
-                    Top = AutoSavePosition ? form.Top : 0,
-                    Width = form.Width,
-                    Height = form.Height,
+                    Left = AutoSavePosition ? bounds.Left : 0,
+                    Top = AutoSavePosition ? bounds.Top : 0,
+                    Width = bounds.Width,
+                    Height = bounds.Height,
                     WindowsState = form.WindowState
                 };
             }
