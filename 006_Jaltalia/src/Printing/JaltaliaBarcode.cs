@@ -36,6 +36,7 @@ namespace Jaltalia.Printing
             ShowText = false;
             IsAutoAdjustBarWidth = true;
             BarWidth = DefaultBarWidth;
+            BrickAlignment = BrickAlignment.Center;
             IsTransparent = true;
         }
 
