@@ -336,6 +336,7 @@ namespace Jaltalia.Printing
                         {
                             designPanel.OpenReport(initial);
                             initial.SaveLayout(ms);
+                            ms.Position = 0;
                             LoadLayout(ms);
                             isCustomLayoutLoaded = false;
                         }
