@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Jaltalia.Windows.Forms.Runtime.InteropServices.Internal;
@@ -49,10 +50,13 @@ namespace Jaltalia.Windows.Forms
 		{
 			// The clipboard needs a single-threaded apartment, so the call runs on a dedicated STA
 			// thread and Join blocks until it finishes, whatever apartment the caller is in.
-			var thread = new Thread(() => Clipboard.SetText(text));
+			// A failure there is thrown again on the caller's thread, where it does not end the process.
+			ExceptionDispatchInfo? error = null;
+			var thread = new Thread(() => { try { Clipboard.SetText(text); } catch (Exception exception) { error = ExceptionDispatchInfo.Capture(exception); } });
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 			thread.Join();
+			error?.Throw();
 		}
 		public static string GetText()
 		{
