@@ -156,8 +156,11 @@ namespace Jaltalia.Windows.Forms.Commands
       if (ParentControl == null) { throw new InvalidOperationException(JaltaliaErrors.EmptyProperty.FormatWith(this, "ParentControl")); }
 
       // Every existing child of the host is removed, so the host shows only the newly created
-      // control. The removed controls are not disposed here.
+      // control. The removed controls are disposed here.
+      Control[] removedControls = new Control[ParentControl.Controls.Count];
+      ParentControl.Controls.CopyTo(removedControls, 0);
       ParentControl.Controls.Clear();
+      foreach (Control removedControl in removedControls) { removedControl.Dispose(); }
       // CreateControl runs after the Clear. If it throws, the host is left empty.
       ParentControl.Controls.Add(CreateControl());
     }
