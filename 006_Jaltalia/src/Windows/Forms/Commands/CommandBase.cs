@@ -984,7 +984,7 @@ public abstract class CommandBase : Component, IJaltaliaCommand {
 		set {
 			if (value != this.enabled) {
 				this.enabled = value;
-				this.UpdateAllTargets(UpdatableProperty.Enabled, this.IsEffectiveEnabled);
+				this.RefreshEnabled(true);
 			}
 		}
 	}
