@@ -67,9 +67,9 @@ public sealed class ShareEntityCommand : EntityCommandBase
 	internal static string GetHtmlFragment(string url, string text)
 	{
 		var stringBuilder = new StringBuilder();
-		var startIndex = stringBuilder.Append(htmlPrefix).Length;
-		var endIndex = stringBuilder.Append(fragmentFormat.FormatWith(url, text)).Length;
-		var length2 = stringBuilder.Append(htmlSuffix).Length;
+		var startIndex = Encoding.UTF8.GetByteCount(stringBuilder.Append(htmlPrefix).ToString());
+		var endIndex = Encoding.UTF8.GetByteCount(stringBuilder.Append(fragmentFormat.FormatWith(url, text)).ToString());
+		var length2 = Encoding.UTF8.GetByteCount(stringBuilder.Append(htmlSuffix).ToString());
 		// Each {n:D8} placeholder is 6 characters and becomes 8 digits, so the header grows by 4 ×
 		// 2 = 8, hence linkPrefixLength. All offsets are shifted by that length.
 		var value = linkPrefix.FormatWith(linkPrefixLength, length2 + linkPrefixLength, startIndex + linkPrefixLength, endIndex + linkPrefixLength);
@@ -102,9 +102,8 @@ public sealed class ShareEntityCommand : EntityCommandBase
 	protected override void OnExecute(ExecuteEventArgs e)
 	{
 		var businessEntity = BindingSource?.Current as IBusinessEntity;
-		// This returns only when there is no binding source; a source without a current record
-		// still goes on, with a null entity.
-		if (businessEntity is null && BindingSource is null)
+		// This returns when there is no binding source or no current record.
+		if (businessEntity is null)
 			return;
 
 		// Get current URL and DisplayName
