@@ -23,9 +23,9 @@ namespace Jaltalia.Windows.Forms
             if (control == null)
                 throw new ArgumentNullException(nameof(control));
 
-            // Reading Handle creates the handle if it does not exist yet; a zero handle skips the
+            // A control whose handle has not been created yet skips the
             // update silently instead of failing in Invoke.
-            if (control.Handle == IntPtr.Zero)
+            if (!control.IsHandleCreated)
             {
                 return;
             }
