@@ -207,13 +207,14 @@ namespace Jaltalia.Windows.Forms.Diagnostics
             if (form is FormMonitorForm)
                 return;
 
-            // The record is never closed, so it stays in the pending list and becomes the parent
-            // of later records. Its duration is never set.
+            // The record is closed at once, so it does not stay in the pending list or become the
+            // parent of later records.
             var record = new FormMonitoringRecord(FormMonitoringEntryType.Focus, form)
             {
                 CommandName = GetAccessibleName(control),
                 ObjectType = control.GetType().Name,
             };
+            record.Close();
         }
 
         /// <summary>
