@@ -40,7 +40,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         readonly IDictionary<IMemberInfo, ControlMapping<TEntity>> mappings;
         /// <summary>
         /// Maps each bound control back to its member so a context menu can find what to reset;
-        /// each control appears at most once, since a duplicate key would make Add throw.
+        /// each control appears at most once.
         /// </summary>
         readonly IDictionary<Control, IEffectiveMemberInfo<TEntity>> reverseMappings;
         readonly DXMenuItem resetValueMenuItem;
@@ -194,8 +194,10 @@ namespace Jaltalia.Windows.Forms.EntitySupport
             }
 
             // Reverse entries come from the new mappings only; a control already present in
-            // reverseMappings would make this Add throw.
-            reverseMappings.Add(CreateReverseMappings(newMappings));
+            // reverseMappings is updated rather than added again.
+            foreach (var reverseMapping in CreateReverseMappings(newMappings)) {
+                reverseMappings[reverseMapping.Key] = reverseMapping.Value;
+            }
         }
 
         void HandleBindingSourceExtendedCurrentChanged(object sender, ExtendedCurrentChangedEventArgs e) =>
@@ -271,7 +273,9 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         {
             var reverseMappings = new Dictionary<Control, IEffectiveMemberInfo<TEntity>>(mappings.Count);
 
-            reverseMappings.Add(mappings.Values.SelectMany(mapping => mapping.Controls, (mapping, control) => new KeyValuePair<Control, IEffectiveMemberInfo<TEntity>>(control, mapping.EffectiveInfo)));
+            foreach (var pair in mappings.Values.SelectMany(mapping => mapping.Controls, (mapping, control) => new KeyValuePair<Control, IEffectiveMemberInfo<TEntity>>(control, mapping.EffectiveInfo))) {
+                reverseMappings[pair.Key] = pair.Value;
+            }
 
             return reverseMappings;
         }
