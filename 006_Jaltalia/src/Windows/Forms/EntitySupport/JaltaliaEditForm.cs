@@ -165,7 +165,7 @@ namespace Jaltalia.Windows.Forms.EntitySupport
         public virtual string FormLayout { get; set; }
 
         /// <inheritdoc/>
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         [Category("Behavior")]
         [Description("gibt an, ob das Formular automatisches Layout-Umschalten verbietet")]
         public virtual bool HasFixedLayout { get; set; }
