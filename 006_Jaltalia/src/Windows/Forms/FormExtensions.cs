@@ -23,9 +23,8 @@ namespace Jaltalia.Windows.Forms
 				{
 					using (var graphics = System.Drawing.Graphics.FromImage(screen))
 					{
-						// The copy starts at screen coordinate 0,0, not at the virtual screen's
-						// origin.
-						graphics.CopyFromScreen(0, 0, 0, 0, screen.Size);
+						// The copy starts at the virtual screen's origin, which may be negative.
+						graphics.CopyFromScreen(SystemInformation.VirtualScreen.X, SystemInformation.VirtualScreen.Y, 0, 0, screen.Size);
 					}
 
 					// GetTempFileName creates an empty file; the image is written to that name
