@@ -89,9 +89,9 @@ namespace Jaltalia.Windows.Forms
 
                if (controlInfo.IsRequired)
                {
-                  // Dictionary.Add throws if the same control is required twice, which happens
-                  // when Execute runs more than once.
-                  requiredControls.Add(control, controlInfo);
+                  // The indexer replaces the entry if the same control is required twice, which
+                  // happens when Execute runs more than once.
+                  requiredControls[control] = controlInfo;
                }
             }
          }
