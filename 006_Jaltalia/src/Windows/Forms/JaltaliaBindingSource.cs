@@ -230,10 +230,9 @@ namespace Jaltalia.Windows.Forms
             {
                if (value.GetService(typeof(IDesignerHost)) is IDesignerHost designerHost)
                {
-                  // The direct cast throws if the root component is not a ContainerControl; the
-                  // null check below only handles a missing root, which is allowed for an
-                  // IJaltaliaReport.
-                  ContainerControl = (ContainerControl)designerHost.RootComponent;
+                  // A root component that is not a ContainerControl yields null; the null check
+                  // below allows that only for an IJaltaliaReport.
+                  ContainerControl = designerHost.RootComponent as ContainerControl;
                   if (ContainerControl == null && !(designerHost.RootComponent is Jaltalia.Printing.IJaltaliaReport))
                   {
                      throw new NotSupportedException(FormErrors.BindingSourceProxyOnlySupportsContainerControls);
