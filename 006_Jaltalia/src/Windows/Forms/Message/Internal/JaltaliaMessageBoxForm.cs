@@ -63,7 +63,7 @@ namespace Jaltalia.Windows.Forms.Message.Internal
 
             // Escape, the close box and the Cancel button all end here and return the Cancel
             // button's tag rather than the last stored decision.
-            if (showDialog(owner) == DialogResult.Cancel)
+            if (showDialog(owner) == DialogResult.Cancel && CancelButton is not null)
                 return (TDecision)((Control)CancelButton).Tag;
 
             return decision;
