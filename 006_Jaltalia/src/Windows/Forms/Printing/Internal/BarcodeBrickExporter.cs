@@ -89,7 +89,7 @@ namespace Jaltalia.Windows.Forms.Printing.Internal
 					rect.Width -= size.Height;
 					// Vertical text is positioned along the height, so the alignment offset is
 					// applied to Y instead of X.
-					location = new PointF(rect.Right, rect.Y - GetTextOffset(rect.Height, size.Width));
+					location = new PointF(rect.Right, rect.Y + GetTextOffset(rect.Height, size.Width));
 					sf.FormatFlags = StringFormatFlags.DirectionVertical;
 				}
 				else
