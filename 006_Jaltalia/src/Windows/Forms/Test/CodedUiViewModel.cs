@@ -278,7 +278,7 @@ public sealed class CodedUiViewModel : ViewModelBase
 
     private void printToPdfCommand_RemoteExecute(object? sender, RemoteExecuteEventArgs e)
     {
-        CodedUiHelper.PrintToPdf(e.Get<string>(0)!, e.Get<string>(1), e.Get<string>(3), e.GetNullable<string>(4), e.Get<bool>(5));
+        CodedUiHelper.PrintToPdf(e.Get<string>(0)!, e.Get<string>(1), e.Get<string>(2), e.GetNullable<string>(3), e.Get<bool>(4));
     }
 
     private void tagFormCommand_RemoteExecute(object? sender, RemoteExecuteEventArgs e)
