@@ -365,9 +365,14 @@ namespace Jaltalia.Windows.Forms {
 			}
 			// Cancel runs on the thread pool, so registered cancellation callbacks do not run on
 			// the calling UI thread. Faults are logged only.
+			CancellationTokenSource source = cancellationTokenSource;
 			Task.Run(
 				() => {
-					cancellationTokenSource?.Cancel();
+					try {
+						source?.Cancel();
+					} catch (ObjectDisposedException) {
+						// The source was already replaced; its operation is no longer current.
+					}
 				}
 			).ContinueWith(
 				task => logger.Error("HandleCancelError", task.Exception),
