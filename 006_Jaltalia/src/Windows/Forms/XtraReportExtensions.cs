@@ -290,9 +290,11 @@ namespace Jaltalia.Windows.Forms
             }
 
             // Type.Missing makes reflection use the parameter's default value when the matched
-            // overload has the optional options parameter; for a one-parameter overload the array
-            // is still two long.
-            exportMethod.Invoke(report, new object[] { destination, (object)exportOptions ?? Type.Missing });
+            // overload has the optional options parameter; a one-parameter overload gets only the
+            // destination.
+            exportMethod.Invoke(report, exportMethod.GetParameters().Length == 1
+                ? new object[] { destination }
+                : new object[] { destination, (object)exportOptions ?? Type.Missing });
         }
 
         /// <summary>
