@@ -31,6 +31,18 @@ namespace Jaltalia.DataServer.Tests
         }
 
         [Fact]
+        public void StreamedRowAfterARepeatedColumnNameKeepsItsValues()
+        {
+            var query = new QueryDataParameter { DatabaseName = "Pg", MetadataOption = MetadataOption.ExcludeMetadata, SqlCommand = "select 'a' as x, 'b' as x, null as y, 'c' as z" };
+            using (var stream = manager.QueryDataStreamed("user", "TestApp", new[] { query }, null, DataAccessXmlVersion.Default))
+            using (var reader = DataAccessContract.CreateXmlReader(stream, DataAccessXmlVersion.Default))
+            {
+                var row = XDocument.Load(reader).Root.Descendants("DataRow").Single();
+                Assert.Equal(new[] { "x=a", "z=c" }, row.Attributes().Select(attribute => attribute.Name.LocalName + "=" + attribute.Value));
+            }
+        }
+
+        [Fact]
         public void GetSystemKindReturnsTheConfiguredKind()
         {
             Assert.Equal(SystemKind.Test, manager.GetSystemKind("user", "TestApp"));
