@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using System.Text;
 using System.Xml.Linq;
+using Jaltalia.Configuration.DataAccessServer;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Data.Server;
 using Jaltalia.ServiceModel;
@@ -63,6 +64,24 @@ namespace Jaltalia.DataServer.Tests
 
             manager.ArchiveDeleteFile("user", "TestApp", "Docs", "sub/a.txt");
             Assert.Null(manager.ArchiveGetFileInfo("user", "TestApp", "Docs", "sub/a.txt"));
+        }
+
+        [Fact]
+        public void ArchivePathEndingInASeparatorListsWholeFilePaths()
+        {
+            var archive = JaltaliaServerConfigurationSection.Settings.Archives.GetArchiveConfig("Docs");
+            var path = archive.Path;
+            archive.Path = path + Path.DirectorySeparatorChar;
+            try
+            {
+                manager.ArchiveUploadStream(new UploadArchiveFileRequest { UserIdentifier = "user", ApplicationName = "TestApp", ArchiveName = "Docs", FilePath = "list/b.txt", Content = new MemoryStream(new byte[1]) });
+                Assert.Equal(new[] { Path.Combine("list", "b.txt") }, manager.ArchiveListFiles("user", "TestApp", "Docs", "list", "*.txt", true).Select(info => info.FilePath));
+                manager.ArchiveDeleteFile("user", "TestApp", "Docs", "list/b.txt");
+            }
+            finally
+            {
+                archive.Path = path;
+            }
         }
 
         [Theory]
