@@ -128,6 +128,30 @@ namespace Jaltalia.PersistenceFramework.Tests
         }
 
         [Fact]
+        public void LockingARefreshedEntityLeavesItUnchanged()
+        {
+            using var context = new DataContext();
+            var order = context.Get<Order>(1L);
+            _ = context.GetTable<Order>().ToList();
+
+            order.AcquireLock();
+            Assert.Equal(System.Data.DataRowState.Unchanged, order.RowState);
+        }
+
+        [Fact]
+        public void UndoingChangesReleasesTheLock()
+        {
+            using var context = new DataContext();
+            var order = context.Get<Order>(1L);
+            order.Name = "Changed";
+            Assert.Same(context, ((IBusinessEntity)order).LockInfo.Owner);
+
+            order.UndoChanges();
+            Assert.Equal("First", order.Name);
+            Assert.Null(((IBusinessEntity)order).LockInfo.Owner);
+        }
+
+        [Fact]
         public void UnknownTenantIsRefused()
         {
             EntityBasedTenantManager.Initialize<Tenant>();
