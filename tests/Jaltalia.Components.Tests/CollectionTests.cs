@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
+using System.ComponentModel;
 using Jaltalia.Collections.Concurrent;
 using Jaltalia.Collections.Generic;
+using Jaltalia.ComponentModel;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Events;
 using Jaltalia.Locking;
@@ -20,6 +22,18 @@ public class CollectionTests
         Assert.Equal("7", cache.GetValue(7, key => { calls++; return key.ToString(); }));
         Assert.Equal("7", cache.GetValue(7, key => { calls++; return "other"; }));
         Assert.Equal(1, calls);
+    }
+
+    [Fact]
+    public void Self_cleaning_cache_keeps_a_value_that_an_update_returns_unchanged()
+    {
+        using var cache = new SelfCleaningCache<int, MemoryStream>(60);
+        var stream = new MemoryStream();
+
+        cache.AddOrUpdate(1, stream, (key, old) => old);
+        cache.AddOrUpdate(1, stream, (key, old) => old);
+
+        Assert.True(stream.CanRead);
     }
 
     [Fact]
@@ -91,6 +105,39 @@ public class CollectionTests
         Assert.Equal(new[] { true, false }, found);
         Assert.Equal(3, count);
         Assert.Null(missing);
+    }
+
+    [Fact]
+    public void Sorting_a_filtered_list_sorts_its_view()
+    {
+        var view = new FilteredBindingList<PrimitiveWrapper<int>>(new PrimitiveList<int>(3, 1, 2), item => true);
+
+        view.ApplySort("Value");
+
+        Assert.Equal(new[] { 1, 2, 3 }, view.Select(item => item.Value));
+    }
+
+    private sealed class Complement : ComplementList<string, string, string>
+    {
+        public Complement(BindingList<string> all, BindingList<string> selected) : base(all, selected, item => item) { }
+        protected override string UnknownKey => "";
+        protected override string TransformItemToSelected(string item) => item;
+        protected override string TransformSelectedToItem(string item) => item;
+    }
+
+    [Fact]
+    public void Complement_follows_removals_after_a_reset_of_all_items()
+    {
+        var all = new BindingList<string> { "a", "b", "c" };
+        using var complement = new Complement(all, new BindingList<string> { "b" });
+
+        all.RaiseListChangedEvents = false;
+        all.Add("d");
+        all.RaiseListChangedEvents = true;
+        all.ResetBindings();
+        all.Remove("d");
+
+        Assert.Equal(new[] { "a", "c" }, complement);
     }
 
     public sealed class OrderSaved : ActionEvent<string>
