@@ -1,5 +1,6 @@
 using System.Data;
 using System.Runtime.Serialization;
+using Jaltalia.Data.Interfaces;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
 using Xunit;
@@ -47,6 +48,14 @@ public class SerializationTests
 
         Assert.Throws<NoNullAllowedException>(() => new Order { Number = "" }.Validate());
         Assert.Throws<NoNullAllowedException>(() => DataContractValidator.Validate<Order>(null));
+    }
+
+    [Fact]
+    public void Meta_table_is_read_from_xml_that_starts_with_a_declaration()
+    {
+        var table = MetaTable.FromXml("<?xml version=\"1.0\"?><MetaTable><TableIdentifier DatabaseName=\"db\" SchemaName=\"dbo\" TableName=\"Orders\" /></MetaTable>");
+
+        Assert.Equal("Orders", table.Identifier.TableName);
     }
 
     [Fact]
