@@ -20,11 +20,13 @@ public class DiagnosticsTests
         logger.Info("<Logon><User>bob</User><Password>secret</Password></Logon>");
         logger.WarnFormat("<ApiKey>{0}</ApiKey> for {1}", "k-123", "bob");
         logger.Debug("plain text");
+        logger.Info("<Password>x</Password>");
 
         var messages = LogMock.GetLogMessages(all: true);
         Assert.Contains("<Logon><User>bob</User><Password>******</Password></Logon>", messages);
         Assert.Contains("<ApiKey>***</ApiKey> for bob", messages);
         Assert.Contains("plain text", messages);
+        Assert.Contains("<Password>*</Password>", messages);
         Assert.DoesNotContain(messages, message => message.Contains("secret"));
     }
 
@@ -66,6 +68,8 @@ public class DiagnosticsTests
         Assert.False(string.IsNullOrEmpty(EnvironmentHelper.LocalIpAddress));
         Assert.NotEqual(Guid.Empty, EnvironmentHelper.NewGuid(true));
         Assert.NotEqual(EnvironmentHelper.NewGuid(true), EnvironmentHelper.NewGuid(true));
+        Assert.True(EnvironmentHelper.IsTrustedIp("172.16.0.1"));
+        Assert.False(EnvironmentHelper.IsTrustedIp("172.217.0.1"));
     }
 
     [Fact]
