@@ -14,6 +14,8 @@ public class SecurityTests
         Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Sha1Hash.Get("abc", Encoding.UTF8));
         Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", Sha256Hash.Get("abc", Encoding.UTF8));
         Assert.Equal(128, Sha512Hash.Get("abc", Encoding.UTF8).Length);
+        using var md5 = new Md5Hash();
+        Assert.Equal("a61c84b8e240f3ba7003dc3a4a73359f", md5.Add("東京都の天気", Encoding.UTF8).Finish());
     }
 
     [Fact]
