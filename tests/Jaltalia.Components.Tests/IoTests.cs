@@ -81,6 +81,7 @@ public sealed class IoTests : IDisposable
         Write("a.txt", "a");
         Write("c.log", "c");
         Write(Path.Combine("sub", "d.txt"), "d");
+        Write(Path.Combine("sub", "a.txt"), "a2");
 
         var finder = new FileFinder { SearchDirectory = folder, FileMask = "*.txt", Options = FileFindOptions.SearchSubdirectories, SortOrder = FileSortOrder.Name };
 
