@@ -120,11 +120,14 @@ namespace Jaltalia.Messaging.Internal.Interop
 
         private static Assembly? CurrentDomain_AssemblyResolve(object? sender, ResolveEventArgs args)
         {
-            // Each name is tried only once; a repeated resolve request for it returns null, which
-            // also stops recursion when Assembly.Load re-raises this event.
+            // Each name is tried only once; a repeated resolve request for it gets the redirect
+            // target that an earlier request loaded, else null, which also stops recursion when
+            // Assembly.Load re-raises this event.
             if (!resolvedAssemblies.TryAdd(args.Name))
             {
-                return null;
+                return assemblyMapping.TryGetValue(new AssemblyName(args.Name).Name, out var v)
+                    ? AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.FullName == v.FullName)
+                    : null;
             }
 
             return ResolveAssembly(assemblyMapping, args.Name);
