@@ -2,6 +2,7 @@ using System.Runtime.Serialization;
 using System.Xml.Xsl;
 using DocumentFormat.OpenXml.Packaging;
 using Jaltalia.Data;
+using Jaltalia.Data.Interfaces;
 using Jaltalia.Edi;
 using Jaltalia.Message;
 using Jaltalia.Messaging;
@@ -180,6 +181,16 @@ public class Part004Tests
         Assert.Equal("Manual", article.Title);
         Assert.Equal(12, article.Pages);
         Assert.Equal(9.5m, article.Price);
+    }
+
+    [Fact]
+    public void Text_import_trims_columns_found_in_another_order()
+    {
+        var parameters = new ExcelImportParameters { ImportSource = ExcelImportSource.Text, TextRows = new[] { "Pages\tTitle", "12\t  Manual  " }, TrimOption = StringTrimOption.Both };
+
+        var article = Assert.Single(new ExcelImport(parameters).ReadRows<Article>());
+        Assert.Equal("Manual", article.Title);
+        Assert.Equal(12, article.Pages);
     }
 
     [Fact]

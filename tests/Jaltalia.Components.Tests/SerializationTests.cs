@@ -1,5 +1,7 @@
 using System.Data;
 using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
@@ -21,6 +23,13 @@ public class SerializationTests
 
         [DataMember]
         public List<string> Lines { get; set; } = new();
+    }
+
+    [DataContract(Namespace = "http://tests")]
+    public sealed class Shipment
+    {
+        [DataMember]
+        public Order Order;
     }
 
     private static Order Sample => new() { Number = "A-17", Amount = 12.5m, Lines = { "x", "y" } };
@@ -59,6 +68,14 @@ public class SerializationTests
     }
 
     [Fact]
+    public void Validation_follows_a_data_member_field_into_its_contract()
+    {
+        new Shipment { Order = Sample }.Validate();
+
+        Assert.Throws<NoNullAllowedException>(() => new Shipment { Order = new Order { Number = "" } }.Validate());
+    }
+
+    [Fact]
     public void Fault_round_trip_restores_type_message_and_cancellation_id()
     {
         var fault = ExceptionConverter.GetFaultException(new ArgumentException("bad value", "value"));
@@ -71,5 +88,19 @@ public class SerializationTests
         var canceled = ExceptionConverter.GetOriginalException(ExceptionConverter.GetFaultException(
             new JaltaliaOperationCanceledException(new OperationCanceledException("stop"), "c-42")));
         Assert.Equal("c-42", Assert.IsType<JaltaliaOperationCanceledException>(canceled).CancellationId);
+    }
+
+    [Fact]
+    public void Streamed_fault_keeps_data_whose_key_is_no_xml_name()
+    {
+        var exception = new InvalidOperationException("stop");
+        exception.Data["Error Path"] = "Lines[2]";
+        var xml = new StringBuilder();
+        using (var writer = XmlWriter.Create(xml))
+            ExceptionConverter.SerializeException(exception, writer);
+
+        using var reader = XmlReader.Create(new StringReader(xml.ToString()));
+        reader.MoveToContent();
+        Assert.Equal("Lines[2]", ExceptionConverter.GetOriginalException(reader).Data["Error Path"]);
     }
 }
