@@ -49,7 +49,8 @@ namespace Jaltalia.Windows.Forms.EntitySupport.Internal
 
         internal void AddControl(Control control, BindingSourceProxy proxy)
         {
-            // Dictionary.Add throws if the same control is added twice.
+            // A control found again, as on a rescan, is already mapped.
+            if (controls.ContainsKey(control)) return;
             controls.Add(control, proxy);
 
             var adapter = TryGetListAdapter(control);
