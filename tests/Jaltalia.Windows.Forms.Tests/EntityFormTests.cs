@@ -104,6 +104,30 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.Throws<InvalidOperationException>(() => model.RootEntity);
         }
 
+        private sealed class CancellingViewModel : ViewModelBase<Order>
+        {
+            public CancellationToken Start() => CreateNewCancellationTokenSource();
+            public void Stop() => Cancel();
+        }
+
+        [Fact]
+        public void CancelDoesNotReachTheOperationStartedAfterIt()
+        {
+            using var model = new CancellingViewModel();
+            model.Start();
+            int cancelled = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                model.Stop();
+                var next = model.Start();
+                Thread.Sleep(20);
+                if (next.IsCancellationRequested)
+                    cancelled++;
+            }
+
+            Assert.Equal(0, cancelled);
+        }
+
         [Fact]
         public void ClearedNumberBecomesNull()
         {
