@@ -67,7 +67,7 @@ namespace Jaltalia.Office.Word
                 // The style element is created on the first set only, and later sets overwrite its
                 // value.
                 if (this.styleId == null)
-                    this.styleId = this.paragraphProperties.AppendChild(new ParagraphStyleId());
+                    this.styleId = this.paragraphProperties.ParagraphStyleId = new ParagraphStyleId();
 
                 this.styleId.Val = value;
             }
@@ -112,7 +112,7 @@ namespace Jaltalia.Office.Word
                 // elements.
                 if (value && this.keepNext == null)
                 {
-                    this.keepNext = this.paragraphProperties.AppendChild(new KeepNext());
+                    this.keepNext = this.paragraphProperties.KeepNext = new KeepNext();
                     return;
                 }
 

@@ -75,7 +75,7 @@ public abstract class WordStyleBase
             if (keepNext is null && value)
             {
                 // Appended only when absent, so setting true twice adds no duplicate element.
-                keepNext = ParagraphProperties.AppendChild(new KeepNext());
+                keepNext = ParagraphProperties.KeepNext = new KeepNext();
             }
             else if (keepNext is not null && !value)
             {
@@ -95,7 +95,7 @@ public abstract class WordStyleBase
             // Same presence rule as KeepNext: one element at most, removed entirely when false.
             if(keepLines is null && value)
             {
-                keepLines = ParagraphProperties.AppendChild(new KeepLines());
+                keepLines = ParagraphProperties.KeepLines = new KeepLines();
             }
             else if(keepLines is not null && !value)
             {

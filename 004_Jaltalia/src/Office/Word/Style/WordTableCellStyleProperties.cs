@@ -37,7 +37,7 @@ public sealed class WordTableCellStyleProperties : WordStylePropertiesBase
             {
                 // Clear pattern with auto colour makes only the fill visible, so the fill alone
                 // decides the colour.
-                shading = StyleCellProperties.AppendChild(new Shading { Color = "auto", Val = ShadingPatternValues.Clear });
+                shading = StyleCellProperties.Shading = new Shading { Color = "auto", Val = ShadingPatternValues.Clear };
             }
 
             shading.Fill = WordColorConverter.CreateRRBBGGColorString(value);
@@ -56,7 +56,7 @@ public sealed class WordTableCellStyleProperties : WordStylePropertiesBase
         {
             if (cellVerticalAlignment is null)
             {
-                cellVerticalAlignment = StyleCellProperties.AppendChild(new TableCellVerticalAlignment());
+                cellVerticalAlignment = StyleCellProperties.TableCellVerticalAlignment = new TableCellVerticalAlignment();
             }
 
             cellVerticalAlignment.Val = value.GetWordProcessingValue();
@@ -81,7 +81,7 @@ public sealed class WordTableCellStyleProperties : WordStylePropertiesBase
             // The Any check keeps at most one NoWrap element when true is set repeatedly.
             if(value && !StyleCellProperties.Elements<NoWrap>().Any())
             {
-                StyleCellProperties.AppendChild(new NoWrap());
+                StyleCellProperties.NoWrap = new NoWrap();
             }
 
             if(!value)
@@ -103,7 +103,7 @@ public sealed class WordTableCellStyleProperties : WordStylePropertiesBase
 
         // The margin element is appended once and its four sides are overwritten on every later
         // set.
-        margin ??= StyleCellProperties.AppendChild(new TableCellMargin());
+        margin ??= StyleCellProperties.TableCellMargin = new TableCellMargin();
 
         margin.TopMargin = tableCellMargin.OpenXmlTop;
         margin.BottomMargin = tableCellMargin.OpenXmlBottom;

@@ -30,7 +30,7 @@ public sealed class WordTableStyle : WordStyleBase
         // life of the style; setters only change their values.
         tableProperties = BaseStyle.AppendChild(new StyleTableProperties());
         tableBorders = tableProperties.AppendChild(new TableBorders());
-        tableJustification = tableProperties.AppendChild(new TableJustification { Val = TableRowAlignmentValues.Left });
+        tableJustification = tableProperties.TableJustification = new TableJustification { Val = TableRowAlignmentValues.Left };
         // Borders must exist before SetBorderValues, which writes Val on every side without null
         // checks.
         InitializeBorders();
@@ -66,7 +66,7 @@ public sealed class WordTableStyle : WordStyleBase
             // If provided value is null create new Indentation
             wordIndent = value ?? new WordIndent();
 
-            indent ??= tableProperties.AppendChild(new TableIndentation());
+            indent ??= tableProperties.TableIndentation = new TableIndentation();
             // The indent is written with left justification so the width is applied from the left
             // edge.
             tableJustification.Val = TableRowAlignmentValues.Left;
@@ -189,7 +189,7 @@ public sealed class WordTableStyle : WordStyleBase
 
         if (propertiesElements is null)
         {
-            BaseStyle.AppendChild(styleProperties.PropertiesBaseElement);
+            BaseStyle.AddChild(styleProperties.PropertiesBaseElement);
         }
     }
 }
