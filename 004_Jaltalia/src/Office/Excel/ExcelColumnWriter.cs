@@ -43,7 +43,7 @@ namespace Jaltalia.Office.Excel {
 		}
 
 		public ExcelNumberFormat Format {
-			get { return Sheet.FileWriter.StyleSheet.GetNumberFormat(Column.Style); }
+			get { return Sheet.FileWriter.StyleSheet.GetNumberFormat(Column.Style?.Value ?? 0); }
 			set { Column.Style = Sheet.FileWriter.StyleSheet.GetCellFormatId(value); }
 		}
 

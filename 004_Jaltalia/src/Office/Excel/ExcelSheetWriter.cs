@@ -175,9 +175,8 @@ namespace Jaltalia.Office.Excel
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         [PublicAPI]
         public int ZoomScale {
-            // Reading this throws when no zoom scale has been set, because Value is read without a
-            // null check.
-            get => (int)this.sheetView.ZoomScale.Value;
+            // Without a zoom scale set, the default of 100 is read.
+            get => (int)(this.sheetView.ZoomScale?.Value ?? 100);
             set => this.sheetView.ZoomScale = (uint)value;
         }
 
