@@ -1,6 +1,7 @@
 using System.Runtime.Serialization;
 using System.Xml.Xsl;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using Jaltalia.Data;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Edi;
@@ -9,6 +10,7 @@ using Jaltalia.Messaging;
 using Jaltalia.Mocks.Workflow;
 using Jaltalia.Office.Excel;
 using Jaltalia.Office.Word;
+using Jaltalia.Office.Word.Style;
 using Jaltalia.Workflow;
 using Jaltalia.Workflow.StateMachines;
 using Xunit;
@@ -194,6 +196,23 @@ public class Part004Tests
     }
 
     [Fact]
+    public void Xlsx_cell_written_again_with_a_date_reads_back_the_date()
+    {
+        using var stream = new MemoryStream();
+        using (var writer = new ExcelFileWriter(stream))
+        {
+            var sheet = writer.AddSheet("Dates");
+            sheet[0][0].SetValue("Due");
+            sheet[0][0].SetValue(new DateTime(2024, 3, 1));
+            writer.Save();
+        }
+
+        stream.Position = 0;
+        using var reader = new ExcelFileReader(stream);
+        Assert.Equal(new DateTime(2024, 3, 1), reader["Dates"].Rows.Single().Cells[0].GetValue<DateTime>());
+    }
+
+    [Fact]
     public void Docx_is_written_with_its_paragraphs()
     {
         var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
@@ -206,6 +225,34 @@ public class Part004Tests
 
             using var document = WordprocessingDocument.Open(filename, false);
             Assert.Equal("First lineSecond line", document.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            File.Delete(filename);
+        }
+    }
+
+    [Fact]
+    public void Docx_style_keeps_its_properties_in_schema_order()
+    {
+        var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+        try
+        {
+            using (var writer = new WordFileWriter(filename))
+            {
+                writer.AddStyle(new WordParagraphStyle("Note")
+                {
+                    StyleRunFontSize = 24,
+                    StyleRunColor = System.Drawing.Color.Red,
+                    StyleRunBold = true,
+                    Indent = new WordIndent(10, 0),
+                    ParagraphSpacing = new WordSpacing(6, 6),
+                    KeepNext = true,
+                });
+            }
+
+            using var document = WordprocessingDocument.Open(filename, false);
+            Assert.Empty(new OpenXmlValidator().Validate(document).Select(error => error.Description));
         }
         finally
         {
