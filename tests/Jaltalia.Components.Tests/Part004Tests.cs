@@ -7,6 +7,7 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Edi;
 using Jaltalia.Message;
 using Jaltalia.Messaging;
+using Jaltalia.Messaging.Internal.Interop;
 using Jaltalia.Mocks.Workflow;
 using Jaltalia.Office.Excel;
 using Jaltalia.Office.Word;
@@ -107,6 +108,18 @@ public class Part004Tests
         Assert.Equal("echo", new TranslateRequest { Language = "de" }.ExecuteSync());
         Assert.Contains(nameof(LatinTranslateServlet), Assert.ThrowsAny<InvalidOperationException>(() => new TranslateRequest { Language = "la" }.ExecuteSync()).Message);
         Assert.Contains("No implementation", Assert.ThrowsAny<InvalidOperationException>(() => new UnservedRequest().ExecuteSync()).Message);
+    }
+
+    [Fact]
+    public void Interop_config_redirects_are_read_beside_a_probing_path()
+    {
+        const string config = "<configuration><runtime><assemblyBinding xmlns=\"urn:schemas-microsoft-com:asm.v1\">"
+            + "<probing privatePath=\"lib\"/>"
+            + "<dependentAssembly><assemblyIdentity name=\"Pens\" culture=\"neutral\"/><bindingRedirect oldVersion=\"0.0.0.0-2.0.0.0\" newVersion=\"2.0.0.0\"/></dependentAssembly>"
+            + "</assemblyBinding></runtime></configuration>";
+
+        var redirect = Assert.Single(ApplicationInitializationHelper.CreateAssemblyMapping(config));
+        Assert.Equal(("Pens", new Version(2, 0, 0, 0)), (redirect.Key, redirect.Value.Version));
     }
 
     [Fact]
