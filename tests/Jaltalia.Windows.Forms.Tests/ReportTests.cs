@@ -47,6 +47,24 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.Equal("Order First", Encoding.UTF8.GetString(stream.ToArray()).TrimStart('\uFEFF'));
         }
 
+        private sealed class LayoutCustomization : IReportCustomization
+        {
+            private readonly byte[] layout;
+            public LayoutCustomization(byte[] layout) => this.layout = layout;
+            public Stream CreateDataStream() => new MemoryStream(layout);
+        }
+
+        [Fact]
+        public void CustomizationCanBeTakenBackAgain()
+        {
+            using var report = new OrderReport();
+            using var layout = new MemoryStream();
+            report.SaveLayout(layout);
+            report.ApplyCustomization(new LayoutCustomization(layout.ToArray()));
+
+            Assert.Null(Record.Exception(() => report.ApplyCustomization(null)));
+        }
+
         [Fact]
         public void ReportWithoutAModelCannotTakeAnEntity()
         {
