@@ -73,6 +73,33 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.Equal(0, MockHelper.UpdateDataCalls);
         }
 
+        private sealed class ReadyCommand : Commands.CommandBase
+        {
+            internal bool Ready;
+            protected override bool IsTargetReady => Ready;
+        }
+
+        [Fact]
+        public void TargetOfACommandThatTurnsDisabledIsDisabled()
+        {
+            var enabled = Ui.Run(() =>
+            {
+                using var button = new Button();
+                using var command = new ReadyCommand();
+                Commands.IJaltaliaCommand target = command;
+                target.AddTarget(button);
+                target.OnUpdate(false);
+                command.Ready = true;
+                command.Enabled = false;
+                command.Enabled = true;
+                command.Ready = false;
+                target.OnUpdate(false);
+                return button.Enabled;
+            });
+
+            Assert.False(enabled);
+        }
+
         [Fact]
         public void RollbackBringsBackTheStoredValue()
         {
