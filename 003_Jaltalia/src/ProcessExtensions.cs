@@ -39,11 +39,12 @@ namespace Jaltalia
                 _ = taskCompletionSource.TrySetResult(null);
             }
 
-            // Registration is skipped for a token that can never cancel. The registration is not
-            // disposed, so it lives as long as the token.
+            // Registration is skipped for a token that can never cancel. The registration is
+            // disposed once the task completes, so it does not live as long as the token.
             if (cancellationToken != default)
             {
-                _ = cancellationToken.Register(() => taskCompletionSource.TrySetCanceled());
+                var registration = cancellationToken.Register(() => taskCompletionSource.TrySetCanceled());
+                _ = taskCompletionSource.Task.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
             }
 
             return taskCompletionSource.Task;
