@@ -31,15 +31,20 @@ namespace Jaltalia
             // event thread.
             TaskCompletionSource<object?> taskCompletionSource = new(TaskCreationOptions.RunContinuationsAsynchronously);
             // Exited fires only when EnableRaisingEvents is set. A process that has already exited
-            // before this point may never raise it.
+            // before this point may never raise it, so HasExited is checked after the handler is attached.
             process.EnableRaisingEvents = true;
             process.Exited += (sender, args) => taskCompletionSource.TrySetResult(null);
+            if (process.HasExited)
+            {
+                _ = taskCompletionSource.TrySetResult(null);
+            }
 
-            // Registration is skipped for a token that can never cancel. The registration is not
-            // disposed, so it lives as long as the token.
+            // Registration is skipped for a token that can never cancel. The registration is
+            // disposed once the task completes, so it does not live as long as the token.
             if (cancellationToken != default)
             {
-                _ = cancellationToken.Register(() => taskCompletionSource.TrySetCanceled());
+                var registration = cancellationToken.Register(() => taskCompletionSource.TrySetCanceled());
+                _ = taskCompletionSource.Task.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
             }
 
             return taskCompletionSource.Task;

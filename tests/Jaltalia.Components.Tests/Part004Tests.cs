@@ -1,13 +1,17 @@
 using System.Runtime.Serialization;
 using System.Xml.Xsl;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using Jaltalia.Data;
+using Jaltalia.Data.Interfaces;
 using Jaltalia.Edi;
 using Jaltalia.Message;
 using Jaltalia.Messaging;
+using Jaltalia.Messaging.Internal.Interop;
 using Jaltalia.Mocks.Workflow;
 using Jaltalia.Office.Excel;
 using Jaltalia.Office.Word;
+using Jaltalia.Office.Word.Style;
 using Jaltalia.Workflow;
 using Jaltalia.Workflow.StateMachines;
 using Xunit;
@@ -107,6 +111,18 @@ public class Part004Tests
     }
 
     [Fact]
+    public void Interop_config_redirects_are_read_beside_a_probing_path()
+    {
+        const string config = "<configuration><runtime><assemblyBinding xmlns=\"urn:schemas-microsoft-com:asm.v1\">"
+            + "<probing privatePath=\"lib\"/>"
+            + "<dependentAssembly><assemblyIdentity name=\"Pens\" culture=\"neutral\"/><bindingRedirect oldVersion=\"0.0.0.0-2.0.0.0\" newVersion=\"2.0.0.0\"/></dependentAssembly>"
+            + "</assemblyBinding></runtime></configuration>";
+
+        var redirect = Assert.Single(ApplicationInitializationHelper.CreateAssemblyMapping(config));
+        Assert.Equal(("Pens", new Version(2, 0, 0, 0)), (redirect.Key, redirect.Value.Version));
+    }
+
+    [Fact]
     public void Query_parameters_take_their_clauses_settings()
     {
         var query = new QueryBuilder("select * from Pens where");
@@ -183,6 +199,33 @@ public class Part004Tests
     }
 
     [Fact]
+    public void Text_import_trims_columns_found_in_another_order()
+    {
+        var parameters = new ExcelImportParameters { ImportSource = ExcelImportSource.Text, TextRows = new[] { "Pages\tTitle", "12\t  Manual  " }, TrimOption = StringTrimOption.Both };
+
+        var article = Assert.Single(new ExcelImport(parameters).ReadRows<Article>());
+        Assert.Equal("Manual", article.Title);
+        Assert.Equal(12, article.Pages);
+    }
+
+    [Fact]
+    public void Xlsx_cell_written_again_with_a_date_reads_back_the_date()
+    {
+        using var stream = new MemoryStream();
+        using (var writer = new ExcelFileWriter(stream))
+        {
+            var sheet = writer.AddSheet("Dates");
+            sheet[0][0].SetValue("Due");
+            sheet[0][0].SetValue(new DateTime(2024, 3, 1));
+            writer.Save();
+        }
+
+        stream.Position = 0;
+        using var reader = new ExcelFileReader(stream);
+        Assert.Equal(new DateTime(2024, 3, 1), reader["Dates"].Rows.Single().Cells[0].GetValue<DateTime>());
+    }
+
+    [Fact]
     public void Docx_is_written_with_its_paragraphs()
     {
         var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
@@ -195,6 +238,34 @@ public class Part004Tests
 
             using var document = WordprocessingDocument.Open(filename, false);
             Assert.Equal("First lineSecond line", document.MainDocumentPart!.Document.Body!.InnerText);
+        }
+        finally
+        {
+            File.Delete(filename);
+        }
+    }
+
+    [Fact]
+    public void Docx_style_keeps_its_properties_in_schema_order()
+    {
+        var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+        try
+        {
+            using (var writer = new WordFileWriter(filename))
+            {
+                writer.AddStyle(new WordParagraphStyle("Note")
+                {
+                    StyleRunFontSize = 24,
+                    StyleRunColor = System.Drawing.Color.Red,
+                    StyleRunBold = true,
+                    Indent = new WordIndent(10, 0),
+                    ParagraphSpacing = new WordSpacing(6, 6),
+                    KeepNext = true,
+                });
+            }
+
+            using var document = WordprocessingDocument.Open(filename, false);
+            Assert.Empty(new OpenXmlValidator().Validate(document).Select(error => error.Description));
         }
         finally
         {

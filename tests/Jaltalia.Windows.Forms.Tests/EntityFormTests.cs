@@ -73,6 +73,33 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.Equal(0, MockHelper.UpdateDataCalls);
         }
 
+        private sealed class ReadyCommand : Commands.CommandBase
+        {
+            internal bool Ready;
+            protected override bool IsTargetReady => Ready;
+        }
+
+        [Fact]
+        public void TargetOfACommandThatTurnsDisabledIsDisabled()
+        {
+            var enabled = Ui.Run(() =>
+            {
+                using var button = new Button();
+                using var command = new ReadyCommand();
+                Commands.IJaltaliaCommand target = command;
+                target.AddTarget(button);
+                target.OnUpdate(false);
+                command.Ready = true;
+                command.Enabled = false;
+                command.Enabled = true;
+                command.Ready = false;
+                target.OnUpdate(false);
+                return button.Enabled;
+            });
+
+            Assert.False(enabled);
+        }
+
         [Fact]
         public void RollbackBringsBackTheStoredValue()
         {
@@ -102,6 +129,30 @@ namespace Jaltalia.Windows.Forms.Tests
 
             Assert.False(model.HasRootEntity);
             Assert.Throws<InvalidOperationException>(() => model.RootEntity);
+        }
+
+        private sealed class CancellingViewModel : ViewModelBase<Order>
+        {
+            public CancellationToken Start() => CreateNewCancellationTokenSource();
+            public void Stop() => Cancel();
+        }
+
+        [Fact]
+        public void CancelDoesNotReachTheOperationStartedAfterIt()
+        {
+            using var model = new CancellingViewModel();
+            model.Start();
+            int cancelled = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                model.Stop();
+                var next = model.Start();
+                Thread.Sleep(20);
+                if (next.IsCancellationRequested)
+                    cancelled++;
+            }
+
+            Assert.Equal(0, cancelled);
         }
 
         [Fact]

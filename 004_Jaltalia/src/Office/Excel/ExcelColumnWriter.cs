@@ -29,7 +29,7 @@ namespace Jaltalia.Office.Excel {
 		}
 
 		public bool BestFit {
-			get { return Column.BestFit; }
+			get { return Column.BestFit != null && Column.BestFit.Value; }
 			set { Column.BestFit = value; }
 		}
 
@@ -43,7 +43,7 @@ namespace Jaltalia.Office.Excel {
 		}
 
 		public ExcelNumberFormat Format {
-			get { return Sheet.FileWriter.StyleSheet.GetNumberFormat(Column.Style); }
+			get { return Sheet.FileWriter.StyleSheet.GetNumberFormat(Column.Style?.Value ?? 0); }
 			set { Column.Style = Sheet.FileWriter.StyleSheet.GetCellFormatId(value); }
 		}
 

@@ -83,11 +83,12 @@ namespace Jaltalia.Messaging.Internal.Interop
                 return result;
             }
 
-            // Each child of assemblyBinding needs both an assemblyIdentity and a bindingRedirect
-            // with newVersion; a missing one throws NullReferenceException.
+            // Children of assemblyBinding without both an assemblyIdentity and a bindingRedirect
+            // are skipped; a bindingRedirect without newVersion throws NullReferenceException.
             var enumerable = from assembly in assemblyBindingElement.Elements()
                              let identity = assembly.Element(assemblyIdentity)
                              let redirect = assembly.Element(bindingRedirect)
+                             where identity != null && redirect != null
                              select new
                              {
                                  Name = identity.Attribute("name").Value,
@@ -119,11 +120,14 @@ namespace Jaltalia.Messaging.Internal.Interop
 
         private static Assembly? CurrentDomain_AssemblyResolve(object? sender, ResolveEventArgs args)
         {
-            // Each name is tried only once; a repeated resolve request for it returns null, which
-            // also stops recursion when Assembly.Load re-raises this event.
+            // Each name is tried only once; a repeated resolve request for it gets the redirect
+            // target that an earlier request loaded, else null, which also stops recursion when
+            // Assembly.Load re-raises this event.
             if (!resolvedAssemblies.TryAdd(args.Name))
             {
-                return null;
+                return assemblyMapping.TryGetValue(new AssemblyName(args.Name).Name, out var v)
+                    ? AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.FullName == v.FullName)
+                    : null;
             }
 
             return ResolveAssembly(assemblyMapping, args.Name);
