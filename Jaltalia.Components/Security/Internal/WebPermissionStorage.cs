@@ -1,23 +1,29 @@
-using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Remoting.Messaging;
 using System.Web;
-using Jaltalia.Collections.Concurrent;
 
 namespace Jaltalia.Security.Internal
 {
     /// <summary>
     /// Stores permissions in the web session state.
     /// </summary>
-    public sealed class WebPermissionStorage<TProvider> : WebPermissionStorageBase where TProvider : PermissionProviderBase, new()
+    public static class WebPermissionStorage
     {
         /// <summary>
-        /// Creates the <see cref="PermissionProviderBase"/> instance used to check and store permissions.
+        /// The security provider session key.
         /// </summary>
-        protected override PermissionProviderBase CreateProvider()
+        public const string ProviderSessionKey = "WebPermissionStorage_PermissionProvider";
+
+        /// <summary>
+        /// Resets the stored permissions by clearing the security provider instance.
+        /// </summary>
+        public static void Reset()
         {
-            // A fresh provider is built per call; the base class decides when to call this and
-            // stores the result in the session.
-            return new TProvider();
+            // Clears both the session entry and the captured key for this logical call flow, so
+            // neither lookup finds the old provider.
+            HttpContext.Current.Session.Remove(ProviderSessionKey);
+            // Clearing only the call-context key leaves the captured cache entry to be held weakly
+            // until collected.
+            CallContext.LogicalSetData(ProviderSessionKey, null);
         }
     }
 }
