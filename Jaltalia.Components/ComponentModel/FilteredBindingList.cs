@@ -427,10 +427,10 @@ namespace Jaltalia.ComponentModel
 			{
 				// With the filter on, the filtered items are copied into a snapshot; with it off,
 				// the source list itself is used.
-				IList<T> ListAcutalized = this.isFiltered
+				IList<T> visibleItems = this.isFiltered
 					? this.list!.Where(this.filter!).ToList()
 					: this.list!;
-				this.SynchronizeWith(ListAcutalized, this.IsSortedCore);
+				this.SynchronizeWith(visibleItems, this.IsSortedCore);
 			}
 
 			// Called after the monitor is released, otherwise OnListChanged would swallow the

@@ -19,10 +19,10 @@ namespace Jaltalia.ServiceModel
 		{
 			var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
-			var serviceElbenements = ServiceModelSectionGroup.GetSectionGroup(configuration).Services.Services;
+			var serviceElements = ServiceModelSectionGroup.GetSectionGroup(configuration).Services.Services;
 			// One host per service element of the executable's configuration, all created before
 			// any is opened.
-			hosts = serviceElbenements.OfType<ServiceElement>().Select(CreateServiceHost).ToList();
+			hosts = serviceElements.OfType<ServiceElement>().Select(CreateServiceHost).ToList();
 
 			try
 			{

@@ -160,7 +160,7 @@ namespace Jaltalia.Collections.Concurrent
             // When the old target was already collected, updateValueFactory receives null; the !
             // only silences the compiler.
             TValue result = null!;
-            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValueFactory(localKey)), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(lokalKey, oldValue.Target!)));
+            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValueFactory(localKey)), (localKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(localKey, oldValue.Target!)));
             return result;
         }
 
@@ -175,7 +175,7 @@ namespace Jaltalia.Collections.Concurrent
         public TValue AddOrUpdate(TKey key, TValue addValue, Func<TKey, TValue, TValue> updateValueFactory)
         {
             TValue result = null!;
-            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValue), (lokalKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(lokalKey, oldValue.Target!)));
+            this.cache.AddOrUpdate(key, (localKey) => new Jaltalia.Internal.WeakReference<TValue>(result = addValue), (localKey, oldValue) => new Jaltalia.Internal.WeakReference<TValue>(result = updateValueFactory(localKey, oldValue.Target!)));
             return result;
         }
 

@@ -59,14 +59,14 @@ namespace Jaltalia.ServiceModel.Internal
                 return availableEndpoints[index];
             }
 
-            var optimalUnderutilized = endpoints
+            var leastRecentlyUnresponsiveEndpoints = endpoints
                 .Where(endpoint => endpoint.IsMatch(sessionToken))
                 .OrderBy(endpoint => endpoint.LastUnresponsiveCall)
                 .ToList();
 
-            if (optimalUnderutilized.Count > 0)
+            if (leastRecentlyUnresponsiveEndpoints.Count > 0)
             {
-                return optimalUnderutilized[0];
+                return leastRecentlyUnresponsiveEndpoints[0];
             }
 
             return endpoints.OrderBy(endpoint => endpoint.LastUnresponsiveCall).First();

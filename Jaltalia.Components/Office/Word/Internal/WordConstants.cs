@@ -7,5 +7,5 @@ internal static class WordConstants
 
     internal const string XmlSpace = "xml:space";
 
-    internal const string WordNamespace = "http://www.w3.org/XML/1998/namespace";
+    internal const string XmlNamespace = "http://www.w3.org/XML/1998/namespace";
 }

@@ -25,9 +25,9 @@ namespace Jaltalia.Office.Word.Internal
             var splittedText = splitter.Split(text);
 
             // First
-            var text1 = run.AppendChild(new Text(splittedText[0]));
+            var firstText = run.AppendChild(new Text(splittedText[0]));
             // Preserve keeps leading and trailing spaces, which Word would otherwise drop.
-            text1.SetAttribute(new OpenXmlAttribute(WordConstants.XmlSpace, WordConstants.WordNamespace, "preserve"));
+            firstText.SetAttribute(new OpenXmlAttribute(WordConstants.XmlSpace, WordConstants.XmlNamespace, "preserve"));
 
             // Insert breaks
             foreach (var item in splittedText.Skip(1))
@@ -35,7 +35,7 @@ namespace Jaltalia.Office.Word.Internal
                 run.AppendChild(new Break());
 
                 var addedText = run.AppendChild(new Text(item));
-                addedText.SetAttribute(new OpenXmlAttribute(WordConstants.XmlSpace, WordConstants.WordNamespace, "preserve"));
+                addedText.SetAttribute(new OpenXmlAttribute(WordConstants.XmlSpace, WordConstants.XmlNamespace, "preserve"));
             }
         }
     }
