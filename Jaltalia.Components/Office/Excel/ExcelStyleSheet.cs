@@ -43,32 +43,31 @@ namespace Jaltalia.Office.Excel
 				Count = 0u
 			};
 			defaultCellFormats = new Dictionary<ExcelNumberFormat, uint>();
-			// Same value as firstNumberFormatId, so the first custom format gets id 100.
-			nextNumberFormatId = 100u;
+			nextNumberFormatId = firstNumberFormatId;
 			StyleSheet = new Stylesheet();
-			Fonts element = CreateFonts();
+			Fonts fonts = CreateFonts();
 			// The first two fills are the ones a spreadsheet expects (none, then gray125); the
 			// count must match the children.
-			Fills element2 = new Fills(CreateFill(PatternValues.None), CreateFill(PatternValues.Gray125))
+			Fills fills = new Fills(CreateFill(PatternValues.None), CreateFill(PatternValues.Gray125))
 			{
 				Count = 2u
 			};
-			Borders element3 = CreateBorders();
-			CellStyleFormats element4 = new CellStyleFormats
+			Borders borders = CreateBorders();
+			CellStyleFormats cellStyleFormats = new CellStyleFormats
 			{
 				Count = 1u
 			};
 			CellFormat cellFormatWithNumberFormat = CreateCellFormat(ExcelNumberFormat.Default);
-			element4.Append(cellFormatWithNumberFormat);
+			cellStyleFormats.Append(cellFormatWithNumberFormat);
 			// Registers the default format first so it becomes cell format index 0, the style of
 			// unstyled cells.
 			GetCellFormatId(ExcelNumberFormat.Default);
-			CellStyles element5 = CreateCellStyles();
-			DifferentialFormats element6 = new DifferentialFormats
+			CellStyles cellStyles = CreateCellStyles();
+			DifferentialFormats differentialFormats = new DifferentialFormats
 			{
 				Count = 0u
 			};
-			TableStyles element7 = new TableStyles
+			TableStyles tableStyles = new TableStyles
 			{
 				Count = 0u,
 				DefaultTableStyle = "TableStyleMedium9",
@@ -76,14 +75,14 @@ namespace Jaltalia.Office.Excel
 			};
 			// The append order follows the schema sequence of the stylesheet element; reordering
 			// yields an invalid file.
-			StyleSheet.Append(element);
-			StyleSheet.Append(element2);
-			StyleSheet.Append(element3);
-			StyleSheet.Append(element4);
+			StyleSheet.Append(fonts);
+			StyleSheet.Append(fills);
+			StyleSheet.Append(borders);
+			StyleSheet.Append(cellStyleFormats);
 			StyleSheet.Append(cellFormats);
-			StyleSheet.Append(element5);
-			StyleSheet.Append(element6);
-			StyleSheet.Append(element7);
+			StyleSheet.Append(cellStyles);
+			StyleSheet.Append(differentialFormats);
+			StyleSheet.Append(tableStyles);
 		}
 
 		private static Fonts CreateFonts()
@@ -96,14 +95,13 @@ namespace Jaltalia.Office.Excel
 
 		private static Fill CreateFill(PatternValues patternType)
 		{
-			OpenXmlElement[] array = new OpenXmlElement[1];
-			OpenXmlElement[] array2 = array;
-			int num = 0;
-			PatternFill patternType2 = new PatternFill();
-			PatternFill obj = patternType2;
-			obj.PatternType = patternType;
-			array2[num] = patternType2;
-			return new Fill(array);
+			return new Fill(new OpenXmlElement[1]
+			{
+				new PatternFill
+				{
+					PatternType = patternType
+				}
+			});
 		}
 
 		private static Borders CreateBorders()
@@ -165,8 +163,8 @@ namespace Jaltalia.Office.Excel
 			{
 				return DefaultNumberFormatters.GeneralFormatter;
 			}
-			int value2 = (int)cellFormat.NumberFormatId.Value;
-			return ((value2 < firstNumberFormatId) ? DefaultNumberFormatters.GetFormatter(value2) : GetNumberFormatterFromCache(value2)) ?? DefaultNumberFormatters.GeneralFormatter;
+			int numberFormatId = (int)cellFormat.NumberFormatId.Value;
+			return ((numberFormatId < firstNumberFormatId) ? DefaultNumberFormatters.GetFormatter(numberFormatId) : GetNumberFormatterFromCache(numberFormatId)) ?? DefaultNumberFormatters.GeneralFormatter;
 		}
 
 		/// <summary>
@@ -197,26 +195,25 @@ namespace Jaltalia.Office.Excel
 			NumberingFormats numberingFormats = StyleSheet.NumberingFormats;
 			if (numberingFormats == null)
 			{
-				NumberingFormats numberingFormats2 = new NumberingFormats
+				numberingFormats = new NumberingFormats
 				{
 					Count = 0u
 				};
-				numberingFormats = (StyleSheet.NumberingFormats = numberingFormats2);
+				StyleSheet.NumberingFormats = numberingFormats;
 			}
-			if (!(numberingFormats.OfType<NumberingFormat>().FirstOrDefault((NumberingFormat numberingFormat) => (string)numberingFormat.FormatCode == numberFormatString) is NumberingFormat numberingFormat2))
+			if (!(numberingFormats.OfType<NumberingFormat>().FirstOrDefault((NumberingFormat format) => (string)format.FormatCode == numberFormatString) is NumberingFormat numberingFormat))
 			{
-				numberingFormat2 = new NumberingFormat
+				numberingFormat = new NumberingFormat
 				{
 					NumberFormatId = nextNumberFormatId++,
 					FormatCode = numberFormatString
 				};
-				numberingFormats.Append(numberingFormat2);
-				NumberingFormats numberingFormats3 = numberingFormats;
-				uint count = numberingFormats3.Count;
-				numberingFormats3.Count = count + 1;
+				numberingFormats.Append(numberingFormat);
+				uint count = numberingFormats.Count;
+				numberingFormats.Count = count + 1;
 				numberFormatterCache = null;
 			}
-			return numberingFormat2.NumberFormatId;
+			return numberingFormat.NumberFormatId;
 		}
 
 		private static CellFormat CreateCellFormat(ExcelNumberFormat numberFormat)
