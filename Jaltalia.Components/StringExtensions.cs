@@ -55,12 +55,12 @@ namespace Jaltalia {
 
 		/// <summary>
 		/// Maps every space separator, control and format character in the range to a plain space.
-		/// The loop stops before 65535, so that last value is never checked; a bound of "&lt;=
+		/// The loop stops before char.MaxValue, so that last value is never checked; a bound of "&lt;=
 		/// char.MaxValue" would never end because char wraps around.
 		/// </summary>
 		private static IDictionary<char, char> GetReplaceWithSpace() {
 			var result = new Dictionary<char, char>();
-			for (var c = char.MinValue; c < (char)65535; c++) {
+			for (var c = char.MinValue; c < char.MaxValue; c++) {
 				switch (System.Char.GetUnicodeCategory(c)) {
 					case UnicodeCategory.SpaceSeparator:
 					case UnicodeCategory.Control: // like CR LF

@@ -31,9 +31,9 @@ namespace Jaltalia.Office.Excel.Internal
         {
             if (!indexMap.TryGetValue(value, out int index))
             {
-                // 32767 characters is the longest text a cell can hold; longer text is refused
-                // before anything is added, so the map, list and XML stay in step.
-                if (value.Length > 32767) throw new InvalidOperationException(ComponentErrors.ExcelCellTooLong);
+                // Text longer than a cell can hold is refused before anything is added, so the
+                // map, list and XML stay in step.
+                if (value.Length > ExcelFileWriter.MaxCellStringLength) throw new InvalidOperationException(ComponentErrors.ExcelCellTooLong);
                 indexMap.Add(value, index = indexMap.Count);
 
                 strings.Add(value);
