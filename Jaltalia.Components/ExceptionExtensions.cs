@@ -200,7 +200,7 @@ namespace Jaltalia
 
 			// Walks down while the current exception is one of the listed wrapper types; if the
 			// whole chain is wrappers, the outermost is returned.
-			var inner = exception as Exception;
+			var inner = exception;
 
 			while (
 				inner != null &&

@@ -57,7 +57,7 @@ namespace Jaltalia.Mocks
             Calls++;
             // Delay is a byte, so the wait is at most 255 ms. Zero gives Thread.Sleep(0), which
             // only yields the thread.
-            Thread.Sleep((int)Delay);
+            Thread.Sleep(Delay);
         }
 
         /// <summary>

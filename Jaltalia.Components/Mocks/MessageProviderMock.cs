@@ -71,7 +71,7 @@ namespace Jaltalia.Mocks
             if (NextDecision is TDecision decision)
             {
                 NextDecision = null;
-                return (TDecision)decision;
+                return decision;
             }
 
             return base.Show(text, caption, icon, defaultDecision, centerScreen, owner, specialIcon);

@@ -251,9 +251,7 @@ namespace Jaltalia.Workflow.StateMachines
         protected void AddCustomTransition(TransitionBase<TStateEnum, TEventEnum> customTransition)
         {
             EnsureManipulationAllowed();
-            // The cast requires every TransitionBase passed here to also implement ITransition for
-            // the same enums.
-            transitions.Add((ITransition<TStateEnum, TEventEnum>)customTransition);
+            transitions.Add(customTransition);
         }
 
         protected void AddDefaultTransition(TStateEnum sourceState, TEventEnum triggeredByEvent, TStateEnum toState)
