@@ -433,12 +433,12 @@ namespace Jaltalia.Data.Server
 			parameter.Value = value;
 			if (value == null || value is DBNull)
 			{
-				var operaParam = JaltaliaAssert.Is<OracleParameter>(parameter, nameof(parameter));
+				var oracleParameter = JaltaliaAssert.Is<OracleParameter>(parameter, nameof(parameter));
 				var dataType = metaTable[columnName].DataType;
 				// Parameters with a null or DBNull value carry no type information. The Oracle
 				// type is therefore taken from the column's metadata type. This throws if
 				// columnName is not in metaTable.
-				operaParam.OracleDbType = OracleParser.GetOracleType(dataType);
+				oracleParameter.OracleDbType = OracleParser.GetOracleType(dataType);
 			}
 		}
 

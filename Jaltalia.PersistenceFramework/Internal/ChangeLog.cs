@@ -82,15 +82,15 @@ namespace Jaltalia.PersistenceFramework.Internal
             IChangeLogNode remaining = this;
             while (remaining.Next != null)
             {
-                bool wasValuable = false;
+                bool affectsBulkCommitted = false;
                 IChangeLogNode removed = remaining;
                 do
                 {
                     removed = removed.Next;//Find a discarded entry
-                    wasValuable |= removed.AffectsAny(bulkCommitted);
+                    affectsBulkCommitted |= removed.AffectsAny(bulkCommitted);
                 } while (removed.Next != null && removed.Next.IsIntermediate);
 
-                if (wasValuable)
+                if (affectsBulkCommitted)
                 {
                     remaining.Next = removed.Next;//Cut away unwanted section
                     removed.Next = null;

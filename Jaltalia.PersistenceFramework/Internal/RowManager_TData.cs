@@ -866,15 +866,15 @@ namespace Jaltalia.PersistenceFramework.Internal
 
             if (assumeCacheConsistent == false && FrameworkConfig.Cache.AutoRefreshTransactionalData && PersistenceInfo<TData>.IsTransactional)
             {
-                var notfiedCache = NotifiedRefreshedDataArrived;
-                notfiedCache.Clear();
+                var notifiedCache = NotifiedRefreshedDataArrived;
+                notifiedCache.Clear();
                 try
                 {
-                    ((IContextAwareController)this).NotifyRefreshedDataArrived(notfiedCache);
+                    ((IContextAwareController)this).NotifyRefreshedDataArrived(notifiedCache);
                 }
                 finally
                 {
-                    notfiedCache.Clear();
+                    notifiedCache.Clear();
                 }
             }
 

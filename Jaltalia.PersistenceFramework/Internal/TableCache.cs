@@ -410,9 +410,9 @@ internal sealed class TableCache<TData>(bool isSetup, ISlimLockProvider lockProv
             {
                 // Every known definition drops its cached index so no stale index outlives the
                 // clear.
-                foreach (var keydDefinition in this.knownKeyDefinitions)
+                foreach (var keyDefinition in this.knownKeyDefinitions)
                 {
-                    keydDefinition.DropCache();
+                    keyDefinition.DropCache();
                 }
                 this.knownKeyDefinitions.Clear();
                 this.knownIndexes.Clear();

@@ -32,8 +32,8 @@ namespace Jaltalia.PersistenceFramework.Linq.Transformers
 				return expression;
 			}
 
-			bool isCastorOfTypeMethod = expression.Method.Name == "Cast" || expression.Method.Name == "OfType";
-			if (!isCastorOfTypeMethod)
+			bool isCastOrOfTypeMethod = expression.Method.Name == "Cast" || expression.Method.Name == "OfType";
+			if (!isCastOrOfTypeMethod)
 			{
 				return expression;
 			}
