@@ -452,7 +452,7 @@ namespace Jaltalia.Data.Server
 							}
 							catch (ArgumentException)
 							{
-								// siehe VSTS-Workitem 529
+								// Existing data is longer; the column stays unlimited.
 							}
 						}
 
@@ -466,12 +466,10 @@ namespace Jaltalia.Data.Server
 							}
 							catch (ArgumentException exception)
 							{
-								// siehe VSTS-Workitem 616
 								Logger.InfoFormat(exception, ServerErrors.ErrorWhileSettingDefaultValue, metaColumn.DefaultValue, DatabaseName, schemaName, tableName, sqlCommand);
 							}
 							catch (FormatException exception)
 							{
-								// siehe VSTS-Workitem 616
 								Logger.InfoFormat(exception, ServerErrors.ErrorWhileSettingDefaultValue, metaColumn.DefaultValue, DatabaseName, schemaName, tableName, sqlCommand);
 							}
 						}
@@ -486,7 +484,7 @@ namespace Jaltalia.Data.Server
 							}
 							catch (DataException)
 							{
-								// siehe VSTS-Workitem 529
+								// Rows already hold nulls; the column keeps allowing them.
 							}
 						}
 
