@@ -53,8 +53,7 @@ namespace Jaltalia.Data.Server
 
 			var dbTableSerializer = new DbTableSerializer(dataReader, xmlWriter, lobTypes, metaTable.TableIdentifier,
 				int.MaxValue, createFieldSerializer, getTimeSpan, wasCanceled, false);
-			int result = dbTableSerializer.WriteAll(int.MaxValue);
-			return result;
+			return dbTableSerializer.WriteAll(int.MaxValue);
 		}
 
 		private readonly ICollection<Type> lobTypes;

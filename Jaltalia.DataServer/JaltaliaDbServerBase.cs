@@ -1259,7 +1259,7 @@ namespace Jaltalia.Data.Server
 			var transaction = Connection.BeginTransaction();
 			// Both commands join the transaction, so metadata reads during an update see
 			// uncommitted changes.
-			Command.Transaction = metaCommand.Transaction = (DbTransaction)transaction;
+			Command.Transaction = metaCommand.Transaction = transaction;
 
 			return transaction;
 		}

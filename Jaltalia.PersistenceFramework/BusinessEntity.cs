@@ -1384,7 +1384,7 @@ namespace Jaltalia.PersistenceFramework
 			{
 				// A non-fatal exception during validation becomes an error for the whole entity
 				// instead of escaping the call.
-				StoreValidationErrors(ref errors, string.Empty, true, ImmutableList.Create(e) as ImmutableList<Exception>);
+				StoreValidationErrors(ref errors, string.Empty, true, ImmutableList.Create(e));
 				return errors == null;
 			}
 			finally

@@ -24,8 +24,7 @@ namespace Jaltalia.PersistenceFramework.Diagnostics
          get
          {
             // Copies the list into an array so the debugger shows a snapshot of the entries.
-            var items = list.ToArray();
-            return items;
+            return list.ToArray();
          }
       }
 

@@ -52,8 +52,7 @@ namespace Jaltalia.PersistenceFramework.Diagnostics
             if (!IsLoaded)
                return Enumerable.Empty<TRefEntity>();
 
-            var items = reference.InternalItems;
-            return items;
+            return reference.InternalItems;
          }
       }
    }

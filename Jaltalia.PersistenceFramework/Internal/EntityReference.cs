@@ -175,7 +175,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 			}
 		}
 
-		public sealed override bool IsLoaded => ((object)entities != null);
+		public sealed override bool IsLoaded => (entities != null);
 
 		public override bool MustRefresh
 		{

@@ -72,7 +72,7 @@ namespace Jaltalia.PersistenceFramework.Internal {
                 using (var primaryReader = SerializationHelper.CreateXmlReader(xmlObject)) {
                     primaryReader.MoveToContent();
                     var entity = PersistenceInfo<TData>.ReadXmlData(primaryReader);
-                    var currentKey = (EntityKey)PersistenceInfo<TData>.PrimaryKey.GetKey(entity);
+                    var currentKey = PersistenceInfo<TData>.PrimaryKey.GetKey(entity);
 
                     if (entity != null && currentKey != null) {
                         result.Add(new MockInfo(loadedMetaTable, currentKey.ToString("."), xmlObject));

@@ -294,7 +294,7 @@ namespace Jaltalia.PersistenceFramework.Internal
 			{
 				var reference = GetValue(entity.GetType(), factory);
 				reference.GetReference((IBusinessEntity<TData>)entity).MustRefresh = false;
-				return (reference as IReferenceInfo).GetList(entity)?.Cast<TRefEntity>() ?? Enumerable.Empty<TRefEntity>();
+				return reference.GetList(entity)?.Cast<TRefEntity>() ?? Enumerable.Empty<TRefEntity>();
 			}
 		}
 

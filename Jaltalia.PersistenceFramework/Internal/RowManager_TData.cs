@@ -688,7 +688,7 @@ namespace Jaltalia.PersistenceFramework.Internal
         {
             // Prefers the context that holds the row. Otherwise the entity's own context is used
             // for lock cleanup.
-            var context = (DataContext)this.changingContext ?? entity.Context as DataContext;
+            var context = this.changingContext ?? entity.Context as DataContext;
             switch (action)
             {
                 case DataContextAction.PrepareRollback:
