@@ -25,7 +25,7 @@ namespace Jaltalia.Data.Server
     private readonly int length;
 
     internal DummyStream(int length)
-      : base(65536)
+      : base(DataAccessContract.WcfStreamBufferSize)
     {
       this.length = length;
       // Production starts on a background task while the consumer reads from the other end of the

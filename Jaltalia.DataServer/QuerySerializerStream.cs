@@ -37,7 +37,7 @@ namespace Jaltalia.Data.Server
     }
 
     private QuerySerializerStream(string userIdentifier, string applicationName, string cancellationId, DataAccessXmlVersion version)
-      : base(65536)
+      : base(DataAccessContract.WcfStreamBufferSize)
     {
       this.userIdentifier = userIdentifier;
       this.applicationName = applicationName;
