@@ -49,9 +49,9 @@ namespace Jaltalia.Windows.Forms
 
             // The names are built from the interface's full name because explicit implementations
             // carry the qualified name, not the plain method name.
-            string isi = typeof(ISupportInitialize).FullName;
-            string beginInitName = isi + ".BeginInit";
-            string endInitName = isi + ".EndInit";
+            string supportInitializeName = typeof(ISupportInitialize).FullName;
+            string beginInitName = supportInitializeName + ".BeginInit";
+            string endInitName = supportInitializeName + ".EndInit";
             // The interface methods are implemented explicitly on BindingSource, so they are found
             // by their qualified names in the interface map; BeginInit and EndInit here hide them
             // and call the base versions through these delegates.

@@ -80,9 +80,9 @@ namespace Jaltalia.Windows.Forms.EntitySupport.Internal
         {
             if (layout.IsNullOrEmpty()) return emptyHandles;
             if (TryGetValue(entityType.TypeHandle, out LayoutDictionary layouts) &&
-                layouts.TryGetValue(layout, out ICollection<RuntimeTypeHandle> issueHandles))
+                layouts.TryGetValue(layout, out ICollection<RuntimeTypeHandle> formTypeHandles))
             {
-                return issueHandles;
+                return formTypeHandles;
             }
             return emptyHandles;
         }
@@ -90,9 +90,9 @@ namespace Jaltalia.Windows.Forms.EntitySupport.Internal
         private ICollection<RuntimeTypeHandle> GetFormTypesWithoutLayout(Type entityType)
         {
             if (TryGetValue(entityType.TypeHandle, out LayoutDictionary layouts) &&
-                layouts.TryGetValue(string.Empty, out ICollection<RuntimeTypeHandle> issueHandles))
+                layouts.TryGetValue(string.Empty, out ICollection<RuntimeTypeHandle> formTypeHandles))
             {
-                return issueHandles;
+                return formTypeHandles;
             }
             return emptyHandles;
         }
