@@ -55,7 +55,7 @@ namespace Jaltalia.Windows.Forms
                 return null;
 
             // Throws on duplicate parameter names, which ToDictionary rejects.
-            return parameters.Cast<Parameter>().ToDictionary(parameter => parameter.Name, parameter => (object)parameter.Value);
+            return parameters.Cast<Parameter>().ToDictionary(parameter => parameter.Name, parameter => parameter.Value);
         }
     }
 }

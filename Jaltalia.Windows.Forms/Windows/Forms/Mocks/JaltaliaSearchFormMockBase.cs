@@ -72,9 +72,7 @@ namespace Jaltalia.Windows.Forms.Mocks
                     SearchParameters.Add(parameters);
                 }
 
-                TEntity? entity = default;
-
-                return entity;
+                return default;
             }
             finally
             {

@@ -1047,8 +1047,7 @@ namespace Jaltalia.Windows.Forms.Test
     public static bool IsTreeNodeChecked(string formName, string treeName, string path, string userControlName)
     {
       TreeListNode node = GetTreeNode(formName, treeName, path, userControlName, true);
-      bool checkedState = node.Checked;
-      return checkedState;
+      return node.Checked;
     }
 
     private static TreeListNode GetTreeNode(string formName, string treeName, string path, string userControlName, bool ignoreModal)

@@ -258,7 +258,7 @@ namespace Jaltalia.Windows.Forms.Printing.Internal
 				{
 					// The total module count across bars and spaces is what alignment and bar
 					// width scale against.
-					return this.patternWidth = this.PatternBytes.Sum(b => (int)b);
+					return this.patternWidth = this.PatternBytes.Sum(b => b);
 				}
 				return this.patternWidth;
 			}
