@@ -164,7 +164,7 @@ namespace Jaltalia.Windows.Forms
 
                 if (viewModel != null)
                     viewModel.RealViewModelChanged += viewModel_RealViewModelChanged;
-                else if (EnvironmentHelper.IsDesignMode) // issue #160: Viewmodel muss im Designer mit dem Namen verknüpft bleiben
+                else if (EnvironmentHelper.IsDesignMode) // Viewmodel muss im Designer mit dem Namen verknüpft bleiben
                     viewModelBindingSourceName = null;
 
                 if (isInitializing == false)
@@ -545,7 +545,7 @@ namespace Jaltalia.Windows.Forms
             // If the inner binding source has not finished its own initialization, the proxy's end
             // of initialization waits for its Initialized event, so binding happens only once the
             // inner source is ready.
-            if (viewModelBindingSource != null && viewModelBindingSource.IsInitialized == false) // Issue #147 Innere BS kommt mit EndInit des Proxys irgendwie nicht in Initialized
+            if (viewModelBindingSource != null && viewModelBindingSource.IsInitialized == false) // Innere BS kommt mit EndInit des Proxys irgendwie nicht in Initialized
             {
                 viewModelBindingSource.Initialized += source_Initialized;
                 // Returning here keeps isInitializing true, so list-changed events and rebinding
