@@ -161,20 +161,7 @@ namespace Jaltalia.PersistenceFramework.Linq.StatementModel
 	        else
 	        {
 		        var escapedSearchText = Escape ( unescapedSearchText,"\\",isSimpleRegexSupported );
-
-		        // The string.Concat method is passed so that Expression.Add accepts string
-		        // operands.
-		        var stringConcatMethod = typeof(string).GetMethod ( "Concat",new []{ typeof(string),typeof(string) } );
-
-		        // Prefix and postfix are inserted as SQL literals around the REPLACE expression,
-		        // and an empty one adds nothing.
-		        var prefixAdded = !likePrefix.IsNullOrEmpty() 
-			        ?	Expression.Add ( new SqlLiteralExpression ( likePrefix ),escapedSearchText,stringConcatMethod )
-			        :	escapedSearchText;
-
-		        rightExpression = !likePostfix.IsNullOrEmpty()
-			        ?	Expression.Add ( prefixAdded,new SqlLiteralExpression ( likePostfix ),stringConcatMethod )
-			        :	prefixAdded;
+		        rightExpression = AddLikeAffixes ( escapedSearchText,likePrefix,likePostfix );
 	        }
 	        return rightExpression;
         }
@@ -185,16 +172,20 @@ namespace Jaltalia.PersistenceFramework.Linq.StatementModel
 		/// <param name="searchText">The <see cref="Expression"/> to surround.</param>
 		/// <param name="likePrefix">springf to be placed before the search string, usually containing a wildcard.</param>
 		/// <param name="likePostfix">springf to be placed after the search string, usually containing a wildcard.</param>
-		/// <returns>The surrounded <see cref="Expression"/>, or <paramref name="searchText"/> when both are empty.</returns>
+		/// <returns>The surrounded <see cref="Expression"/>.</returns>
         private static Expression AddLikeAffixes(Expression searchText,string likePrefix,string likePostfix)
         {
-	        if ( searchText == null || likePrefix.IsNullOrEmpty() && likePostfix.IsNullOrEmpty() )
+	        if ( searchText == null )
 	        {
 		        return searchText;
 	        }
 
+	        // The string.Concat method is passed so that Expression.Add accepts string
+	        // operands.
 	        var stringConcatMethod = typeof(string).GetMethod ( "Concat",new []{ typeof(string),typeof(string) } );
 
+	        // Prefix and postfix are inserted as SQL literals around the search expression,
+	        // and an empty one adds nothing.
 	        var prefixAdded = !likePrefix.IsNullOrEmpty()
 		        ?	Expression.Add ( new SqlLiteralExpression ( likePrefix ),searchText,stringConcatMethod )
 		        :	searchText;

@@ -61,8 +61,8 @@ namespace Jaltalia.Windows.Forms.Message.Internal
             if (owner is Form { TopMost: true })
                 TopMost = true;
 
-            // Escape, the close box and the Cancel button all end here and return the Cancel
-            // button's tag rather than the last stored decision.
+            // Escape, the close box and the Cancel button all end here and, when the box has a
+            // Cancel button, return its tag rather than the last stored decision.
             if (showDialog(owner) == DialogResult.Cancel && CancelButton is not null)
                 return (TDecision)((Control)CancelButton).Tag;
 
