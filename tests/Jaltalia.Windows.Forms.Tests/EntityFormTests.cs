@@ -100,6 +100,29 @@ namespace Jaltalia.Windows.Forms.Tests
             Assert.False(enabled);
         }
 
+        private sealed class NoCreateProvider() : Security.Internal.PermissionProviderBase(new Security.Internal.PermissionProviderConfiguration(new Security.UserInformation(7, "ann", "Ann", "ann@example.test", null), [], []))
+        {
+            protected override bool HasEntityPermissionCore<TParameter>(Type entityType, Security.EntityPermission permission, out ICollection<string> allowedProperties, TParameter parameter)
+            {
+                allowedProperties = null;
+                return permission != Security.EntityPermission.Create;
+            }
+        }
+
+        [Fact]
+        public void AddNewNeedsTheRightToCreate()
+        {
+            Security.PermissionContext.Initialize(new Security.Internal.WinAppPermissionStorage(new NoCreateProvider()));
+            var enabled = Ui.Run(() =>
+            {
+                using var source = new BindingSource { DataSource = new System.ComponentModel.BindingList<Order>() };
+                using var command = new Commands.AddNewCommand { BindingSource = source };
+                return command.IsEffectiveEnabled;
+            });
+
+            Assert.False(enabled);
+        }
+
         [Fact]
         public void RollbackBringsBackTheStoredValue()
         {

@@ -101,8 +101,8 @@ namespace Jaltalia.Windows.Forms.Commands
 		}
 
 		/// <summary>
-		/// No entity permission is required to add.
+		/// Adding a record needs the right to create it.
 		/// </summary>
-		internal override EntityPermission RequiredPermission => EntityPermission.Minimum;
+		internal override EntityPermission RequiredPermission => EntityPermission.Create;
 	}
 }

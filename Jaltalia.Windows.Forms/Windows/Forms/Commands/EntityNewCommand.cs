@@ -105,7 +105,7 @@ namespace Jaltalia.Windows.Forms.Commands
         #region Protected Overrides
 
         /// <inheritdoc />
-        protected internal override EntityPermission RequiredPermission => EntityPermission.Minimum;
+        protected internal override EntityPermission RequiredPermission => EntityPermission.Create;
 
         #endregion
     }
