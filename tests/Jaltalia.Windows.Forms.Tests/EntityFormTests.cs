@@ -156,6 +156,22 @@ namespace Jaltalia.Windows.Forms.Tests
         }
 
         [Fact]
+        public void ControlOfAMemberOffItsDefaultIsBoldOnceMapped()
+        {
+            var bold = WithEditForm(form =>
+            {
+                var source = (BindingSourceProxy)form.NameEdit.DataBindings[0].DataSource;
+                var shownName = new DevExpress.XtraEditors.TextEdit();
+                form.Controls.Add(shownName);
+                shownName.DataBindings.Add("EditValue", source, nameof(Order.ShownName), true);
+                using var manipulator = new EffectiveMemberControlManipulator<Order>(form, source);
+                return shownName.Font.Bold;
+            });
+
+            Assert.True(bold);
+        }
+
+        [Fact]
         public void ClearedNumberBecomesNull()
         {
             var (quantity, changed) = WithEditForm(form =>

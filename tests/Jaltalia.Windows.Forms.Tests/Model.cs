@@ -21,6 +21,7 @@ namespace Jaltalia.Windows.Forms.Tests
         public static readonly Properties<OrderData>.LongMemberInfo IdInfo = new("Id", "ID", data => data.Id, (data, value) => data.Id = value);
         public static readonly Properties<OrderData>.StringMemberInfo NameInfo = new("Name", "NAME", data => data.Name, (data, value) => data.Name = value);
 
+        public static readonly EntityMemberInfo<string> ShownNameInfo = Jaltalia.PersistenceFramework.Internal.ReferenceHelper.CreateClassMemberInfo<Order, OrderData, string, string>("ShownName", _ => "Unnamed", NameInfo);
         public static readonly Properties<OrderData>.NullableLongMemberInfo QuantityInfo = new("Quantity", "QTY", data => data.Quantity, (data, value) => data.Quantity = value);
 
         public long Id { get => GetValue(IdInfo); set => SetValue(IdInfo, value); }
@@ -28,6 +29,9 @@ namespace Jaltalia.Windows.Forms.Tests
         public long? Quantity { get => GetValue(QuantityInfo); set => SetValue(QuantityInfo, value); }
 
         public string Name { get => GetValue(NameInfo); set => SetValue(NameInfo, value); }
+
+        /// <summary>The name, or "Unnamed" while none is set.</summary>
+        public string ShownName { get => GetValue(ShownNameInfo); set => SetValue(ShownNameInfo, value); }
     }
 
     public sealed class OrderViewModel : ViewModelBase<Order> { }

@@ -67,6 +67,8 @@ namespace Jaltalia.Windows.Forms.EntitySupport.Internal
 
             ITooltipExtender tooltipExtender = proxy.TryGetTooltipExtender(control, EffectiveInfo);
             if(tooltipExtender != null) tooltipExtenders.Add(control, tooltipExtender);
+            // A control added while an entity is current shows its state at once.
+            if (currentEntity != null) AdjustControl(control, EffectiveInfo.HasDefaultValue(currentEntity), false);
         }
 
         private void HandleListSourceChanged(object sender, EventArgs e)
