@@ -30,7 +30,7 @@ namespace Jaltalia.Windows.Forms.Web.Internal
         /// </remarks>
         [MethodImpl(MethodImplOptions.PreserveSig)]
         // native API
-        int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] OLECMD prgCmds, ref IntPtr pCmdText);
+        int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] OLECMD[] prgCmds, ref IntPtr pCmdText);
 
         // native API
         /// <remarks>
