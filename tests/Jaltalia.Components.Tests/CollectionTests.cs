@@ -64,6 +64,17 @@ public class CollectionTests
     }
 
     [Fact]
+    public async Task Pool_with_zero_timeout_waits_for_a_busy_slot()
+    {
+        using var pool = new Pool<MemoryStream>(maxSize: 1, timeout: TimeSpan.Zero);
+        Task<int>? waiting = null;
+
+        pool.Invoke(item => { waiting = Task.Run(() => pool.Invoke(other => 1)); Thread.Sleep(200); });
+
+        Assert.Equal(1, await waiting!);
+    }
+
+    [Fact]
     public void Memory_locks_block_other_sessions_until_released()
     {
         var manager = new MemoryLockManager();

@@ -12,9 +12,9 @@ namespace Jaltalia.Collections.Concurrent.Internal
     internal PoolSemaphore(int maxSize, TimeSpan? timeout)
     {
       semaphore = new SemaphoreSlim(maxSize);
-      // Timeout in milliseconds. Null, or anything above int.MaxValue, becomes int.MaxValue (about
-      // 24.8 days). For example, 30 seconds becomes 30000.
-      var localTimeout = timeout?.TotalMilliseconds > int.MaxValue
+      // Timeout in milliseconds. Null, zero, or anything above int.MaxValue, becomes int.MaxValue
+      // (about 24.8 days). For example, 30 seconds becomes 30000.
+      var localTimeout = timeout?.TotalMilliseconds > int.MaxValue || timeout == TimeSpan.Zero
         ? int.MaxValue
         : (int)(timeout?.TotalMilliseconds ?? int.MaxValue);
       wrapper = new SemaphoreWrapper(semaphore,localTimeout);
