@@ -145,8 +145,8 @@ namespace Jaltalia
                 return true;
             }
 
-            // One null side is dropped and the other delegate is returned unchanged. Note that for
-            // Or this means null acts as neutral, not as always true.
+            // One null side is dropped and the other delegate is returned unchanged, as And needs;
+            // Or gives always true instead.
             if (first == null) // a() && b(x)
             {
                 result = second!;
@@ -190,13 +190,14 @@ namespace Jaltalia
         /// <returns><see langword="true"/> if at least one item passes condition, otherwise <see langword="false"/>.</returns>
         public static Func<T, bool> Or<T>(this Func<T, bool>? first, Func<T, bool>? second)
         {
-            if (!IsSimple(first, second, out Func<T, bool> result))
+            if (!IsSimple(first, second, out _))
             {
                 // Short-circuits, so second is not called for items that first already accepts.
                 return item => first!(item) || second!(item);
             }
 
-            return result;
+            // A null side is always true, so the whole condition is.
+            return static item => true;
         }
     }
 }

@@ -128,6 +128,14 @@ public class CollectionTests
         Assert.Equal(new[] { 1, 2, 3 }, view.Select(item => item.Value));
     }
 
+    [Fact]
+    public void Or_with_a_missing_predicate_accepts_every_item()
+    {
+        Func<int, bool> never = item => false;
+
+        Assert.True(never.Or(null)(1));
+    }
+
     private sealed class Complement : ComplementList<string, string, string>
     {
         public Complement(BindingList<string> all, BindingList<string> selected) : base(all, selected, item => item) { }
