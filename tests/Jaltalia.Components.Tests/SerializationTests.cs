@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Jaltalia.Data.Interfaces;
+using Jaltalia.Data.Internal;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
 using Xunit;
@@ -65,6 +66,21 @@ public class SerializationTests
         var table = MetaTable.FromXml("<?xml version=\"1.0\"?><MetaTable><TableIdentifier DatabaseName=\"db\" SchemaName=\"dbo\" TableName=\"Orders\" /></MetaTable>");
 
         Assert.Equal("Orders", table.Identifier.TableName);
+    }
+
+    [Fact]
+    public void Change_set_of_a_table_without_log_settings_finds_rows_by_their_key()
+    {
+        var table = new DataTable { ExtendedProperties = { ["DatabaseName"] = "db", ["SchemaName"] = "dbo", ["TableName"] = "Orders" } };
+        table.PrimaryKey = new[] { table.Columns.Add("Id", typeof(int)) };
+        table.Columns.Add("Number", typeof(string));
+        table.Rows.Add(7, "A-17");
+        table.AcceptChanges();
+        table.Rows[0]["Number"] = "A-18";
+
+        var columns = DataTableHelper.GetChanges(table).Tables[0].Objects[0].Columns;
+
+        Assert.Equal(new[] { "Id" }, columns.Where(column => column.UseInWhereClause).Select(column => column.Name));
     }
 
     [Fact]

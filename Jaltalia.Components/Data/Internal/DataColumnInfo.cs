@@ -41,13 +41,15 @@ namespace Jaltalia.Data.Internal
           dataColumn.ExtendedProperties["LogChanges"] = logValueCode;
       }
 
+      // The key is read before the early return: when no column carries LogChanges, every
+      // column is used and its key columns still belong in the where clause.
+      IsPrimaryKey = primaryKey.Contains(dataColumn);
       IsColumnOfPrimaryTable = logValueCode >= 0;
       if (!IsColumnOfPrimaryTable)
         return;
 
       LogChanges = (LogChangesKind) logValueCode;
 
-      IsPrimaryKey = primaryKey.Contains(dataColumn);
       // Any non-null IsCalculated property marks the column as calculated, whatever its value.
       IsCalculated = !(dataColumn.ExtendedProperties["IsCalculated"] is null);
     }
