@@ -64,8 +64,7 @@ namespace Jaltalia {
 		/// <exception cref="ArgumentNullException"><para><paramref name="writer"/> is <c>null</c>.</para><para>-or-</para><para><paramref name="reader"/> is <c>null</c>.</para></exception>
 		public static void Write(this XmlWriter? writer, XmlReader? reader) {
 			// Copies every remaining node up to the end of the reader, not just one. WriteNode
-			// already moves past the node and its subtree, so the Read that follows also skips the
-			// next node.
+			// itself moves past the node and its subtree to the next one.
 			if (writer == null) throw new ArgumentNullException(nameof(writer));
 			if (reader == null) throw new ArgumentNullException(nameof(reader));
 
@@ -73,7 +72,6 @@ namespace Jaltalia {
 				// Default attributes from a schema are not written, only those present in the
 				// source.
 				writer.WriteNode(reader, defattr: false);
-				reader.Read();
 			}
 		}
 	}

@@ -61,6 +61,18 @@ public class SerializationTests
     }
 
     [Fact]
+    public void Writing_from_a_reader_copies_every_following_sibling()
+    {
+        using var reader = XmlReader.Create(new StringReader("<a/><b/><c/>"), new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment });
+        var xml = new StringBuilder();
+        reader.MoveToContent();
+        using (var writer = XmlWriter.Create(xml, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+            writer.Write(reader);
+
+        Assert.Equal("<a /><b /><c />", xml.ToString());
+    }
+
+    [Fact]
     public void Meta_table_is_read_from_xml_that_starts_with_a_declaration()
     {
         var table = MetaTable.FromXml("<?xml version=\"1.0\"?><MetaTable><TableIdentifier DatabaseName=\"db\" SchemaName=\"dbo\" TableName=\"Orders\" /></MetaTable>");
