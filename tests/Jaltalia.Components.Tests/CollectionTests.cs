@@ -64,6 +64,17 @@ public class CollectionTests
     }
 
     [Fact]
+    public async Task Pool_with_zero_timeout_waits_for_a_busy_slot()
+    {
+        using var pool = new Pool<MemoryStream>(maxSize: 1, timeout: TimeSpan.Zero);
+        Task<int>? waiting = null;
+
+        pool.Invoke(item => { waiting = Task.Run(() => pool.Invoke(other => 1)); Thread.Sleep(200); });
+
+        Assert.Equal(1, await waiting!);
+    }
+
+    [Fact]
     public void Memory_locks_block_other_sessions_until_released()
     {
         var manager = new MemoryLockManager();
@@ -115,6 +126,14 @@ public class CollectionTests
         view.ApplySort("Value");
 
         Assert.Equal(new[] { 1, 2, 3 }, view.Select(item => item.Value));
+    }
+
+    [Fact]
+    public void Or_with_a_missing_predicate_accepts_every_item()
+    {
+        Func<int, bool> never = item => false;
+
+        Assert.True(never.Or(null)(1));
     }
 
     private sealed class Complement : ComplementList<string, string, string>

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Jaltalia.Data.Interfaces;
+using Jaltalia.Data.Internal;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
 using Xunit;
@@ -60,11 +61,38 @@ public class SerializationTests
     }
 
     [Fact]
+    public void Writing_from_a_reader_copies_every_following_sibling()
+    {
+        using var reader = XmlReader.Create(new StringReader("<a/><b/><c/>"), new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment });
+        var xml = new StringBuilder();
+        reader.MoveToContent();
+        using (var writer = XmlWriter.Create(xml, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+            writer.Write(reader);
+
+        Assert.Equal("<a /><b /><c />", xml.ToString());
+    }
+
+    [Fact]
     public void Meta_table_is_read_from_xml_that_starts_with_a_declaration()
     {
         var table = MetaTable.FromXml("<?xml version=\"1.0\"?><MetaTable><TableIdentifier DatabaseName=\"db\" SchemaName=\"dbo\" TableName=\"Orders\" /></MetaTable>");
 
         Assert.Equal("Orders", table.Identifier.TableName);
+    }
+
+    [Fact]
+    public void Change_set_of_a_table_without_log_settings_finds_rows_by_their_key()
+    {
+        var table = new DataTable { ExtendedProperties = { ["DatabaseName"] = "db", ["SchemaName"] = "dbo", ["TableName"] = "Orders" } };
+        table.PrimaryKey = new[] { table.Columns.Add("Id", typeof(int)) };
+        table.Columns.Add("Number", typeof(string));
+        table.Rows.Add(7, "A-17");
+        table.AcceptChanges();
+        table.Rows[0]["Number"] = "A-18";
+
+        var columns = DataTableHelper.GetChanges(table).Tables[0].Objects[0].Columns;
+
+        Assert.Equal(new[] { "Id" }, columns.Where(column => column.UseInWhereClause).Select(column => column.Name));
     }
 
     [Fact]
