@@ -142,9 +142,9 @@ namespace Jaltalia.Data
 				trackingId = newTrackingId;
 				// The key is taken from the first call of the new run only.
 				firstKey = first.Parameters.Values.ToString('|');
-				stopwatch.Restart();
 			}
 			lastCall = EnvironmentHelper.Now;
+			stopwatch.Restart();
 			// The stack and the context are captured once, on the exact call that reaches the
 			// threshold. Later calls do not overwrite them.
 			if (++callCount == countThreshold)
@@ -164,9 +164,10 @@ namespace Jaltalia.Data
 		internal void EndTrace()
 		{
 			stopwatch.Stop();
-			// The stopwatch is restarted only when a new run begins, so each addition is the total
-			// since that start, not the time of one call.
+			// The stopwatch is restarted for each counted call and reset here, so each addition is
+			// the time of one call, and a call that was not counted adds nothing.
 			callDuration = callDuration + stopwatch.Elapsed;
+			stopwatch.Reset();
 		}
 
 		private void Log()
@@ -200,8 +201,8 @@ namespace Jaltalia.Data
 
 		private void Reset()
 		{
-			// firstKey and the stopwatch are not cleared here; they are replaced only when the
-			// next run starts in BeginTrace.
+			// firstKey and the stopwatch are not cleared here; BeginTrace replaces the key when the
+			// next run starts and restarts the stopwatch on each counted call.
 			tableIdentifier = null;
 			callCount = 0;
 			callDuration = TimeSpan.Zero;

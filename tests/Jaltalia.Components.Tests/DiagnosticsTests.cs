@@ -1,6 +1,8 @@
 using System.Configuration;
 using System.Runtime.InteropServices;
 using Jaltalia.Configuration;
+using Jaltalia.Data;
+using Jaltalia.Data.Interfaces;
 using Jaltalia.Diagnostics;
 using Jaltalia.Mocks;
 using Xunit;
@@ -39,6 +41,35 @@ public class DiagnosticsTests
         new JaltaliaLog("Errors").ErrorFormat(exception, "failed {0}", 1);
 
         Assert.Contains(exception, LogMock.GetLogExceptions());
+    }
+
+    [Fact]
+    public void Query_objects_trace_reports_the_time_its_calls_took()
+    {
+        var durations = new List<TimeSpan>();
+        EventHandler<QueryObjectsTraceEventArgs> handler = (sender, e) => durations.Add(e.Duration);
+        QueryObjectsTracer.OnQueryObjectsTrace += handler;
+        try
+        {
+            var tracer = new QueryObjectsTracer();
+            var orders = new[] { new QueryObjectsParameter { TableName = "Orders" } };
+            tracer.BeginTrace(orders);
+            Thread.Sleep(300);
+            tracer.EndTrace();
+            for (var call = 1; call < 10; call++)
+            {
+                tracer.BeginTrace(orders);
+                tracer.EndTrace();
+            }
+            tracer.BeginTrace(new[] { new QueryObjectsParameter { TableName = "Customers" } });
+            tracer.EndTrace();
+        }
+        finally
+        {
+            QueryObjectsTracer.OnQueryObjectsTrace -= handler;
+        }
+
+        Assert.InRange(durations.Single(), TimeSpan.FromMilliseconds(300), TimeSpan.FromMilliseconds(1500));
     }
 
     [Fact]
