@@ -39,22 +39,22 @@ namespace Jaltalia.Runtime.InteropServices
         [Guid("AFBF15E5-C37C-11d2-B88E-00A0C9B471B8")]
         internal interface IReflect
         {
-            Type UnderlyingSystemType { get; }
+            MethodInfo GetMethod(string name, BindingFlags bindingFlags, Binder binder, Type[] types, ParameterModifier[] modifiers);
+            MethodInfo GetMethod(string name, BindingFlags bindingFlags);
+            MethodInfo[] GetMethods(BindingFlags bindingFlags);
             FieldInfo GetField(string name, BindingFlags bindingFlags);
             FieldInfo[] GetFields(BindingFlags bindingFlags);
-            MemberInfo[] GetMember(string name, BindingFlags bindingFlags);
-            MemberInfo[] GetMembers(BindingFlags bindingFlags);
-            MethodInfo GetMethod(string name, BindingFlags bindingFlags);
-            MethodInfo GetMethod(string name, BindingFlags bindingFlags, Binder binder, Type[] types, ParameterModifier[] modifiers);
-            MethodInfo[] GetMethods(BindingFlags bindingFlags);
-            PropertyInfo[] GetProperties(BindingFlags bindingFlags);
             PropertyInfo GetProperty(string name, BindingFlags bindingFlags);
             PropertyInfo GetProperty(string name, BindingFlags bindingFlags, Binder binder, Type returnType, Type[] types, ParameterModifier[] modifiers);
+            PropertyInfo[] GetProperties(BindingFlags bindingFlags);
+            MemberInfo[] GetMember(string name, BindingFlags bindingFlags);
+            MemberInfo[] GetMembers(BindingFlags bindingFlags);
             /// <summary>
             /// The member order must match the COM vtable layout; reordering these members breaks
             /// calls across COM.
             /// </summary>
             object InvokeMember(String name, BindingFlags bindingFlags, Binder binder, Object target, Object[] args, ParameterModifier[] modifiers, CultureInfo culture, String[] namedParameters);
+            Type UnderlyingSystemType { get; }
         }
     }
 }
