@@ -19,7 +19,7 @@ namespace Jaltalia.Test
             // ItemArray follows column order, so each cell lines up with its column.
             codedUiTable.Rows.Add(table.Rows
                                            .OfType<System.Data.DataRow>()
-                                           .Select(row => new CodedUiRow(row.ItemArray, codedUiTable)));
+                                           .Select((row, index) => new CodedUiRow(row.ItemArray, codedUiTable) { Index = index }));
 
             return codedUiTable;
         }

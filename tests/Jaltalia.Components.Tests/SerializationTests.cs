@@ -5,6 +5,7 @@ using System.Xml;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
+using Jaltalia.Test;
 using Xunit;
 
 namespace Jaltalia.Components.Tests;
@@ -65,6 +66,20 @@ public class SerializationTests
         var table = MetaTable.FromXml("<?xml version=\"1.0\"?><MetaTable><TableIdentifier DatabaseName=\"db\" SchemaName=\"dbo\" TableName=\"Orders\" /></MetaTable>");
 
         Assert.Equal("Orders", table.Identifier.TableName);
+    }
+
+    [Fact]
+    public void Coded_ui_table_made_from_a_data_table_numbers_its_rows()
+    {
+        var data = new DataTable();
+        data.Columns.Add("Name");
+        data.Rows.Add("Ann");
+        data.Rows.Add("Bob");
+        data.Rows.Add("Cy");
+
+        var table = data.ToCodedUiTable();
+
+        Assert.Equal(new[] { 0, 1, 2 }, table.Rows.Select(row => row.Index));
     }
 
     [Fact]

@@ -850,9 +850,9 @@ namespace Jaltalia.Windows.Forms.Test
       result.Columns.Add(view.Columns.OfType<DataGridViewColumn>()
         .Select(column => new CodedUiColumn(column.DataPropertyName, column.HeaderText, column.ReadOnly)));
 
-      result.Rows.Add(view.Rows.OfType<DataGridViewRow>().Select(row =>
+      result.Rows.Add(view.Rows.OfType<DataGridViewRow>().Select((row, index) =>
         new CodedUiRow(
-          row.Cells.OfType<DataGridViewCell>().Select(cell => cell.Value).ToList(), result)));
+          row.Cells.OfType<DataGridViewCell>().Select(cell => cell.Value).ToList(), result) { Index = index }));
       return result;
     }
 
