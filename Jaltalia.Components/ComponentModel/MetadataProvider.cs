@@ -76,6 +76,33 @@ public class MetadataProvider
         return factory.CreateJaltaliaServerManagers();
     }
 
+    /// <summary>
+    /// Makes one call on the proxy and then closes its channel, so no connection is left open; a
+    /// faulted channel cannot be closed and is aborted.
+    /// </summary>
+    protected static T Call<T>(IJaltaliaServerManager proxy, Func<IJaltaliaServerManager, T> call)
+    {
+        try
+        {
+            return call(proxy);
+        }
+        finally
+        {
+            Close(proxy);
+        }
+    }
+
+    protected static void Close(IJaltaliaServerManager proxy)
+    {
+        if (proxy is ICommunicationObject channel)
+        {
+            if (channel.State == CommunicationState.Faulted)
+                channel.Abort();
+            else
+                channel.Close();
+        }
+    }
+
     protected static string UserIdentifier { get { return EnvironmentHelper.UserPrincipalName + "@" + Environment.MachineName; } }
 
     public IList<string> GetDatabaseNames()
@@ -85,33 +112,33 @@ public class MetadataProvider
 
     public IList<DatabaseDetails> GetDatabases()
     {
-        return CreateProxy().GetDatabases(UserIdentifier, AppName);
+        return Call(CreateProxy(), proxy => proxy.GetDatabases(UserIdentifier, AppName));
     }
 
     public IList<string> GetSchemaNames(string? databaseName)
     {
-        return CreateProxy().GetSchemaNames(UserIdentifier, AppName, databaseName, SchemaKind.Table, true);
+        return Call(CreateProxy(), proxy => proxy.GetSchemaNames(UserIdentifier, AppName, databaseName, SchemaKind.Table, true));
     }
 
     public IList<string> GetSequenceSchemaNames(string? databaseName)
     {
-        return CreateProxy().GetSchemaNames(UserIdentifier, AppName, databaseName, SchemaKind.Sequence, true);
+        return Call(CreateProxy(), proxy => proxy.GetSchemaNames(UserIdentifier, AppName, databaseName, SchemaKind.Sequence, true));
     }
 
     public IList<string> GetTableNames(string? databaseName, string? schemaName)
     {
-        return CreateProxy().GetTableNames(UserIdentifier, AppName, databaseName, schemaName, true);
+        return Call(CreateProxy(), proxy => proxy.GetTableNames(UserIdentifier, AppName, databaseName, schemaName, true));
     }
 
     public IList<string> GetSequenceNames(string? databaseName, string? schemaName)
     {
-        return CreateProxy().GetSequenceNames(UserIdentifier, AppName, databaseName, schemaName, true);
+        return Call(CreateProxy(), proxy => proxy.GetSequenceNames(UserIdentifier, AppName, databaseName, schemaName, true));
     }
 
     public MetaTable GetMetaTable(string? databaseName, string schemaName, string tableName, Func<MetaTable, MetaTable>? reviseMetaTable)
     {
         // Every configured server is queried in order and the last server's answer is kept.
-        var kommerceMetaTable = CreateProxies().Select(proxy => proxy.GetMetaTable(UserIdentifier, AppName, databaseName, schemaName, tableName, true)).Last();
+        var kommerceMetaTable = CreateProxies().Select(proxy => Call(proxy, server => server.GetMetaTable(UserIdentifier, AppName, databaseName, schemaName, tableName, true))).Last();
         var revisedMetaTable = reviseMetaTable?.Invoke(kommerceMetaTable);
         // A reviser returning null leaves the table from the service unchanged.
         if (revisedMetaTable == null)
@@ -141,7 +168,7 @@ public class MetadataProvider
          C.CALCULATED
   from IT.V_TABLE_COLS C where OWNER = :OWNER and TABLE_NAME = :TABLE_NAME;
 end;";
-        return CreateProxy().ExecuteNonQuery(UserIdentifier, AppName, databaseName, sql, new[] { schemaName, tableName }, null, null);
+        return Call(CreateProxy(), proxy => proxy.ExecuteNonQuery(UserIdentifier, AppName, databaseName, sql, new[] { schemaName, tableName }, null, null));
     }
 
     internal static MetadataProvider Instance { get; } = new MetadataProvider();

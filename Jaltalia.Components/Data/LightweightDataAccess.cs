@@ -20,7 +20,7 @@ namespace Jaltalia.Data
 		/// Queries information about available databases.
 		/// </summary>
 		[SuppressMessage("Microsoft.Naming", "CA1720:AvoidTypeNamesInParameters", MessageId = "object", Justification = "qualified")]
-		public IList<DatabaseDetails> Databases => this.CreateProxy().GetDatabases(UserIdentifier, AppName);
+		public IList<DatabaseDetails> Databases => Call(this.CreateProxy(), proxy => proxy.GetDatabases(UserIdentifier, AppName));
 
 		/// <summary>
 		/// Queries objects from a business facade.
@@ -43,48 +43,57 @@ namespace Jaltalia.Data
 				throw new ArgumentNullException(nameof(metadataCallback));
 			}
 
-			var xReader = this.CreateProxy().QueryObjects(UserIdentifier, AppName, parameters, null, DataAccessXmlVersion.One);
-			using (var reader = DataAccessContract.CreateXmlReader(xReader, DataAccessXmlVersion.One))
+			// The reply is streamed, so the channel is closed only once the reader is done with it.
+			var proxy = this.CreateProxy();
+			try
 			{
-				// Everything before the root element is skipped; a stream without a root element
-				// fails with XmlException.
-				if (!reader.ReadToFollowing("root"))
+				var xReader = proxy.QueryObjects(UserIdentifier, AppName, parameters, null, DataAccessXmlVersion.One);
+				using (var reader = DataAccessContract.CreateXmlReader(xReader, DataAccessXmlVersion.One))
 				{
-					throw new XmlException(JaltaliaErrors.MissingXmlElement.FormatWith("root"));
-				}
-
-				// Steps past the root start tag to its first child.
-				_ = reader.Read();
-				while (true)
-				{
-					// Stops at end of file or at the root's end tag. Any other end tag is read
-					// past, and a failed read also ends the loop.
-					if (reader.EOF || reader.NodeType == XmlNodeType.EndElement && (reader.LocalName == "root" || !reader.Read()))
+					// Everything before the root element is skipped; a stream without a root element
+					// fails with XmlException.
+					if (!reader.ReadToFollowing("root"))
 					{
-						return;
+						throw new XmlException(JaltaliaErrors.MissingXmlElement.FormatWith("root"));
 					}
 
-					switch (reader.LocalName)
+					// Steps past the root start tag to its first child.
+					_ = reader.Read();
+					while (true)
 					{
-						case "MetaTable":
-							// MetaTable is built from the reader at its current position and
-							// handed to the callback.
-							var metaTable = new MetaTable(reader);
-							metadataCallback(metaTable);
-							break;
+						// Stops at end of file or at the root's end tag. Any other end tag is read
+						// past, and a failed read also ends the loop.
+						if (reader.EOF || reader.NodeType == XmlNodeType.EndElement && (reader.LocalName == "root" || !reader.Read()))
+						{
+							return;
+						}
 
-						case "FaultException.FaultDetail":
-							// A fault element in the stream is turned into an exception and
-							// thrown, so processing stops partway through the results.
-							throw ExceptionConverter.GetOriginalException(reader);
+						switch (reader.LocalName)
+						{
+							case "MetaTable":
+								// MetaTable is built from the reader at its current position and
+								// handed to the callback.
+								var metaTable = new MetaTable(reader);
+								metadataCallback(metaTable);
+								break;
 
-						default:
-							// Every other element goes to the callback, which has to advance the
-							// reader; if it does not, the loop keeps handing it the same node.
-							objectDeserializationCallback(reader);
-							break;
+							case "FaultException.FaultDetail":
+								// A fault element in the stream is turned into an exception and
+								// thrown, so processing stops partway through the results.
+								throw ExceptionConverter.GetOriginalException(reader);
+
+							default:
+								// Every other element goes to the callback, which has to advance the
+								// reader; if it does not, the loop keeps handing it the same node.
+								objectDeserializationCallback(reader);
+								break;
+						}
 					}
 				}
+			}
+			finally
+			{
+				Close(proxy);
 			}
 		}
 
@@ -96,7 +105,7 @@ namespace Jaltalia.Data
 		/// <param name="sequenceName">sqeuence name</param>
 		/// <returns>Current sequence value</returns>
 		public object GetSequenceValue(string databaseName, string schemaName, string sequenceName)
-			=> this.CreateProxy().GetSequenceValue(UserIdentifier, AppName, databaseName, schemaName, sequenceName);
+			=> Call(this.CreateProxy(), proxy => proxy.GetSequenceValue(UserIdentifier, AppName, databaseName, schemaName, sequenceName));
 
 		/// <summary>
 		/// Updates multiple databases
@@ -139,7 +148,7 @@ namespace Jaltalia.Data
 		{
 			// The call goes straight to the service; nothing here starts a separate thread or sets
 			// a timeout.
-			var result = this.CreateProxy().QueryScalar(UserIdentifier, AppName, database, sqlCommand, sqlParameters, null, null);
+			var result = Call(this.CreateProxy(), proxy => proxy.QueryScalar(UserIdentifier, AppName, database, sqlCommand, sqlParameters, null, null));
 
 			// A value that already has type T is returned as it is, with no conversion.
 			if (result is T conformantResult)

@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.ServiceModel;
 using System.Text;
 using System.Xml.Linq;
+using Jaltalia.ComponentModel;
 using Jaltalia.Configuration.DataAccessServer;
 using Jaltalia.Data.Interfaces;
 using Jaltalia.ServiceModel;
@@ -77,6 +78,38 @@ namespace Jaltalia.DataAccessService.Tests
         {
             Assert.Equal(SystemKind.Test, client.GetSystemKind(User, App));
             Assert.Equal(new[] { "Jaltalia", "Pg" }, client.GetDatabases(User, App).Select(database => database.Name));
+        }
+
+        /// <summary>Two servers, both this host, each call on a new channel.</summary>
+        private sealed class TwoChannelsToTheHost : IJaltaliaServerManagerFactory
+        {
+            private readonly ChannelFactory<IJaltaliaServerManager> factory = new ChannelFactory<IJaltaliaServerManager>(
+                new BasicHttpBinding { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = int.MaxValue }, "http://127.0.0.1:8801/DataAccess/JaltaliaServerManager.svc");
+
+            internal List<ICommunicationObject> Channels { get; } = new List<ICommunicationObject>();
+
+            public IEnumerable<IJaltaliaServerManager> CreateJaltaliaServerManagers()
+            {
+                for (var server = 0; server < 2; server++)
+                {
+                    var channel = factory.CreateChannel();
+                    Channels.Add((ICommunicationObject)channel);
+                    yield return channel;
+                }
+            }
+        }
+
+        [Fact]
+        public void MetadataProviderClosesTheChannelsItOpens()
+        {
+            var servers = new TwoChannelsToTheHost();
+            MetadataProvider.Initialize(servers);
+
+            Assert.Equal(new[] { "Pg" }, new MetadataProvider().GetDatabaseNames());
+            Assert.Equal("orders", new MetadataProvider().GetMetaTable("Pg", "sales", "orders", null).Identifier.TableName);
+
+            Assert.Equal(3, servers.Channels.Count);
+            Assert.All(servers.Channels, channel => Assert.Equal(CommunicationState.Closed, channel.State));
         }
 
         [Fact]
