@@ -6,6 +6,7 @@ using Jaltalia.Data.Interfaces;
 using Jaltalia.Data.Internal;
 using Jaltalia.Serialization;
 using Jaltalia.ServiceModel;
+using Jaltalia.Test;
 using Xunit;
 
 namespace Jaltalia.Components.Tests;
@@ -93,6 +94,20 @@ public class SerializationTests
         var columns = DataTableHelper.GetChanges(table).Tables[0].Objects[0].Columns;
 
         Assert.Equal(new[] { "Id" }, columns.Where(column => column.UseInWhereClause).Select(column => column.Name));
+    }
+
+    [Fact]
+    public void Coded_ui_table_made_from_a_data_table_numbers_its_rows()
+    {
+        var data = new DataTable();
+        data.Columns.Add("Name");
+        data.Rows.Add("Ann");
+        data.Rows.Add("Bob");
+        data.Rows.Add("Cy");
+
+        var table = data.ToCodedUiTable();
+
+        Assert.Equal(new[] { 0, 1, 2 }, table.Rows.Select(row => row.Index));
     }
 
     [Fact]
